@@ -1,0 +1,5 @@
+using UnityEngine;
+
+[ExecuteAlways]
+public class AssetTool : MonoBehaviour
+{}

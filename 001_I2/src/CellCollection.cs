@@ -1,0 +1,11 @@
+using System;
+
+
+
+
+[Serializable]
+public class CellCollection 
+{
+    public Collection collection;
+    public CellSelector cellSelector;
+}

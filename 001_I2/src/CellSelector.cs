@@ -1,0 +1,11 @@
+using System;
+
+
+[Serializable]
+public class CellSelector
+{
+    [UnityEngine.Header("要求")]
+    public CellFlagType flagType;
+    public Config_Building building;
+    public Config_Ritual ritual;
+}

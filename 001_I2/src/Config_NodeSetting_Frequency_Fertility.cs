@@ -1,0 +1,12 @@
+using UnityEngine;
+using Random = UnityEngine.Random;
+
+[CreateAssetMenu(menuName = "Config/NodeSetting_Frequency_Fertility")]
+public class Config_NodeSetting_Frequency_Fertility : Config_Detail
+{
+    /// <summary>
+    /// Ordered by frequency itself, so a higher frequency sorts later.
+    /// </summary>
+    public float Order => frequency;
+    public float frequency = 1;
+}

@@ -1,0 +1,50 @@
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.Serialization;
+
+[CreateAssetMenu(menuName = "Config/Wisdom")]
+public class Config_Wisdom : ScriptableObject, II2DatasHolder
+{
+    public string displayName;
+    /// <summary>
+    /// Key is "Wisdom/&lt;asset name&gt;_displayName", which follows the asset name.
+    /// </summary>
+    public LocalizeText DisplayName => new LocalizeText
+    {
+        content = I2FieldPrefix + nameof(displayName)
+    };
+
+    public Vector2Int range;
+
+    public int score;
+
+    /// <summary>
+    /// Work-speed modifier applied by this wisdom band.
+    /// </summary>
+    public ValueModifier workSpeed;
+
+
+    public override string ToString()
+    {
+        return DisplayName.Text;
+    }
+
+    protected virtual string I2GroupName => "Wisdom";
+
+    protected string I2FieldPrefix => I2GroupName + "/" + name + "_";
+
+    string II2DatasHolder.I2GroupName => I2GroupName;
+
+    List<I2Data> II2DatasHolder.I2Datas
+    {
+        get
+        {
+            if (I2GroupName == null) return null;
+            var i2Datas = new List<I2Data>();
+            // Must stay the same key that DisplayName builds.
+            i2Datas.Add(new I2Data(I2FieldPrefix + nameof(displayName), displayName));
+            return i2Datas;
+        }
+    }
+
+}

@@ -1,0 +1,11 @@
+namespace DG.Tweening
+{
+    /// <summary>
+    /// Default is zero, so an unset mode uses the default skew span.
+    /// </summary>
+    public enum TMPSkewSpanMode
+    {
+        Default,
+        AsMaxSkewFactor 
+    }
+}

@@ -1,0 +1,10 @@
+/// <summary>
+/// Values run from zero in declaration order, so inserting a member renumbers later ones.
+/// </summary>
+public enum ResourceNodeType
+{
+    Plant,
+    Mountain,
+    Mineral,
+    Fish
+}

@@ -1,0 +1,8 @@
+/// <summary>
+/// Point pools filled by TalentControl.Effect.
+/// </summary>
+public class TalentLinker
+{
+    public int godPoint;
+    public int supplyPoint;
+}

@@ -1,0 +1,10 @@
+using System.Linq;using System.Collections;using System.Collections.Generic;using UnityEngine;using UnityEngine.UI;using I2.Loc;using System.ComponentModel;using ProtoBuf;using ProtoBuf.Meta;using UnityEngine.Serialization;public class Test : MonoBehaviour{public float workDistance, currentDistance, price, money;public AnimationCurve workCurve = AnimationCurve.Linear(0, 1, 200f, 0.1f),currentCurve = AnimationCurve.Linear(0, 1, 400f, 0.2f),priceCurve = AnimationCurve.Linear(0, 1, 1, 0);public GameObject obj;public float Score => workCurve.Evaluate(workDistance) * currentCurve.Evaluate(currentDistance) * priceCurve.Evaluate(price / money);public void TestButton(string term) => GetComponent<Localize>().Term = term;[ProtoContract]public class Data{[ProtoMember(1)]public List<string> d = new List<string>();}public void TestButton2(){}public void TestButton3(){}void Update(){}IEnumerator BalancedExecute(IEnumerable<Progress> _progresses){Vector2Int frameCountRange = new Vector2Int(30, 60); // 目标帧率区间
+// Each adjustment changes stepCount by 10% rounded up, so it always moves by at least one step: 10
+// becomes 9 or 11.
+float stepCountModifyRatio = 0.1f;int stepCount = 10;IEnumerator<Progress> coroutine = _progresses.GetEnumerator();while(true){float startTime = Time.realtimeSinceStartup;for(int i = 0; i < stepCount; i++)if(!coroutine.MoveNext())break;if(!coroutine.MoveNext())break;yield return 0; // 等待一帧
+// Measured from before the step batch, so it includes both the batch and the yielded frame.
+float frameTime = Time.realtimeSinceStartup - startTime; // 获取一帧耗时(秒)
+// A 0.02 s frame gives a rate of 50.
+float frameRate = 1f / frameTime; // 换算一秒帧率
+// Decreases stop at 1, so the loop always advances at least one step.
+if(frameRate < frameCountRange.x)stepCount = Mathf.Max(1, stepCount - Mathf.CeilToInt(stepCount * stepCountModifyRatio));else if(frameRate > frameCountRange.y)stepCount += Mathf.CeilToInt(stepCount * stepCountModifyRatio);}}IEnumerable<Progress> GetProgresses(){for(int i = 0; i < 100000000; i++)yield return new Progress(i / 100000000f, i.ToString());}}

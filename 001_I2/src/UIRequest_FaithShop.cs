@@ -1,0 +1,11 @@
+using System;
+using SLFramework;
+using UnityEngine;
+
+/// <summary>
+/// Request for the faith shop; OnClose runs when the screen closes.
+/// </summary>
+public class UIRequest_FaithShop : UIRequest
+{
+    public Action OnClose { get; set; }
+}

@@ -1,0 +1,9 @@
+using System;
+using System.Collections.Generic;
+
+[Serializable]
+public class UnitCondition
+{
+    public List<AttributeRequestGroup> attributeRequestGroups;
+    public BiomeFlag biomeFlag;
+}

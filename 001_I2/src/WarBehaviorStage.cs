@@ -1,0 +1,9 @@
+/// <summary>
+/// AttackBattle is zero and is the default stage.
+/// </summary>
+public enum WarBehaviorStage
+{
+    AttackBattle,
+    DefenseBattle,
+    Rest
+}
