@@ -90,7 +90,12 @@ namespace UnityEngine
             var file = Path.Combine(root, _path + ".json");
             if (!File.Exists(file)) return null;
             var text = File.ReadAllText(file);
-            if (_type == typeof(TextAsset)) return new TextAsset(text) { name = Path.GetFileName(_path) };
+            if (_type.Name == "TextAsset")
+            {
+                var textAsset = (Object)Activator.CreateInstance(_type, text);
+                textAsset.name = Path.GetFileName(_path);
+                return textAsset;
+            }
             var json = JObject.Parse(text);
             Object asset;
             if (json["components"] != null || json["children"] != null) asset = ReadPrefab(json);

@@ -69,6 +69,7 @@ namespace UnityEngine
         }
 
         static float Div(float a, float b) => b == 0 ? a : a / b;
+        static Vector3 Mul(Vector3 a, Vector3 b) => new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
 
         public bool IsChildOf(Transform p)
         {
@@ -113,7 +114,7 @@ namespace UnityEngine
             set => localRotation = m_parent == null ? value : Quaternion.Inverse(m_parent.rotation) * value;
         }
 
-        public Vector3 lossyScale => m_parent == null ? localScale : Vector3.Scale(m_parent.lossyScale, localScale);
+        public Vector3 lossyScale => m_parent == null ? localScale : Mul(m_parent.lossyScale, localScale);
 
         public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
         public Vector3 localEulerAngles { get => localRotation.eulerAngles; set => localRotation = Quaternion.Euler(value); }
@@ -129,7 +130,7 @@ namespace UnityEngine
 
         public Vector3 TransformPoint(Vector3 p)
         {
-            var local = localPosition + localRotation * Vector3.Scale(localScale, p);
+            var local = localPosition + localRotation * Mul(localScale, p);
             return m_parent == null ? local : m_parent.TransformPoint(local);
         }
 
