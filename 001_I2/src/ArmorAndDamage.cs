@@ -13,7 +13,7 @@ public class DamageStruct
     public float basic;
     public ValueModifier childModifier;
     public ValueModifier strengthModifier;
-    public List<(ValueModifier modifier, LocalizeText other)> others;
+    public List<(ValueModifier modifier, LocalizeText logText)> others;
 }
 /// <summary>
 /// Armor counterpart of DamageStruct, with the same layout.
@@ -24,5 +24,5 @@ public class ArmorStruct
     public float basic;
     public ValueModifier childModifier;
     public ValueModifier strengthModifier;
-    public List<(ValueModifier modifier, LocalizeText other)> others;
+    public List<(ValueModifier modifier, LocalizeText logText)> others;
 }

@@ -75,6 +75,15 @@ public class LocalizeText
         }
     }
 
+    /// <summary>
+    /// Lets a LocalizeText stand where a string is read; it also makes AddSubText(key, new() { ... })
+    /// pick the LocalizeText overload.
+    /// </summary>
+    public static implicit operator string(LocalizeText _text)
+    {
+        return _text?.Text;
+    }
+
     public LocalizeText AddSubText(string _key, string _text)
     {
         localizeStrings ??= new List<SerializableKeyValue<string, string>>();

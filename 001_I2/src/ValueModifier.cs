@@ -64,6 +64,11 @@ public class ValueModifier
         return _a * -1;
     }
 
+    public static ValueModifier operator -(ValueModifier _a, ValueModifier _b)
+    {
+        return _a + -_b;
+    }
+
     /// <summary>
     /// The modifier added _times times; a negative count removes it again, e.g. m * 2 == m + m.
     /// </summary>
