@@ -6,7 +6,7 @@ public static class ColorExtend
     /// <summary>
     /// Seeded by the hash, so the same code always gives the same colour.
     /// </summary>
-    public static Color GetColorFromHashCode(int _hashCode, float _alpha)
+    public static Color GetColorFromHashCode(this int _hashCode, float _alpha = 1f)
     {
         var random = new System.Random(_hashCode);
         var r = random.Range(0f, 1f);

@@ -15,7 +15,7 @@ public static class ConfigExtend
         return ConfigTables.I.guidDict[_so];
     }
     
-    public static T Deserialize<T>(string _jsonStr)   where T : ScriptableObject
+    public static T Deserialize<T>(this string _jsonStr)   where T : ScriptableObject
     {
         if (string.IsNullOrEmpty(_jsonStr))
         {

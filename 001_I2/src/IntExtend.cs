@@ -12,4 +12,12 @@ public static class IntExtend
             _action(_i);
         }
     }
+
+    /// <summary>
+    /// Saved society ids back to the society, as SocietyControl.IdToSociety.
+    /// </summary>
+    public static Society IdToSociety(this int _id)
+    {
+        return SocietyControl.IdToSociety(_id);
+    }
 }

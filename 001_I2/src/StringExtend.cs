@@ -19,7 +19,7 @@ public static class StringExtend
         return $"<color=#{ColorUtility.ToHtmlStringRGB(_color)}>{_rawText}</color>";
     }
     
-    public static string Format(float _value)
+    public static string Format(this float _value)
     {
         // Keeps at most one decimal: 1500 gives "1.5K". Negative values are never abbreviated.
         if (_value >= 1e9f)  return (_value / 1e9f).ToString("0.#") + "B";
