@@ -50,6 +50,7 @@ public class Config_Building : Config_Detail
     [HideIf(nameof(isWall))]
     public int height = 3;
     public BuildingSurroundType surroundType;
+    public SerializableFunctionalBuildingType functionalBuildingType;
     public Vector2Int doorOffset;
     public UnitFlag unitFlag;
     public UnitFlag_2 unitFlag_2;

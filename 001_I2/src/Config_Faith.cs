@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 
 [CreateAssetMenu(menuName = "Config/Faith")]
@@ -11,6 +12,18 @@ public class Config_Faith : Config_Detail, IAbilityEffector
     public Sprite icon;
     public float faithFactor = 1f;
     public int index;
+    /// <summary>
+    /// Unit presets whose temples can fail under this faith's turbulence, besides the level's
+    /// fieldTemple and plainTemple.
+    /// </summary>
+    public List<TurbulenceUnitData> constantlyTurbulenceUnitData;
+
+    [System.Serializable]
+    public class TurbulenceUnitData
+    {
+        public SerializableUnitType unitType;
+        public int unitPresetId;
+    }
 
     /// <summary>
     /// isEmpty overrides both flags, so an empty faith is neither pagan nor Olympion.

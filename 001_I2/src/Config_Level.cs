@@ -397,6 +397,8 @@ public class Config_Level : ScriptableObject
     [ConfigEnum]
     public Config_Faith defaultPaganismFaith;
     public Config_Buff templeFailureBuff;
+    public Config_Building fieldTemple;
+    public Config_Building plainTemple;
     public Config_Buff prayCoolDownBuff;
     public GrowthValue proficiencyUpgradeValue;
 
