@@ -26,6 +26,7 @@ public class Config_Occupation : Config_Detail
     public AttackBehaviorData attackBehaviorData;
 
     public bool isTechLock;
+    public bool canBeWarCapital;
     public FaithRequest faithRequest;
     public List<AttributeRequest> attributeRequests;
     public List<SerializableKeyValue<Config_Resource, int>> resourceCosts;
@@ -72,6 +73,10 @@ public class Config_Occupation : Config_Detail
     
     public bool IsCaptain => unitFlag.HasFlag(UnitFlag.IsCaptain);
     public bool IsSoldier => unitFlag.HasFlag(UnitFlag.IsSoldier);
+    /// <summary>
+    /// A society with an adult in such an occupation counts as at war.
+    /// </summary>
+    public bool CanBeWarCapital => canBeWarCapital;
 
     /// <summary>
     /// The level's default occupation stands for "no job".

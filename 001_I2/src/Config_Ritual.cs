@@ -248,7 +248,7 @@ public class Config_Ritual : Config_Detail, IBlackboard, ITextSpecialFormater
     /// Returns the first matching entry's designer value, or null when the key is absent so callers
     /// can tell it apart from zero.
     /// </summary>
-    float? IBlackboard.GetInitialValue_Float(string _key)
+    public float? GetInitialValue_Float(string _key)
     {
         var list = modifiableValue;
         foreach (var pack in list)
@@ -261,7 +261,7 @@ public class Config_Ritual : Config_Detail, IBlackboard, ITextSpecialFormater
         return null;
     }
 
-    ValueModifier IBlackboard.GetModifier(string _key)
+    public ValueModifier GetModifier(string _key)
     {
         var dict = AbilityControl.AbilityLinker.ritualModifierDict;
         // Falls back to a fresh modifier when no ability has registered one for this ritual and

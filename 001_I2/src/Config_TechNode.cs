@@ -23,6 +23,11 @@ public class Config_TechNode : Config_Detail
     public List<Config_Building> needBuilding;
 
     /// <summary>
+    /// Weight of the node in a society's random pick of the next research.
+    /// </summary>
+    public int weight = 1;
+
+    /// <summary>
     /// Builds a format string whose placeholders {0}, {1}… are filled by sub-texts added under the
     /// same index. The counter i has to advance once per placeholder, or sub-texts attach to the
     /// wrong slot.

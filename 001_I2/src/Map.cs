@@ -1895,6 +1895,14 @@ public partial class Map
         return true;
     }
 
+    /// <summary>
+    /// A world is at war while a living society in it is at war; no new invasion starts there then.
+    /// </summary>
+    public bool IsWarWorld(Config_World _world)
+    {
+        return SocietyControl.I.societies.Exists(a => a.isAlive && a.World == _world && a.IsWar);
+    }
+
     public bool CanBuild(Config_World _world, Vector2Int _pos, Config_Building _config)
     {
         foreach (var p in _config.GetAllPoses(_pos, 1))

@@ -27,6 +27,7 @@ public partial class Society : IReadable, IAbilityEffector
     public HashSet<MapGrid> ViewGrids => isSettleDown ? occupyGrids : tempGrids;
     public event Action onViewGridChange;
     public Config_World World => isAlive ? Config_Level.I.mainWorld : Config_Level.I.deadWorld;
+    public int WorldID => ConfigTables.I.worlds.IndexOf(World);
 
     public Config_Faith currentFaith;
 
