@@ -139,6 +139,7 @@ public class UnitHandler
     /// 伤害来源
     /// </summary>
     public DamageSourceType damageSourceType;
+    public int Age => holder.AttributeHandler.Age;
     /// <summary>
     /// 生命状态
     /// </summary>
