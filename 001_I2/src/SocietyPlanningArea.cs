@@ -11,6 +11,10 @@ public partial class SocietyPlanningArea
     public List<BuildingArea> buildingAreas = new List<BuildingArea>();
     public Ticker abandonTicker;
     public float livability = 1;
+    /// <summary>
+    /// The layer the area stands on; areas without a land request count as ground.
+    /// </summary>
+    public TilemapLayer layer => config.landTilemapLayer;
 
     #region 建構式
     /// <summary>
