@@ -76,6 +76,10 @@ public class Level : MonoBehaviour
     public AudioListener audioListener;
 
     public GameObject postObj;
+    /// <summary>
+    /// Profiling switch (Game.IsProfile): each update group then runs only while its F key is held.
+    /// </summary>
+    public bool administrator;
 
     [NonSerialized] public bool isShowGridConnect;
 

@@ -496,7 +496,7 @@ public partial class Society : IReadable, IAbilityEffector {
                         generateGrids = newCityGrids.ToHashSet(); //保存准备生成新城市的地块列表GenerateGrids
                         changed = true;
                         // 地块需要非散乱的地块（地块联通的地块数量需要3或以上）
-                        if (newCityGrids.RemoveWhere(a => a.mainGridData.landGroup.grids.Count < 3) > 0) {
+                        if (newCityGrids.RemoveWhere(a => a.CenterLandGroup.grids.Count < 3) > 0) {
                             continue;
                         }
                     }
