@@ -24,7 +24,7 @@ public class MoveTargetWithOffset : IMoveTarget
     /// Direction and speed come from the inner target, so followers lead a moving unit the same
     /// way.
     /// </summary>
-    Vector2Int IMoveTarget.CurrentPos => moveTarget.CurrentPos + offset;
+    public Vector2Int CurrentPos => moveTarget.CurrentPos + offset;
     Vector2 IMoveTarget.MoveDir => moveTarget.MoveDir;
     float IMoveTarget.HourSpeed => moveTarget.HourSpeed;
 
