@@ -2847,7 +2847,7 @@ public class UI_LevelHud : UI_Base<UIRequest_LevelHud>
     {
         // play ability icon crush animation
         UnityEngine.UI.Image animationImage = Instantiate(this.useIconImage.gameObject, this.usingObj.position, Quaternion.identity, transform).GetComponent<Image>();
-        NormalFX particle = ObjectPoolManager.Instance.Get<NormalFX>(Art_Level.I.crushUIPfx);
+        var particle = ObjectPoolManager.Instance.Get<NormalFX>(Art_Level.I.crushUIPfx);
         particle.OnEnable((_) =>
         {
             _.transform.position = PlayerControl.I.MouseWorldPos;
