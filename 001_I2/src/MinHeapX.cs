@@ -35,4 +35,34 @@ public class MinHeapX<T> where T : System.IComparable<T>
             childIdx = parentIdx;  // 函数级注释：继续向上检查
         }
     }
+
+    /// <summary>
+    /// 弹出最小元素并自顶向下堆化；堆为空时抛出异常
+    /// </summary>
+    public T Pop()
+    {
+        T root = _data[0];
+        int lastIdx = _data.Count - 1;
+        _data[0] = _data[lastIdx];
+        _data.RemoveAt(lastIdx);
+
+        int parentIdx = 0;
+        while (true)  // 函数级注释：循环直到没有更小的子节点
+        {
+            int childIdx = (parentIdx << 1) + 1;
+            if (childIdx >= _data.Count)
+                break;
+            if (childIdx + 1 < _data.Count && _data[childIdx + 1].CompareTo(_data[childIdx]) < 0)
+                childIdx++;
+            if (_data[parentIdx].CompareTo(_data[childIdx]) <= 0)
+                break;
+
+            T temp = _data[childIdx];
+            _data[childIdx] = _data[parentIdx];
+            _data[parentIdx] = temp;
+
+            parentIdx = childIdx;
+        }
+        return root;
+    }
 }
