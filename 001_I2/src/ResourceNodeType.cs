@@ -6,5 +6,9 @@ public enum ResourceNodeType
     Plant,
     Mountain,
     Mineral,
-    Fish
+    Fish,
+    /// <summary>
+    /// Another name for Plant: herbs, shrubs and trees.
+    /// </summary>
+    Forest = Plant
 }

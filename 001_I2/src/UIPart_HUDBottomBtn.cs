@@ -8,7 +8,9 @@ public class UIPart_HUDBottomBtn : MonoBehaviour
     public enum Status
     {
         Normal = 0,
-        Highlight = 1
+        Highlight = 1,
+        // Something new waits behind the button: shown highlighted.
+        New = Highlight
     }
 
     public Sprite normalIcon;
