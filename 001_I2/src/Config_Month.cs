@@ -18,7 +18,7 @@ public class Config_Month : ScriptableObject, II2DatasHolder
         content = I2FieldPrefix + nameof(displayName)
     };
 
-    protected virtual string I2GroupName => nameof(Month);
+    protected virtual string I2GroupName => "Month";
     /// <summary>
     /// Uses the asset name, so renaming the asset changes the term key and breaks its link to
     /// existing translations.

@@ -21,7 +21,7 @@ public class Config_Mood : ScriptableObject, II2DatasHolder
     /// </summary>
     public override string ToString() => DisplayName;
 
-    protected virtual string I2GroupName => nameof(Mood);
+    protected virtual string I2GroupName => "Mood";
     protected string I2FieldPrefix => I2GroupName + "/" + name + "_";
 
     string II2DatasHolder.I2GroupName => I2GroupName;
