@@ -2544,6 +2544,21 @@ public partial class Map
             }
         }
 
+        /// <summary>
+        /// Sift-down: swaps with the smaller child while that child is strictly smaller.
+        /// </summary>
+        void Down(int i)
+        {
+            int child;
+            while ((child = i * 2 + 1) < list.Count)
+            {
+                if (child + 1 < list.Count && list[child + 1].CompareTo(list[child]) < 0) child++;
+                if (list[child].CompareTo(list[i]) >= 0) break;
+                (list[i], list[child]) = (list[child], list[i]);
+                i = child;
+            }
+        }
+
 
     }
 
