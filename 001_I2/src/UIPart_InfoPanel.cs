@@ -1735,6 +1735,53 @@ public partial class UIPart_InfoPanel : MonoBehaviour
         #endregion
     }
 
+    public void SocietyBasicView()
+    {
+        var society = target as Society;
+        if (society == null)
+            return;
+        societyTechValueText.text2.text = society.techValue.ToString("0.#");
+        societyBuildingCountText.text2.text = society.occupyBuildings.Count(a => !a.IsPlanStage).ToString();
+        societyLifeTimeText.text2.text = society.lifeTimePerHuman.ToString("0.#");
+        societyBattlePowerText.text2.text = StringExtend.Format(society.totalBattlePower);
+
+        // Each structure bar has one segment a config, as wide as its member count; the text names
+        // the largest part.
+        void Structure(UIPart_Bar_MultiValue _bar, List<(string name, Color color, float count)> _parts)
+        {
+            _bar.UpdateValue(_parts.OrderByDescending(a => a.count).FirstOrDefault().name, _parts.Where(a => a.count > 0).ToList<(string, Color, float)>());
+        }
+        Structure(societyFaithBar, society.faithCountDict.Select(a => (a.Key.DisplayName.Text, a.Key.color, (float)a.Value)).ToList());
+        Structure(societyAgeBar, ConfigTables.I.ages.Select(a => (a.DisplayName.Text, a.color, (float)society.humans.Count(b => b.attributeHandler.CurrentAge == a))).ToList());
+        Structure(societyMarriageBar, ConfigTables.I.soceityMarriages.Select(a => (a.DisplayName.Text, a.color, (float)society.humans.Count(b => b.unitLinker.socialBehaviorHandler.MarriageType == a.marriageType))).ToList());
+        Structure(societyWealthBar, ConfigTables.I.wealths.Select(a => (a.DisplayName.Text, a.color, (float)society.families.Count(b => b.wealthConfig == a))).ToList());
+        // Families without a house take the lowest scored house state, housed ones the highest.
+        var houseStates = ConfigTables.I.houseStates.OrderBy(a => a.score).ToList();
+        Structure(societyHouseBar, new List<(string name, Color color, float count)>
+        {
+            (houseStates[0].DisplayName.Text, houseStates[0].color, society.families.Count(a => a.House == null)),
+            (houseStates[^1].DisplayName.Text, houseStates[^1].color, society.families.Count(a => a.House != null)),
+        });
+
+        // One icon a current state; the row hides when the society has none.
+        var states = society.societyStates.ToList();
+        societyStateObj.gameObject.SetActive(states.Count > 0);
+        for (int i = 0; i < societyStateItemUIs.Count; i++)
+        {
+            if (i < states.Count)
+            {
+                var state = states[i];
+                societyStateItemUIs[i].gameObject.SetActive(true);
+                societyStateItemUIs[i].UpdateView(state.icon, 1);
+                societyStateItemUIs[i].EventTrigger.SetDetail(() => state.GetMainDetail(), () => state.GetSecDetails());
+            }
+            else
+            {
+                societyStateItemUIs[i].gameObject.SetActive(false);
+            }
+        }
+    }
+
     public void SocietyRelationshipView()
     {
         var society = target as Society;
