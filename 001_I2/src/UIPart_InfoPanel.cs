@@ -1772,7 +1772,8 @@ public partial class UIPart_InfoPanel : MonoBehaviour
             {
                 var state = states[i];
                 societyStateItemUIs[i].gameObject.SetActive(true);
-                societyStateItemUIs[i].UpdateView(state.icon, 1);
+                societyStateItemUIs[i].iconImage.sprite = state.icon;
+                societyStateItemUIs[i].layerText.text = "";
                 societyStateItemUIs[i].EventTrigger.SetDetail(() => state.GetMainDetail(), () => state.GetSecDetails());
             }
             else
