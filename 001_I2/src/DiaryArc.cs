@@ -158,7 +158,7 @@ public class DiaryArc
     /// <summary>
     /// 尝试触发新档案
     /// </summary>
-    public (Config_DiaryArc, ListenerData) TryTriggerArc()
+    public (Config_DiaryArc arc, ListenerData data) TryTriggerArc()
     {
         // Listeners are checked in list order and the first one that passes wins; HandleArc then
         // replaces the list, so the loop returns right away instead of iterating further.

@@ -85,7 +85,7 @@ public partial class Society : IReadable, IAbilityEffector
     public List<Building> occupyBuildings = new List<Building>();
     public Dictionary<Config_Building, List<Building>> occupyBuildingDatas = new Dictionary<Config_Building, List<Building>>();
     public List<Building> needBuildBuildings = new List<Building>();
-    private List<(Building _building, List<OccupationSeat> seats, float occupationSatisfy)> m_buildingOccupationDatas = new List<(Building _building, List<OccupationSeat> seats, float occupationSatisfy)>(64);
+    private List<(Building building, List<OccupationSeat> seats, float buildOrder)> m_buildingOccupationDatas = new List<(Building building, List<OccupationSeat> seats, float buildOrder)>(64);
 
     #endregion
     
