@@ -38,14 +38,16 @@ public class SceneLoader : MonoBehaviour
         blackTexture.Apply();
     }
 
-    public void LoadScene(string _sceneName, Action _onFadeOff, Action _onComplete, Func<bool> _isBlockFunc = null, bool _useFadeOff = true, bool _useFadeIn = true, float _fadeTime = 0.5f)
+    public void LoadScene(string _sceneName, Action _onFadeOff = null, Action _onComplete = null, Func<bool> customLoadingCondition = null, bool _useFadeOff = true, bool _useFadeIn = true, float _fadeTime = 0.5f, bool isComfirmChange = false)
     {
         // Only one load runs at a time. Further calls are ignored until CancelLoad clears
-        // IsLoading.
+        // IsLoading, except a confirmed change, which replaces the running load.
+        if (IsLoading && isComfirmChange)
+            CancelLoad();
         if (IsLoading)
             return;
 
-        loadSceneCoroutine = StartCoroutine(LoadSceneCoroutine(_sceneName, _onFadeOff, _onComplete, _isBlockFunc, _useFadeOff, _useFadeIn, _fadeTime));
+        loadSceneCoroutine = StartCoroutine(LoadSceneCoroutine(_sceneName, _onFadeOff, _onComplete, customLoadingCondition, _useFadeOff, _useFadeIn, _fadeTime));
         // UI input is turned off under the "SceneLoading" key. CancelLoad turns it back on with
         // the same key.
         if (UIManager.IsInited)
