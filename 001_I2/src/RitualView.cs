@@ -232,7 +232,7 @@ public class RitualView : UnitViewBase, IPoolObjectHandler
     /// <summary>
     /// Only Show and Hited play anything; every event returns default, a zero duration and delay.
     /// </summary>
-    public override (float duration, float delay) AnimEvent(AnimEventType _e, float _ratio = 1)
+    public override (float, float) AnimEvent(AnimEventType _e, float _ratio = 1)
     {
         switch (_e)
         {
