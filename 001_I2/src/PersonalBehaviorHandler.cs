@@ -223,7 +223,7 @@ public class PersonalBehaviorHandler : IUnitBehaviorHandler
         // Marks the unit busy; the queued unlock action ends this after the run time.
         holder.unitLinker.moveBehaviorHandler.busyCounter++;
         InvokeActionControl.I.Invoke(_executeHour, InvokeAction.CreateUnlockBusyKeyAction(holder));
-        InvokeActionControl.I.Invoke<Human>(_executeHour,
+        InvokeActionControl.I.Invoke(_executeHour,
             InvokeAction.CreateExecutePersonalBehaviorAction(holder as Human));
     }
 
