@@ -31,7 +31,7 @@ public class AnimalBody : UnitViewBase, IPoolObjectHandler {
     }
 
     public override void Release () {
-        ObjectPoolManager.Instance.Release(this);
+        ObjectPoolManager.Instance.Release<AnimalBody>(this);
     }
 
     /// <summary>

@@ -419,7 +419,7 @@ public class Buff : IDamageProvider, IAbilityEffector, IBlackboard
         // Only one effect view exists per buff; repeated calls while it is shown do nothing.
         if (config.fxLifeTime != null && fxLifeTime == null)
         {
-            ObjectPoolManager.Instance.Get(config.fxLifeTime).OnEnable(a =>
+            ObjectPoolManager.Instance.Get<ManualFX>(config.fxLifeTime).OnEnable(a =>
             {
                 fxLifeTime = (ManualFX)a;
                 a.transform.position = holder.RendererPos;

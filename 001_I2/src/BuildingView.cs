@@ -60,7 +60,7 @@ public class BuildingView : UnitViewBase, IPoolObjectHandler
 
     public override void Release()
     {
-        ObjectPoolManager.Instance.Release(this, true);
+        ObjectPoolManager.Instance.Release<BuildingView>(this, true);
     }
 
     public override void RefreshTransform()

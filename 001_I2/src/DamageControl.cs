@@ -7,7 +7,7 @@ public class DamageControl
     {
         // Shows a floating "Miss" label near the unit, with a random offset so repeated misses
         // don't stack exactly.
-        ObjectPoolManager.Instance.Get(Art_Level.I.damageNumAnimPrefab).OnEnable(delegate (Anim _anim)
+        ObjectPoolManager.Instance.Get<Anim>(Art_Level.I.damageNumAnimPrefab).OnEnable(delegate (Anim _anim)
         {
             _anim.transform.position = _unit.unitLinker.GetCenterViewPos() + _unit.unitLinker.GetViewRotation() * (-Vector3.forward + Level.I.levelRandom.NextOffset(Level.I.rogueRandom.Range(0f, 0.5f)));
             _anim.transform.rotation = Camera.main.transform.localRotation;

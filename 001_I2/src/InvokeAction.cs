@@ -338,7 +338,7 @@ public class InvokeAction
                     // unchanged.
                     Vector3 triggerPos = source.ViewPos + new Vector3(
                         attackBehaviorData.fxOffset.x * (source.unitLinker.unitViewHandler.unitView.isFlipX ? -1 : 1), 0, attackBehaviorData.fxOffset.y);
-                    ObjectPoolManager.Instance.Get(attackBehaviorData.triggerFX).OnEnable((ManualFX a) =>
+                    ObjectPoolManager.Instance.Get<ManualFX>(attackBehaviorData.triggerFX).OnEnable((ManualFX a) =>
                     {
                         a.transform.position = triggerPos;
                         a.SetSize(attackBehaviorData.aoeRange);
@@ -434,7 +434,7 @@ public class InvokeAction
                 {
                     if (skill.triggerFX != null)
                     {
-                        ObjectPoolManager.Instance.Get(skill.triggerFX).OnEnable((ManualFX a) => {
+                        ObjectPoolManager.Instance.Get<ManualFX>(skill.triggerFX).OnEnable((ManualFX a) => {
                             a.transform.position = source.ViewPos;
                             a.SetSize(skill.fxRange);
                         });
@@ -456,7 +456,7 @@ public class InvokeAction
                     {
                         if (skill.triggerFXToTarget != null)
                         {
-                            ObjectPoolManager.Instance.Get(skill.triggerFXToTarget).OnEnable((ManualFX a) => {
+                            ObjectPoolManager.Instance.Get<ManualFX>(skill.triggerFXToTarget).OnEnable((ManualFX a) => {
                                 a.transform.position = target.ViewPos;
                                 a.SetSize(skill.fxRange);
                             });

@@ -106,7 +106,7 @@ public class NaturalDisaster : IDamageProvider, IBlackboard, IAbilityEffector
         //発動エフェクト
         if (config.awakeFxPrefab != null)
         {
-            ObjectPoolManager.Instance.Get(config.awakeFxPrefab).OnEnable((Action<ManualFX>)(a =>
+            ObjectPoolManager.Instance.Get<ManualFX>(config.awakeFxPrefab).OnEnable((Action<ManualFX>)(a =>
             {
                 a.transform.position = new Vector3(currentPos.x, 0, currentPos.y);
                 a.SetSize(Range);
@@ -155,7 +155,7 @@ public class NaturalDisaster : IDamageProvider, IBlackboard, IAbilityEffector
     {
         if (config.fxPrefab != null)
         {
-            ObjectPoolManager.Instance.Get(config.fxPrefab).OnEnable((Action<ManualFX>)(a =>
+            ObjectPoolManager.Instance.Get<ManualFX>(config.fxPrefab).OnEnable((Action<ManualFX>)(a =>
                 {
                     view = a;
                     a.transform.position = new Vector3(currentPos.x, 0, currentPos.y);

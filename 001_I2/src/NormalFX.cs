@@ -71,7 +71,7 @@ public class NormalFX : MonoBehaviour, IPoolObjectHandler
 
             if (aliveParticleCount == 0)
             {
-                ObjectPoolManager.Instance.Release(this);
+                ObjectPoolManager.Instance.Release<NormalFX>(this);
             }
         }
     }

@@ -145,7 +145,7 @@ public class PaganInvadeControl
         PaganEventAbility paganEventAbility = _event.paganEventAbilities[_effectIndex];
         if (paganEventAbility.triggerDelayUnitFX)
         {
-            ObjectPool.ObjectPoolManager.Instance.Get<ManualFX>(paganEventAbility.triggerDelayUnitFX).OnEnable((a) =>
+            ObjectPoolManager.Instance.Get<ManualFX>(paganEventAbility.triggerDelayUnitFX).OnEnable((a) =>
             {
                 a.transform.position = _unit.ViewPos;
             });

@@ -191,7 +191,7 @@ public partial class Society : IReadable, IAbilityEffector
         roadEdgeCreateTicker = new Ticker(Config_Level.I.societyUpdateCycleHour);
         
         isAlive = true;
-        societyView = ObjectPoolManager.Instance.Get(Config_Level.I.societyViewPrefab,true)
+        societyView = ObjectPoolManager.Instance.Get<SocietyView>(Config_Level.I.societyViewPrefab,true)
             .OnEnable(a => a.Setup(this))
             .OnDisable(a => a.Release()).StartUpImmediately().Obj;
 
@@ -313,7 +313,7 @@ public partial class Society : IReadable, IAbilityEffector
         societyLinker.OnDead?.Invoke();
         // The view goes back to the pool only after OnDead has fired, so listeners still get a
         // live view during the callback.
-        ObjectPoolManager.Instance.Release(societyView, true);
+        ObjectPoolManager.Instance.Release<SocietyView>(societyView, true);
         
         string tip = Config_LocalizedText.I.societyBreakTip.Text.Text;
         UIManager.Instance.GetView<UI_LevelHud>().ShowTip(string.Format(tip,this));
@@ -328,7 +328,7 @@ public partial class Society : IReadable, IAbilityEffector
         // pool.
         if (isAlive)
         {
-            societyView = ObjectPoolManager.Instance.Get(Config_Level.I.societyViewPrefab,true)
+            societyView = ObjectPoolManager.Instance.Get<SocietyView>(Config_Level.I.societyViewPrefab,true)
                 .OnEnable(a => a.Setup(this))
                 .OnDisable(a => a.Release()).StartUpImmediately().Obj;
         }

@@ -662,11 +662,11 @@ public class WarBehaviorHandler : IUnitBehaviorHandler
 	{
 		if (connectOwnerLine != null)
 		{
-			ObjectPoolManager.Instance.Release(connectOwnerLine.transform);
+			ObjectPoolManager.Instance.Release<Transform>(connectOwnerLine.transform);
 		}
 		if (captain != null)
 		{
-			ObjectPoolManager.Instance.Get(Art_Level.I.warConnectLinePrefab).OnEnable(delegate(Transform a)
+			ObjectPoolManager.Instance.Get<Transform>(Art_Level.I.warConnectLinePrefab).OnEnable(delegate(Transform a)
 			{
 				connectOwnerLine = a.GetComponent<WarConnectLine>();
 				connectOwnerLine.ConnectUnits(captain, holder);
