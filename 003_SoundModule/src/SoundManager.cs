@@ -75,6 +75,7 @@ public class SoundManager : MonoBehaviour
 
     private void Update()
     {
+        m_countedOnce.Clear();
         // 当游戏暂停时仍然播放音乐
         foreach (var _key in MusicProgress.Keys.ToList())
         {
@@ -106,6 +107,8 @@ public class SoundManager : MonoBehaviour
     }
 
     public HashSet<SoundSource> playingSoundSources = new HashSet<SoundSource>();
+    // Configs started this frame, for isCountOnce.
+    HashSet<SoundEffectConfig> m_countedOnce = new HashSet<SoundEffectConfig>();
 
     public void SetGameSpeed(float _gameSpeed)
     {
@@ -124,9 +127,15 @@ public class SoundManager : MonoBehaviour
         }
     }
 
-    public ObjectState<SoundSource> PlaySoundEffect(SoundEffectConfig _data, bool _loop = false, bool _fade = false, float _scale = 1f, bool _ignoreTimeScale = false, bool _is2d = false, bool _isDubbing = false)
+    public ObjectState<SoundSource> PlaySoundEffect(SoundEffectConfig _data, bool _loop = false, bool _fade = false, float _scale = 1f, bool _ignoreTimeScale = false, bool _is2d = false, bool _isDubbing = false, bool isNotInterrupt = false, bool isCountOnce = false)
     {
         if (_data == null)
+        {
+            return null;
+        }
+        // isNotInterrupt: a config still playing is not started again; isCountOnce: requests of
+        // one config within a frame count as one.
+        if (isNotInterrupt && playingSoundSources.Any(a => a.Config == _data) || isCountOnce && !m_countedOnce.Add(_data))
         {
             return null;
         }

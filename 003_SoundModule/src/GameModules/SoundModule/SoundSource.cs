@@ -12,6 +12,7 @@ namespace GameModules.SoundModule
     {
         AudioSource m_audioSource;
         SoundEffectConfig m_config;
+        public SoundEffectConfig Config => m_config;
         public bool isLoop;
         public float Scale { get; set; }
         public float pitch;
