@@ -191,7 +191,7 @@ public class BuildingView : UnitViewBase, IPoolObjectHandler
         {
             // The light only turns on in the main world and when the pipeline renders additional
             // lights at all.
-            if (isLightOn && building.IsBuildCompleteOrUpgradeFromBase && building.unitLinker.GetWorld() == Config_Level.I.mainWorld && Game.I.graphicsQuality.renderPipelineAsset.additionalLightsRenderingMode != LightRenderingMode.Disabled)
+            if (isLightOn && building.IsBuildCompleteOrUpgradeFromBase && building.unitLinker.GetWorld() == Config_Level.I.mainWorld && Game.I.graphicsQuality.renderPipelineAsset.additionalLightsRenderingMode != UnityEngine.Rendering.Universal.LightRenderingMode.Disabled)
             {
                 light.gameObject.SetActive(true);
                 // The emissive change is applied only on a transition, so repeated refreshes skip

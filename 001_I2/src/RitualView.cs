@@ -208,7 +208,7 @@ public class RitualView : UnitViewBase, IPoolObjectHandler
     /// </summary>
     private void RefreshLight()
     {
-        if (ritual.unitLinker.GetWorld() == Config_Level.I.mainWorld && Game.I.graphicsQuality.renderPipelineAsset.additionalLightsRenderingMode != LightRenderingMode.Disabled)
+        if (ritual.unitLinker.GetWorld() == Config_Level.I.mainWorld && Game.I.graphicsQuality.renderPipelineAsset.additionalLightsRenderingMode != UnityEngine.Rendering.Universal.LightRenderingMode.Disabled)
         {
             light.gameObject.SetActive(true);
             if (!materialHelper.isEmissive || materialHelper.emissionColor != light.color)
