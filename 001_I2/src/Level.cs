@@ -1555,7 +1555,7 @@ public class Level : MonoBehaviour
     /// Three tries. First, other settled societies' guard grids are avoided. Second, only their
     /// occupied grids are avoided. Last, any ground grid is picked at random.
     /// </summary>
-    public MapGrid GetMostLivableGrid(List<MultiLandPath.LandGroup> _lands, Society _selfSociety, Vector2Int? _pos)
+    public MapGrid GetMostLivableGrid(List<MultiLandPath.LandGroup> _lands, Society _selfSociety, Vector2Int? _pos = null)
     {
         var socities = SocietyControl.GetSocieties(a => a.isSettleDown && _selfSociety != a).ToList();
         var excluded = new HashSet<MapGrid>();

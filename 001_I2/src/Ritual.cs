@@ -405,14 +405,14 @@ public class Ritual : UnitBase, IBlackboard
             {
                 if (grid.CheckGrid(config.spawnGridChecker))
                 {
-                    naturalDisaster = NaturalDisasterControl.I.SpawnNaturalDisaster(config.naturalDisaster, grid.CenterPointPos, currentValueModifier);
+                    naturalDisaster = NaturalDisasterControl.I.SpawnNaturalDisaster(config.naturalDisaster, grid.CenterPointPos, currentValueModifier, this);
                     return;
                 }
             }
         }
         else
         {
-            naturalDisaster = NaturalDisasterControl.I.SpawnNaturalDisaster(config.naturalDisaster, CenterPos, currentValueModifier);
+            naturalDisaster = NaturalDisasterControl.I.SpawnNaturalDisaster(config.naturalDisaster, CenterPos, currentValueModifier, this);
         }
     }
 

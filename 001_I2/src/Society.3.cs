@@ -93,7 +93,7 @@ public partial class Society : IReadable, IAbilityEffector {
         this.occupyGrids = occupyGrids;
     }
 
-    public void RefreshSocietyArea(bool _isRefresh) {
+    public void RefreshSocietyArea(bool _isRefresh = false) {
         if(_isRefresh)
             UpdateBuildBuildings();
         RefreshOccupiedGrids();
