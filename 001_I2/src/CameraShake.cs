@@ -1,5 +1,4 @@
 using DG.Tweening;
-using GameModules.Event;
 using System.Collections.Generic;
 using UnityEngine;
 

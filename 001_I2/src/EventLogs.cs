@@ -1,4 +1,3 @@
-using Science;
 using System.Collections.Generic;
 using System.Linq;
 

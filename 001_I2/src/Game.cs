@@ -7,13 +7,10 @@ using I2.Loc;
 using Rewired;
 using Steamworks;
 using TMPro;
-using UI;
-using UI.Popups;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.Rendering;
 using UnityEngine.SceneManagement;
-using Verlet;
 
 public class Game : MonoBehaviour
 {

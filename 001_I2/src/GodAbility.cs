@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using ProtoBuf;
-using GameModules.GuideModule;
 
 /// <summary>
 /// Divine power owned by the player: an active effect gated by a cooldown, plus passive abilities

@@ -2,12 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using GameModules.SoundModule;
-using MoonFramework.UI;
 using ProtoBuf;
-using UGUI.DialogueSystem;
 using UnityEngine;
 using UnityEngine.Rendering;
-using YooAsset;
 
 /// <summary>
 /// One deferred gameplay step: a tagged union where type decides which fields are set and which

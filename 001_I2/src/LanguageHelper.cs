@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using GameModules.I2;
 
 
 [System.Serializable]

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using YooAsset;
 using Object = UnityEngine.Object;
 
 public class Launcher : MonoBehaviour

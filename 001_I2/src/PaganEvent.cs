@@ -1,7 +1,6 @@
 using ProtoBuf;
 using System;
 using System.Linq;
-using Delegate;
 
 /// <summary>
 /// One-shot faith event: when its requests pass, it rolls each of its abilities per target and

@@ -1,4 +1,3 @@
-using GameFramework;
 using ProtoBuf;
 using Sirenix.Utilities;
 using System;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using GameModules.NewPopText;
 using ProtoBuf;
 using UnityEngine;
 

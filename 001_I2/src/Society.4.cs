@@ -1,4 +1,3 @@
-using DG.DOTweenPro;
 using Rewired.OdinSerializer.Utilities;
 using Sirenix.OdinInspector;
 using Sirenix.Serialization;

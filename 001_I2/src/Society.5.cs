@@ -7,8 +7,6 @@ using Sirenix.Utilities;
 using DG.Tweening;
 using Sirenix.OdinInspector;
 using ProtoBuf;
-using DarkTonic.MasterAudio;
-using static Config_WarTask;
 using static UnityEngine.Rendering.VirtualTexturing.Debugging;
 
 public partial class Society : IReadable, IAbilityEffector

@@ -1,12 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using KahaGameCore.Interface;
-using KahaGameCore.Static;
 using UnityEngine;
 using UnityEngine.Tilemaps;
-using static GameConfig;
-using static SocietyEffectableValue;
 
 public partial class Society : IReadable, IAbilityEffector
 {

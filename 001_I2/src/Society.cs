@@ -1,12 +1,7 @@
 using System;
-using Core;
 using System.Collections.Generic;
 using System.Linq;
 using DG.Tweening;
-using FixMath.NET;
-using HT;
-using ilo;
-using ObjectPool;
 using Sirenix.OdinInspector;
 using Sirenix.Utilities;
 using UnityEngine;

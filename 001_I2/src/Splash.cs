@@ -1,5 +1,4 @@
 using Steamworks;
-using UI_Common;
 using UnityEngine;
 
 public class Splash : MonoBehaviour

@@ -2,7 +2,6 @@ using DG.Tweening;
 using DG.Tweening.Core;
 using UnityEngine;
 using UnityEngine.UI;
-using LTBS;
 
 public class UIPart_ButtonAnim: MonoBehaviour
 {

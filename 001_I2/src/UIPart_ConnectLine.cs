@@ -1,7 +1,6 @@
 using UnityEngine;
 using DG.Tweening;
 using UnityEngine.UI;
-using GlobalEnum;
 
 
 public class UIPart_ConnectLine : MonoBehaviour

@@ -1,8 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Config;
-using Gamekit2D;
-using RoboRyanTron.SearchableEnum;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;

@@ -1,5 +1,3 @@
-using DtAnim;
-using DtAudio;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;

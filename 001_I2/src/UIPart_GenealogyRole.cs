@@ -1,4 +1,3 @@
-using Config;
 using TMPro;
 using UnityEngine.UI;
 using UnityEngine;

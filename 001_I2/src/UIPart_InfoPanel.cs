@@ -2,15 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using DG.Tweening;
-using DtAnim;
 using GameModules.DtAnim;
 using GameModules.SoundModule;
 using Sirenix.OdinInspector;
 using TMPro;
-using UI;
-using UI.OccupationUI;
-using UI.SocietyUI;
-using UI.StatusUI;
 using UnityEngine;
 using UnityEngine.UI;
 

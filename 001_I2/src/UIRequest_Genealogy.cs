@@ -1,5 +1,4 @@
 using System;
-using SLFramework;
 using UnityEngine;
 
 /// <summary>

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using SLFramework;
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;

@@ -7,7 +7,6 @@ using UnityEngine.UI;
 using Rewired;
 using Sirenix.OdinInspector;
 using System;
-using GF.SteamStuff;
 
 public class UIRequest_Staff : UIRequest
 {

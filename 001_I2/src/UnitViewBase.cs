@@ -1,5 +1,4 @@
 using DG.Tweening;
-using HT.Framework;
 using UnityEngine;
 
 /// <summary>

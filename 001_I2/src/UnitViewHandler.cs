@@ -1,5 +1,4 @@
 using DG.Tweening;
-using HT.Framework;
 using ProtoBuf;
 using System;
 using System.Collections.Generic;

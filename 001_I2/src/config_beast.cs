@@ -1,6 +1,3 @@
-using BehaviorDesigner.Runtime;
-using com.ethnicthv.Variables;
-using LitJson;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
