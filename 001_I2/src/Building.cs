@@ -195,7 +195,9 @@ public class Building : UnitBase
         }
         float addHour = Mathf.Min(_hour, config.buildTimeCost - buildHour);
         buildHour += addHour;
-        attributeHandler.RawAttributeModify(AttributeType.Health, Mathf.RoundToInt(attributeHandler.HealthMax * addHour / config.buildTimeCost), AttributeModifySourceType.None);
+        // A building with no build time is finished by any build at full health.
+        float ratio = config.buildTimeCost > 0 ? addHour / config.buildTimeCost : 1;
+        attributeHandler.RawAttributeModify(AttributeType.Health, Mathf.RoundToInt(attributeHandler.HealthMax * ratio), AttributeModifySourceType.None);
         unitViewHandler.TriggerAnimEvent(AnimEventType.Build);
         if (buildHour >= config.buildTimeCost)
         {
@@ -427,10 +429,14 @@ public class Building : UnitBase
     public float GatheringHoldInterval => SocietyOwner != null ? SocietyOwner.societyLinker.holdGatheringInverval.Modify((float)config.gatheringHoldInterval) : config.gatheringHoldInterval;
 
     /// <summary>
+    /// A working gathering building whose owning society has unlocked its gathering.
+    /// </summary>
+    public bool IsCanGathering => config.isGathering && IsBuildCompleteOrUpgradeFromBase && SocietyOwner != null && config.gathering.IsUnlock(SocietyOwner);
+
+    /// <summary>
     /// Ready once the hold interval has passed since the last gathering ended.
     /// </summary>
-    public bool IsGatheringReady => config.isGathering && IsBuildCompleteOrUpgradeFromBase && !isGathering && config.gathering.IsUnlock(SocietyOwner)
-                                    && Level.I.hourTime - (gatheringStartTime + config.gathering.duration) >= GatheringHoldInterval;
+    public bool IsGatheringReady => IsCanGathering && !isGathering && Level.I.hourTime - (gatheringStartTime + config.gathering.duration) >= GatheringHoldInterval;
 
     public float GatheringRemainHourRatio => 1 - (Level.I.hourTime - gatheringStartTime) / config.gathering.duration;
 
@@ -606,18 +612,18 @@ public class Building : UnitBase
     }
 
     /// <summary>
-    /// A finished building with an owner is kept up each day, healing a share of its health; every
-    /// buidlingUpkeepDay days the owning society pays the upkeep. An ownerless or unpaid building
-    /// loses the same share instead.
+    /// A finished building heals a share of its health each day; every buidlingUpkeepDay days the
+    /// owning society pays the upkeep, and a building whose upkeep goes unpaid loses the same share
+    /// instead. For example, HealthMax 200 at ratio 0.1 is plus or minus 20.
     /// </summary>
     public void OnDayUpdate()
     {
         if (IsBuildCompleteOrUpgradeFromBase)
         {
             int health = Mathf.Max(1, Mathf.RoundToInt(attributeHandler.HealthMax * Config_Level.I.buildingDayHealthModifyRatio));
-            bool isKeep = Owner != null;
+            bool isKeep = true;
             Society society = SocietyOwner;
-            if (isKeep && society != null && Level.I.dayTime % Config_Level.I.buidlingUpkeepDay == 0)
+            if (society != null && Level.I.dayTime % Config_Level.I.buidlingUpkeepDay == 0)
             {
                 var upkeepResources = config.GetUpkeepCostResources(society);
                 isKeep = society.CheckResources(upkeepResources);
@@ -697,7 +703,7 @@ public class Building : UnitBase
             familyWildOwner = familyWildOwner?.id ?? 0,
             employes = employes.Select(a => a.ID).ToList(),
             ships = ships.Select(a => a.ID).ToList(),
-            entertainmentingUnits = entertainmentingUnits.Select(a => a.ID).ToList(),
+            entertainmentingUnits = entertainmentingUnits.Where(a => a != null).Select(a => a.ID).ToList(),
             roadEdges = roadEdges.Select(a => a.SerializeRef()).ToList(),
             isGathering = isGathering,
             gatheringStartTime = gatheringStartTime,
