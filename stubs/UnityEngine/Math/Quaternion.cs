@@ -35,7 +35,7 @@ namespace UnityEngine
                 float m10 = 2f * (x * y + w * z), m11 = 1f - 2f * (x * x + z * z);
                 float m00 = 1f - 2f * (y * y + z * z), m01 = 2f * (x * y - w * z);
                 float sx = Mathf.Clamp(-m12, -1f, 1f);
-                float ax = (float)Math.Asin(sx), ay, az;
+                float ax = (float)Math.Atan2(sx, Math.Sqrt(m02 * m02 + m22 * m22)), ay, az;
                 if (Math.Abs(sx) < 0.99999f)
                 {
                     ay = (float)Math.Atan2(m02, m22);
