@@ -1,0 +1,18 @@
+// Stand-in for DG.Tweening.Ease: easing curves (In, Out and InOut of each family, in that order).
+namespace DG.Tweening
+{
+    public enum Ease
+    {
+        Unset, Linear,
+        InSine, OutSine, InOutSine,
+        InQuad, OutQuad, InOutQuad,
+        InCubic, OutCubic, InOutCubic,
+        InQuart, OutQuart, InOutQuart,
+        InQuint, OutQuint, InOutQuint,
+        InExpo, OutExpo, InOutExpo,
+        InCirc, OutCirc, InOutCirc,
+        InElastic, OutElastic, InOutElastic,
+        InBack, OutBack, InOutBack,
+        InBounce, OutBounce, InOutBounce
+    }
+}

@@ -1,0 +1,11 @@
+// Stand-in for TMPro.TextAlignmentOptions: horizontal and vertical text alignment.
+namespace TMPro
+{
+    public enum TextAlignmentOptions
+    {
+        TopLeft = 257, Top = 258, TopRight = 260,
+        Left = 513, Center = 514, Right = 516,
+        BottomLeft = 1025, Bottom = 1026, BottomRight = 1028,
+        Midline = 4610
+    }
+}
