@@ -6,7 +6,7 @@ namespace UnityEngine.UI
     public abstract class Graphic : UIBehaviour
     {
         [SerializeField] private Color m_Color = Color.white;
-        private VertexHelper m_Mesh;
+        [System.NonSerialized] private VertexHelper m_Mesh;
 
         public virtual Color color { get => m_Color; set => m_Color = value; }
 

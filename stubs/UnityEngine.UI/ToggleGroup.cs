@@ -8,7 +8,7 @@ namespace UnityEngine.UI
     public class ToggleGroup : UIBehaviour
     {
         [SerializeField] private bool m_AllowSwitchOff;
-        private List<Toggle> m_Toggles;
+        [System.NonSerialized] private List<Toggle> m_Toggles;
 
         public bool allowSwitchOff { get => m_AllowSwitchOff; set => m_AllowSwitchOff = value; }
 
