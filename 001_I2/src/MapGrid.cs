@@ -126,7 +126,7 @@ public class MapGrid
 
     public bool CheckGrid(GridChecker _checker)
     {
-        if (_checker.biomeFlag != Biome.None && !mainGridData.biomeType.HasFlag(_checker.biomeFlag)) return false;
+        if (_checker.biomeFlag != BiomeFlag.None && !mainGridData.biomeType.HasFlag(_checker.biomeFlag)) return false;
         GridFlag gridFlag = GridFlag.None;
 
         if (society != null)

@@ -881,7 +881,7 @@ public class MoveBehaviorHandler : IUnitBehaviorHandler
                 {
                     ResetFollowData();
 
-                    Trip trip = targetTransportRequest.trip;
+                    TransportTrip trip = targetTransportRequest.trip;
                     followTransportRequest = TrafficDispatchSystem.I.RequestTransport(holder, trip.startDoor, trip.targetDoor);
                 }
                 holder.unitLinker.moveBehaviorHandler.HandleTransport(followTransportRequest);

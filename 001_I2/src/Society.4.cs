@@ -182,7 +182,7 @@ public partial class Society : IReadable,IAbilityEffector
         {
 
             var buildBuildingsByID = buildBuildings
-                .Where(a => a.config.SurroundType == SurroundType.Land && a.IsBuildCompleteOrUpgradeFromBase)
+                .Where(a => a.config.SurroundType == BuildingSurroundType.Land && a.IsBuildCompleteOrUpgradeFromBase)
                 .OrderBy(a => a.unitLinker.GetID()).ToList();
             // Sorting by ID before building the tree keeps the edge keys (a, b) in a stable order,
             // so an unchanged pair matches the existing edge in the dictionaries below.

@@ -1,0 +1,10 @@
+/// <summary>
+/// Values follow the blend switch in MaterialHelper.
+/// </summary>
+public enum BlendMode
+{
+    Alpha,
+    Premultiply,
+    Additive,
+    Multiply
+}

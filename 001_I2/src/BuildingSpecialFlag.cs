@@ -1,0 +1,6 @@
+/// <summary>
+/// No value is named in code; configs store the numbers.
+/// </summary>
+public enum BuildingSpecialFlag
+{
+}

@@ -1,0 +1,8 @@
+/// <summary>
+/// Values follow the description switch in Config_GodAbility.
+/// </summary>
+public enum DesSpellType
+{
+    UseDes,
+    UseOther
+}
