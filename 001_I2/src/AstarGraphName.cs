@@ -1,5 +1,6 @@
 /// <summary>
-/// Land is the ground graph under its map-cell name, so both names block the same cells.
+/// Land equals Ground_Hard: Map asks MapPoint.IsBlock for Ground_Hard, and IsBlock tests Land for
+/// the ground layer.
 /// </summary>
 public enum AstarGraphName
 {

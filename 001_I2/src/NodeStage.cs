@@ -1,6 +1,6 @@
 /// <summary>
-/// Hide is not zero: a node starts Hide by its field initializer. Values are saved with the
-/// samsara data.
+/// Lock is zero; a new node starts at Hide, set by its field initializer. Values are saved with
+/// the samsara data, so keep them as they are.
 /// </summary>
 public enum NodeStage
 {
