@@ -63,6 +63,7 @@ namespace UnityEngine
             Application.Reset();
             SceneManagement.SceneManager.Reset();
             Resources.Reset();
+            I2.Loc.LocalizationManager.Reset();
         }
 
         internal static void Register(Behaviour _b) => s_behaviours.Add(_b);
