@@ -1,0 +1,20 @@
+// Stand-in for UnityEngine.LineRenderer: keeps its points.
+namespace UnityEngine
+{
+    public class LineRenderer : Renderer
+    {
+        [SerializeField] Vector3[] m_Positions = new Vector3[2];
+
+        public int positionCount
+        {
+            get => m_Positions.Length;
+            set => System.Array.Resize(ref m_Positions, value);
+        }
+
+        /// <summary>Sets the first positionCount points.</summary>
+        public void SetPositions(Vector3[] _positions)
+        {
+            System.Array.Copy(_positions, m_Positions, System.Math.Min(_positions.Length, m_Positions.Length));
+        }
+    }
+}
