@@ -9,6 +9,7 @@ public class Config_Building : Config_Detail
 {
     [BoxGroup("基础设置")]
     public int order;
+    public int index;
     [BoxGroup("基础设置")]
     public bool isHideInUI;
     [BoxGroup("基础设置")]

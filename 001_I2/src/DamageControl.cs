@@ -38,7 +38,7 @@ public class DamageControl
             {
                 return 0;
             }
-            DamageSourceType[] immuneDamageSourceTypes = unitBase.unitLinker.immuneDamageSourceTypes;
+            DamageSourceType[] immuneDamageSourceTypes = unitBase.unitLinker.immuneDamageSourceTypes.ToArray();
             for (int i = 0; i < immuneDamageSourceTypes.Length; i++)
             {
                 // HasFlag checks whether this immunity entry holds every flag of the incoming

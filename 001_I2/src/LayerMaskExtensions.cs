@@ -22,15 +22,15 @@ public static class LayerMaskExtensions
     /// <summary>
     /// Returns a new mask, since int is a value type; the caller must assign it.
     /// </summary>
-    public static int Add(this int _this, string _layerName)
+    public static int Add(this int _this, int _layer)
     {
-        _this |= LayerMask.GetMask(_layerName);
+        _this |= 1 << _layer;
         return _this;
     }
 
-    public static int Remove(this int _this, string _layerName)
+    public static int Remove(this int _this, int _layer)
     {
-        _this &= ~LayerMask.GetMask(_layerName);
+        _this &= ~(1 << _layer);
         return _this;
     }
 }
