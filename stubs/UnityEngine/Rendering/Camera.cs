@@ -17,13 +17,13 @@ namespace UnityEngine
 
         public Camera() { s_cameras.Add(this); }
 
-        /// <summary>The first enabled camera of an active object (the scene's main camera).</summary>
+        /// <summary>The first enabled camera of an active object tagged "MainCamera".</summary>
         public static Camera main
         {
             get
             {
                 s_cameras.RemoveAll(c => c == null);
-                return s_cameras.Find(c => c.enabled && c.gameObject.activeInHierarchy);
+                return s_cameras.Find(c => c.isActiveAndEnabled && c.CompareTag("MainCamera"));
             }
         }
 

@@ -16,7 +16,7 @@ namespace UnityEngine
         {
             _localPoint = Vector2.zero;
             Ray ray = _cam != null ? _cam.ScreenPointToRay(_screenPoint) : new Ray(new Vector3(_screenPoint.x, _screenPoint.y, -100f), Vector3.forward);
-            Plane plane = new Plane(_rect.rotation * Vector3.back, _rect.position);
+            Plane plane = new Plane(_rect.rotation * -Vector3.forward, _rect.position);
             if (!plane.Raycast(ray, out float distance)) return false;
             Vector3 local = _rect.InverseTransformPoint(ray.GetPoint(distance));
             _localPoint = new Vector2(local.x, local.y);
