@@ -13,6 +13,8 @@ namespace UnityEngine
 
         public virtual string name { get => m_name; set => m_name = value; }
 
+        public HideFlags hideFlags { get; set; }
+
         public int GetInstanceID() => m_id;
 
         public override string ToString() => $"{name} ({GetType().Name})";
