@@ -52,7 +52,6 @@ namespace UnityEngine
         internal IEnumerator m_routine;
         internal object m_current;
         internal Coroutine m_waitingFor;
-        internal Coroutine m_parent;
         internal bool m_done;
         internal Coroutine() { }
     }
@@ -99,7 +98,6 @@ namespace UnityEngine
     /// <summary>An operation that finishes on a later frame; isDone is set by whoever runs it.</summary>
     public class AsyncOperation : YieldInstruction
     {
-        internal Action m_onDone;
         bool m_isDone;
         internal float m_progress;
         public bool isDone => m_isDone;
@@ -113,7 +111,6 @@ namespace UnityEngine
         {
             if (m_isDone) return;
             m_isDone = true;
-            m_onDone?.Invoke();
             completed?.Invoke(this);
         }
     }
