@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Satisfy;
 using UnityEngine;
 using UnityEngine.Serialization;
 
@@ -26,6 +25,7 @@ public class Config_Occupation : Config_Detail
     public AttackBehaviorData attackBehaviorData;
 
     public bool isTechLock;
+    public bool canBeWarCapital;
     public FaithRequest faithRequest;
     public List<AttributeRequest> attributeRequests;
     public List<SerializableKeyValue<Config_Resource, int>> resourceCosts;
@@ -72,6 +72,10 @@ public class Config_Occupation : Config_Detail
     
     public bool IsCaptain => unitFlag.HasFlag(UnitFlag.IsCaptain);
     public bool IsSoldier => unitFlag.HasFlag(UnitFlag.IsSoldier);
+    /// <summary>
+    /// A society with an adult in such an occupation counts as at war.
+    /// </summary>
+    public bool CanBeWarCapital => canBeWarCapital;
 
     /// <summary>
     /// The level's default occupation stands for "no job".

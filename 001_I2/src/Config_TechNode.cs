@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Client;
 using UnityEngine;
 
 [CreateAssetMenu(menuName = "Config/TechNode")]
@@ -21,6 +20,11 @@ public class Config_TechNode : Config_Detail
     public List<SerializableKeyValue<Config_Resource, int>> needResources;
 
     public List<Config_Building> needBuilding;
+
+    /// <summary>
+    /// Weight of the node in a society's random pick of the next research.
+    /// </summary>
+    public int weight = 1;
 
     /// <summary>
     /// Builds a format string whose placeholders {0}, {1}… are filled by sub-texts added under the

@@ -2,12 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using GameModules.SoundModule;
-using MoonFramework.UI;
 using ProtoBuf;
-using UGUI.DialogueSystem;
 using UnityEngine;
 using UnityEngine.Rendering;
-using YooAsset;
 
 /// <summary>
 /// One deferred gameplay step: a tagged union where type decides which fields are set and which
@@ -338,7 +335,7 @@ public class InvokeAction
                     // unchanged.
                     Vector3 triggerPos = source.ViewPos + new Vector3(
                         attackBehaviorData.fxOffset.x * (source.unitLinker.unitViewHandler.unitView.isFlipX ? -1 : 1), 0, attackBehaviorData.fxOffset.y);
-                    ObjectPoolManager.Instance.Get(attackBehaviorData.triggerFX).OnEnable((ManualFX a) =>
+                    ObjectPoolManager.Instance.Get<ManualFX>(attackBehaviorData.triggerFX).OnEnable((ManualFX a) =>
                     {
                         a.transform.position = triggerPos;
                         a.SetSize(attackBehaviorData.aoeRange);
@@ -434,7 +431,7 @@ public class InvokeAction
                 {
                     if (skill.triggerFX != null)
                     {
-                        ObjectPoolManager.Instance.Get(skill.triggerFX).OnEnable((ManualFX a) => {
+                        ObjectPoolManager.Instance.Get<ManualFX>(skill.triggerFX).OnEnable((ManualFX a) => {
                             a.transform.position = source.ViewPos;
                             a.SetSize(skill.fxRange);
                         });
@@ -456,7 +453,7 @@ public class InvokeAction
                     {
                         if (skill.triggerFXToTarget != null)
                         {
-                            ObjectPoolManager.Instance.Get(skill.triggerFXToTarget).OnEnable((ManualFX a) => {
+                            ObjectPoolManager.Instance.Get<ManualFX>(skill.triggerFXToTarget).OnEnable((ManualFX a) => {
                                 a.transform.position = target.ViewPos;
                                 a.SetSize(skill.fxRange);
                             });

@@ -76,6 +76,10 @@ public class Level : MonoBehaviour
     public AudioListener audioListener;
 
     public GameObject postObj;
+    /// <summary>
+    /// Profiling switch (Game.IsProfile): each update group then runs only while its F key is held.
+    /// </summary>
+    public bool administrator;
 
     [NonSerialized] public bool isShowGridConnect;
 
@@ -1551,7 +1555,7 @@ public class Level : MonoBehaviour
     /// Three tries. First, other settled societies' guard grids are avoided. Second, only their
     /// occupied grids are avoided. Last, any ground grid is picked at random.
     /// </summary>
-    public MapGrid GetMostLivableGrid(List<MultiLandPath.LandGroup> _lands, Society _selfSociety, Vector2Int? _pos)
+    public MapGrid GetMostLivableGrid(List<MultiLandPath.LandGroup> _lands, Society _selfSociety, Vector2Int? _pos = null)
     {
         var socities = SocietyControl.GetSocieties(a => a.isSettleDown && _selfSociety != a).ToList();
         var excluded = new HashSet<MapGrid>();

@@ -1895,6 +1895,14 @@ public partial class Map
         return true;
     }
 
+    /// <summary>
+    /// A world is at war while a living society in it is at war; no new invasion starts there then.
+    /// </summary>
+    public bool IsWarWorld(Config_World _world)
+    {
+        return SocietyControl.I.societies.Exists(a => a.isAlive && a.World == _world && a.IsWar);
+    }
+
     public bool CanBuild(Config_World _world, Vector2Int _pos, Config_Building _config)
     {
         foreach (var p in _config.GetAllPoses(_pos, 1))
@@ -2533,6 +2541,21 @@ public partial class Map
                 if (child.CompareTo(list[parent]) >= 0) break;
                 (list[i], list[parent]) = (list[parent], child); // 使用元组交换简洁写法
                 i = parent;
+            }
+        }
+
+        /// <summary>
+        /// Sift-down: swaps with the smaller child while that child is strictly smaller.
+        /// </summary>
+        void Down(int i)
+        {
+            int child;
+            while ((child = i * 2 + 1) < list.Count)
+            {
+                if (child + 1 < list.Count && list[child + 1].CompareTo(list[child]) < 0) child++;
+                if (list[child].CompareTo(list[i]) >= 0) break;
+                (list[i], list[child]) = (list[child], list[i]);
+                i = child;
             }
         }
 

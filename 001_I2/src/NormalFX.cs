@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using ObjectPool;
 using UnityEngine;
 
 
@@ -71,7 +70,7 @@ public class NormalFX : MonoBehaviour, IPoolObjectHandler
 
             if (aliveParticleCount == 0)
             {
-                ObjectPoolManager.Instance.Release(this);
+                ObjectPoolManager.Instance.Release<NormalFX>(this);
             }
         }
     }

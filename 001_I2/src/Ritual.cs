@@ -1,4 +1,3 @@
-using GameFramework;
 using ProtoBuf;
 using Sirenix.Utilities;
 using System;
@@ -405,14 +404,14 @@ public class Ritual : UnitBase, IBlackboard
             {
                 if (grid.CheckGrid(config.spawnGridChecker))
                 {
-                    naturalDisaster = NaturalDisasterControl.I.SpawnNaturalDisaster(config.naturalDisaster, grid.CenterPointPos, currentValueModifier);
+                    naturalDisaster = NaturalDisasterControl.I.SpawnNaturalDisaster(config.naturalDisaster, grid.CenterPointPos, currentValueModifier, this);
                     return;
                 }
             }
         }
         else
         {
-            naturalDisaster = NaturalDisasterControl.I.SpawnNaturalDisaster(config.naturalDisaster, CenterPos, currentValueModifier);
+            naturalDisaster = NaturalDisasterControl.I.SpawnNaturalDisaster(config.naturalDisaster, CenterPos, currentValueModifier, this);
         }
     }
 

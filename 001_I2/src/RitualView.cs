@@ -208,7 +208,7 @@ public class RitualView : UnitViewBase, IPoolObjectHandler
     /// </summary>
     private void RefreshLight()
     {
-        if (ritual.unitLinker.GetWorld() == Config_Level.I.mainWorld && Game.I.graphicsQuality.renderPipelineAsset.additionalLightsRenderingMode != LightRenderingMode.Disabled)
+        if (ritual.unitLinker.GetWorld() == Config_Level.I.mainWorld && Game.I.graphicsQuality.renderPipelineAsset.additionalLightsRenderingMode != UnityEngine.Rendering.Universal.LightRenderingMode.Disabled)
         {
             light.gameObject.SetActive(true);
             if (!materialHelper.isEmissive || materialHelper.emissionColor != light.color)
@@ -232,7 +232,7 @@ public class RitualView : UnitViewBase, IPoolObjectHandler
     /// <summary>
     /// Only Show and Hited play anything; every event returns default, a zero duration and delay.
     /// </summary>
-    public override (float duration, float delay) AnimEvent(AnimEventType _e, float _ratio = 1)
+    public override (float, float) AnimEvent(AnimEventType _e, float _ratio = 1)
     {
         switch (_e)
         {

@@ -1,12 +1,7 @@
 using System;
-using Core;
 using System.Collections.Generic;
 using System.Linq;
 using DG.Tweening;
-using FixMath.NET;
-using HT;
-using ilo;
-using ObjectPool;
 using Sirenix.OdinInspector;
 using Sirenix.Utilities;
 using UnityEngine;
@@ -27,6 +22,7 @@ public partial class Society : IReadable, IAbilityEffector
     public HashSet<MapGrid> ViewGrids => isSettleDown ? occupyGrids : tempGrids;
     public event Action onViewGridChange;
     public Config_World World => isAlive ? Config_Level.I.mainWorld : Config_Level.I.deadWorld;
+    public int WorldID => ConfigTables.I.worlds.IndexOf(World);
 
     public Config_Faith currentFaith;
 
@@ -190,7 +186,7 @@ public partial class Society : IReadable, IAbilityEffector
         roadEdgeCreateTicker = new Ticker(Config_Level.I.societyUpdateCycleHour);
         
         isAlive = true;
-        societyView = ObjectPoolManager.Instance.Get(Config_Level.I.societyViewPrefab,true)
+        societyView = ObjectPoolManager.Instance.Get<SocietyView>(Config_Level.I.societyViewPrefab,true)
             .OnEnable(a => a.Setup(this))
             .OnDisable(a => a.Release()).StartUpImmediately().Obj;
 
@@ -312,7 +308,7 @@ public partial class Society : IReadable, IAbilityEffector
         societyLinker.OnDead?.Invoke();
         // The view goes back to the pool only after OnDead has fired, so listeners still get a
         // live view during the callback.
-        ObjectPoolManager.Instance.Release(societyView, true);
+        ObjectPoolManager.Instance.Release<SocietyView>(societyView, true);
         
         string tip = Config_LocalizedText.I.societyBreakTip.Text.Text;
         UIManager.Instance.GetView<UI_LevelHud>().ShowTip(string.Format(tip,this));
@@ -327,7 +323,7 @@ public partial class Society : IReadable, IAbilityEffector
         // pool.
         if (isAlive)
         {
-            societyView = ObjectPoolManager.Instance.Get(Config_Level.I.societyViewPrefab,true)
+            societyView = ObjectPoolManager.Instance.Get<SocietyView>(Config_Level.I.societyViewPrefab,true)
                 .OnEnable(a => a.Setup(this))
                 .OnDisable(a => a.Release()).StartUpImmediately().Obj;
         }
