@@ -9,7 +9,7 @@ namespace UnityEngine
         public float length { get; internal set; }
     }
 
-    public static class AudioListener
+    public class AudioListener : Behaviour
     {
         public static float volume { get; set; } = 1f;
     }
