@@ -25,6 +25,7 @@ public class UnitBase : IMoveTarget, IReadable, IDamageReceiver, IDamageProvider
     public Family Family => unitLinker.GetFamily();
     public Society Society => unitLinker.GetSociety();
     public Vector2Int BlockSize => unitLinker.BlockSize;
+    public virtual Vector2Int LogicSize => BlockSize;
 
     #region IDamageProvider Implementation
 
