@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.UIElements;
 
 [CreateAssetMenu(menuName = "Config/Gender")]
 public class Config_Gender : ScriptableObject, II2DatasHolder

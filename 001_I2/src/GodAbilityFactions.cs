@@ -4,7 +4,6 @@ using UnityEngine;
 using DG.Tweening;
 using Sirenix.Utilities;
 using System.Linq;
-using Sirenix.Serialization;
 
 public class GodAbilityFactions
 {

@@ -6,7 +6,6 @@ using TMPro;
 using Unity.Jobs;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using UnityEngine.Jobs;
 using UnityEngine.UI;
 using Object = UnityEngine.Object;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using ProtoBuf;
 using UnityEngine;
-using UnityEngine.Assertions;
 
 /// <summary>
 /// 网格数据

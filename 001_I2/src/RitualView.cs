@@ -4,7 +4,6 @@ using GameModules.DtAnim;
 using DG.Tweening;
 using UnityEngine;
 using UnityEngine.Rendering.Universal;
-using UnityEngine.TextCore;
 
 /// <summary>
 /// Visual for a ritual site: sprite, outline, point light with emission, and two pooled effects

@@ -1,6 +1,4 @@
-using Rewired.OdinSerializer.Utilities;
 using Sirenix.OdinInspector;
-using Sirenix.Serialization;
 using Sirenix.Utilities;
 using System;
 using System.Collections.Generic;

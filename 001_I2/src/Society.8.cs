@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using ProtoBuf;
-using Rewired.UI.ControlMapper;
 using UnityEngine;
 using Random = UnityEngine.Random;
 

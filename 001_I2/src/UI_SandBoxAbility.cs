@@ -5,7 +5,6 @@ using UnityEngine.UI;
 using DG.Tweening;
 using TMPro;
 using System;
-using UnityEngine.Profiling;
 using UnityEngine.EventSystems;
 
 public class UIRequest_SandBoxAbility : UIRequest
