@@ -98,5 +98,32 @@ namespace UnityEngine
             }
             return false;
         }
+
+        /// <summary>As the engine does for loaded data: serialized strings, arrays, lists and plain serializable objects are never null.</summary>
+        internal static void FillDefaults(object _obj, int _depth = 0)
+        {
+            if (_obj == null || _depth > 7) return;
+            foreach (var f in SerializedFields(_obj.GetType()))
+            {
+                if (IsEngineType(f.DeclaringType)) continue;
+                var type = f.FieldType;
+                var value = f.GetValue(_obj);
+                if (value == null)
+                {
+                    if (type == typeof(string)) value = "";
+                    else if (type.IsArray) value = Array.CreateInstance(type.GetElementType(), 0);
+                    else if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) value = Activator.CreateInstance(type);
+                    else if (IsPlainSerializable(type)) value = NewInstance(type);
+                    else continue;
+                    f.SetValue(_obj, value);
+                }
+                if (value is IList list) { foreach (var item in list) if (item != null && IsPlainSerializable(item.GetType())) FillDefaults(item, _depth + 1); }
+                else if (IsPlainSerializable(value.GetType())) FillDefaults(value, _depth + 1);
+            }
+        }
+
+        static bool IsPlainSerializable(Type _type) =>
+            !_type.IsValueType && !_type.IsAbstract && !_type.IsInterface && !typeof(Object).IsAssignableFrom(_type) && !IsEngineType(_type) &&
+            (_type.Attributes & TypeAttributes.Serializable) != 0 && _type.Assembly != typeof(object).Assembly;
     }
 }

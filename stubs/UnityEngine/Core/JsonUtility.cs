@@ -65,10 +65,10 @@ namespace UnityEngine
 
             protected override JsonContract CreateContract(Type objectType)
             {
-                // Dictionaries and sets are not serialized by the engine (a receiver keeps its own lists); lists and arrays are.
+                // Of the collections only arrays and lists are serialized as such; any other (dictionaries, sets, the game's own) by its fields.
                 bool receiver = typeof(ISerializationCallbackReceiver).IsAssignableFrom(objectType);
-                if (!receiver && !typeof(System.Collections.IDictionary).IsAssignableFrom(objectType) &&
-                    !(objectType.IsGenericType && objectType.GetGenericTypeDefinition() == typeof(HashSet<>)))
+                if (!receiver && (!typeof(System.Collections.IEnumerable).IsAssignableFrom(objectType) || objectType == typeof(string) ||
+                    objectType.IsArray || objectType.IsGenericType && objectType.GetGenericTypeDefinition() == typeof(List<>)))
                     return base.CreateContract(objectType);
                 var contract = base.CreateObjectContract(objectType);
                 if (receiver)

@@ -104,6 +104,7 @@ namespace UnityEngine
                 var type = json["type"] != null ? FindType((string)json["type"]) : _type;
                 asset = (Object)Cloner.NewInstance(type);
                 Populate(asset, json);
+                Cloner.FillDefaults(asset);
                 PlayerLoop.Send(asset, "Awake");
                 PlayerLoop.Send(asset, "OnEnable");
             }
@@ -135,7 +136,7 @@ namespace UnityEngine
             var root = Build(_json, null);
             var previous = EngineJson.resolvePath;
             EngineJson.resolvePath = (path, type) => path.StartsWith("#") ? Inside(root, path.Substring(1), type) : Load(path, type);
-            try { foreach (var (component, json) in fields) Populate(component, json); }
+            try { foreach (var (component, json) in fields) { Populate(component, json); Cloner.FillDefaults(component); } }
             finally { EngineJson.resolvePath = previous; }
             return root;
         }
