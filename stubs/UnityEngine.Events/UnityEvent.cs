@@ -25,7 +25,7 @@ namespace UnityEngine.Events
 
         public void Invoke(T0 arg0)
         {
-            foreach (var call in Snapshot()) ((UnityAction<T0>)call)(arg0);
+            foreach (var call in Snapshot(arg0)) ((UnityAction<T0>)call)(arg0);
         }
     }
 }

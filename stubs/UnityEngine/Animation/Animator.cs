@@ -40,10 +40,32 @@ namespace UnityEngine
             m_state = clip;
             m_startNormalizedTime = _normalizedTime;
             m_startTime = Time.time;
+            m_firedUntil = _normalizedTime * clip.length - 0.0001f;
         }
 
         /// <summary>Blends are not drawn here, so the new state starts at once from its beginning.</summary>
         public void CrossFade(string _stateName, float _normalizedTransitionDuration) => Play(_stateName, 0, 0f);
+
+        float m_firedUntil = -1f;
+
+        /// <summary>Fires the events of the playing clip whose time has come since the last frame (the clip does not loop here).</summary>
+        void Update()
+        {
+            Sync();
+            if (m_state == null) return;
+            float seconds = m_startNormalizedTime * m_state.length + (Time.time - m_startTime) * speed;
+            foreach (var e in m_state.events)
+            {
+                if (e.time <= m_firedUntil || e.time > seconds) continue;
+                foreach (var script in GetComponents<MonoBehaviour>())
+                {
+                    var method = script.GetType().GetMethod(e.functionName, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
+                    if (method == null) continue;
+                    method.Invoke(script, method.GetParameters().Length == 0 ? null : new object[] { e.stringParameter });
+                }
+            }
+            m_firedUntil = seconds;
+        }
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int _layerIndex)
         {
