@@ -115,7 +115,7 @@ public class UIPart_EventTrigger : MonoBehaviour,
     /// Replaces the enter and exit callbacks rather than adding to them, so other hover handlers on
     /// this trigger are dropped.
     /// </summary>
-    public void SetDetail(Func<Detail> _getMainDetail, Func<List<Detail>> _getSecDetails,
+    public void SetDetail(Func<Detail> _getMainDetail = null, Func<List<Detail>> _getSecDetails = null,
         DetailDirection _dir = DetailDirection.Up, float _space = 2, Vector2? _offset = null,
         TextAlignmentOptions _mainDesTextAlignmentOptions = TextAlignmentOptions.Center)
     {

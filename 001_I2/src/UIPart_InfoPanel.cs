@@ -1182,7 +1182,7 @@ public partial class UIPart_InfoPanel : MonoBehaviour
           
         }
         // The tooltip title repeats the label text and the final value to one decimal place.
-        _text.EventTrigger.SetDetail(()=>new Detail{title = _text.text1.text + " " + damage.finial.ToString("0.#"), description = damageDes}, null, alignment:TextAlignmentOptions.Left);
+        _text.EventTrigger.SetDetail(()=>new Detail{title = _text.text1.text + " " + damage.finial.ToString("0.#"), description = damageDes}, null, _mainDesTextAlignmentOptions:TextAlignmentOptions.Left);
     }
 
     /// <summary>
@@ -1300,7 +1300,7 @@ public partial class UIPart_InfoPanel : MonoBehaviour
                 $"{$"     {baseValue:0.##}*(1{percentStr})*{multiValue:0.##}={damage.finial:0.##}"}";
           
         }
-        _text.EventTrigger.SetDetail(()=>new Detail{title = _text.text1.text + " " + damage.finial.ToString("0.#"), description = armorDes}, null, alignment:TextAlignmentOptions.Left);
+        _text.EventTrigger.SetDetail(()=>new Detail{title = _text.text1.text + " " + damage.finial.ToString("0.#"), description = armorDes}, null, _mainDesTextAlignmentOptions:TextAlignmentOptions.Left);
     }
     
     public void BuildingView()

@@ -37,8 +37,8 @@ public class UIPart_Toggle : MonoBehaviour
             _getMainDetail,
             _getSecDetails,
             DetailDirection.Up,
-            space: 2,
-            desTextAlignmentOptions: TMPro.TextAlignmentOptions.Center
+            _space: 2,
+            _mainDesTextAlignmentOptions: TMPro.TextAlignmentOptions.Center
         );
     }
 }

@@ -310,14 +310,14 @@ public class UI_GodAbility : UI_Base<UIRequest_GodAbility>
                             SoundManager.Instance.PlaySoundEffect(chooseAbilityUI.soundDown);
                     }
                 };
-                chooseAbilityUI.EventTrigger.SetDetail(detailPredicate: () =>
+                chooseAbilityUI.EventTrigger.SetDetail(_getSecDetails: () =>
                     {
                         return godAbility.GetSecDetails();
                     },
-                    detailDirection: DetailDirection.Right,
-                    detailScale: 2f,
-                    offset: new Vector2(0, 20),
-                    textAlignment: TMPro.TextAlignmentOptions.Center);
+                    _dir: DetailDirection.Right,
+                    _space: 2f,
+                    _offset: new Vector2(0, 20),
+                    _mainDesTextAlignmentOptions: TMPro.TextAlignmentOptions.Center);
                 chooseAbilityUI.Setup(godAbility);
             }
             else
@@ -390,12 +390,12 @@ public class UI_GodAbility : UI_Base<UIRequest_GodAbility>
         _detailView.Setup(_godAbility);
         if (_godAbility != null)
         {
-            _detailView.EventTrigger.SetDetail(detailPredicate: () =>
+            _detailView.EventTrigger.SetDetail(_getSecDetails: () =>
                 {
                     return _godAbility.GetSecDetails();
-                }, detailDirection: DetailDirection.Right,
-                detailScale: 2f,
-                textAlignment: TMPro.TextAlignmentOptions.Center);
+                }, _dir: DetailDirection.Right,
+                _space: 2f,
+                _mainDesTextAlignmentOptions: TMPro.TextAlignmentOptions.Center);
         }
     }
 }

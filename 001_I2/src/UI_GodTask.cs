@@ -88,14 +88,14 @@ public class UI_GodTask : UI_Base<UIRequest_GodTask>
                             SoundManager.Instance.PlaySoundEffect(chooseArtifctUI.soundDown);
                     }
                 };
-                chooseArtifctUI.EventTrigger.SetDetail(detailPredicate: () =>
+                chooseArtifctUI.EventTrigger.SetDetail(_getSecDetails: () =>
                     {
                         return artifact.GetSecDetails();
                     },
-                    detailDirection: DetailDirection.Right,
-                    detailScale: 2f,
-                    offset: new Vector2(0, 20),
-                    textAlignment: TMPro.TextAlignmentOptions.Center);
+                    _dir: DetailDirection.Right,
+                    _space: 2f,
+                    _offset: new Vector2(0, 20),
+                    _mainDesTextAlignmentOptions: TMPro.TextAlignmentOptions.Center);
                 chooseArtifctUI.Setup(artifact);
             }
             else

@@ -3325,7 +3325,7 @@ public class UI_LevelHud : UI_Base<UIRequest_LevelHud>
     /// Selects a readable and opens its panel. If another one is already open, that panel closes
     /// first and the new one opens in its completion callback.
     /// </summary>
-    public void StartRead(IReadable _readble, bool _isTryFollow, bool _isReadHistory = false)
+    public void StartRead(IReadable _readble, bool _isTryFollow = true, bool _isReadHistory = false)
     {
         if (_readble is Society)
         {
@@ -3374,7 +3374,7 @@ public class UI_LevelHud : UI_Base<UIRequest_LevelHud>
     /// Closes the panel and clears the current readable. _onComplete runs only after the hide
     /// finishes, and only if a panel was open.
     /// </summary>
-    public void EndRead(Action _onComplete, bool _isEndFollow = true)
+    public void EndRead(Action _onComplete = null, bool _isEndFollow = true)
     {
         if (this.isReading)
         {

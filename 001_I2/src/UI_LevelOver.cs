@@ -154,7 +154,7 @@ public class UI_LevelOver : UI_Base<UIRequest_LevelOver>
                     description = string.Format(Config_LocalizedText.I.olympionStageDesciption.Text.Text,
                     Level.I.processNodeData.duration.GetTotalFaith(index),
                     Config_LocalizedText.I.uiFaithStageReward.Text.Text)
-                }, alignment: TextAlignmentOptions.Center);
+                }, _mainDesTextAlignmentOptions: TextAlignmentOptions.Center);
                 OlympionStageSigns.Add(trigger.gameObject);
 
                 // The coin shows only on stages listed as paying coins; it starts black and turns

@@ -437,7 +437,7 @@ public class UI_SearchRanking : UI_Base<UIRequest_SearchRanking>
                     {
                         title = objc.DisplayName,
                         description = objc.Description.Text
-                    }, null, DetailDirection.Down, anchorPaddingYOffset: 2, anchoredPosition: new Vector2(x: 8, y: 0));
+                    }, null, DetailDirection.Down, _space: 2, _offset: new Vector2(x: 8, y: 0));
                 }
             }
         }
@@ -504,7 +504,7 @@ public class UI_SearchRanking : UI_Base<UIRequest_SearchRanking>
                     {
                         title = society.DisplayName,
                         description = society.Description.Text
-                    }, null, DetailDirection.Down, anchorPaddingYOffset: 2, anchoredPosition: new Vector2(x: 8, y: 0));
+                    }, null, DetailDirection.Down, _space: 2, _offset: new Vector2(x: 8, y: 0));
                 }
             }
         }
@@ -553,7 +553,7 @@ public class UI_SearchRanking : UI_Base<UIRequest_SearchRanking>
                     {
                         title = family.DisplayName,
                         description = family.Description.Text
-                    }, null, DetailDirection.Down, anchorPaddingYOffset: 2, anchoredPosition: new Vector2(x: 8, y: 0));
+                    }, null, DetailDirection.Down, _space: 2, _offset: new Vector2(x: 8, y: 0));
                 }
             }
         }

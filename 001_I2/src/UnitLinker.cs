@@ -1438,7 +1438,7 @@ public class UnitLinker
         socialBehaviorHandler?.OnAfterDeserialize();
 
     }
-    public void Init(UnitBase _father, UnitBase _mother)
+    public void Init(UnitBase _father = null, UnitBase _mother = null)
     {
         // The unit is registered and sized before the Init listeners run, so they can already see
         // it in UnitControl.
@@ -1499,7 +1499,7 @@ public class UnitLinker
     #endregion
     #region 函数注入
     #region 生命周期
-    public void SpawnInMainWorld(Vector2Int _pos, bool _isLevelInit)
+    public void SpawnInMainWorld(Vector2Int _pos, bool _isLevelInit = false)
     {
         unitHandler.SpawnInMainWorld(_pos, _isLevelInit);
     }
@@ -1664,7 +1664,7 @@ public class UnitLinker
     }
     #endregion
     #region 坐标
-    public void SetDetailPos(Vector2 _pos, bool _isJumpPoint)
+    public void SetDetailPos(Vector2 _pos, bool _isJumpPoint = true)
     {
         unitHandler?.SetDetailPos(_pos, _isJumpPoint);
     }
@@ -1979,7 +1979,7 @@ public class UnitLinker
 	}
 	#endregion
 	#region 面板相关
-	public void RefreshView(bool _isLevelInit)
+	public void RefreshView(bool _isLevelInit = false)
     {
         unitViewHandler?.RefreshView(_isLevelInit);
     }
@@ -2004,7 +2004,7 @@ public class UnitLinker
 
         return false;
     }
-    public bool TrySocial(UnitBase _target, Config_SocialBehavior _behavior, int _correctValue)
+    public bool TrySocial(UnitBase _target, Config_SocialBehavior _behavior, int _correctValue = 0)
     {
         var handler = socialBehaviorHandler;
         if (handler != null && handler.IsBehaviorPass(_behavior, holder, _target, _correctValue))
