@@ -9,7 +9,7 @@ public interface IAbilityEffector {
     public Vector2Int? Pos => default;
     LocalizeText GetLogName();
     string GetKey();
-    LocalizeText GetDisplayName(bool _withDetail);
+    LocalizeText GetDisplayName(bool _withDetail = false);
     public ValueModifier GetRangeModifier() => default;
     public ValueModifier GetDamageModifier(UnitBase _unit) => default;
     public Config_Faith GetFaith() => default;

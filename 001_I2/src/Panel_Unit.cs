@@ -390,7 +390,7 @@ public class Panel_Unit : Panel_Base<PanelRequest_Unit>
         this.trans_hp.gameObject.SetActive(false);
     }
 
-    public void Show_Hp(float _duration)
+    public void Show_Hp(float _duration = 1f)
     {
         showTime_hp = Level.I.hourTime;
         showDuration_hp = _duration;
@@ -541,7 +541,7 @@ public class Panel_Unit : Panel_Base<PanelRequest_Unit>
         this.trans_craft.gameObject.SetActive(false);
     }
 
-    public void Show_Craft(float _duraction)
+    public void Show_Craft(float _duraction = 1f)
     {
         this.showTime_craft = Level.I.hourTime;
         this.showDuraction_craft = _duraction;
@@ -603,7 +603,7 @@ public class Panel_Unit : Panel_Base<PanelRequest_Unit>
     /// <summary>
     /// Unlike Show_Craft, this always re-shows and refreshes, even when the row is already active.
     /// </summary>
-    public void Show_CraftShip(float _duraction)
+    public void Show_CraftShip(float _duraction = 1f)
     {
         this.showTime_craftShop = Level.I.hourTime;
         this.showDuraction_craftShop = _duraction;

@@ -51,7 +51,7 @@ public class PassiveAbilityHandler
     /// silent, so effects already applied before saving are not applied again on load. Listeners
     /// are still built so their saved state can be copied into them.
     /// </summary>
-    public void Setup(bool _isDeserialize)
+    public void Setup(bool _isDeserialize = false)
     {
         isSetup = true;
         // The cast gives null when owner is not an IBlackboard, and the collections below are then

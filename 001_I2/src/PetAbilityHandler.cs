@@ -26,7 +26,7 @@ public class PetAbilityHandler
     /// UnitTriggerTiming_Self. Deserialize calls this after Release, so listeners are rebuilt in
     /// petAbilities order.
     /// </summary>
-    public void Setup(UnitBase _owner, bool _isDeserialize)
+    public void Setup(UnitBase _owner, bool _isDeserialize = false)
     {
         owner = _owner;
         ActiveState();

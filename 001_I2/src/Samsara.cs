@@ -568,7 +568,7 @@ public class Samsara : MonoBehaviour
         Save();
 	}
 
-    public void HighlightNode(SamsaraNode _node, bool _highlight, bool _isShow = true)
+    public void HighlightNode(SamsaraNode _node, bool _highlight = true, bool _isShow = true)
     {
         if (_highlight)
         {
