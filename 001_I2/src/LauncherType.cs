@@ -3,6 +3,8 @@
 /// </summary>
 public enum LauncherType
 {
+    // Only builds Game: the boot scene's launcher, which the switch passes by.
+    Normal,
     Samsara,
     Mod
 }
