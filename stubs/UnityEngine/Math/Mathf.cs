@@ -29,6 +29,22 @@ namespace UnityEngine
         public static float Max(float a, float b) => a > b ? a : b;
         public static int Max(int a, int b) => a > b ? a : b;
 
+        public static int Min(params int[] values)
+        {
+            int m = values.Length > 0 ? values[0] : 0;
+            for (int i = 1; i < values.Length; i++)
+                m = Math.Min(m, values[i]);
+            return m;
+        }
+
+        public static float Min(params float[] values)
+        {
+            float m = values.Length > 0 ? values[0] : 0f;
+            for (int i = 1; i < values.Length; i++)
+                m = Min(m, values[i]);
+            return m;
+        }
+
         public static int Max(params int[] values)
         {
             int m = values.Length > 0 ? values[0] : 0;
