@@ -86,6 +86,11 @@ public class Building : UnitBase
     public float Livability => buildingArea != null ? buildingArea.planningArea.livability : 1;
 
     /// <summary>
+    /// How many grids around its area the building reaches: its building area's effect range.
+    /// </summary>
+    public int AffectRadious => config.BuildingArea.livabilityEffectRange;
+
+    /// <summary>
     /// The area's price, or the building's resources at market sell price times buildingPriceRatio
     /// when it stands wild; null without a society to price it.
     /// </summary>
