@@ -53,13 +53,13 @@ public class AbilityControl
     }
 
     // Trigger Effect
-    public void TriggerEffect(Entries<TriggerEffectType> _effectEntries, UnitBase _unit, MapPoint _cell, Society _society, IAbilityEffector _effector)
+    public void TriggerEffect(Entries<TriggerEffectType> _effectEntries, UnitBase _unit = null, MapPoint _cell = null, Society society = null, IAbilityEffector effector = null)
     {
-        TriggerEffect(_effectEntries, _unit, _cell, _society, 1, new OnceEffectCallback(_effector));
+        TriggerEffect(_effectEntries, _unit, _cell, society, 1, new OnceEffectCallback(effector));
     }
-    public void TriggerEffect(Entries<TriggerEffectType> _effectEntries, UnitBase _unit, MapPoint _cell, Society _society, float _times, IAbilityEffector _effector)
+    public void TriggerEffect(Entries<TriggerEffectType> _effectEntrys, UnitBase _unit, MapPoint _mapPoint, Society _society, float _times, IAbilityEffector _effector)
     {
-        TriggerEffect(_effectEntries, _unit, _cell, _society, _times, new OnceEffectCallback(_effector));
+        TriggerEffect(_effectEntrys, _unit, _mapPoint, _society, _times, new OnceEffectCallback(_effector));
     }
     public void TriggerEffect(Entries<TriggerEffectType> _effectEntries, UnitBase _unit, MapPoint _cell, Society _society, float _times, OnceEffectCallback _callback)
     {

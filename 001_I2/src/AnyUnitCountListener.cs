@@ -25,15 +25,15 @@ public class AnyUnitCountListener
     public AnyUnitCountListener(
         UnitSelector _unitSelector,
         UnitCount _unitCount,
-        Action<(UnitBase, int)> _onCountChange,
-        Func<UnitBase, bool> _filter = null,
+        Action<(UnitBase, int)> _onCount,
+        Func<UnitBase, bool> _checkUnit = null,
         Func<string> _getDisplayName = null
     )
     {
         unitSelector = _unitSelector;
         unitCount = _unitCount;
-        onCountChange = _onCountChange;
-        filter = _filter;
+        onCountChange = _onCount;
+        filter = _checkUnit;
         GetDisplayName = _getDisplayName;
         // Subscribes before seeding so no unit change is missed; the loop then reports every
         // existing match once.

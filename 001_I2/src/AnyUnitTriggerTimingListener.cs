@@ -20,12 +20,12 @@ public class AnyUnitTriggerTimingListener
     /// </summary>
     public Dictionary<UnitBase, UnitTriggerTimingListener> unitTriggerTimingListenerDict = new Dictionary<UnitBase, UnitTriggerTimingListener>();
 
-    public AnyUnitTriggerTimingListener(UnitSelector _unitSelector, Entries<UnitTriggerTimingType> _unitTriggerTimingEntries, Action<UnitBase, UnitBase> _effectAction, Func<UnitBase, bool> _filter = null, Func<string> _getDisplayName = null)
+    public AnyUnitTriggerTimingListener(UnitSelector _unitSelector, Entries<UnitTriggerTimingType> _unitTriggerTimingEntries, Action<UnitBase, UnitBase> _onTrigger, Func<UnitBase, bool> _checkUnit = null, Func<string> _getDisplayName = null)
     {
         this.unitSelector = _unitSelector;
         this.unitTriggerTimingEntries = _unitTriggerTimingEntries;
-        this.effectAction = _effectAction;
-        this.filter = _filter;
+        this.effectAction = _onTrigger;
+        this.filter = _checkUnit;
         this.getDisplayName = _getDisplayName;
     }
 

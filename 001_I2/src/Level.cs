@@ -1455,7 +1455,7 @@ public class Level : MonoBehaviour
         return olympionGetFaithPointModifier;
     }
 
-    public void ModifyFaithPoint(Config_Faith _faith, int _faithPoint, Vector3? _effectPos, UnitBase _unit = null, LocalizeText _displayName = null)
+    public void ModifyFaithPoint(Config_Faith _faith, int _faithPoint, Vector3? _effectPos = null, UnitBase _unit = null, LocalizeText logName = null)
     {
         // No faith is gained after the game ends, so totals freeze at the final values.
         if (IsGameOver) return;
@@ -1471,7 +1471,7 @@ public class Level : MonoBehaviour
             _faithPoint = modifier.Modify(_faithPoint);
         }
         faithPoints.Modify(_faith, _faithPoint);
-        ModifyFaithPoint(_faith.isPaganism, _faithPoint, _displayName);
+        ModifyFaithPoint(_faith.isPaganism, _faithPoint, logName);
         if (_unit is not null)
             _unit.unitLinker.Invoke(UnitEventType.GetFaithPoint, _faithPoint);
         if (_effectPos.HasValue && PlayerControl.I.IsInCamera(_effectPos.Value))

@@ -620,6 +620,15 @@ public partial class Society : IReadable, IAbilityEffector
         return GetSoilders(_onlyCaptain).Where(a => a.warBehaviorHandler.Task == _warTask).ToList();
     }
 
+    /// <summary>
+    /// needOnCurrentWorld keeps only the soldiers who are in the society's own world; a null
+    /// _warTask keeps every task.
+    /// </summary>
+    public List<Human> GetSoilders(bool needOnCurrentWorld, WarTask? _warTask = null)
+    {
+        return GetSoilders().Where(a => (!needOnCurrentWorld || a.World == World) && (_warTask == null || a.warBehaviorHandler.Task == _warTask)).ToList();
+    }
+
     public bool IsAlliance(Society _target)
     {
         SocietySocialBehaviorSpecialFunc societySocialBehaviorSpecialFunc = GetIntimacyConfigToSociety(_target).societySocialBehaviorSpecialFunc;
