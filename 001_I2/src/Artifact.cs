@@ -59,7 +59,7 @@ public class Artifact : IBackpackItem, IAbilityEffector, IBlackboard
             _effector: this);
     }
 
-    public void Active(bool _isDeserialize)
+    public void Active(bool _isDeserialize = false)
     {
         isActive = true;
         passiveAbilityHandler.Setup(_isDeserialize);

@@ -95,7 +95,7 @@ public class AttributeHandler
     /// </summary>
     /// <param name="_type">要改变的属性类型</param>
     /// <param name="_value">改变的值</param>
-    public void RawAttributeModify(AttributeType _type, int _value, AttributeModifySourceType _source)
+    public void RawAttributeModify(AttributeType _type, int _value, AttributeModifySourceType _source = AttributeModifySourceType.None)
     {
         switch (_type)
         {

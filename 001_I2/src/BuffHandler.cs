@@ -109,7 +109,7 @@ public class BuffHandler
     /// <summary>
     /// 删除某些Buff
     /// </summary>
-    public void RemoveBuffs(Func<Buff, bool> _filter, bool _naturalEnd)
+    public void RemoveBuffs(Func<Buff, bool> _filter, bool _naturalEnd = false)
     {
         for (int i = 0; i < buffs.Count; i++)
         {

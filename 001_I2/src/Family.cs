@@ -185,7 +185,7 @@ public class Family : IReadable, IAbilityEffector
         LogEvent(log);
     }
 
-    public void UpdateBuildingArea(bool _isBuildComplete)
+    public void UpdateBuildingArea(bool _isBuildComplete = true)
     {
         if (society != null)
         {

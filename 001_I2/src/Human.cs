@@ -302,7 +302,7 @@ public class Human : UnitBase
         unitLinker.DayUpdate();
     }
 
-    public void Plunder(Society _target, int _count, System.Func<Config_Resource, bool> _filter)
+    public void Plunder(Society _target, int _count, System.Func<Config_Resource, bool> _filter = null)
     {
         // Only non-null markets with stock that pass the filter are drawn from, in random order; a
         // null filter accepts every resource.

@@ -833,7 +833,7 @@ public class HumanCycleBehavior_Work: IState
         return ExecuteStatus.Fail;
     }
 
-    public static bool CanWork(Human _human, Building _workHouse, WorkBehavior _workBehavior)
+    public static bool CanWork(Human _human, Building _workHouse = null, WorkBehavior _workBehavior = null)
     {
         // This radius must match the one WorkBehavior searches with, or a job could pass this
         // check and then find nothing. It is built from half of the distance the human covers in a
@@ -974,7 +974,7 @@ public class HumanCycleBehavior_Work: IState
             return;
         }
         // The occupation is cancelled once giveUpOccupationHour passes with no OnWork call.
-        giveUpOccupationTicker.Tick(Config_Level.I.giveUpOccupationHour, () => handler.holder.unitLinker.occupationHandler?.CancelOccupation());
+        giveUpOccupationTicker.Tick(Config_Level.I.giveUpOccupationHour, () => handler.holder.unitLinker.occupationHandler?.CancelOccupation(true));
     }
 
     private ExecuteStatus MoveToWorkHouse()

@@ -225,7 +225,7 @@ public class InvokeAction
         };
     }
 
-    public static InvokeAction CreatePaganAbilityEffectAction(PaganAbility _paganAbility, int _index, UnitBase _unit, Vector2Int? _pos, Society _society, float _times)
+    public static InvokeAction CreatePaganAbilityEffectAction(PaganAbility _paganAbility, int _index, UnitBase _unit, Vector2Int? _pos = null, Society _society = null, float _times = 1f)
     {
         return new InvokeAction
         {

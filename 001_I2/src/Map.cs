@@ -661,7 +661,7 @@ public partial class Map
     /// step; null before means spawn, null after means removal. Worlds other than the main one only
     /// update the grid lists, since each case returns early for them.
     /// </summary>
-    public void ChangePos(Config_World _world, UnitBase _unit, Vector2Int? _beforePos, Vector2Int? _afterPos, bool _isDeserialize = false)
+    public void ChangePos(Config_World _world, UnitBase _unit, Vector2Int? _beforePos, Vector2Int? _afterPos = null, bool _isDeserialize = false)
     {
         if (_world == null) return;
 
@@ -1846,7 +1846,7 @@ public partial class Map
     /// ÕÒ³öÓÐ¿ÕÏÐ½¨Öþµã
     /// </summary>
     public Building FindUnassignedBuilding(Config_World _world, IEnumerable<MapGrid> _mapGrids, Config_Building _config, Society _society,
-        Func<Building, bool> _filter)
+        Func<Building, bool> _filter = null)
     {
         foreach (var mapGrid in _mapGrids)
         {
@@ -2004,7 +2004,7 @@ public partial class Map
     /// <summary>
     /// Æð¾¢µØµãÑ°ÕÒ
     /// </summary>
-    public Vector2Int? GetNewBuildingPos(IEnumerable<MapGrid> _mapGrids, Config_Building _config, Society _society, Func<Vector2Int, bool> _filter)
+    public Vector2Int? GetNewBuildingPos(IEnumerable<MapGrid> _mapGrids, Config_Building _config, Society _society, Func<Vector2Int, bool> _filter = null)
     {
         if (!_config.CanBuild(_society))
         {
@@ -2052,7 +2052,7 @@ public partial class Map
 
     #endregion
 
-    public bool IsMoveHardBlock(Vector2Int _pos, TilemapLayer _tilemapLayer)
+    public bool IsMoveHardBlock(Vector2Int _pos, TilemapLayer _tilemapLayer = TilemapLayer.Ground)
     {
         var cell = GetMapPoint(_pos);
 
@@ -2237,6 +2237,15 @@ public partial class Map
         return null;
     }
     /// <summary>
+    /// Searches outward from _pos over the four directions, one cell a step, for the first cell
+    /// that satisfies _passFunc.
+    /// </summary>
+    public List<Vector2Int> FindPath(Vector2Int _pos, Func<Vector2Int, bool> _passFunc)
+    {
+        return FindPath(_pos, _passFunc, null, FOUR_DIRS, Vector2Int.one, 1000);
+    }
+
+    /// <summary>
     /// Breadth-first search with the list used as a FIFO queue (always takes index 0, appends at
     /// the end): returns the first reached position that satisfies _passFunc, with its path, or
     /// null.
@@ -2301,7 +2310,7 @@ public partial class Map
     /// Returns the first position reachable by BFS from _pos that is not soft-blocked (and not
     /// rejected by _extraBlockFunc); falls back to _pos itself when nothing is found.
     /// </summary>
-    public Vector2Int FindNearestStandablePos(TilemapLayer _layer, Vector2Int _pos, Vector2Int _size, int _maxCost = 1000, Func<Vector2Int, bool> _extraBlockFunc = null, UnitBase _checker = null)
+    public Vector2Int FindNearestStandablePos(TilemapLayer _layer, Vector2Int _pos, Vector2Int? _size = null, int _maxCost = 1000, Func<Vector2Int, bool> _extraBlockFunc = null, UnitBase _checker = null)
     {
         Func<Vector2Int, bool> blockFunc;
         if (_extraBlockFunc == null)
@@ -2323,7 +2332,7 @@ public partial class Map
 
         // A null through-function lets the search cross blocked cells, so the result is the
         // nearest standable cell by BFS steps, not by a walkable route.
-        var path = FindPath(_pos, blockFunc, null, FOUR_DIRS, _size, _maxCost);
+        var path = FindPath(_pos, blockFunc, null, FOUR_DIRS, _size ?? Vector2Int.one, _maxCost);
         if (path == null)
         {
             return _pos;

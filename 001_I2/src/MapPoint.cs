@@ -257,7 +257,7 @@ public class MapPoint
 
         OnCellChange();
     }
-    public void BuildPlain(float _speed)
+    public void BuildPlain(float _speed = 1f)
     {   
         float speed = _speed*10*24*0.6f;
         // The altitude moves toward 72 by _speed * 144 and never overshoots it.

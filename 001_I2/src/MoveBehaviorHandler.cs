@@ -490,7 +490,7 @@ public class MoveBehaviorHandler : IUnitBehaviorHandler
         EndPath();
     }
 
-    public ExecuteStatus MoveTo(IMoveTarget _target, Vector2Int _nearDistance)
+    public ExecuteStatus MoveTo(IMoveTarget _target, Vector2Int _nearDistance = default)
     {
         if (holder.unitLinker.moveBehaviorHandler.CanNotMoveToTarget(_target))
         {

@@ -132,7 +132,7 @@ public class OccupationHandler
     /// </summary>
     /// <param name="_isGiveUp">是否是辞职（或者开除）</param>
     /// <param name="_isExitWorld">是否是因为退出世界</param>
-    public void CancelOccupation(bool _isGiveUp, bool _isExitWorld = false)
+    public void CancelOccupation(bool _isGiveUp = false, bool _isExitWorld = false)
     {
         if (currentOccupation == null)
         {

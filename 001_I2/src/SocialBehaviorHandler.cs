@@ -380,7 +380,7 @@ public class SocialBehaviorHandler : IUnitBehaviorHandler
     /// The new mood is clamped to the configured mood range. Deferred changes only set a flag, and
     /// Execute then refreshes the target on the short ticker interval rather than the long one.
     /// </summary>
-    public void MoodValueModify(UnitBase _target, float _value, bool _refreshImmediately)
+    public void MoodValueModify(UnitBase _target, float _value, bool _refreshImmediately = true)
     {
         this.currentMoodDict.Modify(_target, _value, (float)ConfigTables.I.moodRange.x, (float)ConfigTables.I.moodRange.y);
         bool flag = _refreshImmediately;
@@ -898,7 +898,7 @@ public class SocialBehaviorHandler : IUnitBehaviorHandler
         // The repeat counter is per behaviour, not per target, despite the name. It is raised only
         // after the discount above has been computed.
         this.behaviors_target[_behavior] = valueOrDefault + 1;
-        _target.AttributeHandler.RawAttributeModify(AttributeType.Happiness, (float)_behavior.happinessEffectToTarget, AttributeModifySourceType.SocialBehavior);
+        _target.AttributeHandler.RawAttributeModify(AttributeType.Happiness, _behavior.happinessEffectToTarget, AttributeModifySourceType.SocialBehavior);
         // Faith is passed on only between two humans, when the holder has a faith, and with the
         // behaviour's probability.
         bool flag14 = this.holder is Human && _target is Human && !this.holder.AttributeHandler.IsEmptyFaith && RandomExtend.Random(Level.I.levelRandom, _behavior.devotionTransmitProb);

@@ -184,7 +184,7 @@ public partial class Society : IReadable, IAbilityEffector
     /// when there is no workhouse or attribute handler. NotFaithOrSameFaith also lets faithless
     /// humans pass. Any other request always passes.
     /// </summary>
-    public bool CheckFaith(Human _human, Config_Occupation _occupation, Building _workHouse)
+    public bool CheckFaith(Human _human, Config_Occupation _occupation, Building _workHouse = null)
     {
         switch (_occupation.faithRequest)
         {

@@ -283,7 +283,7 @@ public class SocietyControl
     /// <summary>
     /// A null filter returns every society.
     /// </summary>
-    public static List<Society> GetSocieties(Func<Society, bool> _filter)
+    public static List<Society> GetSocieties(Func<Society, bool> _filter = null)
     {
         return I.societies.Where(a => _filter?.Invoke(a) ?? true).ToList();
     }

@@ -1059,7 +1059,7 @@ public class UnitControl
 
     #region 获取单位
 
-    public List<Human> GetAllHumans(List<Config_World> _worlds, Func<Human, bool> _filter)
+    public List<Human> GetAllHumans(List<Config_World> _worlds, Func<Human, bool> _filter = null)
     {
         List<Human> humans = new List<Human>();
         foreach (Config_World world in _worlds)
@@ -1072,7 +1072,7 @@ public class UnitControl
         return humans;
     }
 
-    public List<Beast> GetAllBeasts(List<Config_World> _worlds, Func<Beast, bool> _filter)
+    public List<Beast> GetAllBeasts(List<Config_World> _worlds, Func<Beast, bool> _filter = null)
     {
         List<Beast> beasts = new List<Beast>();
         foreach (Config_World world in _worlds)
@@ -1105,7 +1105,7 @@ public class UnitControl
         return buildings;
     }
 
-    public List<Derivant> GetAllDerivants(List<Config_World> _worlds, Func<Derivant, bool> _filter)
+    public List<Derivant> GetAllDerivants(List<Config_World> _worlds, Func<Derivant, bool> _filter = null)
     {
         List<Derivant> derivants = new List<Derivant>();
         foreach (Config_World world in _worlds)
@@ -1154,7 +1154,7 @@ public class UnitControl
         return result;
     }
 
-    public List<UnitBase> GetAllUnits(List<Config_World> _worlds, UnitBasicType _basicType, Func<UnitBase, bool> _filter)
+    public List<UnitBase> GetAllUnits(List<Config_World> _worlds, UnitBasicType _basicType, Func<UnitBase, bool> _filter = null)
     {
         List<UnitBase> result = new List<UnitBase>();
         if (_basicType.HasFlag(UnitBasicType.Building))
