@@ -74,6 +74,8 @@ public static class Program
     /// <summary>A left click, as the event system delivers it to the object's click handlers.</summary>
     public static void Click(GameObject _target)
     {
+        // The event system's raycasts pass over objects under a CanvasGroup that blocks none.
+        if (_target.GetComponentsInParent<CanvasGroup>().Any(g => !g.blocksRaycasts)) throw new ArgumentException(_target.name + " takes no clicks now");
         var data = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, clickCount = 1 };
         foreach (var handler in _target.GetComponents<IPointerClickHandler>()) handler.OnPointerClick(data);
     }

@@ -75,6 +75,11 @@ namespace UnityEngine
         internal static Type FindType(string _name)
         {
             if (s_types.TryGetValue(_name, out var type)) return type;
+            // Assemblies load on first use, so the game's may not be loaded when its first asset is read.
+            if (s_types.Count == 0)
+                foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies())
+                    foreach (var reference in assembly.GetReferencedAssemblies())
+                        try { Assembly.Load(reference); } catch (FileNotFoundException) { }
             foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies())
             {
                 Type[] types;
