@@ -268,9 +268,22 @@ public class UIManager : MonoBehaviour
         }
     }
 
+    /// <summary>
+    /// A press is handed to the first caller of its frame only, so a view that closes on it does
+    /// not let the one below reopen it in the same frame.
+    /// </summary>
     public bool IsButtonDown(string _actionName)
     {
-        return ReInput.players.GetPlayer(0).GetButtonDown(_actionName);
+        if (m_usedButtonFrames.TryGetValue(_actionName, out int frame) && frame == Time.frameCount)
+        {
+            return false;
+        }
+        if (!ReInput.players.GetPlayer(0).GetButtonDown(_actionName))
+        {
+            return false;
+        }
+        m_usedButtonFrames[_actionName] = Time.frameCount;
+        return true;
     }
 
     public Vector2 GetAxis2D(string _xActionName, string _yActionName)
@@ -283,6 +296,7 @@ public class UIManager : MonoBehaviour
     #region 属性和变量
 
     Dictionary<Type, GameObject> m_prefabs = new Dictionary<Type, GameObject>();
+    Dictionary<string, int> m_usedButtonFrames = new Dictionary<string, int>();
     // Request type to the view type that opens with it.
     Dictionary<Type, Type> m_viewTypes = new Dictionary<Type, Type>();
     Dictionary<Type, UI_Base> m_views = new Dictionary<Type, UI_Base>();

@@ -107,6 +107,14 @@ public abstract class UI_Base : MonoBehaviour
         }
     }
     protected virtual void OnCloseInternal() { }
+
+    /// <summary>
+    /// For a close button wired in the prefab (a view such as UI_Staff has no other way out).
+    /// </summary>
+    public void Close()
+    {
+        UIManager.Instance.UnstackView(this);
+    }
 }
 
 public abstract class UI_Base<T> : UI_Base
