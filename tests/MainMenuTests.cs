@@ -67,4 +67,71 @@ public class MainMenuTests : EngineTest
         Assert.False(JsonUtility.FromJson<Game.Data>(FileIO.Load(Game.SAVE_DATA_GAME)).userDatas[1].isUsed);
         Assert.Empty(PlayerLoop.exceptions);
     }
+
+    [Fact]
+    public void SettingsAreAppliedSavedAndBackAtTheNextStart()
+    {
+        var desktop = new Resolution { width = 1920, height = 1080, refreshRate = 60 };
+        Screen.SetDisplay(desktop, desktop, new Resolution { width = 1280, height = 720, refreshRate = 60 });
+        Boot();
+        Click("MainMenu/Settings");
+        Click(UI + "UI_PauseMenu(Clone)/Settings");
+        var view = UIManager.Instance.GetView<UI_Settings>();
+        Assert.True(view.IsOpen);
+        // The player's drags and picks, as the widgets raise them.
+        view.mainVolume.value = 0.8f;
+        view.musicVolume.value = 0.2f;
+        view.soundVolume.value = 0.3f;
+        view.dubbingVolume.value = 0.4f;
+        view.language.value = 0;
+        view.windowMode.value = 2;
+        view.resolution.value = 1;
+        view.imageQuality.value = 3;
+        view.nameStyle.value = 1;
+        Click(UI + "UI_Settings(Clone)/VerticalSync");
+        Input.TapKey(KeyCode.Escape);
+        Frames(30);
+        Assert.False(view.IsOpen);
+        AssertApplied();
+
+        // The next start reads them back from User07 and applies them again.
+        PlayerLoop.Reset();
+        Application.persistentDataPath = saveDir;
+        Screen.SetDisplay(desktop, desktop, new Resolution { width = 1280, height = 720, refreshRate = 60 });
+        QualitySettings.vSyncCount = 1;
+        AudioListener.volume = 1;
+        Boot();
+        AssertApplied();
+        Assert.Empty(PlayerLoop.exceptions);
+    }
+
+    [Fact]
+    public void PauseMenuQuitsThroughTheConfirmPopup()
+    {
+        Boot();
+        Input.TapKey(KeyCode.Escape);
+        Frames(30);
+        Assert.True(UIManager.Instance.GetView<UI_PauseMenu>().IsOpen);
+        Click(UI + "UI_PauseMenu(Clone)/Exit");
+        Assert.False(Application.hasQuit);
+        Assert.True(FileIO.CheckFileExists(Game.SAVE_DATA_GAME));
+        Click(UI + "UI_Popup(Clone)/Confirm");
+        Assert.True(Application.hasQuit);
+    }
+
+    static void AssertApplied()
+    {
+        Assert.Equal(0.8f, AudioListener.volume);
+        Assert.Equal(0.2f, SoundManager.Instance.MusicVolume);
+        Assert.Equal(0.3f, SoundManager.Instance.SoundVolume);
+        Assert.Equal(0.4f, SoundManager.Instance.DubbingVolume);
+        Assert.Equal("zh", LocalizationManager.CurrentLanguageCode);
+        Assert.Contains("MainMenu/Start: 开始游戏", Program.Show());
+        Assert.Equal(FullScreenMode.Windowed, Screen.fullScreenMode);
+        Assert.Equal(1280, Screen.width);
+        Assert.Equal(0, QualitySettings.vSyncCount);
+        Assert.Equal(3, Game.I.graphicsQualities.IndexOf(Game.I.graphicsQuality));
+        Assert.Same(Game.I.graphicsQuality.renderPipelineAsset, GraphicsSettings.renderPipelineAsset);
+        Assert.Equal(NameStyle.Chinese, Game.I.nameStyle);
+    }
 }
