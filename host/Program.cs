@@ -22,6 +22,7 @@ public static class Program
         SceneManager.sceneTable["1_MainMenu"] = new[] { "Scenes/MainMenu" };
         SceneManager.sceneTable["2_Samsara"] = new[] { "Scenes/Samsara" };
         SceneManager.sceneTable["3_Level"] = new[] { "Scenes/Level" };
+        SceneManager.sceneTable["Mod"] = new[] { "Scenes/Mod" };
     }
 
     public static int Main(string[] _args)
@@ -29,7 +30,8 @@ public static class Program
         Application.persistentDataPath = Environment.GetEnvironmentVariable("GAME_DATA_PATH") ??
             Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "GodSimulation");
         SetUpScenes();
-        SceneManager.LoadScene(BootScene);
+        // The first argument names the scene to start from (e.g. "Mod", the mod editor).
+        SceneManager.LoadScene(_args.Length > 0 ? _args[0] : BootScene);
         PlayerLoop.RunFrames(120);
         string line;
         while (!Application.hasQuit && (line = Console.ReadLine()) != null)
@@ -52,6 +54,7 @@ public static class Program
             case "text":
                 var textArgs = arg.Split(' ', 2);
                 var field = Find(textArgs[0]).GetComponent<TMP_InputField>();
+                field.ActivateInputField();
                 field.text = textArgs.Length > 1 ? textArgs[1] : "";
                 field.DeactivateInputField();
                 break;

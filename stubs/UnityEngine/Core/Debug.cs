@@ -30,7 +30,8 @@ namespace UnityEngine
 
         public static bool isPlaying => true;
         public static string version { get; set; } = "1.0";
-        public static string dataPath => AppContext.BaseDirectory;
+        /// <summary>The data folder inside the install (its parent is the game's root); a test may set it.</summary>
+        public static string dataPath { get; set; } = AppContext.BaseDirectory;
 
         /// <summary>The save folder; the host or a test sets it.</summary>
         public static string persistentDataPath
@@ -69,6 +70,7 @@ namespace UnityEngine
             wantsToQuit = null;
             quitting = null;
             openedURL = null;
+            dataPath = AppContext.BaseDirectory;
         }
     }
 }

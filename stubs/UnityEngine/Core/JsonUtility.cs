@@ -12,8 +12,18 @@ namespace UnityEngine
     {
         public static string ToJson(object obj) => ToJson(obj, false);
 
-        public static string ToJson(object obj, bool prettyPrint) =>
-            obj == null ? "" : JsonConvert.SerializeObject(obj, prettyPrint ? Formatting.Indented : Formatting.None, EngineJson.Settings);
+        public static string ToJson(object obj, bool prettyPrint)
+        {
+            if (obj == null) return "";
+            var format = prettyPrint ? Formatting.Indented : Formatting.None;
+            if (obj is not Object) return JsonConvert.SerializeObject(obj, format, EngineJson.Settings);
+            // an engine object (a MonoBehaviour or ScriptableObject) at the top is written by its fields, not as a reference
+            var serializer = JsonSerializer.Create(EngineJson.Settings);
+            var root = new JObject();
+            foreach (var f in Cloner.SerializedFields(obj.GetType()))
+                root[f.Name] = f.GetValue(obj) is object value ? JToken.FromObject(value, serializer) : JValue.CreateNull();
+            return root.ToString(format);
+        }
 
         public static T FromJson<T>(string json) => (T)FromJson(json, typeof(T));
 

@@ -38,6 +38,8 @@ namespace UnityEngine
         {
             var so = (ScriptableObject)Activator.CreateInstance(type, true);
             so.name = "";
+            // as the engine creates them: serialized strings, lists and plain objects are never null
+            Cloner.FillDefaults(so);
             PlayerLoop.Send(so, "Awake");
             PlayerLoop.Send(so, "OnEnable");
             return so;

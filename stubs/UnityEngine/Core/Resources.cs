@@ -131,7 +131,7 @@ namespace UnityEngine
                 if (parent != null) go.transform.SetParentRaw(parent);
                 foreach (JObject c in j["components"] ?? new JArray())
                 {
-                    var component = go.AddComponent(FindType((string)c["type"]));
+                    var component = go.AddComponent(FindType((string)(c["$type"] ?? c["type"])));
                     if (component is Behaviour b && c["enabled"] != null) b.enabled = (bool)c["enabled"];
                     fields.Add((component, c));
                 }
@@ -162,7 +162,8 @@ namespace UnityEngine
             var fields = Cloner.SerializedFields(type);
             foreach (var p in _json.Properties())
             {
-                if (p.Name is "type" or "name" or "enabled") continue;
+                // "$type" names the class of a component whose own fields include one named type
+                if (p.Name is "$type" or "name" or "enabled" || p.Name == "type" && _json["$type"] == null) continue;
                 var field = fields.FirstOrDefault(f => f.Name == p.Name);
                 if (field != null) { field.SetValue(_target, p.Value.ToObject(field.FieldType, serializer)); continue; }
                 var property = type.GetProperty(p.Name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
