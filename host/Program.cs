@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -76,6 +77,10 @@ public static class Program
     {
         var data = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, clickCount = 1 };
         foreach (var handler in _target.GetComponents<IPointerClickHandler>()) handler.OnPointerClick(data);
+        // An object with a 2D collider gets the mouse-up message, as the engine sends it to scripts.
+        if (_target.GetComponent<Collider2D>() != null)
+            foreach (var script in _target.GetComponents<MonoBehaviour>())
+                script.GetType().GetMethod("OnMouseUp", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.Invoke(script, null);
     }
 
     /// <summary>The open views (top last) and the text of the active objects under each root.</summary>

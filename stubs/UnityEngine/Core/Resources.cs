@@ -103,6 +103,7 @@ namespace UnityEngine
             {
                 var type = json["type"] != null ? FindType((string)json["type"]) : _type;
                 asset = (Object)Cloner.NewInstance(type);
+                s_cache[_path] = asset; // assets that refer to each other get this one, not a loop
                 Populate(asset, json);
                 Cloner.FillDefaults(asset);
                 PlayerLoop.Send(asset, "Awake");

@@ -18,6 +18,9 @@ namespace UnityEngine
 
         public Material(Shader _shader) { shader = _shader; }
 
+        // A material asset read from its file.
+        Material() { }
+
         /// <summary>A copy of the other material's shader, values and settings.</summary>
         public Material(Material _source)
         {
