@@ -35,5 +35,36 @@ public class WorldMapTests : EngineTest
         Assert.Equal("Origin", Map.narrativeDisplayNameText.text);
         Assert.Equal(1f, Map.nodeUI.alpha);
         Assert.True(Map.startButton.interactable);
+        Program.Click(Map.backButton.gameObject);
+        Frames(30);
+        Assert.Null(Samsara.I.currentSelectNode);
+
+        // A won level comes back as EndNode: three stars, rewards, the neighbours unlock.
+        Samsara.I.EndNode(origin.config, true, 0);
+        Frames(60);
+        var reward = UIManager.Instance.GetView<UI_RewardPopup>();
+        Assert.True(reward.IsOpen);
+        Program.Click(reward.btnConfirm.gameObject);
+        Frames(120);
+        Assert.True(origin.IsFullComplete);
+        Assert.True(Node(0, 1).IsUnlock && Samsara.I.RogueNode.IsUnlock && Samsara.I.SandBoxNode.IsUnlock);
+        Assert.Equal(4, Samsara.I.MaxGodPoint);
+        Assert.Equal(2, Samsara.I.MaxSupplyPoint);
+        Assert.Equal(10, Samsara.I.faithCoin);
+        Assert.True(Map.toggle_CustomMode.gameObject.activeSelf);
+        Assert.True(FileIO.CheckFileExists(Game.I.GetSavePath(Game.SAVE_DATA_SAMSARA)));
+
+        // Back to the menu and start again: a new map object loads the saved state.
+        var before = Samsara.I;
+        Game.I.BackToMainMenu();
+        Frames(120);
+        Program.Click(Program.Find("MainMenu/Start"));
+        Frames(150);
+        Assert.NotSame(before, Samsara.I);
+        Assert.True(Node(0, 0).IsFullComplete);
+        Assert.True(Node(0, 1).IsUnlock);
+        Assert.Equal(10, Samsara.I.faithCoin);
+        Assert.Equal(4, Samsara.I.MaxGodPoint);
+        Assert.Empty(PlayerLoop.exceptions);
     }
 }
