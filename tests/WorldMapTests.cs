@@ -19,6 +19,18 @@ public class WorldMapTests : EngineTest
         Frames(150);
     }
 
+    static T Config<T>(string _path) where T : Object => Resources.Load<T>("Configs/" + _path);
+
+    /// <summary>A won level comes back to the map as OnEnter applies it; the first reward popup is confirmed.</summary>
+    static void Complete(int _x, int _y)
+    {
+        Samsara.I.EndNode(Node(_x, _y).config, true, 0);
+        Samsara.I.RefreshNodeSettingUnlock();
+        Frames(60);
+        Program.Click(UIManager.Instance.GetView<UI_RewardPopup>().btnConfirm.gameObject);
+        Frames(120);
+    }
+
     [Fact]
     public void StartReachesMapSelectNodeCompleteUnlocksAndSaveLoads()
     {
@@ -48,8 +60,8 @@ public class WorldMapTests : EngineTest
         Frames(120);
         Assert.True(origin.IsFullComplete);
         Assert.True(Node(0, 1).IsUnlock && Samsara.I.RogueNode.IsUnlock && Samsara.I.SandBoxNode.IsUnlock);
-        Assert.Equal(4, Samsara.I.MaxGodPoint);
-        Assert.Equal(2, Samsara.I.MaxSupplyPoint);
+        Assert.True(Samsara.I.gods[Resources.Load<Config_God>("Configs/God/God_Moon")]);
+        Assert.Equal(2, Samsara.I.supplies.Count);
         Assert.Equal(10, Samsara.I.faithCoin);
         Assert.True(Map.toggle_CustomMode.gameObject.activeSelf);
         Assert.True(FileIO.CheckFileExists(Game.I.GetSavePath(Game.SAVE_DATA_SAMSARA)));
@@ -64,7 +76,135 @@ public class WorldMapTests : EngineTest
         Assert.True(Node(0, 0).IsFullComplete);
         Assert.True(Node(0, 1).IsUnlock);
         Assert.Equal(10, Samsara.I.faithCoin);
-        Assert.Equal(4, Samsara.I.MaxGodPoint);
+        Assert.True(Samsara.I.gods[Resources.Load<Config_God>("Configs/God/God_Moon")]);
+        Assert.Empty(PlayerLoop.exceptions);
+    }
+
+    [Fact]
+    public void GodsAndSuppliesChosenWithinPointsAndRefusedStartShowsItsTip()
+    {
+        StartToWorldMap();
+        Complete(0, 0);
+        Program.Click(Node(0, 0).view.gameObject);
+        Frames(30);
+        var sun = Config<Config_God>("God/God_Sun");
+        var moon = Config<Config_God>("God/God_Moon");
+        Assert.Equal(Samsara.I.MaxGodPoint, Map.selectGodUIs.Count(a => a.gameObject.activeSelf));
+        Assert.Equal(0, Samsara.I.selectGods[sun]);
+
+        // Free the sun's slot, open the god window from it and take the moon.
+        Program.Click(Map.selectGodUIs[0].gameObject);
+        Assert.False(Samsara.I.selectGods.ContainsKey(sun));
+        Program.Click(Map.selectGodUIs[0].gameObject);
+        Assert.True(Map.godToggleWindow.activeSelf);
+        Program.Click(Map.godUIs.First(a => a.config == moon).gameObject);
+        Assert.Equal(0, Samsara.I.selectGods[moon]);
+        Assert.Equal(0, Samsara.I.RemainGodPoint);
+        Assert.False(Map.godToggleWindow.activeSelf);
+
+        // The one supply point is taken by the seeds: the tools are refused until the seeds go.
+        var tools = Map.supplyUIs.First(a => a.config == Config<Config_Supply>("Supply/Supply_Tools"));
+        Program.Click(tools.gameObject);
+        Assert.False(tools.toggle.isOn);
+        Assert.False(Samsara.I.selectSupplies.ContainsKey(tools.config));
+        Program.Click(Map.supplyUIs.First(a => a.config.name == "Supply_Seeds").gameObject);
+        Program.Click(tools.gameObject);
+        Assert.True(Samsara.I.selectSupplies.ContainsKey(tools.config));
+
+        // The forest may not start before the wishlist: the start is refused and the tip shows.
+        Program.Click(Map.backButton.gameObject);
+        Frames(30);
+        Program.Click(Node(0, 1).view.gameObject);
+        Frames(30);
+        Assert.True(Map.wishlistNodeTip.activeSelf);
+        Program.Click(Map.startButton.gameObject);
+        Frames(30);
+        Assert.Null(Samsara.I.processNode);
+        Program.Click(Map.addWishlist);
+        Assert.True(Map.startButton.interactable);
+        Assert.False(Map.wishlistNodeTip.activeSelf);
+        Assert.Empty(PlayerLoop.exceptions);
+    }
+
+    [Fact]
+    public void FaithShopUpgradesSupplySpendsFaithAndRefusesWhenShort()
+    {
+        StartToWorldMap();
+        Complete(0, 0);
+        Assert.True(Map.btn_Shop.gameObject.activeSelf);
+        Program.Click(Map.btn_Shop.gameObject);
+        var shop = UIManager.Instance.GetView<UI_FaithShop>();
+        Assert.True(shop.IsOpen);
+
+        Program.Click(shop.shopSupplyUIs.First(a => a.config.name == "Supply_Seeds").gameObject);
+        Assert.True(shop.btnShopUpgrade.gameObject.activeSelf);
+        Program.Click(shop.btnShopUpgrade.gameObject);
+        Assert.Equal(0, Samsara.I.faithCoin);
+        Assert.Contains(Config<Config_Supply>("Supply/Supply_Seeds2"), Samsara.I.supplies.Keys);
+        Assert.DoesNotContain(Config<Config_Supply>("Supply/Supply_Seeds"), Samsara.I.supplies.Keys);
+
+        // The next level costs 20 and no faith is left.
+        Program.Click(shop.shopSupplyUIs.First(a => a.config.name == "Supply_Seeds2").gameObject);
+        Assert.False(shop.btnShopUpgrade.gameObject.activeSelf);
+        Assert.Equal(Color.red, shop.costShopUpgrade.color);
+        Program.Click(shop.btnShopClose.gameObject);
+        Assert.False(shop.IsOpen);
+        Assert.Empty(PlayerLoop.exceptions);
+    }
+
+    [Fact]
+    public void RogueSetupChoicesGoToTheStartedNode()
+    {
+        StartToWorldMap();
+        Complete(0, 0);
+        Complete(0, 1);
+        Program.Click(Map.toggle_CustomMode.gameObject);
+        Frames(30);
+        Assert.Same(Samsara.I.RogueNode, Samsara.I.currentSelectNode);
+        Assert.Equal(2, Map.rogueFaithStageCount.options.Count);
+
+        Map.rogueFaithStageCount.value = 1;
+        Assert.Same(Config<Config_NodeSetting_Duration>("NodeSetting/Duration_Long"), Samsara.I.RogueDuration);
+        Assert.EndsWith("+5", Map.rogueRewardText.text);
+        Program.Click(Map.startButton.gameObject);
+        Frames(5);
+        Assert.Same(Samsara.I.RogueNode.config, Samsara.I.processNode);
+        Assert.Empty(PlayerLoop.exceptions);
+    }
+
+    [Fact]
+    public void SandBoxWorldCreatedListedRenamedAndDeleted()
+    {
+        StartToWorldMap();
+        Complete(0, 0);
+        Program.Click(Map.toggle_SandBoxMode.gameObject);
+        Frames(30);
+        Assert.Same(Samsara.I.SandBoxNode, Samsara.I.currentSelectNode);
+        Assert.False(Map.sandBoxStartButton.interactable);
+
+        var popup = UIManager.Instance.GetView<UI_Popup>();
+        Program.Click(Map.sandBoxNewSaveDataBtn.gameObject);
+        Program.Click(popup.btnConfirm.gameObject);
+        var world = Assert.Single(Samsara.I.sandBoxWorlds);
+        Assert.Same(world, Samsara.I.currentSandBoxWorld);
+        var row = Map.sandBoxWorldUIs[0];
+        Assert.Equal(world.displayName, row.nameText.text);
+        Assert.True(row.toggle.isOn);
+        Assert.True(Map.sandBoxStartButton.interactable);
+        Assert.True(Map.sandBoxMapSize.interactable);
+
+        Program.Click(row.renameBtn.gameObject);
+        var edit = UIManager.Instance.GetView<UI_NameEdit>();
+        edit.inputField.text = "Gaia";
+        Program.Click(edit.btnConfirm.gameObject);
+        Assert.Equal("Gaia", row.nameText.text);
+
+        Program.Click(row.deleteBtn.gameObject);
+        Program.Click(popup.btnConfirm.gameObject);
+        Assert.Empty(Samsara.I.sandBoxWorlds);
+        Assert.Null(Samsara.I.currentSandBoxWorld);
+        Assert.False(row.gameObject.activeSelf);
+        Assert.False(Map.sandBoxStartButton.interactable);
         Assert.Empty(PlayerLoop.exceptions);
     }
 }
