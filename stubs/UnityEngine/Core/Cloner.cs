@@ -108,7 +108,6 @@ namespace UnityEngine
             {
                 if (IsEngineType(f.DeclaringType)) continue;
                 var type = f.FieldType;
-                if (type.IsArray && type.GetArrayRank() > 1) continue; // not serialized by the engine
                 var value = f.GetValue(_obj);
                 if (value == null)
                 {
