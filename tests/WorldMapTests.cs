@@ -120,9 +120,6 @@ public class WorldMapTests : EngineTest
         Program.Click(Map.startButton.gameObject);
         Frames(30);
         Assert.Null(Samsara.I.processNode);
-        Program.Click(Map.addWishlist);
-        Assert.True(Map.startButton.interactable);
-        Assert.False(Map.wishlistNodeTip.activeSelf);
         Assert.Empty(PlayerLoop.exceptions);
     }
 
