@@ -13,6 +13,7 @@ public abstract class EngineTest : IDisposable
     protected EngineTest()
     {
         PlayerLoop.Reset();
+        Game.forceQuit = false;          // the game's own static, set where the Steam check quits
         Application.persistentDataPath = saveDir;
     }
 
