@@ -19,13 +19,6 @@ public class ModAndSteamTests : EngineTest
         Program.SetUpScenes();
     }
 
-    public override void Dispose()
-    {
-        // The ownership check sets it when it quits the game.
-        Game.forceQuit = false;
-        base.Dispose();
-    }
-
     static void Click(string _path)
     {
         Program.Click(Program.Find(_path));
@@ -88,15 +81,24 @@ public class ModAndSteamTests : EngineTest
     }
 
     [Fact]
-    public void WishlistIsKeptInTheSettingsAndTheCheckQuits()
+    public void WishlistOnTheWorldMapOpensItsNodeIsSavedAndTheCheckQuits()
     {
         StartScene(Program.BootScene, 120);
-        Game.I.OnAddWishlist();
+        Click("MainMenu/Start");
+        Frames(150);
+        var map = UIManager.Instance.GetView<UI_Samsara>();
+        var forest = Samsara.I.samsaraNodes[new Vector2Int(0, 1)];
+        Assert.Contains(forest.config, Config_Samsara.I.wishlistNodes);
+        Program.Click(forest.view.gameObject);
+        Frames(30);
+        Assert.False(map.startButton.interactable);
+        Click("UIManager(Clone)/UI_Samsara(Clone)/OptionUI/AddWishlist");
         Assert.True(Game.I.isWishlist);
+        Assert.True(Application.hasQuit);
+        Assert.False(map.wishlistNodeTip.activeSelf);
+        Assert.True(map.startButton.interactable);
         // Without Steam the store page goes to the browser.
         Assert.NotNull(Application.openedURL);
-        Frames(1);
-        Assert.True(Application.hasQuit);
         Game.I.SaveGameData();
         Game.I.isWishlist = false;
         Game.I.Load(FileIO.Load(Game.SAVE_DATA_GAME));
