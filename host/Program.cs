@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -22,6 +23,7 @@ public static class Program
         SceneManager.sceneTable["1_MainMenu"] = new[] { "Scenes/MainMenu" };
         SceneManager.sceneTable["2_Samsara"] = new[] { "Scenes/Samsara" };
         SceneManager.sceneTable["3_Level"] = new[] { "Scenes/Level" };
+        SceneManager.sceneTable["Mod"] = new[] { "Scenes/Mod" };
     }
 
     public static int Main(string[] _args)
@@ -29,7 +31,8 @@ public static class Program
         Application.persistentDataPath = Environment.GetEnvironmentVariable("GAME_DATA_PATH") ??
             Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "GodSimulation");
         SetUpScenes();
-        SceneManager.LoadScene(BootScene);
+        // The first argument names the scene to start from (e.g. "Mod", the mod editor).
+        SceneManager.LoadScene(_args.Length > 0 ? _args[0] : BootScene);
         PlayerLoop.RunFrames(120);
         string line;
         while (!Application.hasQuit && (line = Console.ReadLine()) != null)
@@ -52,6 +55,7 @@ public static class Program
             case "text":
                 var textArgs = arg.Split(' ', 2);
                 var field = Find(textArgs[0]).GetComponent<TMP_InputField>();
+                field.ActivateInputField();
                 field.text = textArgs.Length > 1 ? textArgs[1] : "";
                 field.DeactivateInputField();
                 break;
@@ -78,6 +82,10 @@ public static class Program
         if (_target.GetComponentsInParent<CanvasGroup>().Any(g => !g.blocksRaycasts)) throw new ArgumentException(_target.name + " takes no clicks now");
         var data = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, clickCount = 1 };
         foreach (var handler in _target.GetComponents<IPointerClickHandler>()) handler.OnPointerClick(data);
+        // An object with a 2D collider gets the mouse-up message, as the engine sends it to scripts.
+        if (_target.GetComponent<Collider2D>() != null)
+            foreach (var script in _target.GetComponents<MonoBehaviour>())
+                script.GetType().GetMethod("OnMouseUp", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.Invoke(script, null);
     }
 
     /// <summary>The open views (top last) and the text of the active objects under each root.</summary>
