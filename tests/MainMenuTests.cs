@@ -106,9 +106,20 @@ public class MainMenuTests : EngineTest
     }
 
     [Fact]
-    public void PauseMenuQuitsThroughTheConfirmPopup()
+    public void PauseMenuGoesBackToTheMainMenuAndQuitsThroughTheConfirmPopup()
     {
         Boot();
+        Click("MainMenu/Start");
+        Frames(120);
+        Assert.Equal(Game.Stage.Samsara, Game.I.stage);
+        Input.TapKey(KeyCode.Escape);
+        Frames(30);
+        Click(UI + "UI_PauseMenu(Clone)/BackMenu");
+        Frames(30);
+        Assert.Equal("1_MainMenu", SceneManager.GetActiveScene().name);
+        Assert.Equal(Game.Stage.MainMenu, Game.I.stage);
+        Assert.False(UIManager.Instance.IsStackView<UI_Samsara>());
+
         Input.TapKey(KeyCode.Escape);
         Frames(30);
         Assert.True(UIManager.Instance.GetView<UI_PauseMenu>().IsOpen);
@@ -117,6 +128,47 @@ public class MainMenuTests : EngineTest
         Assert.True(FileIO.CheckFileExists(Game.SAVE_DATA_GAME));
         Click(UI + "UI_Popup(Clone)/Confirm");
         Assert.True(Application.hasQuit);
+    }
+
+    // A running level as the game leaves it: its folder's Thumb (ProtoBufTool) and Samsara07 pointing at it.
+    static string SaveRunningLevel(string _version, bool _sandBox)
+    {
+        Object.Instantiate(Game.I.samsaraPrefab);
+        Samsara.I.Create();
+        Samsara.I.runningLevelSaveDataName = _sandBox ? new SandBoxWorld { guid = "1" }.SavePath : Game.I.GetSavePath(Game.SAVE_DATA_LEVEL);
+        Samsara.I.runningLevelIsSandBox = _sandBox;
+        Samsara.I.Save();
+        Object.Destroy(Samsara.I.gameObject);
+        ProtoBufTool.SaveFile(System.IO.Path.Combine(Samsara.I.runningLevelSaveDataName, "Thumb"), new Level.ThumbData { levelSaveDataVersion = _version });
+        return Samsara.I.runningLevelSaveDataName;
+    }
+
+    [Fact]
+    public void StartResumesALevelSaveOfTheCurrentVersion()
+    {
+        Boot();
+        SaveRunningLevel(Game.SAVE_DATA_LEVEL_VERSION, false);
+        Frames(1);
+        // The level scene is the level's own; an empty one shows where the start goes.
+        SceneManager.sceneTable["3_Level"] = new string[0];
+        Click("MainMenu/Start");
+        Frames(30);
+        Assert.Equal("3_Level", SceneManager.GetActiveScene().name);
+    }
+
+    [Fact]
+    public void StartDeletesASandBoxLevelSaveOfAnotherVersionWithItsPopup()
+    {
+        Boot();
+        string dir = SaveRunningLevel("v0.9", true);
+        Frames(1);
+        Click("MainMenu/Start");
+        Frames(120);
+        Assert.Equal("2_Samsara", SceneManager.GetActiveScene().name);
+        Assert.False(FileIO.CheckDirectoryExists(dir));
+        var popup = UIManager.Instance.GetView<UI_Popup>();
+        Assert.True(popup.IsOpen);
+        Assert.Equal(Config_LocalizedText.I.uiLoadDataVersionFail.Text.Text, popup.content.text);
     }
 
     static void AssertApplied()
