@@ -29,7 +29,8 @@ namespace UnityEngine
             {
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (f.IsNotSerialized || typeof(Delegate).IsAssignableFrom(f.FieldType)) continue;
+                    // Nor does the engine serialize arrays of more than one dimension.
+                    if (f.IsNotSerialized || typeof(Delegate).IsAssignableFrom(f.FieldType) || f.FieldType.IsArray && f.FieldType.GetArrayRank() > 1) continue;
                     if (IsEngineType(t)) { list.Add(f); continue; }
                     if (f.IsInitOnly) continue;
                     if (f.IsPublic || f.GetCustomAttributes().Any(a => a.GetType().Name is "SerializeField" or "SerializeReference")) list.Add(f);

@@ -153,9 +153,10 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>(bool includeInactive = false)
         {
             var list = new List<T>();
+            // The object itself is always searched; only inactive children are left out.
             void Walk(GameObject go)
             {
-                if (!includeInactive && !go.activeInHierarchy) return;
+                if (!includeInactive && go != this && !go.activeSelf) return;
                 foreach (var c in go.m_components) if (Matches(c, typeof(T))) list.Add((T)(object)c);
                 foreach (var child in go.m_transform.m_children) Walk(child.gameObject);
             }
