@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -7,11 +6,12 @@ using Xunit;
 /// <summary>A level started the way the world map's start button starts it (Samsara.ProcessNode → Game.LoadLevel).</summary>
 public class LevelTests : EngineTest
 {
-    protected readonly System.IO.StringWriter log = new System.IO.StringWriter();
+    // The game logs what its balanced coroutines catch; a test fails on any of it.
+    readonly System.IO.StringWriter m_log = new System.IO.StringWriter();
 
     void StartLevel()
     {
-        System.Console.SetError(log);
+        System.Console.SetError(m_log);
         Program.SetUpScenes();
         SceneManager.LoadScene(Program.BootScene);
         Frames(120);
@@ -19,17 +19,22 @@ public class LevelTests : EngineTest
         Samsara.I.Create();
         var node = ConfigTables.I.samsaraNodes.First(a => a.isBornUnlock);
         Game.I.LoadLevel(node, new ProcessNodeData(node), Samsara.I.selectGods.Keys.ToList(), Samsara.I.selectSupplies.Keys.ToList());
-        for (int i = 0; i < 20000 && (Level.I == null || !Level.I.IsCreated || Level.I.IsGenerating); i++) Frames(1);
+        for (int i = 0; i < 10000 && (Level.I == null || !Level.I.IsCreated || Level.I.IsGenerating); i++) Frames(1);
+        Assert.Empty(PlayerLoop.exceptions);
+        Assert.DoesNotContain("Exception:", m_log.ToString());
     }
 
     [Fact]
-    public void LevelGeneratesMapAndPlacesSocietiesHumansAndBeasts()
+    public void LevelGeneratesMapAndSettlesHumansInASociety()
     {
         StartLevel();
-        System.IO.File.WriteAllText("/tmp/lvl/log.txt", log.ToString() + $"\nDIAG gen={Level.I.IsGenerating} created={Level.I.IsCreated} grids={Map.I.grids?.Length} humans={UnitControl.I.humanDict.Count} beasts={UnitControl.I.beastDict.Count} nodes={UnitControl.I.resourceNodeDict.Count} lands={Map.I.multiLandPath?.LandGroups?.Count} frame={Time.frameCount}");
-        Assert.Empty(PlayerLoop.exceptions);
         Assert.Equal("3_Level", SceneManager.GetActiveScene().name);
-        Assert.NotEmpty(UnitControl.I.humanDict);
-        Assert.NotEmpty(SocietyControl.I.societyDict);
+        Assert.Equal(Game.Stage.Level, Game.I.stage);
+        Assert.False(Level.I.IsGenerating);
+        Assert.True(UIManager.Instance.IsStackView<UI_LevelHud>());
+        Assert.Contains(Map.I.multiLandPath.LandGroups, a => a.layer == TilemapLayer.Ground);
+        Assert.Equal(6, UnitControl.I.humanDict.Count);
+        var society = Assert.Single(SocietyControl.I.societyDict.Values);
+        Assert.All(UnitControl.I.humanDict.Values, a => Assert.Same(society, a.Society));
     }
 }
