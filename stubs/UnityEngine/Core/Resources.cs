@@ -75,6 +75,11 @@ namespace UnityEngine
         internal static Type FindType(string _name)
         {
             if (s_types.TryGetValue(_name, out var type)) return type;
+            // Assemblies load on first use, so the game's may not be loaded when its first asset is read.
+            if (s_types.Count == 0)
+                foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies())
+                    foreach (var reference in assembly.GetReferencedAssemblies())
+                        try { Assembly.Load(reference); } catch (FileNotFoundException) { }
             foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies())
             {
                 Type[] types;
@@ -103,6 +108,7 @@ namespace UnityEngine
             {
                 var type = json["type"] != null ? FindType((string)json["type"]) : _type;
                 asset = (Object)Cloner.NewInstance(type);
+                s_cache[_path] = asset; // assets that refer to each other get this one, not a loop
                 Populate(asset, json);
                 Cloner.FillDefaults(asset);
                 PlayerLoop.Send(asset, "Awake");
@@ -126,7 +132,7 @@ namespace UnityEngine
                 if (parent != null) go.transform.SetParentRaw(parent);
                 foreach (JObject c in j["components"] ?? new JArray())
                 {
-                    var component = go.AddComponent(FindType((string)c["type"]));
+                    var component = go.AddComponent(FindType((string)(c["$type"] ?? c["type"])));
                     if (component is Behaviour b && c["enabled"] != null) b.enabled = (bool)c["enabled"];
                     fields.Add((component, c));
                 }
@@ -157,7 +163,8 @@ namespace UnityEngine
             var fields = Cloner.SerializedFields(type);
             foreach (var p in _json.Properties())
             {
-                if (p.Name is "type" or "name" or "enabled") continue;
+                // "$type" names the class of a component whose own fields include one named type
+                if (p.Name is "$type" or "name" or "enabled" || p.Name == "type" && _json["$type"] == null) continue;
                 var field = fields.FirstOrDefault(f => f.Name == p.Name);
                 if (field != null) { field.SetValue(_target, p.Value.ToObject(field.FieldType, serializer)); continue; }
                 var property = type.GetProperty(p.Name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
