@@ -64,6 +64,11 @@ namespace UnityEngine
             SceneManagement.SceneManager.Reset();
             Resources.Reset();
             I2.Loc.LocalizationManager.Reset();
+            Input.Reset();
+            Screen.Reset();
+            QualitySettings.vSyncCount = 1;
+            AudioListener.volume = 1f;
+            Rendering.GraphicsSettings.renderPipelineAsset = null;
         }
 
         internal static void Register(Behaviour _b) => s_behaviours.Add(_b);

@@ -23,6 +23,8 @@ namespace UnityEngine
             fullScreenMode = _fullscreenMode;
         }
 
+        internal static void Reset() => SetDisplay(new Resolution { width = 1920, height = 1080, refreshRate = 60 });
+
         /// <summary>Stand-in API: the host describes the display (desktop mode first, then the other modes).</summary>
         public static void SetDisplay(Resolution _desktop, params Resolution[] _modes)
         {

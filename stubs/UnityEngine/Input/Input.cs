@@ -60,5 +60,16 @@ namespace UnityEngine
 
         /// <summary>Stand-in API: an axis value, kept until set again.</summary>
         public static void SetAxis(string _axisName, float _value) => s_axes[_axisName] = _value;
+
+        internal static void Reset()
+        {
+            s_pending.Clear();
+            s_held.Clear();
+            s_down.Clear();
+            s_up.Clear();
+            s_axes.Clear();
+            s_frame = -1;
+            mousePosition = Vector3.zero;
+        }
     }
 }
