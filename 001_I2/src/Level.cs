@@ -305,6 +305,7 @@ public class Level : MonoBehaviour
     public void LevelGenerate()
     {
         levelSeed = levelRandom.Next();
+        levelRandom = new Random(levelSeed);
         logicTime = Config_Level.I.levelBeginHour * Config_Level.I.logicToHour;
         CalculateTime();
         UIManager.Instance.StackView<UI_LevelHud>(new UIRequest_LevelHud());
