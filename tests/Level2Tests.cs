@@ -76,4 +76,80 @@ public class Level2Tests : EngineTest
         Assert.Equal(seed, Level.I.levelSeed);
         Assert.Equal(first, MapAndUnits());
     }
+
+    static string UnitIds() => string.Join(",", UnitControl.I.humanDict.Keys.Concat(UnitControl.I.beastDict.Keys).OrderBy(a => a));
+
+    /// <summary>Back to the main menu (it saves the level), then its Start button.</summary>
+    void BackToMenuAndStart(System.Action _betweenMenuAndStart = null)
+    {
+        Game.I.BackToMainMenu();
+        Frames(120);
+        Assert.Equal("1_MainMenu", SceneManager.GetActiveScene().name);
+        _betweenMenuAndStart?.Invoke();
+        Program.Click(GameObject.Find("MainMenu/Start"));
+        for (int i = 0; i < 3000 && (Level.I == null || Level.I.IsSaveDataSavingOrLoading || !Level.I.IsCreated); i++) Frames(1);
+        Frames(60);
+    }
+
+    [Fact]
+    public void BackToMainMenuSavesAndStartResumesWithTheSameUnits()
+    {
+        StartLevel();
+        UIManager.Instance.GetView<UI_LevelHud>().speedToggles[1].value.isOn = true;
+        Frames(300);
+        string ids = UnitIds();
+        int logic = Level.I.logicTime;
+        BackToMenuAndStart(() => Assert.True(FileIO.CheckFileExists(Game.I.GetSavePath(Game.SAVE_DATA_LEVEL) + "/Level")));
+        Assert.Equal("3_Level", SceneManager.GetActiveScene().name);
+        Assert.Equal(ids, UnitIds());
+        Assert.Single(SocietyControl.I.societyDict);
+        Assert.True(Level.I.logicTime >= logic);
+        Assert.Empty(PlayerLoop.exceptions);
+    }
+
+    [Fact]
+    public void ASaveThatFailsToLoadIsMovedAsideWithItsPopup()
+    {
+        StartLevel();
+        string dir = Game.I.GetSavePath(Game.SAVE_DATA_LEVEL);
+        BackToMenuAndStart(() => FileIO.SaveBytes(dir + "/Level/UnitControl", new byte[] { 0xff, 0xff, 0xff }));
+        Assert.Equal("2_Samsara", SceneManager.GetActiveScene().name);
+        Assert.False(FileIO.CheckDirectoryExists(dir));
+        Assert.True(FileIO.CheckDirectoryExists(Game.I.GetSavePath("Error_LastLevelSaveData")));
+        var popup = UIManager.Instance.GetView<UI_Popup>();
+        Assert.True(popup.IsOpen);
+        Assert.Equal(Config_LocalizedText.I.uiLoadDataFail.Text.Text, popup.content.text);
+    }
+}
+
+public class Level2Scratch : EngineTest
+{
+    [Fact]
+    public void Scratch()
+    {
+        var log = new System.IO.StringWriter();
+        System.Console.SetError(log);
+        Program.SetUpScenes();
+        SceneManager.LoadScene(Program.BootScene);
+        Frames(120);
+        Game.I.samsaraObj = Object.Instantiate(Game.I.samsaraPrefab);
+        Samsara.I.Create();
+        var node = ConfigTables.I.samsaraNodes.First(a => a.isBornUnlock);
+        Game.I.LoadLevel(node, new ProcessNodeData(node), Samsara.I.selectGods.Keys.ToList(), Samsara.I.selectSupplies.Keys.ToList());
+        for (int i = 0; i < 10000 && (Level.I == null || !Level.I.IsCreated || Level.I.IsGenerating); i++) Frames(1);
+        var hud = UIManager.Instance.GetView<UI_LevelHud>();
+        hud.speedToggles[2].value.isOn = true;
+        Frames(300);
+        var ids = string.Join(",", UnitControl.I.humanDict.Keys.Concat(UnitControl.I.beastDict.Keys).OrderBy(a => a));
+        System.IO.File.AppendAllText("/tmp/l2/scratch.txt", $"ids {ids}\n");
+        Game.I.BackToMainMenu();
+        Frames(200);
+        System.IO.File.AppendAllText("/tmp/l2/scratch.txt", $"scene {SceneManager.GetActiveScene().name} files {string.Join(" ", System.IO.Directory.GetFileSystemEntries(saveDir, "*", System.IO.SearchOption.AllDirectories))}\n");
+        Program.Click(GameObject.Find("MainMenu/Start"));
+        for (int i = 0; i < 3000 && (Level.I == null || Level.I.IsSaveDataSavingOrLoading || !Level.I.IsCreated); i++) Frames(1);
+        Frames(10);
+        var ids2 = string.Join(",", UnitControl.I.humanDict.Keys.Concat(UnitControl.I.beastDict.Keys).OrderBy(a => a));
+        System.IO.File.AppendAllText("/tmp/l2/scratch.txt", $"scene {SceneManager.GetActiveScene().name} ids {ids2}\n");
+        System.IO.File.WriteAllText("/tmp/l2/scratch_log.txt", log.ToString() + string.Join("\n", PlayerLoop.exceptions.Select(e => e.ToString())));
+    }
 }
