@@ -120,6 +120,34 @@ public class Level2Tests : EngineTest
         Assert.True(popup.IsOpen);
         Assert.Equal(Config_LocalizedText.I.uiLoadDataFail.Text.Text, popup.content.text);
     }
+
+    [Fact]
+    public void MapViewsSwitchAndCountersOpenTheInfoPanel()
+    {
+        StartLevel();
+        var hud = UIManager.Instance.GetView<UI_LevelHud>();
+        Assert.Equal(MapViewType.Society, Level.I.CurMapViewType);
+        Program.Click(hud.beliefViewToggle.gameObject);
+        Frames(5);
+        Assert.Equal(MapViewType.Belief, Level.I.CurMapViewType);
+        Program.Click(hud.beliefViewToggle.gameObject);
+        Frames(5);
+        Assert.Equal(MapViewType.None, Level.I.CurMapViewType);
+
+        Program.Click(hud.humanUI.EventTrigger.gameObject);
+        Frames(30);
+        var human = Assert.IsType<Human>(PlayerControl.I.CurrentReadable);
+        Assert.Same(human, hud.infoPanelUI.target);
+        string shown = Program.Show();
+        Assert.Contains("infoPanelUI/nameText: " + human.unitLinker.GetFullName(), shown);
+        Assert.Contains($"infoPanelUI/healthText: Healthy ({human.attributeHandler.Health}/", shown);
+
+        Program.Click(hud.societyUI.EventTrigger.gameObject);
+        Frames(30);
+        var society = Assert.IsType<Society>(hud.infoPanelUI.target);
+        Assert.Contains($"infoPanelUI/healthText: Text/uiTotalPopulation_text({society.humans.Count})", Program.Show());
+        Assert.DoesNotContain("Exception:", m_log.ToString());
+    }
 }
 
 public class Level2Scratch : EngineTest
@@ -138,18 +166,16 @@ public class Level2Scratch : EngineTest
         Game.I.LoadLevel(node, new ProcessNodeData(node), Samsara.I.selectGods.Keys.ToList(), Samsara.I.selectSupplies.Keys.ToList());
         for (int i = 0; i < 10000 && (Level.I == null || !Level.I.IsCreated || Level.I.IsGenerating); i++) Frames(1);
         var hud = UIManager.Instance.GetView<UI_LevelHud>();
-        hud.speedToggles[2].value.isOn = true;
-        Frames(300);
-        var ids = string.Join(",", UnitControl.I.humanDict.Keys.Concat(UnitControl.I.beastDict.Keys).OrderBy(a => a));
-        System.IO.File.AppendAllText("/tmp/l2/scratch.txt", $"ids {ids}\n");
-        Game.I.BackToMainMenu();
-        Frames(200);
-        System.IO.File.AppendAllText("/tmp/l2/scratch.txt", $"scene {SceneManager.GetActiveScene().name} files {string.Join(" ", System.IO.Directory.GetFileSystemEntries(saveDir, "*", System.IO.SearchOption.AllDirectories))}\n");
-        Program.Click(GameObject.Find("MainMenu/Start"));
-        for (int i = 0; i < 3000 && (Level.I == null || Level.I.IsSaveDataSavingOrLoading || !Level.I.IsCreated); i++) Frames(1);
-        Frames(10);
-        var ids2 = string.Join(",", UnitControl.I.humanDict.Keys.Concat(UnitControl.I.beastDict.Keys).OrderBy(a => a));
-        System.IO.File.AppendAllText("/tmp/l2/scratch.txt", $"scene {SceneManager.GetActiveScene().name} ids {ids2}\n");
+        Frames(30);
+        Program.Click(hud.humanUI.EventTrigger.gameObject);
+        Frames(30);
+        System.IO.File.AppendAllText("/tmp/l2/scratch.txt", $"target {hud.infoPanelUI.target} {PlayerControl.I.CurrentReadable}\n" + Program.Show() + "\n");
+        Program.Click(hud.societyUI.EventTrigger.gameObject);
+        Frames(30);
+        System.IO.File.AppendAllText("/tmp/l2/scratch.txt", $"target {hud.infoPanelUI.target} {PlayerControl.I.CurrentReadable}\n" + Program.Show() + "\n");
+        Program.Click(hud.beliefViewToggle.gameObject);
+        Frames(5);
+        System.IO.File.AppendAllText("/tmp/l2/scratch.txt", $"view {Level.I.CurMapViewType}\n");
         System.IO.File.WriteAllText("/tmp/l2/scratch_log.txt", log.ToString() + string.Join("\n", PlayerLoop.exceptions.Select(e => e.ToString())));
     }
 }
