@@ -148,34 +148,35 @@ public class Level2Tests : EngineTest
         Assert.Contains($"infoPanelUI/healthText: Text/uiTotalPopulation_text({society.humans.Count})", Program.Show());
         Assert.DoesNotContain("Exception:", m_log.ToString());
     }
-}
 
-public class Level2Scratch : EngineTest
-{
-    [Fact]
-    public void Scratch()
+    public override void Dispose()
     {
-        var log = new System.IO.StringWriter();
-        System.Console.SetError(log);
-        Program.SetUpScenes();
-        SceneManager.LoadScene(Program.BootScene);
-        Frames(120);
-        Game.I.samsaraObj = Object.Instantiate(Game.I.samsaraPrefab);
-        Samsara.I.Create();
-        var node = ConfigTables.I.samsaraNodes.First(a => a.isBornUnlock);
-        Game.I.LoadLevel(node, new ProcessNodeData(node), Samsara.I.selectGods.Keys.ToList(), Samsara.I.selectSupplies.Keys.ToList());
-        for (int i = 0; i < 10000 && (Level.I == null || !Level.I.IsCreated || Level.I.IsGenerating); i++) Frames(1);
+        PlayerLoop.frameDuration = 1f / 30f;
+        base.Dispose();
+    }
+
+    [Fact]
+    public void SpeedButtonsRunTimeHumansAgeAndHungerAndPauseStopsIt()
+    {
+        StartLevel();
         var hud = UIManager.Instance.GetView<UI_LevelHud>();
-        Frames(30);
-        Program.Click(hud.humanUI.EventTrigger.gameObject);
-        Frames(30);
-        System.IO.File.AppendAllText("/tmp/l2/scratch.txt", $"target {hud.infoPanelUI.target} {PlayerControl.I.CurrentReadable}\n" + Program.Show() + "\n");
-        Program.Click(hud.societyUI.EventTrigger.gameObject);
-        Frames(30);
-        System.IO.File.AppendAllText("/tmp/l2/scratch.txt", $"target {hud.infoPanelUI.target} {PlayerControl.I.CurrentReadable}\n" + Program.Show() + "\n");
-        Program.Click(hud.beliefViewToggle.gameObject);
-        Frames(5);
-        System.IO.File.AppendAllText("/tmp/l2/scratch.txt", $"view {Level.I.CurMapViewType}\n");
-        System.IO.File.WriteAllText("/tmp/l2/scratch_log.txt", log.ToString() + string.Join("\n", PlayerLoop.exceptions.Select(e => e.ToString())));
+        // Over 40 frames a second the level lets its time scale climb to the chosen speed.
+        PlayerLoop.frameDuration = 1f / 41f;
+        Program.Click(hud.speedToggles[2].value.gameObject);
+        var human = UnitControl.I.humanDict.Values.First();
+        int age = human.attributeHandler.age, day = Level.I.dayTime;
+        Frames(600);
+        Assert.Equal(2, Level.I.targetTimeScale);
+        Assert.True(Level.I.dayTime > day);
+        Assert.True(human.attributeHandler.age > age);
+        Assert.True(human.attributeHandler.hungry < human.attributeHandler.GetAttributeMaxValue(AttributeType.Hungry));
+        Assert.Equal((Level.I.dayTime + 1).ToString(), hud.timeText.text);
+        Assert.Equal(UnitControl.I.worldHumans[Config_Level.I.mainWorld].Count.ToString(), hud.humanUI.countText.text);
+
+        Program.Click(hud.speedToggles[0].value.gameObject);
+        Frames(2);
+        int logic = Level.I.logicTime;
+        Frames(60);
+        Assert.Equal(logic, Level.I.logicTime);
     }
 }

@@ -43,7 +43,7 @@ public class AnimalHandler
         eventLogs = new EventLogs();
         holder = _holder;
         holder.unitLinker.animalHandler = this;
-        m_isAnimal = holder.unitLinker.GetUnitBasicType().HasFlag(UnitBasicType.Animal);
+        m_isAnimal = UnitBasicType.Animal.HasFlag(holder.unitLinker.GetUnitBasicType());
 
         holder.unitLinker.AddListener(UnitEventType.PassHour, () =>
         {
