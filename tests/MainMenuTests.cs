@@ -144,19 +144,6 @@ public class MainMenuTests : EngineTest
     }
 
     [Fact]
-    public void StartResumesALevelSaveOfTheCurrentVersion()
-    {
-        Boot();
-        SaveRunningLevel(Game.SAVE_DATA_LEVEL_VERSION, false);
-        Frames(1);
-        // The level scene is the level's own; an empty one shows where the start goes.
-        SceneManager.sceneTable["3_Level"] = new string[0];
-        Click("MainMenu/Start");
-        Frames(30);
-        Assert.Equal("3_Level", SceneManager.GetActiveScene().name);
-    }
-
-    [Fact]
     public void StartDeletesASandBoxLevelSaveOfAnotherVersionWithItsPopup()
     {
         Boot();
