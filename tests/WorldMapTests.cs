@@ -6,6 +6,10 @@ using Xunit;
 /// <summary>The world map, reached as the program reaches it: boot, main menu, start button.</summary>
 public class WorldMapTests : EngineTest
 {
+    // The game logs what its balanced coroutines catch; a level test fails on any of it.
+    static readonly System.IO.StringWriter log = new System.IO.StringWriter();
+    public WorldMapTests() { log.GetStringBuilder().Clear(); System.Console.SetError(log); }
+
     static UI_Samsara Map => UIManager.Instance.GetView<UI_Samsara>();
     static SamsaraNode Node(int _x, int _y) => Samsara.I.samsaraNodes[new Vector2Int(_x, _y)];
 
@@ -17,6 +21,16 @@ public class WorldMapTests : EngineTest
         Frames(120);
         Program.Click(Program.Find("MainMenu/Start"));
         Frames(150);
+    }
+
+    /// <summary>Runs frames until the started level is generated or loaded.</summary>
+    static void WaitLevel()
+    {
+        for (int i = 0; i < 10000 && (Level.I == null || !Level.I.IsCreated || Level.I.IsGenerating || Level.I.IsSaveDataSavingOrLoading); i++) Frames(1);
+        Frames(30);
+        Assert.DoesNotContain("Exception:", log.ToString());
+        Assert.Equal("3_Level", SceneManager.GetActiveScene().name);
+        Assert.Equal(Game.Stage.Level, Game.I.stage);
     }
 
     static T Config<T>(string _path) where T : Object => Resources.Load<T>("Configs/" + _path);
@@ -166,6 +180,14 @@ public class WorldMapTests : EngineTest
         Program.Click(Map.startButton.gameObject);
         Frames(5);
         Assert.Same(Samsara.I.RogueNode.config, Samsara.I.processNode);
+        WaitLevel();
+        var data = Level.I.processNodeData;
+        Assert.True(data.isRogue);
+        Assert.Same(Samsara.I.RogueDuration, data.duration);
+        Assert.Same(Samsara.I.RoguePaganCount, data.paganCount);
+        Assert.Equal(data.paganCount.paganCount, data.paganFaiths.Count);
+        Assert.Contains(data.mapSize, Samsara.I.UnlockMapSizes);
+        Assert.NotEmpty(UnitControl.I.humanDict);
         Assert.Empty(PlayerLoop.exceptions);
     }
 
