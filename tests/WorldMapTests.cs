@@ -226,4 +226,49 @@ public class WorldMapTests : EngineTest
         Assert.False(Map.sandBoxStartButton.interactable);
         Assert.Empty(PlayerLoop.exceptions);
     }
+
+    /// <summary>A new world starts a sandbox level; the pause menu saves it and leaves it for the map
+    /// (Game.BackToSamsara); started again, the world's saved level is loaded (Game.LoadWorld).</summary>
+    [Fact]
+    public void SandBoxWorldEnteredSavedLeftForTheMapAndLoaded()
+    {
+        StartToWorldMap();
+        Complete(0, 0);
+        Program.Click(Map.toggle_SandBoxMode.gameObject);
+        Frames(30);
+        Program.Click(Map.sandBoxNewSaveDataBtn.gameObject);
+        Program.Click(UIManager.Instance.GetView<UI_Popup>().btnConfirm.gameObject);
+        var world = Samsara.I.currentSandBoxWorld;
+        Program.Click(Map.sandBoxStartButton.gameObject);
+        WaitLevel();
+        Assert.True(Level.I.IsSandBox);
+        Assert.Empty(Level.I.gods);
+        var ids = string.Join(",", UnitControl.I.humanDict.Keys.OrderBy(a => a));
+        int seed = Level.I.levelSeed;
+
+        Input.TapKey(KeyCode.Escape);
+        Frames(30);
+        var pause = UIManager.Instance.GetView<UI_PauseMenu>();
+        Assert.True(pause.IsOpen && pause.sandBoxLeaveButton.gameObject.activeSelf);
+        Program.Click(pause.sandBoxSaveButton.gameObject);
+        Frames(120);
+        Assert.NotNull(world.LoadThumbData());
+        Program.Click(pause.sandBoxLeaveButton.gameObject);
+        Program.Click(UIManager.Instance.GetView<UI_Popup>().btnConfirm.gameObject);
+        Frames(120);
+        Assert.Equal("2_Samsara", SceneManager.GetActiveScene().name);
+        Assert.Equal(Game.Stage.Samsara, Game.I.stage);
+        Assert.True(Map.IsOpen);
+
+        // The map comes back with the sandbox node selected (EndNode) and its world list shown.
+        Assert.Same(Samsara.I.SandBoxNode, Samsara.I.currentSelectNode);
+        Assert.Same(world, Samsara.I.currentSandBoxWorld);
+        Assert.True(Map.sandBoxWorldUIs[0].toggle.isOn);
+        Program.Click(Map.sandBoxStartButton.gameObject);
+        WaitLevel();
+        Assert.True(Level.I.IsSandBox);
+        Assert.Equal(seed, Level.I.levelSeed);
+        Assert.Equal(ids, string.Join(",", UnitControl.I.humanDict.Keys.OrderBy(a => a)));
+        Assert.Empty(PlayerLoop.exceptions);
+    }
 }
