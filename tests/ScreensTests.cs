@@ -60,4 +60,48 @@ public class ScreensTests : EngineTest
         }
         NoErrors();
     }
+
+    [Fact]
+    public void GenealogyShowsAHumansFamilyTree()
+    {
+        StartLevel();
+        // The level's first humans have no kin yet: a couple and their child are linked as marriage and birth link them.
+        var humans = UnitControl.I.humanDict.Values.ToList();
+        Human father = humans[0], mother = humans[1], child = humans[2];
+        father.unitLinker.AddSpecialRelationship(mother, SpecialRelationship.Couple);
+        mother.unitLinker.AddSpecialRelationship(father, SpecialRelationship.Couple);
+        foreach (var parent in new[] { father, mother })
+        {
+            child.unitLinker.AddSpecialRelationship(parent, SpecialRelationship.Parent);
+            parent.unitLinker.AddSpecialRelationship(child, SpecialRelationship.Child);
+        }
+        Read(father);
+        Program.Click(Program.Find(Hud + "infoPanelUI/btnGenealogy"));
+        Frames(30);
+        var view = UIManager.Instance.GetView<UI_Genealogy>();
+        Assert.True(UIManager.Instance.IsStackView<UI_Genealogy>());
+        string Role(Human _human) => view.genealogyUIs.Single(a => a.Key.human == _human).Value.roleName.text;
+        Vector2Int Point(Human _human) => view.genealogyNodes.Values.Single(a => a.human == _human).point;
+        Assert.Equal(3, view.genealogyUIs.Count);
+        Assert.Equal(father.DisplayName + "\n(Self)", Role(father));
+        Assert.Equal(mother.DisplayName, Role(mother));
+        Assert.Equal(new Vector2Int(1, 0), Point(mother));          // the partner on the right
+        Assert.Equal(new Vector2Int(1, -1), Point(child));          // their child below
+        Assert.Equal(2, view.genealogyLineUIs.Count(a => a.gameObject.activeSelf));
+
+        // A click on the child's portrait centres the tree on the child, with both parents above, and reads the child.
+        Program.Click(view.genealogyUIs.Single(a => a.Key.human == child).Value.gameObject);
+        Frames(30);
+        Assert.Equal(child.DisplayName + "\n(Self)", Role(child));
+        Assert.Equal(new[] { 1, 1 }, new[] { Point(father).y, Point(mother).y });
+        Assert.Same(child, PlayerControl.I.CurrentReadable);
+        // Back in the history, then close: the HUD resumes.
+        Program.Click(Program.Find("UIManager(Clone)/UI_Genealogy(Clone)/lastButton"));
+        Assert.Same(father, view.CurHuman);
+        Program.Click(Program.Find("UIManager(Clone)/UI_Genealogy(Clone)/btnClose"));
+        Frames(30);
+        Assert.False(UIManager.Instance.IsStackView<UI_Genealogy>());
+        Assert.False(UIManager.Instance.GetView<UI_LevelHud>().isPause);
+        NoErrors();
+    }
 }
