@@ -104,4 +104,38 @@ public class ScreensTests : EngineTest
         Assert.False(UIManager.Instance.GetView<UI_LevelHud>().isPause);
         NoErrors();
     }
+
+    [Fact]
+    public void RankingListsAndFindsUnitsByTheirFigures()
+    {
+        StartLevel();
+        const string View = "UIManager(Clone)/UI_SearchRanking(Clone)/";
+        string[] Row(int _i) => new[] { "rank", "name", "value" }.Select(a => Text(View + $"items/item{_i}/" + a)).ToArray();
+        Program.Click(Program.Find(Hud + "btnRanking"));
+        Assert.True(UIManager.Instance.IsStackView<UI_SearchRanking>());
+        // Units by fight power, strongest first.
+        var humans = UnitControl.I.humanDict.Values.OrderByDescending(a => a.unitLinker.BattlePower).ToList();
+        Assert.Equal(new[] { "1", humans[0].DisplayName, humans[0].unitLinker.BattlePower.ToString("0.#") }, Row(0));
+        Assert.Equal("1/1", Text(View + "pageText"));
+        // Humans by strength, weakest first.
+        Program.Click(Program.Find(View + "types/Human"));
+        Program.Click(Program.Find(View + "tags/Strength/toggle"));
+        Program.Click(Program.Find(View + "order/ascending"));
+        var weakest = humans.Min(a => a.unitLinker.attributeHandler.Strength);
+        Assert.Equal(weakest.ToString(), Row(0)[2]);
+        Assert.Throws<System.ArgumentException>(() => Program.Find(View + "tags/Population/toggle"));   // a society's tag is hidden
+        // Societies by population: the one society of six.
+        Program.Click(Program.Find(View + "types/Society"));
+        Program.Click(Program.Find(View + "tags/Population/toggle"));
+        var society = SocietyControl.I.societyDict.Values.Single();
+        Assert.Equal(new[] { "1", society.DisplayName, "6" }, Row(0));
+        Assert.False(Program.Find(View + "items").transform.Find("item1").gameObject.activeSelf);
+        // A click on an entry reads it.
+        Program.Click(Program.Find(View + "items/item0"));
+        Assert.Same(society, PlayerControl.I.CurrentReadable);
+        Program.Click(Program.Find(View + "btnClose"));
+        Frames(30);
+        Assert.False(UIManager.Instance.IsStackView<UI_SearchRanking>());
+        NoErrors();
+    }
 }
