@@ -24,6 +24,7 @@ public static class Program
         SceneManager.sceneTable["2_Samsara"] = new[] { "Scenes/Samsara" };
         SceneManager.sceneTable["3_Level"] = new[] { "Scenes/Level" };
         SceneManager.sceneTable["Mod"] = new[] { "Scenes/Mod" };
+        SceneManager.sceneTable["PathTest"] = new[] { "Scenes/PathTest" };
     }
 
     public static int Main(string[] _args)

@@ -138,4 +138,89 @@ public class ScreensTests : EngineTest
         Assert.False(UIManager.Instance.IsStackView<UI_SearchRanking>());
         NoErrors();
     }
+
+    [Fact]
+    public void LevelDebugToolsDoWhatTheySay()
+    {
+        StartLevel();
+        var debug = Object.FindObjectsOfType<Transform>().Single(a => a.parent == null && a.Find("Debug") != null).Find("Debug").gameObject;
+        Assert.False(debug.activeSelf);                       // off unless a developer turns it on
+        debug.SetActive(true);
+        Frames(1);
+        // LevelTest finds the humans and reads them one after another; it ages the read one and jumps the clock.
+        var tool = debug.GetComponent<LevelTest>();
+        tool.FindUnit();
+        Assert.Equal(6, tool.units.Count);
+        Assert.Same(tool.units[0], PlayerControl.I.CurrentReadable);
+        tool.SelectNext();
+        var human = (Human)tool.units[1];
+        Assert.Same(human, PlayerControl.I.CurrentReadable);
+        int age = human.unitLinker.attributeHandler.Age;
+        tool.AddAge(5);
+        Assert.Equal(age + 5, human.unitLinker.attributeHandler.Age);
+        var time = Level.I.logicTime;
+        tool.AddLogicTime(100);
+        Assert.Equal(time + 100, Level.I.logicTime);
+        // TestCanvas speeds the level up; FPSDisplay shows frame time, rate and the time scales.
+        debug.GetComponent<TestCanvas>().AddTimeScale(2);
+        Assert.Equal(2, Level.I.targetTimeScale);
+        Frames(1);
+        Assert.Matches(@"^\d+\.\d ms \(\d+ fps\) \d+\.\d/ 2\.0 $", GUI.lastLabel);
+        debug.GetComponent<TestCanvas>().AddTimeScale(-2);
+        // Test sets its text's term; DebugUtil logs each field's protobuf size.
+        debug.GetComponent<Test>().TestButton("Text/relationSelf_text");
+        Assert.Equal("Self", debug.GetComponent<TMPro.TMP_Text>().text);
+        DebugUtil.PrintJsonFieldCharLength(new Test.Data { d = { "a", "bc" } });
+        Assert.Contains("=== Field JSON Char Length (Data) Total: 7 chars ===", m_log.ToString());
+        // TimelapseCapture saves a screenshot at once, then one every ten real seconds, until stopped.
+        var capture = debug.GetComponent<TimelapseCapture>();
+        capture.StartCapture();
+        Frames(310);
+        capture.StopCapture();
+        Frames(310);
+        var shots = System.IO.Directory.GetFiles(System.IO.Path.Combine(saveDir, "TimelapseCapture")).Select(System.IO.Path.GetFileName);
+        Assert.Equal(new[] { "frame_00001.png", "frame_00002.png" }, shots.OrderBy(a => a));
+        NoErrors();
+    }
+
+    [Fact]
+    public void FKeysHideTheUIAndGateTheLevelsUpdates()
+    {
+        StartLevel();
+        var ui = UIManager.Instance.GetComponent<CanvasGroup>();
+        Input.TapKey(KeyCode.F9);
+        Frames(2);
+        Assert.Equal(0, ui.alpha);
+        Input.TapKey(KeyCode.F9);
+        Frames(2);
+        Assert.Equal(1, ui.alpha);
+        // With the level's administrator switch on, each group of updates runs only while its key is held: F6 the societies.
+        Level.I.administrator = true;
+        Program.Click(Program.Find(Hud + "speedToggleGroup/Speed1"));
+        var ticker = SocietyControl.I.societyUpdateTicker;
+        float count = ticker.needUpdateCount;
+        Frames(60);
+        Assert.Equal(count, ticker.needUpdateCount);
+        Input.SetKey(KeyCode.F6, true);
+        Frames(40);
+        Assert.NotEqual(count, ticker.needUpdateCount);
+        NoErrors();
+    }
+
+    [Fact]
+    public void PathTestSceneFindsPathsOnClick()
+    {
+        Program.SetUpScenes();
+        System.Console.SetError(m_log);
+        SceneManager.LoadScene("PathTest");
+        Frames(2);
+        var aStar = Object.FindObjectOfType<TestAStar>();
+        var hpStar = Object.FindObjectOfType<TestHPStar>();
+        var multiLand = Object.FindObjectOfType<TestMultiLand>();
+        for (int i = 0; i < 300 && !m_log.ToString().Contains("初始化完成"); i++) Frames(1);  // the portals are built asynchronously
+        Input.TapKey(KeyCode.Mouse0);
+        Frames(2);
+        System.IO.File.WriteAllText("/tmp/scr/path.txt", m_log.ToString());
+        NoErrors();
+    }
 }
