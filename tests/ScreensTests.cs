@@ -208,19 +208,28 @@ public class ScreensTests : EngineTest
     }
 
     [Fact]
-    public void PathTestSceneFindsPathsOnClick()
+    public void PathTestToolsFindPathsOnClick()
     {
-        Program.SetUpScenes();
-        System.Console.SetError(m_log);
-        SceneManager.LoadScene("PathTest");
-        Frames(2);
-        var aStar = Object.FindObjectOfType<TestAStar>();
-        var hpStar = Object.FindObjectOfType<TestHPStar>();
-        var multiLand = Object.FindObjectOfType<TestMultiLand>();
-        for (int i = 0; i < 300 && !m_log.ToString().Contains("初始化完成"); i++) Frames(1);  // the portals are built asynchronously
+        StartLevel();
+        var debug = Object.FindObjectsOfType<Transform>().Single(a => a.parent == null && a.Find("Debug") != null).Find("Debug");
+        debug.gameObject.SetActive(true);
+        foreach (var tool in new[] { "TestAStar", "TestHPStar", "TestMultiLand" }) debug.Find(tool).gameObject.SetActive(true);
+        for (int i = 0; i < 300 && System.Text.RegularExpressions.Regex.Matches(m_log.ToString(), "初始化完成").Count < 2; i++) Frames(1);  // HPA* builds its portals asynchronously
+        // A left click searches from start to end on each noise map.
         Input.TapKey(KeyCode.Mouse0);
         Frames(2);
-        System.IO.File.WriteAllText("/tmp/scr/path.txt", m_log.ToString());
+        var aStar = debug.GetComponentInChildren<TestAStar>();
+        var aPath = (System.Collections.Generic.List<Vector2Int>)typeof(TestAStar).GetField("finialPath", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(aStar);
+        Assert.Equal(aStar.start, aPath[0]);
+        Assert.True((aPath[^1] - aStar.end).sqrMagnitude <= 2);
+        var hpPath = debug.GetComponentInChildren<TestHPStar>().finialPath;
+        for (int i = 0; i < 100 && hpPath.result == PathResultType.Waiting; i++) Frames(1);
+        Assert.Equal(PathResultType.Success, hpPath.result);
+        Assert.NotEmpty(hpPath.path);
+        // TestMultiLand turns a block of water into land; its lands are updated some frames later.
+        debug.GetComponentInChildren<TestMultiLand>().ChangeLayer();
+        Frames(200);
+        Assert.Contains("MultiLandPath 开始更新", m_log.ToString());
         NoErrors();
     }
 }
