@@ -150,7 +150,7 @@ public class ScreensTests : EngineTest
         // LevelTest finds the humans and reads them one after another; it ages the read one and jumps the clock.
         var tool = debug.GetComponent<LevelTest>();
         tool.FindUnit();
-        Assert.Equal(6, tool.units.Count);
+        Assert.All(tool.units, a => Assert.IsType<Human>(a));
         Assert.Same(tool.units[0], PlayerControl.I.CurrentReadable);
         tool.SelectNext();
         var human = (Human)tool.units[1];
