@@ -1,0 +1,182 @@
+using System.Linq;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+/// <summary>A level living on: its seed, time running, inspecting, save and resume.</summary>
+public class Level2Tests : EngineTest
+{
+    readonly System.IO.StringWriter m_log = new System.IO.StringWriter();
+
+    /// <summary>A Random whose first Next() gives the chosen level seed.</summary>
+    class SeedSource : System.Random
+    {
+        readonly int m_seed;
+        public SeedSource(int _seed) { m_seed = _seed; }
+        public override int Next() => m_seed;
+    }
+
+    /// <summary>Boots to the main menu, creates the world map and starts the tutorial node as its start
+    /// button does; with a seed, the scene switch's last step is run here with that seed drawn.</summary>
+    void StartLevel(int? _seed = null)
+    {
+        System.Console.SetError(m_log);
+        Program.SetUpScenes();
+        SceneManager.LoadScene(Program.BootScene);
+        Frames(120);
+        Game.I.samsaraObj = Object.Instantiate(Game.I.samsaraPrefab);
+        Samsara.I.Create();
+        var node = ConfigTables.I.samsaraNodes.First(a => a.isBornUnlock);
+        if (_seed == null)
+        {
+            Game.I.LoadLevel(node, new ProcessNodeData(node), Samsara.I.selectGods.Keys.ToList(), Samsara.I.selectSupplies.Keys.ToList());
+        }
+        else
+        {
+            SceneManager.LoadScene("3_Level");
+            Frames(1);
+            Level.I.processNodeData = new ProcessNodeData(node);
+            Level.I.gods = Samsara.I.selectGods.Keys.ToList();
+            Level.I.supplies = new System.Collections.Generic.List<Config_Supply>();
+            Level.I.Create();
+            Level.I.levelRandom = new SeedSource(_seed.Value);
+            Level.I.LevelGenerate();
+        }
+        WaitGenerated();
+    }
+
+    void WaitGenerated()
+    {
+        for (int i = 0; i < 10000 && (Level.I == null || !Level.I.IsCreated || Level.I.IsGenerating); i++) Frames(1);
+        Assert.Empty(PlayerLoop.exceptions);
+        Assert.DoesNotContain("Exception:", m_log.ToString());
+    }
+
+    static string MapAndUnits()
+    {
+        var b = Map.I.BoundsInt;
+        var biomes = new System.Text.StringBuilder();
+        for (int x = b.xMin; x < b.xMax; x++)
+            for (int y = b.yMin; y < b.yMax; y++)
+                biomes.Append(Map.I.GetMapPoint(new Vector2Int(x, y)).biome.index);
+        var units = UnitControl.I.humanDict.Values.Select(a => a.unitLinker.GetPivotPos().ToString())
+            .Concat(UnitControl.I.beastDict.Values.Select(a => a.config.name + a.unitLinker.GetPivotPos()));
+        return biomes + string.Join(";", units);
+    }
+
+    [Fact]
+    public void SameSeedGivesSameMapAndBeastsArePlaced()
+    {
+        StartLevel();
+        int seed = Level.I.levelSeed;
+        string first = MapAndUnits();
+        Assert.NotEmpty(UnitControl.I.beastDict);
+        PlayerLoop.Reset();
+        StartLevel(seed);
+        Assert.Equal(seed, Level.I.levelSeed);
+        Assert.Equal(first, MapAndUnits());
+    }
+
+    static string UnitIds() => string.Join(",", UnitControl.I.humanDict.Keys.Concat(UnitControl.I.beastDict.Keys).OrderBy(a => a));
+
+    /// <summary>Back to the main menu (it saves the level), then its Start button.</summary>
+    void BackToMenuAndStart(System.Action _betweenMenuAndStart = null)
+    {
+        Game.I.BackToMainMenu();
+        Frames(120);
+        Assert.Equal("1_MainMenu", SceneManager.GetActiveScene().name);
+        _betweenMenuAndStart?.Invoke();
+        Program.Click(GameObject.Find("MainMenu/Start"));
+        for (int i = 0; i < 3000 && (Level.I == null || Level.I.IsSaveDataSavingOrLoading || !Level.I.IsCreated); i++) Frames(1);
+        Frames(60);
+    }
+
+    [Fact]
+    public void BackToMainMenuSavesAndStartResumesWithTheSameUnits()
+    {
+        StartLevel();
+        UIManager.Instance.GetView<UI_LevelHud>().speedToggles[1].value.isOn = true;
+        Frames(300);
+        string ids = UnitIds();
+        int logic = Level.I.logicTime;
+        BackToMenuAndStart(() => Assert.True(FileIO.CheckFileExists(Game.I.GetSavePath(Game.SAVE_DATA_LEVEL) + "/Level")));
+        Assert.Equal("3_Level", SceneManager.GetActiveScene().name);
+        Assert.Equal(ids, UnitIds());
+        Assert.Single(SocietyControl.I.societyDict);
+        Assert.True(Level.I.logicTime >= logic);
+        Assert.Empty(PlayerLoop.exceptions);
+    }
+
+    [Fact]
+    public void ASaveThatFailsToLoadIsMovedAsideWithItsPopup()
+    {
+        StartLevel();
+        string dir = Game.I.GetSavePath(Game.SAVE_DATA_LEVEL);
+        BackToMenuAndStart(() => FileIO.SaveBytes(dir + "/Level/UnitControl", new byte[] { 0xff, 0xff, 0xff }));
+        Assert.Equal("2_Samsara", SceneManager.GetActiveScene().name);
+        Assert.False(FileIO.CheckDirectoryExists(dir));
+        Assert.True(FileIO.CheckDirectoryExists(Game.I.GetSavePath("Error_LastLevelSaveData")));
+        var popup = UIManager.Instance.GetView<UI_Popup>();
+        Assert.True(popup.IsOpen);
+        Assert.Equal(Config_LocalizedText.I.uiLoadDataFail.Text.Text, popup.content.text);
+    }
+
+    [Fact]
+    public void MapViewsSwitchAndCountersOpenTheInfoPanel()
+    {
+        StartLevel();
+        var hud = UIManager.Instance.GetView<UI_LevelHud>();
+        Assert.Equal(MapViewType.Society, Level.I.CurMapViewType);
+        Program.Click(hud.beliefViewToggle.gameObject);
+        Frames(5);
+        Assert.Equal(MapViewType.Belief, Level.I.CurMapViewType);
+        Program.Click(hud.beliefViewToggle.gameObject);
+        Frames(5);
+        Assert.Equal(MapViewType.None, Level.I.CurMapViewType);
+
+        Program.Click(hud.humanUI.EventTrigger.gameObject);
+        Frames(30);
+        var human = Assert.IsType<Human>(PlayerControl.I.CurrentReadable);
+        Assert.Same(human, hud.infoPanelUI.target);
+        string shown = Program.Show();
+        Assert.Contains("infoPanelUI/nameText: " + human.unitLinker.GetFullName(), shown);
+        Assert.Contains($"infoPanelUI/healthText: Healthy ({human.attributeHandler.Health}/", shown);
+
+        Program.Click(hud.societyUI.EventTrigger.gameObject);
+        Frames(30);
+        var society = Assert.IsType<Society>(hud.infoPanelUI.target);
+        Assert.Contains($"infoPanelUI/healthText: Text/uiTotalPopulation_text({society.humans.Count})", Program.Show());
+        Assert.DoesNotContain("Exception:", m_log.ToString());
+    }
+
+    public override void Dispose()
+    {
+        PlayerLoop.frameDuration = 1f / 30f;
+        base.Dispose();
+    }
+
+    [Fact]
+    public void SpeedButtonsRunTimeHumansAgeAndHungerAndPauseStopsIt()
+    {
+        StartLevel();
+        var hud = UIManager.Instance.GetView<UI_LevelHud>();
+        // Over 40 frames a second the level lets its time scale climb to the chosen speed.
+        PlayerLoop.frameDuration = 1f / 41f;
+        Program.Click(hud.speedToggles[2].value.gameObject);
+        var human = UnitControl.I.humanDict.Values.First();
+        int age = human.attributeHandler.age, day = Level.I.dayTime;
+        Frames(600);
+        Assert.Equal(2, Level.I.targetTimeScale);
+        Assert.True(Level.I.dayTime > day);
+        Assert.True(human.attributeHandler.age > age);
+        Assert.True(human.attributeHandler.hungry < human.attributeHandler.GetAttributeMaxValue(AttributeType.Hungry));
+        Assert.Equal((Level.I.dayTime + 1).ToString(), hud.timeText.text);
+        Assert.Equal(UnitControl.I.worldHumans[Config_Level.I.mainWorld].Count.ToString(), hud.humanUI.countText.text);
+
+        Program.Click(hud.speedToggles[0].value.gameObject);
+        Frames(2);
+        int logic = Level.I.logicTime;
+        Frames(60);
+        Assert.Equal(logic, Level.I.logicTime);
+    }
+}
