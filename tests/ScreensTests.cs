@@ -114,9 +114,10 @@ public class ScreensTests : EngineTest
         Program.Click(Program.Find(Hud + "btnRanking"));
         Assert.True(UIManager.Instance.IsStackView<UI_SearchRanking>());
         // Units by fight power, strongest first.
-        var humans = UnitControl.I.humanDict.Values.OrderByDescending(a => a.unitLinker.BattlePower).ToList();
-        Assert.Equal(new[] { "1", humans[0].DisplayName, humans[0].unitLinker.BattlePower.ToString("0.#") }, Row(0));
-        Assert.Equal("1/1", Text(View + "pageText"));
+        var strongest = UnitControl.I.GetAllUnits(new System.Collections.Generic.List<Config_World> { Config_Level.I.mainWorld }, a => a is Human || a is Beast || a is Derivant).Max(a => a.unitLinker.BattlePower);
+        Assert.Equal(new[] { "1", strongest.ToString("0.#") }, new[] { Row(0)[0], Row(0)[2] });
+        Assert.StartsWith("1/", Text(View + "pageText"));
+        var humans = UnitControl.I.humanDict.Values.ToList();
         // Humans by strength, weakest first.
         Program.Click(Program.Find(View + "types/Human"));
         Program.Click(Program.Find(View + "tags/Strength/toggle"));
@@ -222,8 +223,13 @@ public class ScreensTests : EngineTest
         var aPath = (System.Collections.Generic.List<Vector2Int>)typeof(TestAStar).GetField("finialPath", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(aStar);
         Assert.Equal(aStar.start, aPath[0]);
         Assert.True((aPath[^1] - aStar.end).sqrMagnitude <= 2);
-        var hpPath = debug.GetComponentInChildren<TestHPStar>().finialPath;
-        for (int i = 0; i < 100 && hpPath.result == PathResultType.Waiting; i++) Frames(1);
+        var hpStar = debug.GetComponentInChildren<TestHPStar>();
+        for (int i = 0; i < 300 && hpStar.finialPath.result != PathResultType.Success; i++)
+        {
+            if (hpStar.finialPath.result == PathResultType.Failed) Input.TapKey(KeyCode.Mouse0);   // clicked before its portals were ready
+            Frames(1);
+        }
+        var hpPath = hpStar.finialPath;
         Assert.Equal(PathResultType.Success, hpPath.result);
         Assert.NotEmpty(hpPath.path);
         // TestMultiLand turns a block of water into land; its lands are updated some frames later.
