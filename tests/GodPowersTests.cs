@@ -68,4 +68,24 @@ public class GodPowersTests : EngineTest
         Assert.Null(hud.usingGodAbility);
         Assert.Empty(PlayerLoop.exceptions);
     }
+
+    [Fact]
+    public void TutorialGuideTipsFollowTheirRules()
+    {
+        StartLevel();
+        var hud = UIManager.Instance.GetView<UI_LevelHud>();
+        string Shown() => string.Join(",", hud.guideTips.Where(a => a.gameObject.activeSelf)
+            .Select(a => ConfigTables.I.guides.First(g => g.DisplayName.Text == a.text.text).guideType + (a.check.activeSelf ? "+" : "")));
+        Play();
+        Assert.Equal("Play+,GodInspire", Shown());
+        // The blessing turns pagans (done) but inspires none of them, so the turn tip, which waits on the inspire tip, stays hidden.
+        PointAt(UnitControl.I.humanDict.Values.First().unitLinker.GetCenterViewPos());
+        Program.Click(AbilityButton("GodAbility_SunBlessing").eventTrigger.gameObject);
+        Frames(2);
+        Input.TapKey(KeyCode.Return);
+        Frames(30);
+        Assert.True(Level.I.CheckGuide(GuideType.TurnFaithHuman));
+        Assert.Equal("Play+,GodInspire", Shown());
+        Assert.Empty(PlayerLoop.exceptions);
+    }
 }
