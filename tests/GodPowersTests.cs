@@ -25,7 +25,7 @@ public class GodPowersTests : EngineTest
     static void Play()
     {
         Input.TapKey(KeyCode.Alpha1);
-        Frames(2);
+        Frames(10);
     }
 
     /// <summary>Points the mouse at a world position over the map, as the player hovers it.</summary>
