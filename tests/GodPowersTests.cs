@@ -19,6 +19,7 @@ public class GodPowersTests : EngineTest
         var node = ConfigTables.I.samsaraNodes.First(a => a.isBornUnlock);
         Game.I.LoadLevel(node, new ProcessNodeData(node), Samsara.I.selectGods.Keys.ToList(), Samsara.I.selectSupplies.Keys.ToList());
         for (int i = 0; i < 10000 && (Level.I == null || !Level.I.IsCreated || Level.I.IsGenerating); i++) Frames(1);
+        Assert.DoesNotContain("Exception:", m_log.ToString());
     }
 
     /// <summary>A level opens paused; the speed-one key lets time run.</summary>
