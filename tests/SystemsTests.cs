@@ -1,0 +1,83 @@
+using System.Linq;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+/// <summary>The level's systems: tech tree, rituals and prayer, disasters, pagans, wars, gatherings, trade.</summary>
+public class SystemsTests : EngineTest
+{
+    readonly System.IO.StringWriter m_log = new System.IO.StringWriter();
+
+    /// <summary>Boots to the main menu and starts the tutorial node as the world map's start button does.</summary>
+    void StartLevel()
+    {
+        System.Console.SetError(m_log);
+        Program.SetUpScenes();
+        SceneManager.LoadScene(Program.BootScene);
+        Frames(120);
+        Game.I.samsaraObj = Object.Instantiate(Game.I.samsaraPrefab);
+        Samsara.I.Create();
+        var node = ConfigTables.I.samsaraNodes.First(a => a.isBornUnlock);
+        Game.I.LoadLevel(node, new ProcessNodeData(node), Samsara.I.selectGods.Keys.ToList(), Samsara.I.selectSupplies.Keys.ToList());
+        for (int i = 0; i < 10000 && (Level.I == null || !Level.I.IsCreated || Level.I.IsGenerating); i++) Frames(1);
+    }
+
+    static SamsaraNode Node(int _x, int _y) => Samsara.I.samsaraNodes[new Vector2Int(_x, _y)];
+
+    /// <summary>Boots to the world map, wins the first two nodes and starts a custom (rogue) run from its panel.</summary>
+    void StartRogueLevel()
+    {
+        System.Console.SetError(m_log);
+        Program.SetUpScenes();
+        SceneManager.LoadScene(Program.BootScene);
+        Frames(120);
+        Program.Click(Program.Find("MainMenu/Start"));
+        Frames(150);
+        foreach (var pos in new[] { new Vector2Int(0, 0), new Vector2Int(0, 1) })
+        {
+            Samsara.I.EndNode(Samsara.I.samsaraNodes[pos].config, true, 0);
+            Samsara.I.RefreshNodeSettingUnlock();
+            Frames(60);
+            Program.Click(UIManager.Instance.GetView<UI_RewardPopup>().btnConfirm.gameObject);
+            Frames(120);
+        }
+        var map = UIManager.Instance.GetView<UI_Samsara>();
+        Program.Click(map.toggle_CustomMode.gameObject);
+        Frames(30);
+        Program.Click(map.startButton.gameObject);
+        for (int i = 0; i < 10000 && (Level.I == null || !Level.I.IsCreated || Level.I.IsGenerating); i++) Frames(1);
+    }
+
+    /// <summary>A custom run's invasion: each round sets its pagan ability and event dial; the event lands raiders by ship; the next round follows.</summary>
+    [Fact]
+    public void PaganInvasionRoundsBringAbilitiesAndARaidByShip()
+    {
+        StartRogueLevel();
+        var hud = UIManager.Instance.GetView<UI_LevelHud>();
+        var invade = PaganInvadeControl.I;
+        var pagan = Level.I.processNodeData.paganFaiths.First();
+        Assert.Equal(0, invade.roundIndex);
+        Assert.Equal(Config_Samsara.I.rogueInvadeIntensities[0].duration, invade.roundInvadeData.duration);
+        var ability = Assert.Single(invade.paganAbilities);
+        Assert.Same(ability, hud.paganismAbilities[0].paganAbility);
+        var raid = Assert.Single(invade.roundInvadeData.events);
+        Assert.Equal(invade.roundInvadeData.duration / 2, raid.key);
+        Assert.True(hud.invadeStageSigns[0].gameObject.activeSelf);
+        int humans = UnitControl.I.humanDict.Count;
+
+        hud.speedToggles[2].value.isOn = true;
+        for (int i = 0; i < 20000 && invade.eventIndex == 0; i++) Frames(10);
+        Assert.True(Level.I.hourTime >= raid.key * Config_Level.I.hourToDay);
+        var ship = Assert.Single(invade.paganShips);
+        var raiders = UnitControl.I.humanDict.Values.Where(a => a.unitLinker.Container == ship).ToList();
+        Assert.Equal(humans + 4, UnitControl.I.humanDict.Count);
+        Assert.Equal(4, raiders.Count);
+        Assert.All(raiders, a => Assert.Same(pagan, a.AttributeHandler.currentFaith));
+        Assert.True(hud.invadeSlider.fillAmount >= 0.5f);
+
+        for (int i = 0; i < 20000 && invade.roundIndex == 0; i++) Frames(10);
+        Assert.Equal(1, invade.roundIndex);
+        Assert.Equal(TransportTripStage.Transport, ship.transportTrip.stage);
+        Assert.Empty(PlayerLoop.exceptions);
+    }
+}
