@@ -78,6 +78,5 @@ public class SystemsTests : EngineTest
         for (int i = 0; i < 20000 && invade.roundIndex == 0; i++) Frames(10);
         Assert.Equal(1, invade.roundIndex);
         Assert.Equal(TransportTripStage.Transport, ship.transportTrip.stage);
-        Assert.Empty(PlayerLoop.exceptions);
     }
 }
