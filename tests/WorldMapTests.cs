@@ -185,6 +185,8 @@ public class WorldMapTests : EngineTest
         Assert.True(data.isRogue);
         Assert.Same(Samsara.I.RogueDuration, data.duration);
         Assert.Same(Samsara.I.RoguePaganCount, data.paganCount);
+        Assert.Same(Samsara.I.RogueInvadeIntensity, data.invadeIntensity);
+        Assert.Same(Samsara.I.RogueEnvironment, data.environment);
         Assert.Equal(data.paganCount.paganCount, data.paganFaiths.Count);
         Assert.Contains(data.mapSize, Samsara.I.UnlockMapSizes);
         Assert.NotEmpty(UnitControl.I.humanDict);
