@@ -77,6 +77,10 @@ public class SystemsTests : EngineTest
 
         for (int i = 0; i < 20000 && invade.roundIndex == 0; i++) Frames(10);
         Assert.Equal(1, invade.roundIndex);
-        Assert.Equal(TransportTripStage.Transport, ship.transportTrip.stage);
+        // The ship sailed to the landing door, put the raiders ashore and went back off the map.
+        Assert.All(raiders, a => Assert.Null(a.unitLinker.Container));
+        Assert.All(raiders.Where(a => a.LifeStatus == LifeStatus.Alive), a => Assert.Equal(TilemapLayer.Ground, Map.I.multiLandPath.GetLandGroup(a.PivotPos).layer));
+        Assert.Empty(invade.paganShips);
+        Assert.Empty(PlayerLoop.exceptions);
     }
 }
