@@ -83,4 +83,39 @@ public class SystemsTests : EngineTest
         Assert.Empty(invade.paganShips);
         Assert.Empty(PlayerLoop.exceptions);
     }
+
+    /// <summary>A tech pick from the tree: the chosen node and its prerequisite get a head start; research finishes the prerequisite, then the choice, which gives its ability.</summary>
+    [Fact]
+    public void ChosenTechNodeIsResearchedAfterItsPrerequisiteAndGivesItsAbility()
+    {
+        StartLevel();
+        var society = SocietyControl.I.societies.Single();
+        var olympus = ConfigTables.I.faiths.First(a => a.IsOlympion);
+        foreach (var human in society.humans) human.AttributeHandler.ModifyFaithDevotion(olympus, 100, true);
+        society.UpdateFaith();
+        // The pick a settled society's countdown opens (settling needs houses, not yet in the data).
+        society.isCanSelectTechNode = true;
+        Program.Click(UIManager.Instance.GetView<UI_LevelHud>().techTreeBtn.button.gameObject);
+        Frames(5);
+        var tree = UIManager.Instance.GetView<UI_TechTree>();
+        Assert.Same(society, tree.selectSociety);
+        var gather = society.techNodes.Single(a => a.config.name == "TechNode_Gather");
+        var writing = society.techNodes.Single(a => a.config.name == "TechNode_Writing");
+        Program.Click(tree.techNodeUIs.First(a => a.TechNode == writing).gameObject);
+        Frames(2);
+        Program.Click(UIManager.Instance.GetView<UI_Popup>().btnConfirm.gameObject);
+        Frames(2);
+        Assert.False(society.isCanSelectTechNode);
+        Assert.Equal((11, 6f), (writing.weight, writing.currentProgress));
+        Assert.Equal((6, 2f), (gather.weight, gather.currentProgress));
+
+        Assert.Equal(0f, society.AddTechProgress(6f));
+        Assert.True(gather.isActive);
+        Assert.Same(writing, society.curResearchTechNode);
+        Assert.Equal(1f, society.societyLinker.techResearchSpeed.Modify(1f));
+        Assert.Equal(0f, society.AddTechProgress(6f));
+        Assert.True(writing.isActive);
+        Assert.Equal(1.5f, society.societyLinker.techResearchSpeed.Modify(1f));
+        Assert.Empty(PlayerLoop.exceptions);
+    }
 }

@@ -46,8 +46,12 @@ public class UIPart_TechNode : MonoBehaviour
         Refresh();
     }
 
+    /// <summary>
+    /// The tree's root widget stands for no node and has nothing to show.
+    /// </summary>
     public void Refresh()
     {
+        if (TechNode == null) return;
         activeObj.SetActive(TechNode.isActive);
         progressImage.fillAmount = TechNode.currentProgress / TechNode.config.CostTime;
     }
