@@ -89,4 +89,28 @@ public class GodPowersTests : EngineTest
         Assert.Equal("Play+,GodInspire", Shown());
         Assert.Empty(PlayerLoop.exceptions);
     }
+
+    [Fact]
+    public void ChoosingANewAbilityAddsIt()
+    {
+        StartLevel();
+        var hud = UIManager.Instance.GetView<UI_LevelHud>();
+        Assert.True(PlayerControl.I.AbilityNewTip);
+        // Only the sea god has an ability left to choose, so the view picks the god and draws its abilities.
+        Program.Click(hud.godAbilityBtn.button.gameObject);
+        Frames(2);
+        var view = UIManager.Instance.GetView<UI_GodAbility>();
+        Assert.True(view.chooseAbilityPage.activeSelf);
+        var item = Assert.Single(view.chooseAbilityUIs, a => a.gameObject.activeSelf);
+        Program.Click(item.gameObject);
+        Frames(15);
+        Assert.Contains(PlayerControl.I.currentGodAbilities, a => a.config.name == "GodAbility_SeaTide");
+        Assert.Equal(0, PlayerControl.I.remainAbilitySelectTimes);
+        Assert.False(PlayerControl.I.AbilityNewTip);
+        Assert.True(view.basicPage.activeSelf);
+        Program.Click(view.btnClose.gameObject);
+        Frames(2);
+        Assert.NotNull(AbilityButton("GodAbility_SeaTide"));
+        Assert.Empty(PlayerLoop.exceptions);
+    }
 }
