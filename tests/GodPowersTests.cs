@@ -40,6 +40,88 @@ public class GodPowersTests : EngineTest
     static UIPart_AbilityButton AbilityButton(string _ability) =>
         UIManager.Instance.GetView<UI_LevelHud>().godAbilitiesBoxs.SelectMany(a => a.godAbilities).First(a => a.gameObject.activeInHierarchy && a.godAbility?.config.name == _ability);
 
+    /// <summary>Casts the sun's blessing over the middle of the settlers (its range covers them all).</summary>
+    static void BlessSettlers()
+    {
+        var places = UnitControl.I.humanDict.Values.Select(a => a.unitLinker.GetCenterViewPos()).ToList();
+        PointAt(places.Aggregate((a, b) => a + b) / places.Count);
+        Program.Click(AbilityButton("GodAbility_SunBlessing").eventTrigger.gameObject);
+        Frames(2);
+        Input.TapKey(KeyCode.Return);
+        Frames(60);
+    }
+
+    /// <summary>
+    /// The society's task offer, accepted from the HUD's task popup and fulfilled by a blessing, then rewarded
+    /// in the task list: the reward is an artifact choice, whose page the list opens.
+    /// </summary>
+    UI_GodTask CompleteATask()
+    {
+        StartLevel();
+        var hud = UIManager.Instance.GetView<UI_LevelHud>();
+        var society = SocietyControl.I.societies.First();
+        Play();
+        // Society.CheckTaskIssue raises this flag 42 hours after a settled society turns Olympian; settling
+        // needs houses, which the level's data has none of yet, so the test raises it as that check does.
+        society.isCanIssueTask = true;
+        society.issueTaskRefreshTimes = Config_Level.I.taskResetCount;
+        Frames(1);
+        Assert.True(PlayerControl.I.TaskNewTip);
+        Program.Click(hud.godTaskBtn.button.gameObject);
+        Frames(2);
+        var popup = UIManager.Instance.GetView<UI_GodTaskPopup>();
+        Assert.True(UIManager.Instance.IsStackView<UI_GodTaskPopup>());
+        Assert.Equal("GodTask_Bless", popup.CurGodTask.config.name);
+        Assert.Contains(society.DisplayName, popup.title.text);
+        Program.Click(popup.btnAccept.gameObject);
+        Frames(2);
+        Assert.False(UIManager.Instance.IsStackView<UI_GodTaskPopup>());
+        var task = Assert.Single(TaskControl.I.godTasks);
+        Assert.Equal(GodTaskStage.Running, task.stage);
+        Assert.False(PlayerControl.I.TaskNewTip);
+        // Blessed by a god ability, each settler counts toward the task's three.
+        BlessSettlers();
+        Assert.Equal(GodTaskStage.Reached, task.stage);
+        Assert.True(PlayerControl.I.TaskCompletedTip);
+        Program.Click(hud.godTaskBtn.button.gameObject);
+        Frames(2);
+        var view = UIManager.Instance.GetView<UI_GodTask>();
+        Assert.True(UIManager.Instance.IsStackView<UI_GodTask>());
+        var item = Assert.Single(view.godTaskViews, a => a.gameObject.activeSelf);
+        Program.Click(item.completeButton.gameObject);
+        Frames(2);
+        Assert.Equal(GodTaskStage.Completed, task.stage);
+        Assert.Equal(1, TaskControl.I.CompleteTaskCount);
+        return view;
+    }
+
+    [Fact]
+    public void AGodTaskIsOfferedAcceptedTrackedAndRewarded()
+    {
+        var view = CompleteATask();
+        Assert.Equal(1, PlayerControl.I.remainArtifctSelectTimes);
+        Assert.True(view.choosePage.activeSelf);
+        Assert.Single(view.chooseArtifctUIs, a => a.gameObject.activeSelf && a.nameText.text == "Crown");
+        Assert.Empty(PlayerLoop.exceptions);
+    }
+
+    [Fact]
+    public void AChosenArtifactActs()
+    {
+        var view = CompleteATask();
+        var sun = ConfigTables.I.gods.First(a => a.name == "God_Sun");
+        float max = PlayerControl.I.GetGodPowerMax(sun);
+        Program.Click(view.chooseArtifctUIs.First(a => a.gameObject.activeSelf).gameObject);
+        Frames(15);
+        Assert.Equal("Artifact_Crown", Assert.Single(PlayerControl.I.currentArtifacts).config.name);
+        Assert.Equal(0, PlayerControl.I.remainArtifctSelectTimes);
+        Assert.True(view.basePage.activeSelf);
+        // The crown raises every god's power limit by 5 for each society.
+        Assert.Equal(max + 5 * SocietyControl.I.societies.Count, PlayerControl.I.GetGodPowerMax(sun));
+        Assert.Single(UIManager.Instance.GetView<UI_LevelHud>().artifactItems, a => a.gameObject.activeSelf);
+        Assert.Empty(PlayerLoop.exceptions);
+    }
+
     [Fact]
     public void AbilityFromHudActsOnHumansAndSpendsPowerThenRefusesForWantOfPower()
     {
