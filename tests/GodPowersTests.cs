@@ -195,4 +195,72 @@ public class GodPowersTests : EngineTest
         Assert.NotNull(AbilityButton("GodAbility_SeaTide"));
         Assert.Empty(PlayerLoop.exceptions);
     }
+
+    /// <summary>Adds faith points with the level's developer tool (LevelTest, under the scene's inactive Debug object).</summary>
+    static void AddFaithPoints(string _faith, int _points)
+    {
+        var debug = Object.FindObjectsOfType<Transform>().Single(a => a.parent == null && a.Find("Debug") != null).Find("Debug");
+        debug.GetComponent<LevelTest>().ModifyFaithPoint(ConfigTables.I.faiths.First(a => a.name == _faith), _points);
+        Frames(5);
+    }
+
+    [Fact]
+    public void ALevelEndsWhenThePaganFaithWinsAndPlayGoesOnAfterIt()
+    {
+        StartLevel();
+        Play();
+        AddFaithPoints("Faith_Pagan", Level.I.processNodeData.duration.TotalPaganFaith - 1);
+        Assert.False(Level.I.IsGameOver);
+        AddFaithPoints("Faith_Pagan", 1);
+        Assert.True(Level.I.isFailed);
+        Assert.False(Level.I.isVictory);
+        var view = UIManager.Instance.GetView<UI_LevelOver>();
+        Assert.True(UIManager.Instance.IsStackView<UI_LevelOver>());
+        Assert.True(view.failedObj.activeSelf);
+        Assert.False(view.victoryObj.activeSelf);
+        Assert.Equal(Level.I.processNodeData.duration.faithRequests.Count, view.olympionStageSigns.Count(a => a.gameObject.activeSelf));
+        Assert.Equal("6", view.maxHumanText.text);
+        Assert.Equal(0, Level.currentTimeScale);
+        // Continue closes the view and lets the over level run on; no more points are counted.
+        Program.Click(view.continueButton.gameObject);
+        Frames(30);
+        Assert.False(UIManager.Instance.IsStackView<UI_LevelOver>());
+        Assert.True(Level.currentTimeScale > 0);
+        AddFaithPoints("Faith_Olympus", 1000);
+        Assert.Equal(0, Level.I.olympianFaithPoint);
+        Assert.Empty(PlayerLoop.exceptions);
+    }
+
+    [Fact]
+    public void AWonLevelReturnsToTheWorldMapWithItsReward()
+    {
+        StartLevel();
+        Play();
+        int coins = Samsara.I.faithCoin;
+        var node = Samsara.I.samsaraNodes.Values.First(a => a.config.isBornUnlock);
+        AddFaithPoints("Faith_Olympus", Level.I.processNodeData.duration.TotalFaith + 5);
+        Assert.True(Level.I.isVictory);
+        Assert.True(Samsara.I.isSuccessNode);
+        var view = UIManager.Instance.GetView<UI_LevelOver>();
+        Assert.True(view.victoryObj.activeSelf);
+        Frames(70);
+        // The faith bar fills over two seconds and marks every stage it passes finished.
+        Assert.Equal(1, view.faithSlider.fillAmount, 3);
+        Assert.All(view.olympionStageSigns.Where(a => a.gameObject.activeSelf), a => Assert.True(a.transform.Find("Finish").gameObject.activeSelf));
+        Program.Click(view.backButton.gameObject);
+        for (int i = 0; i < 600 && !UIManager.Instance.IsStackView<UI_RewardPopup>(); i++) Frames(1);
+        Assert.Equal(Game.Stage.Samsara, Game.I.stage);
+        var popup = UIManager.Instance.GetView<UI_RewardPopup>();
+        Assert.True(UIManager.Instance.IsStackView<UI_RewardPopup>());
+        Assert.Equal(node.config.GetRewardDes().Text, popup.title.text);
+        Program.Click(popup.btnConfirm.gameObject);
+        Frames(30);
+        Assert.False(UIManager.Instance.IsStackView<UI_RewardPopup>());
+        // The node is complete with three stars (no pagan stage was reached); its gains are the world map's.
+        Assert.True(node.IsComplete);
+        Assert.Equal(3, node.completeStar);
+        Assert.Equal(coins + node.config.addFaithCoin, Samsara.I.faithCoin);
+        Assert.All(node.config.unlockGods, a => Assert.True(Samsara.I.gods.ContainsKey(a)));
+        Assert.Empty(PlayerLoop.exceptions);
+    }
 }
