@@ -48,6 +48,9 @@ public class ValueModifier
 
     public static ValueModifier operator +(ValueModifier _a, ValueModifier _b)
     {
+        // A missing modifier (a lookup that found none) counts as the empty one.
+        _a ??= new ValueModifier();
+        _b ??= new ValueModifier();
         return new ValueModifier()
         {
             addition = _a.addition + _b.addition,

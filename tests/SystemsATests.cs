@@ -1,0 +1,72 @@
+using System.Linq;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+/// <summary>Rituals and collective prayer, natural disasters and wars in a level started from the world map.</summary>
+public class SystemsATests : EngineTest
+{
+    readonly System.IO.StringWriter m_log = new System.IO.StringWriter();
+
+    /// <summary>Boots to the main menu, starts the tutorial node as the world map's start button does, and lets time run.</summary>
+    void StartLevel()
+    {
+        System.Console.SetError(m_log);
+        Program.SetUpScenes();
+        SceneManager.LoadScene(Program.BootScene);
+        Frames(120);
+        Game.I.samsaraObj = Object.Instantiate(Game.I.samsaraPrefab);
+        Samsara.I.Create();
+        var node = ConfigTables.I.samsaraNodes.First(a => a.isBornUnlock);
+        Game.I.LoadLevel(node, new ProcessNodeData(node), Samsara.I.selectGods.Keys.ToList(), Samsara.I.selectSupplies.Keys.ToList());
+        for (int i = 0; i < 10000 && (Level.I == null || !Level.I.IsCreated || Level.I.IsGenerating); i++) Frames(1);
+        Input.TapKey(KeyCode.Alpha1);
+        Frames(10);
+    }
+
+    /// <summary>No exception was thrown or logged from the named classes (faults elsewhere belong to other jobs).</summary>
+    void AssertNoFaultIn(params string[] _classes)
+    {
+        string faults = string.Join("\n", PlayerLoop.exceptions) + m_log;
+        Assert.All(_classes, a => Assert.DoesNotContain("at " + a + ".", faults));
+    }
+
+    /// <summary>Gains the ability (as the ability choice does) and casts it from its HUD button on the map position.</summary>
+    static void CastAt(string _ability, Vector3 _world)
+    {
+        PlayerControl.I.ActiveGodAbility(ConfigTables.I.godAbilities.First(a => a.name == _ability));
+        Frames(2);
+        var hud = UIManager.Instance.GetView<UI_LevelHud>();
+        Input.SetMousePosition(PlayerControl.I.mainCamera.WorldToScreenPoint(_world));
+        ((UnityEngine.EventSystems.IPointerEnterHandler)hud.bgEventTrigger).OnPointerEnter(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current));
+        var button = hud.godAbilitiesBoxs.SelectMany(a => a.godAbilities).First(a => a.gameObject.activeInHierarchy && a.godAbility?.config.name == _ability);
+        Program.Click(button.eventTrigger.gameObject);
+        Frames(2);
+        Assert.Equal(_ability, hud.usingGodAbility.config.name);
+        Input.TapKey(KeyCode.Return);
+        Frames(2);
+        Assert.Null(hud.usingGodAbility);
+    }
+
+    /// <summary>A storm cast on the humans strikes those in its range each hour, then blows over after its duration.</summary>
+    [Fact]
+    public void StormFromGodAbilityHarmsHumansInRangeThenEnds()
+    {
+        StartLevel();
+        var target = UnitControl.I.humanDict.Values.First();
+        Vector2 center = target.PivotPos;
+        var hit = UnitControl.I.humanDict.Values.Where(a => (a.PivotPos - center).magnitude < 3).ToList();
+        Assert.NotEmpty(hit);
+        CastAt("GodAbility_SeaStorm", target.unitLinker.GetCenterViewPos());
+        var storm = Assert.Single(NaturalDisasterControl.I.naturalDisasters);
+        Assert.Equal("NaturalDisaster_Storm", storm.config.name);
+        Assert.True((storm.currentPos - center).magnitude < 2);
+        float start = Level.I.hourTime;
+        for (int i = 0; i < 20000 && !storm.isOver; i++) Frames(10);
+        Assert.True(storm.isOver);
+        Assert.Empty(NaturalDisasterControl.I.naturalDisasters);
+        Assert.True(Level.I.hourTime - start >= storm.config.hourDuration);
+        Assert.All(hit, a => Assert.True(a.LifeStatus != LifeStatus.Alive || a.AttributeHandler.Health < a.AttributeHandler.HealthMax));
+        AssertNoFaultIn("NaturalDisaster");
+    }
+}
