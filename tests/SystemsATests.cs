@@ -69,4 +69,30 @@ public class SystemsATests : EngineTest
         Assert.All(hit, a => Assert.True(a.LifeStatus != LifeStatus.Alive || a.AttributeHandler.Health < a.AttributeHandler.HealthMax));
         AssertNoFaultIn("NaturalDisaster");
     }
+
+    /// <summary>A rite cast beside the tribe calls its humans to pray around it; once their prayer hours fill it, it ends and rewards each one praying.</summary>
+    [Fact]
+    public void RitualFromGodAbilityGathersPrayersAndRewardsThemOnCompletion()
+    {
+        StartLevel();
+        int humans = UnitControl.I.humanDict.Count;
+        CastAt("GodAbility_SunRitual", UnitControl.I.humanDict.Values.First().unitLinker.GetCenterViewPos() + new Vector3(3, 0, 0));
+        var ritual = Assert.Single(UnitControl.I.ritualDict.Values);
+        Assert.NotNull(ritual.unitLinker.unitViewHandler.unitView as RitualView);
+        int called = 0;
+        for (int i = 0; i < 20000 && ritual.LifeStatus == LifeStatus.Alive; i++)
+        {
+            called = System.Math.Max(called, ritual.unitDatas.Count);
+            Frames(10);
+        }
+        Assert.Equal(humans, called);
+        Assert.True(ritual.IsComplete);
+        Assert.Empty(UnitControl.I.worldRituals[Config_Level.I.mainWorld]);
+        Assert.Empty(ritual.unitDatas);
+        // Each one standing at their place when it completes earns 5 faith (the rite's reward).
+        Frames(30);
+        Assert.InRange(Level.I.olympianFaithPoint, 5, 5 * humans);
+        Assert.Equal(0, Level.I.olympianFaithPoint % 5);
+        AssertNoFaultIn("Ritual", "RitualView", "PersonalBehaviorHandler");
+    }
 }
