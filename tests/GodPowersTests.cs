@@ -178,12 +178,17 @@ public class GodPowersTests : EngineTest
         StartLevel();
         var hud = UIManager.Instance.GetView<UI_LevelHud>();
         Assert.True(PlayerControl.I.AbilityNewTip);
-        // Only the sea god has an ability left to choose, so the view picks the god and draws its abilities.
+        // The sun and sea gods both have abilities left: the view offers the gods first, then the chosen god's abilities.
         Program.Click(hud.godAbilityBtn.button.gameObject);
         Frames(2);
         var view = UIManager.Instance.GetView<UI_GodAbility>();
+        Assert.True(view.chooseGodPage.activeSelf);
+        Assert.Equal(2, view.chooseGodUIs.Count(a => a.gameObject.activeSelf));
+        Program.Click(view.chooseGodUIs[view.curRefreshGods.FindIndex(a => a.name == "God_Sea")].gameObject);
+        Frames(2);
         Assert.True(view.chooseAbilityPage.activeSelf);
-        var item = Assert.Single(view.chooseAbilityUIs, a => a.gameObject.activeSelf);
+        string tide = ConfigTables.I.godAbilities.First(a => a.name == "GodAbility_SeaTide").DisplayName.Text;
+        var item = Assert.Single(view.chooseAbilityUIs, a => a.gameObject.activeSelf && a.nameText.text == tide);
         Program.Click(item.gameObject);
         Frames(15);
         Assert.Contains(PlayerControl.I.currentGodAbilities, a => a.config.name == "GodAbility_SeaTide");
