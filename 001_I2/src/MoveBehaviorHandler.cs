@@ -516,6 +516,7 @@ public class MoveBehaviorHandler : IUnitBehaviorHandler
 
         switch (stage)
         {
+            case MoveStage.None:
             case MoveStage.Plan:
                 if (landPathResult != null)
                 {
