@@ -2,13 +2,11 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
-using Xunit.Abstractions;
 
+/// <summary>A level living on: food, work, families and buildings.</summary>
 public class Level3Tests : EngineTest
 {
     readonly System.IO.StringWriter m_log = new System.IO.StringWriter();
-    readonly ITestOutputHelper m_out;
-    public Level3Tests(ITestOutputHelper _out) { m_out = _out; }
 
     /// <summary>A Random whose first Next() gives the chosen level seed.</summary>
     class SeedSource : System.Random
@@ -42,8 +40,6 @@ public class Level3Tests : EngineTest
         Assert.DoesNotContain("Exception:", m_log.ToString());
     }
 
-    static int SEED => int.Parse(System.Environment.GetEnvironmentVariable("SEED") ?? "1234");
-
     public override void Dispose()
     {
         PlayerLoop.frameDuration = 1f / 30f;
@@ -51,36 +47,24 @@ public class Level3Tests : EngineTest
     }
 
     [Fact]
-    public void Diag()
+    public void HumansGatherFoodWorkForPayAndEat()
     {
-        StartLevel(SEED);
+        StartLevel(1234);
+        // Over 40 frames a second the level lets its time scale climb to the chosen speed.
         PlayerLoop.frameDuration = 1f / 41f;
-        UIManager.Instance.GetView<UI_LevelHud>().speedToggles[2].value.isOn = true;
-        Level.I.targetTimeScale = 20;
-        var sb = new System.Text.StringBuilder();
-        int lastDay = -1; int lastHour = -1;
-        for (int f = 0; f < 1500; f++)
-        {
-            Frames(1);
-            if ((int)Level.I.hourTime != lastHour && Level.I.dayTime < 3)
-            {
-                lastHour = (int)Level.I.hourTime;
-                var h = UnitControl.I.humanDict.Values.First();
-                var w = h.humanBehaviorHandler.workCycleBehavior;
-                sb.AppendLine($"   h{lastHour} {h.humanBehaviorHandler.currentStateType} pos {h.PivotPos} tgt {w.resourceNodeTarget?.PivotPos} mbd {h.humanBehaviorHandler.maxBehaviorDistance} occ {h.occupationHandler.CurrentOccupation.name} busy {h.unitLinker.moveBehaviorHandler.busyCounter} path {h.unitLinker.moveBehaviorHandler.path?.Count} ord {string.Join(">", h.animalHandler.orderHandlers.Select(a => a.GetType().Name + ":" + (a is HumanBehaviorHandler || a is MoveBehaviorHandler ? "" : a.Execute().ToString())))} soc {h.humanBehaviorHandler.socialCycleBehavior.socialTarget?.DisplayName}/{h.humanBehaviorHandler.socialCycleBehavior.socialBehavior?.name}");
-            }
-            if (Level.I.dayTime != lastDay)
-            {
-                lastDay = Level.I.dayTime;
-                var soc = SocietyControl.I.societyDict.Values.FirstOrDefault();
-                sb.AppendLine($"day {lastDay} humans {UnitControl.I.humanDict.Count} alive {UnitControl.I.humanDict.Values.Count(a => a.LifeStatus == LifeStatus.Alive)} nodes {UnitControl.I.resourceNodeDict.Count} societies {SocietyControl.I.societyDict.Count} families {soc?.families.Count} settle {soc?.isSettleDown}");
-                if (soc != null) sb.AppendLine("  market " + string.Join(",", soc.resourceMarkets.Where(a => a != null).Select(a => a.resource.name + "=" + a.existingQuantity)) + " buildings " + soc.occupyBuildings.Count + " maxocc " + string.Join(",", soc.maxOccupationDict.Select(a => a.Key.name + a.Value)) + " adults " + soc.adults.Count);
-                foreach (var h in UnitControl.I.humanDict.Values)
-                    sb.AppendLine($"  {h.DisplayName} {h.LifeStatus} age {h.attributeHandler.age} hungry {h.attributeHandler.hungry} occ {h.occupationHandler.CurrentOccupation.name} fam {h.Family?.id} money {h.Family?.money} res {string.Join(",", h.Family?.resourceDict.Select(a => a.Key.name + a.Value) ?? new string[0])} state {h.humanBehaviorHandler.currentStateType} canwork {(h.LifeStatus == LifeStatus.Alive ? HumanCycleBehavior_Work.CanWork(h, null, ConfigTables.I.occupations[1].workBehaviors[0]) : false)} hs {h.unitLinker.GetHourSpeed()} wh {h.humanBehaviorHandler.workHour} pos {h.PivotPos} couple {h.unitLinker.socialBehaviorHandler.coupleRelationships.Count} preg {h.animalHandler.IsPregnancy} tgt {h.humanBehaviorHandler.workCycleBehavior.resourceNodeTarget?.PivotPos}");
-            }
-        }
-        m_out.WriteLine(sb.ToString());
-        var log = m_log.ToString();
-        m_out.WriteLine(log.Length > 20000 ? log.Substring(0, 20000) : log);
+        Program.Click(UIManager.Instance.GetView<UI_LevelHud>().speedToggles[2].value.gameObject);
+        int eaten = 0;
+        foreach (var human in UnitControl.I.humanDict.Values)
+            human.unitLinker.AddListener<Config_Resource>(UnitEventType.Eat, _food => eaten++);
+        var society = SocietyControl.I.societyDict.Values.Single();
+        var berry = ConfigTables.I.foodResources.Single();
+        Frames(1500);
+        Assert.True(Level.I.dayTime >= 2);
+        Assert.Contains(society.humans, a => a.occupationHandler.CurrentOccupation.workBehaviors.Any(b => b.behaviorType == OccupationBehaviorType.CollectResource));
+        Assert.True(society.resourceMarkets[berry.index].isFound);   // gathered berries went to the market
+        Assert.Contains(society.families, a => a.money > 0);
+        Assert.True(eaten > 0);
+        Assert.Empty(PlayerLoop.exceptions);
+        Assert.DoesNotContain("Exception:", m_log.ToString());
     }
 }
