@@ -83,7 +83,9 @@ public class Level2Tests : EngineTest
     void BackToMenuAndStart(System.Action _betweenMenuAndStart = null)
     {
         Game.I.BackToMainMenu();
-        Frames(120);
+        // The save runs over frames; a bigger map (more plants) takes longer.
+        for (int i = 0; i < 3000 && SceneManager.GetActiveScene().name != "1_MainMenu"; i++) Frames(1);
+        Frames(30);
         Assert.Equal("1_MainMenu", SceneManager.GetActiveScene().name);
         _betweenMenuAndStart?.Invoke();
         Program.Click(GameObject.Find("MainMenu/Start"));
