@@ -64,6 +64,11 @@ public class Level3Tests : EngineTest
         Assert.True(society.resourceMarkets[berry.index].isFound);   // gathered berries went to the market
         Assert.Contains(society.families, a => a.money > 0);
         Assert.True(eaten > 0);
+        // A hit or a shown buff opens the unit's world panel.
+        var viewHandler = society.humans.First().unitLinker.unitViewHandler;
+        viewHandler.TryOpenUnitPanel();
+        Frames(2);
+        Assert.NotNull(viewHandler.unitPanel);
         Assert.Empty(PlayerLoop.exceptions);
         Assert.DoesNotContain("Exception:", m_log.ToString());
     }
