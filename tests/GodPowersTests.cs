@@ -40,6 +40,88 @@ public class GodPowersTests : EngineTest
     static UIPart_AbilityButton AbilityButton(string _ability) =>
         UIManager.Instance.GetView<UI_LevelHud>().godAbilitiesBoxs.SelectMany(a => a.godAbilities).First(a => a.gameObject.activeInHierarchy && a.godAbility?.config.name == _ability);
 
+    /// <summary>Casts the sun's blessing over the middle of the settlers (its range covers them all).</summary>
+    static void BlessSettlers()
+    {
+        var places = UnitControl.I.humanDict.Values.Select(a => a.unitLinker.GetCenterViewPos()).ToList();
+        PointAt(places.Aggregate((a, b) => a + b) / places.Count);
+        Program.Click(AbilityButton("GodAbility_SunBlessing").eventTrigger.gameObject);
+        Frames(2);
+        Input.TapKey(KeyCode.Return);
+        Frames(60);
+    }
+
+    /// <summary>
+    /// The society's task offer, accepted from the HUD's task popup and fulfilled by a blessing, then rewarded
+    /// in the task list: the reward is an artifact choice, whose page the list opens.
+    /// </summary>
+    UI_GodTask CompleteATask()
+    {
+        StartLevel();
+        var hud = UIManager.Instance.GetView<UI_LevelHud>();
+        var society = SocietyControl.I.societies.First();
+        Play();
+        // Society.CheckTaskIssue raises this flag 42 hours after a settled society turns Olympian; settling
+        // needs houses, which the level's data has none of yet, so the test raises it as that check does.
+        society.isCanIssueTask = true;
+        society.issueTaskRefreshTimes = Config_Level.I.taskResetCount;
+        Frames(1);
+        Assert.True(PlayerControl.I.TaskNewTip);
+        Program.Click(hud.godTaskBtn.button.gameObject);
+        Frames(2);
+        var popup = UIManager.Instance.GetView<UI_GodTaskPopup>();
+        Assert.True(UIManager.Instance.IsStackView<UI_GodTaskPopup>());
+        Assert.Equal("GodTask_Bless", popup.CurGodTask.config.name);
+        Assert.Contains(society.DisplayName, popup.title.text);
+        Program.Click(popup.btnAccept.gameObject);
+        Frames(2);
+        Assert.False(UIManager.Instance.IsStackView<UI_GodTaskPopup>());
+        var task = Assert.Single(TaskControl.I.godTasks);
+        Assert.Equal(GodTaskStage.Running, task.stage);
+        Assert.False(PlayerControl.I.TaskNewTip);
+        // Blessed by a god ability, each settler counts toward the task's three.
+        BlessSettlers();
+        Assert.Equal(GodTaskStage.Reached, task.stage);
+        Assert.True(PlayerControl.I.TaskCompletedTip);
+        Program.Click(hud.godTaskBtn.button.gameObject);
+        Frames(2);
+        var view = UIManager.Instance.GetView<UI_GodTask>();
+        Assert.True(UIManager.Instance.IsStackView<UI_GodTask>());
+        var item = Assert.Single(view.godTaskViews, a => a.gameObject.activeSelf);
+        Program.Click(item.completeButton.gameObject);
+        Frames(2);
+        Assert.Equal(GodTaskStage.Completed, task.stage);
+        Assert.Equal(1, TaskControl.I.CompleteTaskCount);
+        return view;
+    }
+
+    [Fact]
+    public void AGodTaskIsOfferedAcceptedTrackedAndRewarded()
+    {
+        var view = CompleteATask();
+        Assert.Equal(1, PlayerControl.I.remainArtifctSelectTimes);
+        Assert.True(view.choosePage.activeSelf);
+        Assert.Single(view.chooseArtifctUIs, a => a.gameObject.activeSelf && a.nameText.text == "Crown");
+        Assert.Empty(PlayerLoop.exceptions);
+    }
+
+    [Fact]
+    public void AChosenArtifactActs()
+    {
+        var view = CompleteATask();
+        var sun = ConfigTables.I.gods.First(a => a.name == "God_Sun");
+        float max = PlayerControl.I.GetGodPowerMax(sun);
+        Program.Click(view.chooseArtifctUIs.First(a => a.gameObject.activeSelf).gameObject);
+        Frames(15);
+        Assert.Equal("Artifact_Crown", Assert.Single(PlayerControl.I.currentArtifacts).config.name);
+        Assert.Equal(0, PlayerControl.I.remainArtifctSelectTimes);
+        Assert.True(view.basePage.activeSelf);
+        // The crown raises every god's power limit by 5 for each society.
+        Assert.Equal(max + 5 * SocietyControl.I.societies.Count, PlayerControl.I.GetGodPowerMax(sun));
+        Assert.Single(UIManager.Instance.GetView<UI_LevelHud>().artifactItems, a => a.gameObject.activeSelf);
+        Assert.Empty(PlayerLoop.exceptions);
+    }
+
     [Fact]
     public void AbilityFromHudActsOnHumansAndSpendsPowerThenRefusesForWantOfPower()
     {
@@ -87,6 +169,98 @@ public class GodPowersTests : EngineTest
         Frames(30);
         Assert.True(Level.I.CheckGuide(GuideType.TurnFaithHuman));
         Assert.Equal("Play+,GodInspire", Shown());
+        Assert.Empty(PlayerLoop.exceptions);
+    }
+
+    [Fact]
+    public void ChoosingANewAbilityAddsIt()
+    {
+        StartLevel();
+        var hud = UIManager.Instance.GetView<UI_LevelHud>();
+        Assert.True(PlayerControl.I.AbilityNewTip);
+        // Only the sea god has an ability left to choose, so the view picks the god and draws its abilities.
+        Program.Click(hud.godAbilityBtn.button.gameObject);
+        Frames(2);
+        var view = UIManager.Instance.GetView<UI_GodAbility>();
+        Assert.True(view.chooseAbilityPage.activeSelf);
+        var item = Assert.Single(view.chooseAbilityUIs, a => a.gameObject.activeSelf);
+        Program.Click(item.gameObject);
+        Frames(15);
+        Assert.Contains(PlayerControl.I.currentGodAbilities, a => a.config.name == "GodAbility_SeaTide");
+        Assert.Equal(0, PlayerControl.I.remainAbilitySelectTimes);
+        Assert.False(PlayerControl.I.AbilityNewTip);
+        Assert.True(view.basicPage.activeSelf);
+        Program.Click(view.btnClose.gameObject);
+        Frames(2);
+        Assert.NotNull(AbilityButton("GodAbility_SeaTide"));
+        Assert.Empty(PlayerLoop.exceptions);
+    }
+
+    /// <summary>Adds faith points with the level's developer tool (LevelTest, under the scene's inactive Debug object).</summary>
+    static void AddFaithPoints(string _faith, int _points)
+    {
+        var debug = Object.FindObjectsOfType<Transform>().Single(a => a.parent == null && a.Find("Debug") != null).Find("Debug");
+        debug.GetComponent<LevelTest>().ModifyFaithPoint(ConfigTables.I.faiths.First(a => a.name == _faith), _points);
+        Frames(5);
+    }
+
+    [Fact]
+    public void ALevelEndsWhenThePaganFaithWinsAndPlayGoesOnAfterIt()
+    {
+        StartLevel();
+        Play();
+        AddFaithPoints("Faith_Pagan", Level.I.processNodeData.duration.TotalPaganFaith - 1);
+        Assert.False(Level.I.IsGameOver);
+        AddFaithPoints("Faith_Pagan", 1);
+        Assert.True(Level.I.isFailed);
+        Assert.False(Level.I.isVictory);
+        var view = UIManager.Instance.GetView<UI_LevelOver>();
+        Assert.True(UIManager.Instance.IsStackView<UI_LevelOver>());
+        Assert.True(view.failedObj.activeSelf);
+        Assert.False(view.victoryObj.activeSelf);
+        Assert.Equal(Level.I.processNodeData.duration.faithRequests.Count, view.olympionStageSigns.Count(a => a.gameObject.activeSelf));
+        Assert.Equal("6", view.maxHumanText.text);
+        Assert.Equal(0, Level.currentTimeScale);
+        // Continue closes the view and lets the over level run on; no more points are counted.
+        Program.Click(view.continueButton.gameObject);
+        Frames(30);
+        Assert.False(UIManager.Instance.IsStackView<UI_LevelOver>());
+        Assert.True(Level.currentTimeScale > 0);
+        AddFaithPoints("Faith_Olympus", 1000);
+        Assert.Equal(0, Level.I.olympianFaithPoint);
+        Assert.Empty(PlayerLoop.exceptions);
+    }
+
+    [Fact]
+    public void AWonLevelReturnsToTheWorldMapWithItsReward()
+    {
+        StartLevel();
+        Play();
+        int coins = Samsara.I.faithCoin;
+        var node = Samsara.I.samsaraNodes.Values.First(a => a.config.isBornUnlock);
+        AddFaithPoints("Faith_Olympus", Level.I.processNodeData.duration.TotalFaith + 5);
+        Assert.True(Level.I.isVictory);
+        Assert.True(Samsara.I.isSuccessNode);
+        var view = UIManager.Instance.GetView<UI_LevelOver>();
+        Assert.True(view.victoryObj.activeSelf);
+        Frames(70);
+        // The faith bar fills over two seconds and marks every stage it passes finished.
+        Assert.Equal(1, view.faithSlider.fillAmount, 3);
+        Assert.All(view.olympionStageSigns.Where(a => a.gameObject.activeSelf), a => Assert.True(a.transform.Find("Finish").gameObject.activeSelf));
+        Program.Click(view.backButton.gameObject);
+        for (int i = 0; i < 600 && !UIManager.Instance.IsStackView<UI_RewardPopup>(); i++) Frames(1);
+        Assert.Equal(Game.Stage.Samsara, Game.I.stage);
+        var popup = UIManager.Instance.GetView<UI_RewardPopup>();
+        Assert.True(UIManager.Instance.IsStackView<UI_RewardPopup>());
+        Assert.Equal(node.config.GetRewardDes().Text, popup.title.text);
+        Program.Click(popup.btnConfirm.gameObject);
+        Frames(30);
+        Assert.False(UIManager.Instance.IsStackView<UI_RewardPopup>());
+        // The node is complete with three stars (no pagan stage was reached); its gains are the world map's.
+        Assert.True(node.IsComplete);
+        Assert.Equal(3, node.completeStar);
+        Assert.Equal(coins + node.config.addFaithCoin, Samsara.I.faithCoin);
+        Assert.All(node.config.unlockGods, a => Assert.True(Samsara.I.gods.ContainsKey(a)));
         Assert.Empty(PlayerLoop.exceptions);
     }
 }

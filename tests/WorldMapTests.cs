@@ -6,6 +6,10 @@ using Xunit;
 /// <summary>The world map, reached as the program reaches it: boot, main menu, start button.</summary>
 public class WorldMapTests : EngineTest
 {
+    // The game logs what its balanced coroutines catch; a level test fails on any of it.
+    static readonly System.IO.StringWriter log = new System.IO.StringWriter();
+    public WorldMapTests() { log.GetStringBuilder().Clear(); System.Console.SetError(log); }
+
     static UI_Samsara Map => UIManager.Instance.GetView<UI_Samsara>();
     static SamsaraNode Node(int _x, int _y) => Samsara.I.samsaraNodes[new Vector2Int(_x, _y)];
 
@@ -17,6 +21,16 @@ public class WorldMapTests : EngineTest
         Frames(120);
         Program.Click(Program.Find("MainMenu/Start"));
         Frames(150);
+    }
+
+    /// <summary>Runs frames until the started level is generated or loaded.</summary>
+    static void WaitLevel()
+    {
+        for (int i = 0; i < 10000 && (Level.I == null || !Level.I.IsCreated || Level.I.IsGenerating || Level.I.IsSaveDataSavingOrLoading); i++) Frames(1);
+        Frames(30);
+        Assert.DoesNotContain("Exception:", log.ToString());
+        Assert.Equal("3_Level", SceneManager.GetActiveScene().name);
+        Assert.Equal(Game.Stage.Level, Game.I.stage);
     }
 
     static T Config<T>(string _path) where T : Object => Resources.Load<T>("Configs/" + _path);
@@ -166,6 +180,16 @@ public class WorldMapTests : EngineTest
         Program.Click(Map.startButton.gameObject);
         Frames(5);
         Assert.Same(Samsara.I.RogueNode.config, Samsara.I.processNode);
+        WaitLevel();
+        var data = Level.I.processNodeData;
+        Assert.True(data.isRogue);
+        Assert.Same(Samsara.I.RogueDuration, data.duration);
+        Assert.Same(Samsara.I.RoguePaganCount, data.paganCount);
+        Assert.Same(Samsara.I.RogueInvadeIntensity, data.invadeIntensity);
+        Assert.Same(Samsara.I.RogueEnvironment, data.environment);
+        Assert.Equal(data.paganCount.paganCount, data.paganFaiths.Count);
+        Assert.Contains(data.mapSize, Samsara.I.UnlockMapSizes);
+        Assert.NotEmpty(UnitControl.I.humanDict);
         Assert.Empty(PlayerLoop.exceptions);
     }
 
@@ -202,6 +226,51 @@ public class WorldMapTests : EngineTest
         Assert.Null(Samsara.I.currentSandBoxWorld);
         Assert.False(row.gameObject.activeSelf);
         Assert.False(Map.sandBoxStartButton.interactable);
+        Assert.Empty(PlayerLoop.exceptions);
+    }
+
+    /// <summary>A new world starts a sandbox level; the pause menu saves it and leaves it for the map
+    /// (Game.BackToSamsara); started again, the world's saved level is loaded (Game.LoadWorld).</summary>
+    [Fact]
+    public void SandBoxWorldEnteredSavedLeftForTheMapAndLoaded()
+    {
+        StartToWorldMap();
+        Complete(0, 0);
+        Program.Click(Map.toggle_SandBoxMode.gameObject);
+        Frames(30);
+        Program.Click(Map.sandBoxNewSaveDataBtn.gameObject);
+        Program.Click(UIManager.Instance.GetView<UI_Popup>().btnConfirm.gameObject);
+        var world = Samsara.I.currentSandBoxWorld;
+        Program.Click(Map.sandBoxStartButton.gameObject);
+        WaitLevel();
+        Assert.True(Level.I.IsSandBox);
+        Assert.Empty(Level.I.gods);
+        var ids = string.Join(",", UnitControl.I.humanDict.Keys.OrderBy(a => a));
+        int seed = Level.I.levelSeed;
+
+        Input.TapKey(KeyCode.Escape);
+        Frames(30);
+        var pause = UIManager.Instance.GetView<UI_PauseMenu>();
+        Assert.True(pause.IsOpen && pause.sandBoxLeaveButton.gameObject.activeSelf);
+        Program.Click(pause.sandBoxSaveButton.gameObject);
+        Frames(120);
+        Assert.NotNull(world.LoadThumbData());
+        Program.Click(pause.sandBoxLeaveButton.gameObject);
+        Program.Click(UIManager.Instance.GetView<UI_Popup>().btnConfirm.gameObject);
+        Frames(120);
+        Assert.Equal("2_Samsara", SceneManager.GetActiveScene().name);
+        Assert.Equal(Game.Stage.Samsara, Game.I.stage);
+        Assert.True(Map.IsOpen);
+
+        // The map comes back with the sandbox node selected (EndNode) and its world list shown.
+        Assert.Same(Samsara.I.SandBoxNode, Samsara.I.currentSelectNode);
+        Assert.Same(world, Samsara.I.currentSandBoxWorld);
+        Assert.True(Map.sandBoxWorldUIs[0].toggle.isOn);
+        Program.Click(Map.sandBoxStartButton.gameObject);
+        WaitLevel();
+        Assert.True(Level.I.IsSandBox);
+        Assert.Equal(seed, Level.I.levelSeed);
+        Assert.Equal(ids, string.Join(",", UnitControl.I.humanDict.Keys.OrderBy(a => a)));
         Assert.Empty(PlayerLoop.exceptions);
     }
 }
