@@ -1,0 +1,75 @@
+using System.Linq;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+/// <summary>A level living on: food, work, families and buildings.</summary>
+public class Level3Tests : EngineTest
+{
+    readonly System.IO.StringWriter m_log = new System.IO.StringWriter();
+
+    /// <summary>A Random whose first Next() gives the chosen level seed.</summary>
+    class SeedSource : System.Random
+    {
+        readonly int m_seed;
+        public SeedSource(int _seed) { m_seed = _seed; }
+        public override int Next() => m_seed;
+    }
+
+    /// <summary>Boots to the main menu, creates the world map and starts the tutorial node the way its start
+    /// button's scene switch does, with the level seed drawn as _seed (a fixed seed gives a fixed map).</summary>
+    void StartLevel(int _seed)
+    {
+        System.Console.SetError(m_log);
+        Program.SetUpScenes();
+        SceneManager.LoadScene(Program.BootScene);
+        Frames(120);
+        Game.I.samsaraObj = Object.Instantiate(Game.I.samsaraPrefab);
+        Samsara.I.Create();
+        var node = ConfigTables.I.samsaraNodes.First(a => a.isBornUnlock);
+        SceneManager.LoadScene("3_Level");
+        Frames(1);
+        Level.I.processNodeData = new ProcessNodeData(node);
+        Level.I.gods = Samsara.I.selectGods.Keys.ToList();
+        Level.I.supplies = new System.Collections.Generic.List<Config_Supply>();
+        Level.I.Create();
+        Level.I.levelRandom = new SeedSource(_seed);
+        Level.I.LevelGenerate();
+        for (int i = 0; i < 10000 && (Level.I == null || !Level.I.IsCreated || Level.I.IsGenerating); i++) Frames(1);
+        Assert.Empty(PlayerLoop.exceptions);
+        Assert.DoesNotContain("Exception:", m_log.ToString());
+    }
+
+    public override void Dispose()
+    {
+        PlayerLoop.frameDuration = 1f / 30f;
+        base.Dispose();
+    }
+
+    [Fact]
+    public void HumansGatherFoodWorkForPayAndEat()
+    {
+        StartLevel(1234);
+        // Over 40 frames a second the level lets its time scale climb to the chosen speed.
+        PlayerLoop.frameDuration = 1f / 41f;
+        Program.Click(UIManager.Instance.GetView<UI_LevelHud>().speedToggles[2].value.gameObject);
+        int eaten = 0;
+        foreach (var human in UnitControl.I.humanDict.Values)
+            human.unitLinker.AddListener<Config_Resource>(UnitEventType.Eat, _food => eaten++);
+        var society = SocietyControl.I.societyDict.Values.Single();
+        var berry = ConfigTables.I.foodResources.Single();
+        Frames(1500);
+        Assert.True(Level.I.dayTime >= 2);
+        Assert.Contains(society.humans, a => a.occupationHandler.CurrentOccupation.workBehaviors.Any(b => b.behaviorType == OccupationBehaviorType.CollectResource));
+        Assert.True(society.resourceMarkets[berry.index].isFound);   // gathered berries went to the market
+        Assert.Contains(society.families, a => a.money > 0);
+        Assert.True(eaten > 0);
+        // A hit or a shown buff opens the unit's world panel.
+        var viewHandler = society.humans.First().unitLinker.unitViewHandler;
+        viewHandler.TryOpenUnitPanel();
+        Frames(2);
+        Assert.NotNull(viewHandler.unitPanel);
+        Assert.Empty(PlayerLoop.exceptions);
+        Assert.DoesNotContain("Exception:", m_log.ToString());
+    }
+}
