@@ -72,4 +72,51 @@ public class Level3Tests : EngineTest
         Assert.Empty(PlayerLoop.exceptions);
         Assert.DoesNotContain("Exception:", m_log.ToString());
     }
+    [Fact]
+    public void FamiliesPlaceAHouseBuildersFinishItAndItsPanelOpens()
+    {
+        StartLevel(1234);
+        PlayerLoop.frameDuration = 1f / 41f;
+        var hud = UIManager.Instance.GetView<UI_LevelHud>();
+        Program.Click(hud.speedToggles[2].value.gameObject);
+        var society = SocietyControl.I.societyDict.Values.Single();
+        // A family places an unbuilt wild house; the society's builder walks to it and builds it up.
+        Building house = null;
+        bool builderOnIt = false;
+        for (int i = 0; i < 3000 && (house == null || !house.isBuildComplete); i++)
+        {
+            Frames(1);
+            house ??= society.families.Select(a => a.wildHouse).FirstOrDefault(a => a != null);
+            builderOnIt |= house != null && !house.isBuildComplete && society.humans.Any(a => a.humanBehaviorHandler.workCycleBehavior.buildingTarget == house);
+        }
+        Assert.True(builderOnIt);
+        Assert.True(house.isBuildComplete);
+        Assert.Contains(house, society.occupyBuildings);
+        // The HUD's human counter reads a member of the owning family, its family label opens the family, its house label the house.
+        var family = society.families.Single(a => a.House == house);
+        for (int i = 0; i < 6 && (PlayerControl.I.CurrentReadable as Human)?.unitLinker.GetFamily() != family; i++)
+        {
+            Program.Click(hud.humanUI.EventTrigger.gameObject);
+            Frames(30);
+        }
+        var tabs = hud.infoPanelUI.tabPageGroup.pageDatas;
+        Program.Click(tabs.First(a => a.type == TabPageType.Human).tabToggle.gameObject);
+        Frames(30);
+        Program.Click(hud.infoPanelUI.familyLabel.EventTrigger.gameObject);
+        Frames(30);
+        Assert.Same(family, hud.infoPanelUI.target);
+        Program.Click(tabs.First(a => a.type == TabPageType.Family).tabToggle.gameObject);
+        Frames(30);
+        Program.Click(hud.infoPanelUI.houseLabel.EventTrigger.gameObject);
+        Frames(30);
+        Assert.Same(house, hud.infoPanelUI.target);
+        Program.Click(tabs.First(a => a.type == TabPageType.Building).tabToggle.gameObject);
+        Frames(30);
+        string shown = Program.Show();
+        Assert.Contains("infoPanelUI/nameText: " + house.unitLinker.GetFullName(), shown);
+        Assert.Contains($"infoPanelUI/healthText: Healthy ({house.attributeHandler.Health}/", shown);
+        Assert.Contains("infoPanelUI/buildingLabel/text2: " + family.DisplayName, shown);
+        Assert.Empty(PlayerLoop.exceptions);
+        Assert.DoesNotContain("Exception:", m_log.ToString());
+    }
 }

@@ -84,6 +84,14 @@ public class LocalizeText
         return _text?.Text;
     }
 
+    /// <summary>
+    /// An interpolated string ($"{...}") shows the text itself.
+    /// </summary>
+    public override string ToString()
+    {
+        return Text;
+    }
+
     public LocalizeText AddSubText(string _key, string _text)
     {
         localizeStrings ??= new List<SerializableKeyValue<string, string>>();
