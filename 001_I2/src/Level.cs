@@ -1543,7 +1543,7 @@ public class Level : MonoBehaviour
     {
         // Weight is the inverse square of cross distance. A unit at distance 0 gets infinite
         // weight.
-        return _units.Choose(a => Mathf.Pow(1 / (a.CenterPos - _pos).CrossDistance(), 2), levelRandom);
+        return _units.Choose(a => Mathf.Pow(1f / (a.CenterPos - _pos).CrossDistance(), 2), levelRandom);
     }
 
     public T RandomSelectWithAttackSourceCount<T>(Vector2Int _pos, IEnumerable<T> _units) where T : UnitBase
