@@ -253,7 +253,8 @@ public class WorldMapTests : EngineTest
         var pause = UIManager.Instance.GetView<UI_PauseMenu>();
         Assert.True(pause.IsOpen && pause.sandBoxLeaveButton.gameObject.activeSelf);
         Program.Click(pause.sandBoxSaveButton.gameObject);
-        Frames(120);
+        // The save runs behind the loading screen, one unit a step: it lasts as long as the map has units.
+        for (int i = 0; i < 10000 && SceneLoader.I.IsLoading; i++) Frames(1);
         Assert.NotNull(world.LoadThumbData());
         Program.Click(pause.sandBoxLeaveButton.gameObject);
         Program.Click(UIManager.Instance.GetView<UI_Popup>().btnConfirm.gameObject);
