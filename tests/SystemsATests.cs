@@ -55,18 +55,18 @@ public class SystemsATests : EngineTest
         StartLevel();
         var target = UnitControl.I.humanDict.Values.First();
         Vector2 center = target.PivotPos;
-        var hit = UnitControl.I.humanDict.Values.Where(a => (a.PivotPos - center).magnitude < 3).ToList();
-        Assert.NotEmpty(hit);
         CastAt("GodAbility_SeaStorm", target.unitLinker.GetCenterViewPos());
         var storm = Assert.Single(NaturalDisasterControl.I.naturalDisasters);
         Assert.Equal("NaturalDisaster_Storm", storm.config.name);
         Assert.True((storm.currentPos - center).magnitude < 2);
         float start = Level.I.hourTime;
+        // Humans walk on meanwhile (fast); the one it was cast on is held in place, as a unit busy with a skill.
+        target.unitLinker.moveBehaviorHandler.busyCounter++;
         for (int i = 0; i < 20000 && !storm.isOver; i++) Frames(10);
         Assert.True(storm.isOver);
         Assert.Empty(NaturalDisasterControl.I.naturalDisasters);
         Assert.True(Level.I.hourTime - start >= storm.config.hourDuration);
-        Assert.All(hit, a => Assert.True(a.LifeStatus != LifeStatus.Alive || a.AttributeHandler.Health < a.AttributeHandler.HealthMax));
+        Assert.True(target.LifeStatus != LifeStatus.Alive || target.AttributeHandler.Health < target.AttributeHandler.HealthMax);
         AssertNoFaultIn("NaturalDisaster");
     }
 
