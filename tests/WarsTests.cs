@@ -1,0 +1,55 @@
+using System.Linq;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+/// <summary>Wars between societies in a level started from the world map.</summary>
+public class WarsTests : EngineTest
+{
+    readonly System.IO.StringWriter m_log = new System.IO.StringWriter();
+
+    /// <summary>A god's crusade cast on the believers' city sends its soldiers, gathered under their captains, against the pagan tribe: they fight and kill.</summary>
+    [Fact]
+    public void CrusadeSendsSoldiersToFightAndKillTheOtherSociety()
+    {
+        System.Console.SetError(m_log);
+        Program.SetUpScenes();
+        SceneManager.LoadScene(Program.BootScene);
+        Frames(120);
+        Game.I.samsaraObj = Object.Instantiate(Game.I.samsaraPrefab);
+        Samsara.I.Create();
+        // The forest node settles a pagan tribe and a tribe of believers apart from it.
+        var node = ConfigTables.I.samsaraNodes.First(a => a.name == "Node_Forest");
+        Game.I.LoadLevel(node, new ProcessNodeData(node), Samsara.I.selectGods.Keys.ToList(), Samsara.I.selectSupplies.Keys.ToList());
+        for (int i = 0; i < 10000 && (Level.I == null || !Level.I.IsCreated || Level.I.IsGenerating); i++) Frames(1);
+        Input.TapKey(KeyCode.Alpha1);
+        var believers = SocietyControl.I.societies.Single(a => a.currentFaith != null && a.currentFaith.IsOlympion);
+        var pagans = SocietyControl.I.societies.Single(a => a != believers);
+        for (int i = 0; i < 20000 && believers.GetSoilders().Count < 2; i++) Frames(10);
+        var soldiers = believers.GetSoilders();
+        Assert.True(soldiers.Count >= 2);
+        var victims = pagans.humans.ToList();
+
+        PlayerControl.I.ActiveGodAbility(ConfigTables.I.godAbilities.First(a => a.name == "GodAbility_SunCrusade"));
+        Frames(2);
+        var hud = UIManager.Instance.GetView<UI_LevelHud>();
+        Input.SetMousePosition(PlayerControl.I.mainCamera.WorldToScreenPoint(soldiers[0].unitLinker.GetCenterViewPos()));
+        ((UnityEngine.EventSystems.IPointerEnterHandler)hud.bgEventTrigger).OnPointerEnter(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current));
+        Program.Click(hud.godAbilitiesBoxs.SelectMany(a => a.godAbilities).First(a => a.gameObject.activeInHierarchy && a.godAbility?.config.name == "GodAbility_SunCrusade").eventTrigger.gameObject);
+        Frames(2);
+        Input.TapKey(KeyCode.Return);
+        Frames(2);
+        Assert.All(soldiers, a => Assert.Equal(WarTask.WarAttack, a.warBehaviorHandler.Task));
+        Assert.All(soldiers, a => Assert.Same(pagans, a.warBehaviorHandler.CommanderTargetSociety));
+
+        int led = 0;
+        for (int i = 0; i < 20000 && soldiers.Any(a => a.warBehaviorHandler.Task != WarTask.None) && victims.All(a => a.LifeStatus == LifeStatus.Alive); i++)
+        {
+            led = System.Math.Max(led, soldiers.Max(a => a.warBehaviorHandler.leadUnits.Count));
+            Frames(10);
+        }
+        Assert.True(led > 0);
+        Assert.Contains(victims, a => a.LifeStatus != LifeStatus.Alive);
+        Assert.Empty(PlayerLoop.exceptions);
+    }
+}
