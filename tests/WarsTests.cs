@@ -37,8 +37,10 @@ public class WarsTests : EngineTest
         ((UnityEngine.EventSystems.IPointerEnterHandler)hud.bgEventTrigger).OnPointerEnter(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current));
         Program.Click(hud.godAbilitiesBoxs.SelectMany(a => a.godAbilities).First(a => a.gameObject.activeInHierarchy && a.godAbility?.config.name == "GodAbility_SunCrusade").eventTrigger.gameObject);
         Frames(2);
+        System.Console.WriteLine("DBG sign=" + hud.canUseSign.gameObject.activeSelf + " chk=" + believers.CheckSociety(hud.usingGodAbility.config.activeTriggerEntry.Entry.parameters[0].societyChecker) + " power=" + PlayerControl.I.currentGodAbilities.Count + " using=" + hud.usingGodAbility?.config.name + " mouseSoc=" + hud.GetMouseSociety()?.id + " bel=" + believers.id + " tmp=" + believers.tempGrids.Count + " exc=" + string.Join("|", PlayerLoop.exceptions) + " log=" + m_log);
         Input.TapKey(KeyCode.Return);
         Frames(2);
+        System.Console.WriteLine("DBG2 using=" + hud.usingGodAbility?.config.name + " exc=" + string.Join("|", PlayerLoop.exceptions) + " log=" + m_log);
         Assert.All(soldiers, a => Assert.Equal(WarTask.WarAttack, a.warBehaviorHandler.Task));
         Assert.All(soldiers, a => Assert.Same(pagans, a.warBehaviorHandler.CommanderTargetSociety));
 
