@@ -48,8 +48,10 @@ public class WarsTests : EngineTest
         for (int i = 0; i < 20000 && soldiers.Any(a => a.warBehaviorHandler.Task != WarTask.None) && victims.All(a => a.LifeStatus == LifeStatus.Alive); i++)
         {
             led = System.Math.Max(led, soldiers.Max(a => a.warBehaviorHandler.leadUnits.Count));
+            if (i % 20 == 0) System.Console.WriteLine("DBG4 h=" + Level.I.hourTime + " " + string.Join(";", soldiers.Select(a => { var w = a.warBehaviorHandler; return w.task + "/" + w.stage + "/cmd" + w.IsCommanding + "/lead" + w.leadUnits.Count + "/g" + w.isGathering + "/s" + (w.searchAttackTarget != null) + "/r" + (w.rangeAttackTarget != null) + "/bl" + w.attackBlacklist.Count + "/pos" + a.PivotPos + "/beh" + a.humanBehaviorHandler?.GetType().Name; })) + " vpos=" + victims[0].PivotPos);
             Frames(10);
         }
+        System.Console.WriteLine("DBG3 hour=" + Level.I.hourTime + " tasks=" + string.Join(",", soldiers.Select(a => a.warBehaviorHandler.Task + "/" + a.LifeStatus + "/" + a.AttributeHandler.Health)) + " victims=" + string.Join(",", victims.Select(a => a.LifeStatus + "/" + a.AttributeHandler.Health)) + " exc=" + string.Join("|", PlayerLoop.exceptions));
         Assert.True(led > 0);
         Assert.Contains(victims, a => a.LifeStatus != LifeStatus.Alive);
         Assert.Empty(PlayerLoop.exceptions);
