@@ -37,10 +37,8 @@ public class WarsTests : EngineTest
         ((UnityEngine.EventSystems.IPointerEnterHandler)hud.bgEventTrigger).OnPointerEnter(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current));
         Program.Click(hud.godAbilitiesBoxs.SelectMany(a => a.godAbilities).First(a => a.gameObject.activeInHierarchy && a.godAbility?.config.name == "GodAbility_SunCrusade").eventTrigger.gameObject);
         Frames(2);
-        System.Console.WriteLine("DBG sign=" + hud.canUseSign.gameObject.activeSelf + " chk=" + believers.CheckSociety(hud.usingGodAbility.config.activeTriggerEntry.Entry.parameters[0].societyChecker) + " power=" + PlayerControl.I.currentGodAbilities.Count + " using=" + hud.usingGodAbility?.config.name + " mouseSoc=" + hud.GetMouseSociety()?.id + " bel=" + believers.id + " tmp=" + believers.tempGrids.Count + " exc=" + string.Join("|", PlayerLoop.exceptions) + " log=" + m_log);
         Input.TapKey(KeyCode.Return);
         Frames(2);
-        System.Console.WriteLine("DBG2 using=" + hud.usingGodAbility?.config.name + " exc=" + string.Join("|", PlayerLoop.exceptions) + " log=" + m_log);
         Assert.All(soldiers, a => Assert.Equal(WarTask.WarAttack, a.warBehaviorHandler.Task));
         Assert.All(soldiers, a => Assert.Same(pagans, a.warBehaviorHandler.CommanderTargetSociety));
 
@@ -48,10 +46,8 @@ public class WarsTests : EngineTest
         for (int i = 0; i < 20000 && soldiers.Any(a => a.warBehaviorHandler.Task != WarTask.None) && victims.All(a => a.LifeStatus == LifeStatus.Alive); i++)
         {
             led = System.Math.Max(led, soldiers.Max(a => a.warBehaviorHandler.leadUnits.Count));
-            if (i % 20 == 0) System.Console.WriteLine("DBG4 h=" + Level.I.hourTime + " " + string.Join(";", soldiers.Select(a => { var w = a.warBehaviorHandler; return w.task + "/" + w.stage + "/cmd" + w.IsCommanding + "/lead" + w.leadUnits.Count + "/g" + w.isGathering + "/s" + (w.searchAttackTarget != null) + "/r" + (w.rangeAttackTarget != null) + "/bl" + w.attackBlacklist.Count + "/pos" + a.PivotPos + "/beh" + a.humanBehaviorHandler?.GetType().Name; })) + " vpos=" + victims[0].PivotPos);
             Frames(10);
         }
-        System.Console.WriteLine("DBG3 hour=" + Level.I.hourTime + " tasks=" + string.Join(",", soldiers.Select(a => a.warBehaviorHandler.Task + "/" + a.LifeStatus + "/" + a.AttributeHandler.Health)) + " victims=" + string.Join(",", victims.Select(a => a.LifeStatus + "/" + a.AttributeHandler.Health)) + " exc=" + string.Join("|", PlayerLoop.exceptions));
         Assert.True(led > 0);
         Assert.Contains(victims, a => a.LifeStatus != LifeStatus.Alive);
         Assert.Empty(PlayerLoop.exceptions);
