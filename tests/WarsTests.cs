@@ -8,6 +8,14 @@ public class WarsTests : EngineTest
 {
     readonly System.IO.StringWriter m_log = new System.IO.StringWriter();
 
+    /// <summary>A Random whose first Next() gives the chosen level seed.</summary>
+    class SeedSource : System.Random
+    {
+        readonly int m_seed;
+        public SeedSource(int _seed) { m_seed = _seed; }
+        public override int Next() => m_seed;
+    }
+
     /// <summary>A god's crusade cast on the believers' city sends its soldiers, gathered under their captains, against the pagan tribe: they fight and kill.</summary>
     [Fact]
     public void CrusadeSendsSoldiersToFightAndKillTheOtherSociety()
@@ -20,7 +28,15 @@ public class WarsTests : EngineTest
         Samsara.I.Create();
         // The forest node settles a pagan tribe and a tribe of believers apart from it.
         var node = ConfigTables.I.samsaraNodes.First(a => a.name == "Node_Forest");
-        Game.I.LoadLevel(node, new ProcessNodeData(node), Samsara.I.selectGods.Keys.ToList(), Samsara.I.selectSupplies.Keys.ToList());
+        // Game.LoadLevel's scene switch, its last step run here with a seed whose two tribes share one land.
+        SceneManager.LoadScene("3_Level");
+        Frames(1);
+        Level.I.processNodeData = new ProcessNodeData(node);
+        Level.I.gods = Samsara.I.selectGods.Keys.ToList();
+        Level.I.supplies = new System.Collections.Generic.List<Config_Supply>();
+        Level.I.Create();
+        Level.I.levelRandom = new SeedSource(2);
+        Level.I.LevelGenerate();
         for (int i = 0; i < 10000 && (Level.I == null || !Level.I.IsCreated || Level.I.IsGenerating); i++) Frames(1);
         Input.TapKey(KeyCode.Alpha1);
         var believers = SocietyControl.I.societies.Single(a => a.currentFaith != null && a.currentFaith.IsOlympion);
@@ -33,7 +49,9 @@ public class WarsTests : EngineTest
         PlayerControl.I.ActiveGodAbility(ConfigTables.I.godAbilities.First(a => a.name == "GodAbility_SunCrusade"));
         Frames(2);
         var hud = UIManager.Instance.GetView<UI_LevelHud>();
-        Input.SetMousePosition(PlayerControl.I.mainCamera.WorldToScreenPoint(soldiers[0].unitLinker.GetCenterViewPos()));
+        // Aimed at a grid of the believers that the pagans' ground does not overlap.
+        var grid = believers.ViewGrids.First(a => !pagans.ViewGrids.Contains(a)).CenterPointPos;
+        Input.SetMousePosition(PlayerControl.I.mainCamera.WorldToScreenPoint(new Vector3(grid.x, 0, grid.y)));
         ((UnityEngine.EventSystems.IPointerEnterHandler)hud.bgEventTrigger).OnPointerEnter(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current));
         Program.Click(hud.godAbilitiesBoxs.SelectMany(a => a.godAbilities).First(a => a.gameObject.activeInHierarchy && a.godAbility?.config.name == "GodAbility_SunCrusade").eventTrigger.gameObject);
         Frames(2);
