@@ -79,10 +79,14 @@ public class Level2Tests : EngineTest
 
     static string UnitIds() => string.Join(",", UnitControl.I.humanDict.Keys.Concat(UnitControl.I.beastDict.Keys).OrderBy(a => a));
 
-    /// <summary>Back to the main menu (it saves the level), then its Start button.</summary>
-    void BackToMenuAndStart(System.Action _betweenMenuAndStart = null)
+    /// <summary>Back to the main menu (it saves the level), then its Start button. Gives the unit ids as the save
+    /// began and as the load ended: the level runs on while the screen fades out and after the load (units are born
+    /// and die), but not while it saves or loads.</summary>
+    (string saved, string loaded) BackToMenuAndStart(System.Action _betweenMenuAndStart = null)
     {
         Game.I.BackToMainMenu();
+        for (int i = 0; i < 300 && !Level.I.IsSaveDataSavingOrLoading; i++) Frames(1);
+        string ids = UnitIds();
         // The save runs over frames; a bigger map (more plants) takes longer.
         for (int i = 0; i < 3000 && SceneManager.GetActiveScene().name != "1_MainMenu"; i++) Frames(1);
         Frames(30);
@@ -90,7 +94,9 @@ public class Level2Tests : EngineTest
         _betweenMenuAndStart?.Invoke();
         Program.Click(GameObject.Find("MainMenu/Start"));
         for (int i = 0; i < 3000 && (Level.I == null || Level.I.IsSaveDataSavingOrLoading || !Level.I.IsCreated); i++) Frames(1);
+        string loaded = Level.I == null ? null : UnitIds();
         Frames(60);
+        return (ids, loaded);
     }
 
     [Fact]
@@ -99,11 +105,10 @@ public class Level2Tests : EngineTest
         StartLevel();
         UIManager.Instance.GetView<UI_LevelHud>().speedToggles[1].value.isOn = true;
         Frames(300);
-        string ids = UnitIds();
         int logic = Level.I.logicTime;
-        BackToMenuAndStart(() => Assert.True(FileIO.CheckFileExists(Game.I.GetSavePath(Game.SAVE_DATA_LEVEL) + "/Level")));
+        var ids = BackToMenuAndStart(() => Assert.True(FileIO.CheckFileExists(Game.I.GetSavePath(Game.SAVE_DATA_LEVEL) + "/Level")));
         Assert.Equal("3_Level", SceneManager.GetActiveScene().name);
-        Assert.Equal(ids, UnitIds());
+        Assert.Equal(ids.saved, ids.loaded);
         Assert.Single(SocietyControl.I.societyDict);
         Assert.True(Level.I.logicTime >= logic);
         Assert.Empty(PlayerLoop.exceptions);
