@@ -93,7 +93,7 @@ public class SystemsTests : EngineTest
         var olympus = ConfigTables.I.faiths.First(a => a.IsOlympion);
         foreach (var human in society.humans) human.AttributeHandler.ModifyFaithDevotion(olympus, 100, true);
         society.UpdateFaith();
-        // The pick a settled society's countdown opens (settling needs houses, not yet in the data).
+        // The pick a settled society's countdown opens (cities settle only with residence planning data, not there yet).
         society.isCanSelectTechNode = true;
         Program.Click(UIManager.Instance.GetView<UI_LevelHud>().techTreeBtn.button.gameObject);
         Frames(5);
