@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using UnityEngine;
+using Object = UnityEngine.Object;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -18,6 +19,25 @@ public abstract class EngineTest : IDisposable
     }
 
     protected static void Frames(int _count) => PlayerLoop.RunFrames(_count);
+
+    // The game logs what its balanced coroutines catch; tests read it here.
+    protected readonly StringWriter m_log = new StringWriter();
+
+    /// <summary>Boots to the main menu and starts the tutorial node as the world map's start button does
+    /// (Samsara.ProcessNode → Game.LoadLevel), until the level is generated.</summary>
+    protected void StartTutorialLevel()
+    {
+        Console.SetError(m_log);
+        Program.SetUpScenes();
+        UnityEngine.SceneManagement.SceneManager.LoadScene(Program.BootScene);
+        Frames(120);
+        Game.I.samsaraObj = Object.Instantiate(Game.I.samsaraPrefab);
+        Samsara.I.Create();
+        var node = System.Linq.Enumerable.First(ConfigTables.I.samsaraNodes, a => a.isBornUnlock);
+        Game.I.LoadLevel(node, new ProcessNodeData(node), new System.Collections.Generic.List<Config_God>(Samsara.I.selectGods.Keys),
+            new System.Collections.Generic.List<Config_Supply>(Samsara.I.selectSupplies.Keys));
+        for (int i = 0; i < 10000 && (Level.I == null || !Level.I.IsCreated || Level.I.IsGenerating); i++) Frames(1);
+    }
 
     public virtual void Dispose()
     {

@@ -6,7 +6,6 @@ using Xunit;
 /// <summary>A level living on: its seed, time running, inspecting, save and resume.</summary>
 public class Level2Tests : EngineTest
 {
-    readonly System.IO.StringWriter m_log = new System.IO.StringWriter();
 
     /// <summary>A Random whose first Next() gives the chosen level seed.</summary>
     class SeedSource : System.Random

@@ -6,7 +6,6 @@ using Xunit;
 /// <summary>A level living on: food, work, families and buildings.</summary>
 public class Level3Tests : EngineTest
 {
-    readonly System.IO.StringWriter m_log = new System.IO.StringWriter();
 
     /// <summary>A Random whose first Next() gives the chosen level seed.</summary>
     class SeedSource : System.Random

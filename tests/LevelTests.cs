@@ -6,20 +6,9 @@ using Xunit;
 /// <summary>A level started the way the world map's start button starts it (Samsara.ProcessNode → Game.LoadLevel).</summary>
 public class LevelTests : EngineTest
 {
-    // The game logs what its balanced coroutines catch; a test fails on any of it.
-    readonly System.IO.StringWriter m_log = new System.IO.StringWriter();
-
     void StartLevel()
     {
-        System.Console.SetError(m_log);
-        Program.SetUpScenes();
-        SceneManager.LoadScene(Program.BootScene);
-        Frames(120);
-        Game.I.samsaraObj = Object.Instantiate(Game.I.samsaraPrefab);
-        Samsara.I.Create();
-        var node = ConfigTables.I.samsaraNodes.First(a => a.isBornUnlock);
-        Game.I.LoadLevel(node, new ProcessNodeData(node), Samsara.I.selectGods.Keys.ToList(), Samsara.I.selectSupplies.Keys.ToList());
-        for (int i = 0; i < 10000 && (Level.I == null || !Level.I.IsCreated || Level.I.IsGenerating); i++) Frames(1);
+        StartTutorialLevel();
         Assert.Empty(PlayerLoop.exceptions);
         Assert.DoesNotContain("Exception:", m_log.ToString());
     }

@@ -6,19 +6,9 @@ using Xunit;
 /// <summary>The level's other screens (genealogy, ranking and search, rename) and the developer tools, in a level started from the world map.</summary>
 public class ScreensTests : EngineTest
 {
-    readonly System.IO.StringWriter m_log = new System.IO.StringWriter();
-
     void StartLevel()
     {
-        System.Console.SetError(m_log);
-        Program.SetUpScenes();
-        SceneManager.LoadScene(Program.BootScene);
-        Frames(120);
-        Game.I.samsaraObj = Object.Instantiate(Game.I.samsaraPrefab);
-        Samsara.I.Create();
-        var node = ConfigTables.I.samsaraNodes.First(a => a.isBornUnlock);
-        Game.I.LoadLevel(node, new ProcessNodeData(node), Samsara.I.selectGods.Keys.ToList(), Samsara.I.selectSupplies.Keys.ToList());
-        for (int i = 0; i < 10000 && (Level.I == null || !Level.I.IsCreated || Level.I.IsGenerating); i++) Frames(1);
+        StartTutorialLevel();
     }
 
     void NoErrors()

@@ -6,20 +6,10 @@ using Xunit;
 /// <summary>Rituals and collective prayer, natural disasters and wars in a level started from the world map.</summary>
 public class SystemsATests : EngineTest
 {
-    readonly System.IO.StringWriter m_log = new System.IO.StringWriter();
-
     /// <summary>Boots to the main menu, starts the tutorial node as the world map's start button does, and lets time run.</summary>
     void StartLevel()
     {
-        System.Console.SetError(m_log);
-        Program.SetUpScenes();
-        SceneManager.LoadScene(Program.BootScene);
-        Frames(120);
-        Game.I.samsaraObj = Object.Instantiate(Game.I.samsaraPrefab);
-        Samsara.I.Create();
-        var node = ConfigTables.I.samsaraNodes.First(a => a.isBornUnlock);
-        Game.I.LoadLevel(node, new ProcessNodeData(node), Samsara.I.selectGods.Keys.ToList(), Samsara.I.selectSupplies.Keys.ToList());
-        for (int i = 0; i < 10000 && (Level.I == null || !Level.I.IsCreated || Level.I.IsGenerating); i++) Frames(1);
+        StartTutorialLevel();
         Input.TapKey(KeyCode.Alpha1);
         Frames(10);
     }

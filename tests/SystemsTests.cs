@@ -6,20 +6,10 @@ using Xunit;
 /// <summary>The level's systems: tech tree, rituals and prayer, disasters, pagans, wars, gatherings, trade.</summary>
 public class SystemsTests : EngineTest
 {
-    readonly System.IO.StringWriter m_log = new System.IO.StringWriter();
-
     /// <summary>Boots to the main menu and starts the tutorial node as the world map's start button does.</summary>
     void StartLevel()
     {
-        System.Console.SetError(m_log);
-        Program.SetUpScenes();
-        SceneManager.LoadScene(Program.BootScene);
-        Frames(120);
-        Game.I.samsaraObj = Object.Instantiate(Game.I.samsaraPrefab);
-        Samsara.I.Create();
-        var node = ConfigTables.I.samsaraNodes.First(a => a.isBornUnlock);
-        Game.I.LoadLevel(node, new ProcessNodeData(node), Samsara.I.selectGods.Keys.ToList(), Samsara.I.selectSupplies.Keys.ToList());
-        for (int i = 0; i < 10000 && (Level.I == null || !Level.I.IsCreated || Level.I.IsGenerating); i++) Frames(1);
+        StartTutorialLevel();
     }
 
     static SamsaraNode Node(int _x, int _y) => Samsara.I.samsaraNodes[new Vector2Int(_x, _y)];

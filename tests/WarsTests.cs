@@ -6,7 +6,6 @@ using Xunit;
 /// <summary>Wars between societies in a level started from the world map.</summary>
 public class WarsTests : EngineTest
 {
-    readonly System.IO.StringWriter m_log = new System.IO.StringWriter();
 
     /// <summary>A Random whose first Next() gives the chosen level seed.</summary>
     class SeedSource : System.Random
