@@ -121,4 +121,47 @@ public class Level3Tests : EngineTest
         Assert.Empty(PlayerLoop.exceptions);
         Assert.DoesNotContain("Exception:", m_log.ToString());
     }
+
+    /// <summary>A feast held at a built house calls the society's humans near it; after its 24 hours it ends and each
+    /// one there earns 5 faith (the feast's reward), while the house shows its gathering panel.</summary>
+    [Fact]
+    public void GatheringAtAHouseCallsHumansRunsItsHoursAndRewardsThem()
+    {
+        StartLevel(1234);
+        PlayerLoop.frameDuration = 1f / 41f;
+        Program.Click(UIManager.Instance.GetView<UI_LevelHud>().speedToggles[2].value.gameObject);
+        var society = SocietyControl.I.societyDict.Values.Single();
+        Building house = null;
+        for (int i = 0; i < 3000 && (house == null || !house.isBuildComplete); i++)
+        {
+            Frames(1);
+            house ??= society.families.Select(a => a.wildHouse).FirstOrDefault(a => a != null);
+        }
+        Assert.True(house.IsCanGathering);
+        int rewarded = -1;
+        Level.I.LevelLinker.OnHoldGatheringComplete += _units => rewarded = _units.Count;
+        int faith = Level.I.olympianFaithPoint;
+        Level.I.HoldGathering(house.config);
+        Assert.True(house.isGathering);
+        float start = house.gatheringStartTime;
+        int called = 0;
+        bool panelShown = false;
+        for (int i = 0; i < 20000 && house.isGathering; i++)
+        {
+            called = System.Math.Max(called, house.gatheringData.unitDatas.Count);
+            panelShown |= house.unitLinker.unitViewHandler.gatheringPanel != null;
+            Frames(10);
+        }
+        Assert.False(house.isGathering);
+        Assert.True(Level.I.hourTime - start >= house.config.gathering.duration);
+        Assert.True(called > 0);
+        Assert.InRange(rewarded, 1, called);
+        Assert.Empty(house.gatheringData.unitDatas);
+        Frames(30);
+        Assert.Equal(faith + 5 * rewarded, Level.I.olympianFaithPoint);
+        Assert.True(panelShown);
+        Assert.False(house.IsGatheringReady);   // the hold interval runs from its end
+        Assert.Empty(PlayerLoop.exceptions);
+        Assert.DoesNotContain("Exception:", m_log.ToString());
+    }
 }
