@@ -779,6 +779,7 @@ public partial class Society : IReadable, IAbilityEffector
     {
         // Union removes duplicates when a family house is also a preset building.
         buildBuildings = families.Select(a => a.wildHouse).Where(a => a != null)
+            .Union(planningAreas.SelectMany(a => a.buildingAreas).Select(a => a.building).Where(a => a != null))
             .Union(presetBuildings).ToList();
     }
 }
