@@ -163,4 +163,39 @@ public class Level3Tests : EngineTest
         Assert.Empty(PlayerLoop.exceptions);
         Assert.DoesNotContain("Exception:", m_log.ToString());
     }
+
+    /// <summary>A settled society plans a residence area; a family takes a lot in it, its house is built there and
+    /// its members rest in it; couples resting at home have children and the society grows.</summary>
+    [Fact]
+    public void SocietyPlansResidencesFamiliesLiveThereAndItGrows()
+    {
+        StartLevel(1234);
+        PlayerLoop.frameDuration = 1f / 41f;
+        Program.Click(UIManager.Instance.GetView<UI_LevelHud>().speedToggles[2].value.gameObject);
+        var society = SocietyControl.I.societyDict.Values.Single();
+        int start = society.humans.Count, births = 0;
+        var hooked = new System.Collections.Generic.HashSet<Human>();
+        Building residence = null;
+        bool restedAtHome = false;
+        for (int i = 0; i < 200 && (!restedAtHome || society.humans.Count <= start); i++)
+        {
+            foreach (var human in UnitControl.I.humanDict.Values.Where(hooked.Add).ToList())
+                human.unitLinker.AddListener<System.Collections.Generic.List<UnitBase>>(UnitEventType.GiveBirth, _children => births++);
+            if (residence == null)
+            {
+                residence = society.planningAreas.Where(a => a.config.specialFlag.HasFlag(Config_SocietyPlanningArea.SpecialFlag.Residence))
+                    .SelectMany(a => a.buildingAreas).Select(a => a.building).FirstOrDefault(a => a != null && a.isBuildComplete);
+                residence?.unitLinker.AddListener<UnitBase>(UnitEventType.RestInThis, _unit => restedAtHome |= _unit.unitLinker.GetFamily()?.House == residence);
+            }
+            Frames(50);
+        }
+        Assert.NotNull(residence);
+        Assert.Contains(residence, society.occupyBuildings);
+        Assert.NotNull(residence.buildingArea.familyOwner);
+        Assert.True(restedAtHome);
+        Assert.True(births > 0);
+        Assert.True(society.humans.Count > start);
+        Assert.Empty(PlayerLoop.exceptions);
+        Assert.DoesNotContain("Exception:", m_log.ToString());
+    }
 }
