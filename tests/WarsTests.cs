@@ -44,6 +44,8 @@ public class WarsTests : EngineTest
         var soldiers = believers.GetSoilders();
         Assert.True(soldiers.Count >= 2);
         var victims = pagans.humans.ToList();
+        // A crusade finding no pagan it can hurt (all resting in their houses) ends at once as won.
+        for (int i = 0; i < 2000 && pagans.humans.All(a => a.unitLinker.CantNotBeDamaged()); i++) Frames(1);
 
         PlayerControl.I.ActiveGodAbility(ConfigTables.I.godAbilities.First(a => a.name == "GodAbility_SunCrusade"));
         Frames(2);
