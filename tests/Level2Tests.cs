@@ -185,4 +185,27 @@ public class Level2Tests : EngineTest
         Frames(60);
         Assert.Equal(logic, Level.I.logicTime);
     }
+
+    /// <summary>Humans who have grown close marry by their daily social behaviour: the two families become one
+    /// and each spouse counts the other as a couple.</summary>
+    [Fact]
+    public void HumansMeetAndMarryIntoOneFamily()
+    {
+        StartLevel(1234);
+        PlayerLoop.frameDuration = 1f / 41f;
+        Program.Click(UIManager.Instance.GetView<UI_LevelHud>().speedToggles[2].value.gameObject);
+        var society = SocietyControl.I.societyDict.Values.Single();
+        int families = society.families.Count;
+        (Human self, UnitBase spouse) married = default;
+        foreach (var human in society.humans)
+            human.unitLinker.AddListener<UnitBase>(UnitEventType.Marry, _spouse => married = (human, _spouse));
+        for (int i = 0; i < 400 && married.self == null; i++) Frames(10);
+        Assert.NotNull(married.self);
+        Assert.Same(married.self.unitLinker.GetFamily(), married.spouse.unitLinker.GetFamily());
+        Assert.Contains(married.spouse, married.self.Couples);
+        Assert.Equal(MarriageType.Married, married.self.unitLinker.socialBehaviorHandler.MarriageType);
+        Assert.True(society.families.Count < families);
+        Assert.Empty(PlayerLoop.exceptions);
+        Assert.DoesNotContain("Exception:", m_log.ToString());
+    }
 }
