@@ -76,13 +76,6 @@ namespace DG.Tweening
             return tweens.Count;
         }
 
-        public static int KillAll(bool complete = false)
-        {
-            var tweens = s_Tweens.ToList();
-            foreach (var tween in tweens) tween.Kill(complete);
-            return tweens.Count;
-        }
-
         // Advances the tweens set to UpdateType.Manual.
         public static void ManualUpdate(float deltaTime, float unscaledDeltaTime) { Update(true, deltaTime, unscaledDeltaTime); }
 

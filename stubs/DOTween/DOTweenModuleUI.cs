@@ -25,25 +25,9 @@ namespace DG.Tweening
             }, endValue, duration, Lerp);
         }
 
-        public static TweenerCore<Color> DOColor(this Graphic target, Color endValue, float duration)
-        {
-            return DOTween.To(target, () => target.color, a => target.color = a, endValue, duration,
-                (a, b, t) => new Color(Lerp(a.r, b.r, t), Lerp(a.g, b.g, t), Lerp(a.b, b.b, t), Lerp(a.a, b.a, t)));
-        }
-
         public static TweenerCore<float> DOFillAmount(this Image target, float endValue, float duration)
         {
             return DOTween.To(target, () => target.fillAmount, a => target.fillAmount = a, endValue, duration, Lerp);
-        }
-
-        public static TweenerCore<Vector2> DOAnchorPos(this RectTransform target, Vector2 endValue, float duration)
-        {
-            return DOTween.To(target, () => target.anchoredPosition, a => target.anchoredPosition = a, endValue, duration, (a, b, t) => a + (b - a) * t);
-        }
-
-        public static TweenerCore<float> DOAnchorPosX(this RectTransform target, float endValue, float duration)
-        {
-            return DOTween.To(target, () => target.anchoredPosition.x, a => target.anchoredPosition = new Vector2(a, target.anchoredPosition.y), endValue, duration, Lerp);
         }
 
         public static TweenerCore<float> DOAnchorPosY(this RectTransform target, float endValue, float duration)

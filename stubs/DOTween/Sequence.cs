@@ -33,12 +33,6 @@ namespace DG.Tweening
             m_Duration = Math.Max(m_Duration, _at + _tween.fullDuration);
         }
 
-        internal void InsertCallback(float _at, TweenCallback _callback)
-        {
-            m_Items.Add(new Item { at = _at, callback = _callback });
-            m_Duration = Math.Max(m_Duration, _at);
-        }
-
         internal float lastStart => m_LastStart;
 
         internal void AddInterval(float _interval) { m_Duration += _interval; }

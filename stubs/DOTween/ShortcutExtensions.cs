@@ -13,11 +13,6 @@ namespace DG.Tweening
             return DOTween.To(target, () => target.position, a => target.position = a, endValue, duration, Lerp);
         }
 
-        public static TweenerCore<Vector3> DOLocalMove(this Transform target, Vector3 endValue, float duration)
-        {
-            return DOTween.To(target, () => target.localPosition, a => target.localPosition = a, endValue, duration, Lerp);
-        }
-
         public static TweenerCore<Vector3> DOScale(this Transform target, Vector3 endValue, float duration)
         {
             return DOTween.To(target, () => target.localScale, a => target.localScale = a, endValue, duration, Lerp);

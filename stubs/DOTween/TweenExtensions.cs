@@ -8,16 +8,6 @@ namespace DG.Tweening
         public static void Kill(this Tween t, bool complete = false) { t.Kill(complete); }
         public static T Play<T>(this T t) where T : Tween { t.isPlaying = true; return t; }
         public static T Pause<T>(this T t) where T : Tween { t.isPlaying = false; return t; }
-        public static bool IsActive(this Tween t) { return t.active; }
-        public static bool IsPlaying(this Tween t) { return t.active && t.isPlaying; }
-
-        // Jumps to the end, raising OnComplete; an auto-kill tween is then killed.
-        public static void Complete(this Tween t)
-        {
-            if (!t.active || t.loops < 0) return;
-            t.Goto(t.fullDuration);
-            if (t.autoKill) t.Kill(false);
-        }
 
         // Waits in a coroutine until the tween completes or is killed.
         public static CustomYieldInstruction WaitForCompletion(this Tween t) { return new WaitWhile(() => t.active && !t.isComplete); }

@@ -39,12 +39,6 @@ namespace I2.Loc
             set => SetLanguage(Source.languages.Find(a => a.code == value));
         }
 
-        public static string CurrentLanguage
-        {
-            get => Current?.name;
-            set => SetLanguage(Source.languages.Find(a => a.name == value));
-        }
-
         // a language the term file does not list is ignored
         private static void SetLanguage(LanguageData _language)
         {

@@ -49,8 +49,6 @@ namespace Sirenix.OdinInspector
     public class LabelTextAttribute : Attribute
     {
         public string Text;
-
-        public LabelTextAttribute(string text) { Text = text; }
     }
 
     [AttributeUsage(AttributeTargets.Method)]

@@ -23,7 +23,6 @@ namespace TMPro
         [SerializeField] private OnChangeEvent m_OnValueChanged = new OnChangeEvent();
         [SerializeField] private SubmitEvent m_OnEndEdit = new SubmitEvent();
 
-        public TMP_Text textComponent { get => m_TextComponent; set => m_TextComponent = value; }
         public ContentType contentType { get => m_ContentType; set => m_ContentType = value; }
         public CharacterValidation characterValidation { get => m_CharacterValidation; set => m_CharacterValidation = value; }
         public OnChangeEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }

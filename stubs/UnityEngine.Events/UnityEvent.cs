@@ -8,8 +8,6 @@ namespace UnityEngine.Events
     {
         public void AddListener(UnityAction call) { AddDelegate(call); }
 
-        public void RemoveListener(UnityAction call) { RemoveDelegate(call); }
-
         public void Invoke()
         {
             foreach (var call in Snapshot()) ((UnityAction)call)();

@@ -40,8 +40,6 @@ namespace UnityEngine.Tilemaps
 
         public TileBase GetTile(Vector3Int position) { return m_Tiles.TryGetValue(position, out var tile) ? tile : null; }
 
-        public bool HasTile(Vector3Int position) { return m_Tiles.ContainsKey(position); }
-
         public void ClearAllTiles() { m_Tiles.Clear(); }
 
         // Tiles are not drawn here, so refreshing only keeps what is set.

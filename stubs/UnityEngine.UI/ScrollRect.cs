@@ -11,8 +11,6 @@ namespace UnityEngine.UI
         private bool m_Dragging;
 
         public RectTransform content { get => m_Content; set => m_Content = value; }
-        public bool horizontal { get => m_Horizontal; set => m_Horizontal = value; }
-        public bool vertical { get => m_Vertical; set => m_Vertical = value; }
 
         public virtual void OnBeginDrag(PointerEventData eventData)
         {

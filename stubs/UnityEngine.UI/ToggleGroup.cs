@@ -31,24 +31,10 @@ namespace UnityEngine.UI
             }
         }
 
-        public bool AnyTogglesOn() { return Toggles.Any(a => a.isOn); }
-
         internal bool AnyTogglesOn(Toggle except) { return Toggles.Any(a => a != except && a.isOn); }
 
         public IEnumerable<Toggle> ActiveToggles() { return Toggles.Where(a => a.isOn); }
 
         public Toggle GetFirstActiveToggle() { return ActiveToggles().FirstOrDefault(); }
-
-        public void SetAllTogglesOff(bool sendCallback = true)
-        {
-            bool oldAllowSwitchOff = m_AllowSwitchOff;
-            m_AllowSwitchOff = true;
-            foreach (var toggle in Toggles.ToArray())
-            {
-                if (sendCallback) toggle.isOn = false;
-                else toggle.SetIsOnWithoutNotify(false);
-            }
-            m_AllowSwitchOff = oldAllowSwitchOff;
-        }
     }
 }

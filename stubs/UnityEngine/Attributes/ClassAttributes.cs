@@ -7,7 +7,6 @@ namespace UnityEngine
     public sealed class CreateAssetMenuAttribute : Attribute
     {
         public string menuName { get; set; }
-        public string fileName { get; set; }
         public int order { get; set; }
     }
 
@@ -38,11 +37,6 @@ namespace UnityEngine
     {
         public readonly string menuItem;
         public ContextMenu(string _itemName) { menuItem = _itemName; }
-    }
-
-    [AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = false)]
-    public sealed class SerializeReference : Attribute
-    {
     }
 
     [AttributeUsage(AttributeTargets.Method, AllowMultiple = false)]

@@ -38,14 +38,6 @@ namespace UnityEngine
         public MinAttribute(float _min) { min = _min; }
     }
 
-    [AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = true)]
-    public class SpaceAttribute : PropertyAttribute
-    {
-        public readonly float height;
-        public SpaceAttribute() : this(8f) { }
-        public SpaceAttribute(float _height) { height = _height; }
-    }
-
     [AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = false)]
     public class TextAreaAttribute : PropertyAttribute
     {
@@ -53,14 +45,6 @@ namespace UnityEngine
         public readonly int maxLines;
         public TextAreaAttribute() : this(3, 3) { }
         public TextAreaAttribute(int _minLines, int _maxLines) { minLines = _minLines; maxLines = _maxLines; }
-    }
-
-    [AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = false)]
-    public class MultilineAttribute : PropertyAttribute
-    {
-        public readonly int lines;
-        public MultilineAttribute() : this(3) { }
-        public MultilineAttribute(int _lines) { lines = _lines; }
     }
 
     [AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = false)]

@@ -43,7 +43,6 @@ namespace UnityEngine
         }
 
         public void Pause() => m_paused = true;
-        public void UnPause() => m_paused = false;
 
         public void Stop()
         {

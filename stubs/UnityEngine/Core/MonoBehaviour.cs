@@ -24,10 +24,6 @@ namespace UnityEngine
         }
 
         public void StopCoroutine(IEnumerator routine) => PlayerLoop.StopCoroutine(this, routine);
-
-        public void StopAllCoroutines() => PlayerLoop.StopCoroutinesOf(this);
-
-        public static void print(object message) => Debug.Log(message);
     }
 
     public class ScriptableObject : Object
@@ -105,7 +101,6 @@ namespace UnityEngine
         public bool isDone => m_isDone;
         public float progress => m_isDone ? 1f : m_progress;
         public bool allowSceneActivation { get; set; } = true;
-        public int priority { get; set; }
 
         public event Action<AsyncOperation> completed;
 

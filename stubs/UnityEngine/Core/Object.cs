@@ -56,16 +56,6 @@ namespace UnityEngine
 
         public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)InstantiateInternal(original, parent, false);
 
-        public static T Instantiate<T>(T original, Transform parent, bool instantiateInWorldSpace) where T : Object =>
-            (T)InstantiateInternal(original, parent, instantiateInWorldSpace);
-
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
-        {
-            var clone = (T)InstantiateInternal(original, null, false);
-            RootOf(clone)?.SetPositionAndRotation(position, rotation);
-            return clone;
-        }
-
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
         {
             var clone = (T)InstantiateInternal(original, parent, true);
@@ -92,12 +82,6 @@ namespace UnityEngine
             if (parent != null) cloneGo.transform.SetParent(parent, worldSpace);
             cloneGo.AwakeTree();
             return original is GameObject ? cloneGo : (Object)map[original];
-        }
-
-        public static T FindObjectOfType<T>() where T : Object
-        {
-            foreach (var obj in FindObjectsOfType<T>()) return obj;
-            return null;
         }
 
         public static T[] FindObjectsOfType<T>() where T : Object

@@ -22,8 +22,6 @@ namespace UnityEngine
 
         public static T Load<T>(string path) where T : Object => (T)Load(path, typeof(T));
 
-        public static Object Load(string path) => Load(path, typeof(Object));
-
         public static Object Load(string path, Type systemTypeInstance)
         {
             if (!s_cache.TryGetValue(path, out var asset))
@@ -45,15 +43,6 @@ namespace UnityEngine
             var request = new ResourceRequest();
             s_requests.Add((request, path, type));
             return request;
-        }
-
-        public static T[] LoadAll<T>(string path) where T : Object
-        {
-            var dir = Path.Combine(root, path);
-            if (!Directory.Exists(dir)) return new T[0];
-            return Directory.GetFiles(dir, "*.json").OrderBy(f => f, StringComparer.Ordinal)
-                .Select(f => Load(Path.Combine(path, Path.GetFileNameWithoutExtension(f)).Replace('\\', '/'), typeof(T)) as T)
-                .Where(a => a != null).ToArray();
         }
 
         static void FinishRequests()

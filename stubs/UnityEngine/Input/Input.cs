@@ -36,11 +36,8 @@ namespace UnityEngine
 
         public static bool GetKey(KeyCode _key) { Sync(); return s_held.Contains(_key); }
         public static bool GetKeyDown(KeyCode _key) { Sync(); return s_down.Contains(_key); }
-        public static bool GetKeyUp(KeyCode _key) { Sync(); return s_up.Contains(_key); }
 
-        public static bool GetMouseButton(int _button) => GetKey(KeyCode.Mouse0 + _button);
         public static bool GetMouseButtonDown(int _button) => GetKeyDown(KeyCode.Mouse0 + _button);
-        public static bool GetMouseButtonUp(int _button) => GetKeyUp(KeyCode.Mouse0 + _button);
 
         /// <summary>The axis value the host set ("Mouse ScrollWheel", "Horizontal", ...), else 0.</summary>
         public static float GetAxis(string _axisName) => s_axes.TryGetValue(_axisName, out float v) ? v : 0f;
@@ -57,9 +54,6 @@ namespace UnityEngine
 
         /// <summary>Stand-in API: the mouse position in screen pixels (origin bottom-left).</summary>
         public static void SetMousePosition(Vector3 _position) => mousePosition = _position;
-
-        /// <summary>Stand-in API: an axis value, kept until set again.</summary>
-        public static void SetAxis(string _axisName, float _value) => s_axes[_axisName] = _value;
 
         internal static void Reset()
         {

@@ -53,14 +53,6 @@ namespace UnityEngine
             return m;
         }
 
-        public static float Max(params float[] values)
-        {
-            float m = values.Length > 0 ? values[0] : 0f;
-            for (int i = 1; i < values.Length; i++)
-                m = Max(m, values[i]);
-            return m;
-        }
-
         // halves round to the even neighbour, as the engine does
         public static int RoundToInt(float f) => (int)Math.Round(f);
         public static int FloorToInt(float f) => (int)Math.Floor(f);

@@ -16,14 +16,6 @@ namespace UnityEngine
 
         private static State m_State = Seeded(Environment.TickCount);
 
-        public static State state
-        {
-            get => m_State;
-            set => m_State = value;
-        }
-
-        public static void InitState(int seed) => m_State = Seeded(seed);
-
         private static State Seeded(int seed)
         {
             State s = new State();

@@ -13,7 +13,6 @@ namespace UnityEngine
         }
 
         public Vector3 normal => m_normal;
-        public float distance => m_distance;
 
         /// <summary>
         /// True when the ray meets the plane in front of its origin; _enter is the distance along

@@ -17,24 +17,10 @@ namespace UnityEngine
 
         public int value { get => m_Mask; set => m_Mask = value; }
 
-        public static implicit operator int(LayerMask _mask) => _mask.m_Mask;
-        public static implicit operator LayerMask(int _value) => new LayerMask { m_Mask = _value };
-
         /// <summary>-1 for a name no layer has.</summary>
         public static int NameToLayer(string _layerName) => string.IsNullOrEmpty(_layerName) ? -1 : System.Array.IndexOf(s_names, _layerName);
 
         /// <summary>"" for an unnamed layer.</summary>
         public static string LayerToName(int _layer) => _layer >= 0 && _layer < 32 ? s_names[_layer] : "";
-
-        public static int GetMask(params string[] _layerNames)
-        {
-            int mask = 0;
-            foreach (string n in _layerNames)
-            {
-                int layer = NameToLayer(n);
-                if (layer != -1) mask |= 1 << layer;
-            }
-            return mask;
-        }
     }
 }

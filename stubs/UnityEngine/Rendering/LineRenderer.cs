@@ -5,12 +5,6 @@ namespace UnityEngine
     {
         [SerializeField] Vector3[] m_Positions = new Vector3[2];
 
-        public int positionCount
-        {
-            get => m_Positions.Length;
-            set => System.Array.Resize(ref m_Positions, value);
-        }
-
         /// <summary>Sets the first positionCount points.</summary>
         public void SetPositions(Vector3[] _positions)
         {

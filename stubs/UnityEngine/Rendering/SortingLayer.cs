@@ -28,12 +28,5 @@ namespace UnityEngine
 
         /// <summary>The layer's place in drawing order (later layers draw on top).</summary>
         public static int GetLayerValueFromID(int _id) => _id;
-
-        /// <summary>Stand-in API: the project's layers after Default, in drawing order.</summary>
-        public static void SetLayers(params string[] _names)
-        {
-            s_names.RemoveRange(1, s_names.Count - 1);
-            s_names.AddRange(_names);
-        }
     }
 }

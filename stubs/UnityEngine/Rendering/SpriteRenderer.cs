@@ -13,7 +13,6 @@ namespace UnityEngine
         public Color color { get => m_Color; set => m_Color = value; }
         public bool flipX { get => m_FlipX; set => m_FlipX = value; }
         public bool flipY { get => m_FlipY; set => m_FlipY = value; }
-        public SpriteDrawMode drawMode { get => m_DrawMode; set => m_DrawMode = value; }
 
         /// <summary>Drawn size for sliced and tiled modes; follows the sprite's own size otherwise.</summary>
         public Vector2 size { get => m_Size; set => m_Size = value; }

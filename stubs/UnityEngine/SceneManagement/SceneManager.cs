@@ -14,8 +14,6 @@ namespace UnityEngine.SceneManagement
         internal static readonly Scene DontDestroyOnLoadScene = new Scene { m_handle = -1, m_name = "DontDestroyOnLoad" };
 
         public string name => m_name;
-        public bool isLoaded => m_name != null;
-        public bool IsValid() => m_name != null;
         public bool Equals(Scene other) => m_handle == other.m_handle;
         public override bool Equals(object obj) => obj is Scene s && Equals(s);
         public override int GetHashCode() => m_handle;
