@@ -5,7 +5,7 @@ namespace DG.Tweening
 
     public enum UpdateType { Normal, Late, Fixed, Manual }
 
-    public enum ShakeRandomnessMode { Full, Harmonic }
+    public enum ShakeRandomnessMode { Full }
 
     public delegate void TweenCallback();
 }

@@ -2,5 +2,5 @@
 namespace TMPro
 {
     [System.Flags]
-    public enum FontStyles { Normal = 0, Bold = 1, Italic = 2, Underline = 4, Strikethrough = 64 }
+    public enum FontStyles { Normal = 0, Strikethrough = 64 }
 }

@@ -5,7 +5,7 @@ namespace UnityEngine.UI
 {
     public class ContentSizeFitter : UIBehaviour
     {
-        public enum FitMode { Unconstrained, MinSize, PreferredSize }
+        public enum FitMode { Unconstrained, MinSize }
 
         [SerializeField] private FitMode m_HorizontalFit;
         [SerializeField] private FitMode m_VerticalFit;

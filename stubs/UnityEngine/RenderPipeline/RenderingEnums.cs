@@ -3,21 +3,19 @@ namespace UnityEngine.Rendering
 {
     public enum BlendMode
     {
-        Zero = 0, One = 1, DstColor = 2, SrcColor = 3, OneMinusDstColor = 4, SrcAlpha = 5,
-        OneMinusSrcColor = 6, DstAlpha = 7, OneMinusDstAlpha = 8, SrcAlphaSaturate = 9, OneMinusSrcAlpha = 10,
+        Zero = 0, One = 1, DstColor = 2, SrcAlpha = 5,
+        OneMinusSrcAlpha = 10,
     }
 
     public enum CullMode
     {
         Off = 0,
-        Front = 1,
         Back = 2,
     }
 
     public enum BuiltinRenderTextureType
     {
         None = 0,
-        CurrentActive = 1,
         CameraTarget = 2,
     }
 
@@ -26,7 +24,6 @@ namespace UnityEngine.Rendering
     {
         None = 0,
         Color = 1,
-        Depth = 2,
     }
 
     [System.Flags]
@@ -35,7 +32,6 @@ namespace UnityEngine.Rendering
         None = 0,
         SortingLayer = 1,
         RenderQueue = 2,
-        BackToFront = 4,
         QuantizedFrontToBack = 8,
         OptimizeStateChanges = 16,
         CanvasOrder = 32,

@@ -70,7 +70,6 @@ namespace UnityEngine
     {
         None = 0,
         RealtimeEmissive = 1,
-        BakedEmissive = 2,
         EmissiveIsBlack = 4,
     }
 }

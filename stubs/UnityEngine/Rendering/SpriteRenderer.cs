@@ -44,7 +44,5 @@ namespace UnityEngine
     public enum SpriteDrawMode
     {
         Simple = 0,
-        Sliced = 1,
-        Tiled = 2,
     }
 }

@@ -39,13 +39,6 @@ namespace UnityEngine.Rendering.Universal
 
     public enum RenderPassEvent
     {
-        BeforeRendering = 0,
-        BeforeRenderingOpaques = 250,
-        AfterRenderingOpaques = 300,
-        BeforeRenderingTransparents = 450,
-        AfterRenderingTransparents = 500,
         BeforeRenderingPostProcessing = 550,
-        AfterRenderingPostProcessing = 600,
-        AfterRendering = 1000,
     }
 }

@@ -18,7 +18,6 @@ namespace UnityEngine.Rendering.Universal
     public enum LightRenderingMode
     {
         Disabled = 0,
-        PerVertex = 2,
         PerPixel = 1,
     }
 }
