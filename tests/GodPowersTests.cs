@@ -19,6 +19,20 @@ public class GodPowersTests : EngineTest
         Frames(10);
     }
 
+    /// <summary>The second speed toggle, at over 40 frames a second so the level's time scale climbs to it.</summary>
+    internal static void PlayFast()
+    {
+        PlayerLoop.frameDuration = 1f / 41f;
+        Program.Click(UIManager.Instance.GetView<UI_LevelHud>().speedToggles[2].value.gameObject);
+        Frames(10);
+    }
+
+    public override void Dispose()
+    {
+        PlayerLoop.frameDuration = 1f / 30f;
+        base.Dispose();
+    }
+
     /// <summary>Points the mouse at a world position over the map, as the player hovers it.</summary>
     static void PointAt(Vector3 _world)
     {
@@ -30,13 +44,14 @@ public class GodPowersTests : EngineTest
     static UIPart_AbilityButton AbilityButton(string _ability) =>
         UIManager.Instance.GetView<UI_LevelHud>().godAbilitiesBoxs.SelectMany(a => a.godAbilities).First(a => a.gameObject.activeInHierarchy && a.godAbility?.config.name == _ability);
 
-    /// <summary>Casts the sun's blessing over the middle of the settlers (its range covers them all).</summary>
-    static void BlessSettlers()
+    /// <summary>Casts the sun's blessing where the cursor counts the most settlers in its range, aiming again as time
+    /// runs until it counts at least _least.</summary>
+    internal static void BlessSettlers(int _least)
     {
-        var places = UnitControl.I.humanDict.Values.Select(a => a.unitLinker.GetCenterViewPos()).ToList();
-        PointAt(places.Aggregate((a, b) => a + b) / places.Count);
+        var hud = UIManager.Instance.GetView<UI_LevelHud>();
         Program.Click(AbilityButton("GodAbility_SunBlessing").eventTrigger.gameObject);
-        Frames(2);
+        int Count(Vector3 _at) { PointAt(_at); Frames(2); return int.Parse(hud.useCountText.text); }
+        for (int i = 0; i < 100 && Count(UnitControl.I.humanDict.Values.Select(a => a.unitLinker.GetCenterViewPos()).ToList().OrderByDescending(Count).First()) < _least; i++) Frames(20);
         Input.TapKey(KeyCode.Return);
         Frames(60);
     }
@@ -50,12 +65,11 @@ public class GodPowersTests : EngineTest
         StartLevel();
         var hud = UIManager.Instance.GetView<UI_LevelHud>();
         var society = SocietyControl.I.societies.First();
-        Play();
-        // Society.CheckTaskIssue raises this flag 42 hours after a settled society turns Olympian; settling
-        // needs houses, which the level's data has none of yet, so the test raises it as that check does.
-        society.isCanIssueTask = true;
-        society.issueTaskRefreshTimes = Config_Level.I.taskResetCount;
-        Frames(1);
+        PlayFast();
+        // Blessed, most settlers turn Olympian and so their society; settled, it offers a task taskCdHour (42) hours on.
+        BlessSettlers(UnitControl.I.humanDict.Count / 2 + 1);
+        for (int i = 0; i < 3000 && !PlayerControl.I.TaskNewTip; i++) Frames(10);
+        Assert.True(society.isSettleDown);
         Assert.True(PlayerControl.I.TaskNewTip);
         Program.Click(hud.godTaskBtn.button.gameObject);
         Frames(2);
@@ -69,8 +83,9 @@ public class GodPowersTests : EngineTest
         var task = Assert.Single(TaskControl.I.godTasks);
         Assert.Equal(GodTaskStage.Running, task.stage);
         Assert.False(PlayerControl.I.TaskNewTip);
-        // Blessed by a god ability, each settler counts toward the task's three.
-        BlessSettlers();
+        // Blessed by a god ability, each settler counts toward the task's three, once the sun has the power again.
+        for (int i = 0; i < 3000 && AbilityButton("GodAbility_SunBlessing").powerLackSign.activeSelf; i++) Frames(10);
+        BlessSettlers(3);
         Assert.Equal(GodTaskStage.Reached, task.stage);
         Assert.True(PlayerControl.I.TaskCompletedTip);
         Program.Click(hud.godTaskBtn.button.gameObject);

@@ -6,6 +6,12 @@ using Xunit;
 /// <summary>The level's systems: tech tree, rituals and prayer, disasters, pagans, wars, gatherings, trade.</summary>
 public class SystemsTests : EngineTest
 {
+    public override void Dispose()
+    {
+        PlayerLoop.frameDuration = 1f / 30f;
+        base.Dispose();
+    }
+
     /// <summary>Boots to the main menu and starts the tutorial node as the world map's start button does.</summary>
     void StartLevel()
     {
@@ -74,38 +80,38 @@ public class SystemsTests : EngineTest
         Assert.Empty(PlayerLoop.exceptions);
     }
 
-    /// <summary>A tech pick from the tree: the chosen node and its prerequisite get a head start; research finishes the prerequisite, then the choice, which gives its ability.</summary>
+    /// <summary>A blessed, settled society researches on its own until its first pick opens; the node chosen in the tree gets
+    /// a head start, and research finishes it after its prerequisite, which gives its ability.</summary>
     [Fact]
     public void ChosenTechNodeIsResearchedAfterItsPrerequisiteAndGivesItsAbility()
     {
         StartLevel();
         var society = SocietyControl.I.societies.Single();
-        var olympus = ConfigTables.I.faiths.First(a => a.IsOlympion);
-        foreach (var human in society.humans) human.AttributeHandler.ModifyFaithDevotion(olympus, 100, true);
-        society.UpdateFaith();
-        // The pick a settled society's countdown opens (cities settle only with residence planning data, not there yet).
-        society.isCanSelectTechNode = true;
+        GodPowersTests.PlayFast();
+        GodPowersTests.BlessSettlers(UnitControl.I.humanDict.Count / 2 + 1);   // most turn Olympian, and so their society
+        for (int i = 0; i < 3000 && !society.isCanSelectTechNode; i++) Frames(10);
+        Assert.True(society.isSettleDown);
         Program.Click(UIManager.Instance.GetView<UI_LevelHud>().techTreeBtn.button.gameObject);
         Frames(5);
         var tree = UIManager.Instance.GetView<UI_TechTree>();
         Assert.Same(society, tree.selectSociety);
         var gather = society.techNodes.Single(a => a.config.name == "TechNode_Gather");
         var writing = society.techNodes.Single(a => a.config.name == "TechNode_Writing");
+        Assert.False(writing.isActive);
         Program.Click(tree.techNodeUIs.First(a => a.TechNode == writing).gameObject);
         Frames(2);
         Program.Click(UIManager.Instance.GetView<UI_Popup>().btnConfirm.gameObject);
         Frames(2);
         Assert.False(society.isCanSelectTechNode);
-        Assert.Equal((11, 6f), (writing.weight, writing.currentProgress));
-        Assert.Equal((6, 2f), (gather.weight, gather.currentProgress));
-
-        Assert.Equal(0f, society.AddTechProgress(6f));
-        Assert.True(gather.isActive);
-        Assert.Same(writing, society.curResearchTechNode);
+        Assert.Equal(11, writing.weight);
+        Assert.True(writing.currentProgress >= 6f);   // half its 12 hours
         Assert.Equal(1f, society.societyLinker.techResearchSpeed.Modify(1f));
-        Assert.Equal(0f, society.AddTechProgress(6f));
+        Program.Click(tree.btnClose.gameObject);   // the open tree holds time still
+        for (int i = 0; i < 3000 && !writing.isActive; i++) Frames(10);
+        Assert.True(gather.isActive);
         Assert.True(writing.isActive);
         Assert.Equal(1.5f, society.societyLinker.techResearchSpeed.Modify(1f));
         Assert.Empty(PlayerLoop.exceptions);
+        Assert.DoesNotContain("Exception:", m_log.ToString());
     }
 }
