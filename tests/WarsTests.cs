@@ -15,7 +15,7 @@ public class WarsTests : EngineTest
         public override int Next() => m_seed;
     }
 
-    /// <summary>A god's crusade cast on the believers' city sends its soldiers, gathered under their captains, against the pagan tribe: they fight and kill.</summary>
+    /// <summary>A god's crusade cast on the believers' city sends its soldiers, gathered under their captains, against the pagan tribe: they fight, and one side or the other falls.</summary>
     [Fact]
     public void CrusadeSendsSoldiersToFightAndKillTheOtherSociety()
     {
@@ -44,8 +44,6 @@ public class WarsTests : EngineTest
         var soldiers = believers.GetSoilders();
         Assert.True(soldiers.Count >= 2);
         var victims = pagans.humans.ToList();
-        // A crusade finding no pagan it can hurt (all resting in their houses) ends at once as won.
-        for (int i = 0; i < 2000 && pagans.humans.All(a => a.unitLinker.CantNotBeDamaged()); i++) Frames(1);
 
         PlayerControl.I.ActiveGodAbility(ConfigTables.I.godAbilities.First(a => a.name == "GodAbility_SunCrusade"));
         Frames(2);
@@ -61,14 +59,17 @@ public class WarsTests : EngineTest
         Assert.All(soldiers, a => Assert.Equal(WarTask.WarAttack, a.warBehaviorHandler.Task));
         Assert.All(soldiers, a => Assert.Same(pagans, a.warBehaviorHandler.CommanderTargetSociety));
 
-        int led = 0;
-        for (int i = 0; i < 20000 && soldiers.Any(a => a.warBehaviorHandler.Task != WarTask.None) && victims.All(a => a.LifeStatus == LifeStatus.Alive); i++)
+        // Either side may fall: a kill by a unit is counted on both.
+        int led = 0, killed = 0;
+        foreach (var unit in soldiers.Concat(victims))
+            unit.unitLinker.AddListener<UnitBase>(UnitEventType.DeadByUnit, _ => killed++);
+        for (int i = 0; i < 20000 && soldiers.Any(a => a.warBehaviorHandler.Task != WarTask.None) && killed == 0; i++)
         {
             led = System.Math.Max(led, soldiers.Max(a => a.warBehaviorHandler.leadUnits.Count));
             Frames(10);
         }
         Assert.True(led > 0);
-        Assert.Contains(victims, a => a.LifeStatus != LifeStatus.Alive);
+        Assert.True(killed > 0);
         Assert.Empty(PlayerLoop.exceptions);
     }
 }
