@@ -23,9 +23,8 @@ public abstract class EngineTest : IDisposable
     // The game logs what its balanced coroutines catch; tests read it here.
     protected readonly StringWriter m_log = new StringWriter();
 
-    /// <summary>Boots to the main menu and starts the tutorial node as the world map's start button does
-    /// (Samsara.ProcessNode → Game.LoadLevel), until the level is generated.</summary>
-    protected void StartTutorialLevel()
+    /// <summary>Boots to the main menu and creates the world map as its Start button does.</summary>
+    void BootToWorldMap()
     {
         Console.SetError(m_log);
         Program.SetUpScenes();
@@ -33,15 +32,52 @@ public abstract class EngineTest : IDisposable
         Frames(120);
         Game.I.samsaraObj = Object.Instantiate(Game.I.samsaraPrefab);
         Samsara.I.Create();
+    }
+
+    static void WaitGenerated()
+    {
+        for (int i = 0; i < 10000 && (Level.I == null || !Level.I.IsCreated || Level.I.IsGenerating); i++) Frames(1);
+    }
+
+    /// <summary>Boots to the main menu and starts the tutorial node as the world map's start button does
+    /// (Samsara.ProcessNode → Game.LoadLevel), until the level is generated.</summary>
+    protected void StartTutorialLevel()
+    {
+        BootToWorldMap();
         var node = System.Linq.Enumerable.First(ConfigTables.I.samsaraNodes, a => a.isBornUnlock);
         Game.I.LoadLevel(node, new ProcessNodeData(node), new System.Collections.Generic.List<Config_God>(Samsara.I.selectGods.Keys),
             new System.Collections.Generic.List<Config_Supply>(Samsara.I.selectSupplies.Keys));
-        for (int i = 0; i < 10000 && (Level.I == null || !Level.I.IsCreated || Level.I.IsGenerating); i++) Frames(1);
+        WaitGenerated();
+    }
+
+    /// <summary>A Random whose first Next() gives the chosen level seed.</summary>
+    class SeedSource : System.Random
+    {
+        readonly int m_seed;
+        public SeedSource(int _seed) { m_seed = _seed; }
+        public override int Next() => m_seed;
+    }
+
+    /// <summary>Starts the named node as Game.LoadLevel's scene switch does, its last step run here with the level
+    /// seed drawn as _seed (a fixed seed gives a fixed map), until the level is generated.</summary>
+    protected void StartSeededLevel(string _node, int _seed)
+    {
+        BootToWorldMap();
+        UnityEngine.SceneManagement.SceneManager.LoadScene("3_Level");
+        Frames(1);
+        Level.I.processNodeData = new ProcessNodeData(System.Linq.Enumerable.First(ConfigTables.I.samsaraNodes, a => a.name == _node));
+        Level.I.gods = new System.Collections.Generic.List<Config_God>(Samsara.I.selectGods.Keys);
+        Level.I.supplies = new System.Collections.Generic.List<Config_Supply>();
+        Level.I.Create();
+        Level.I.levelRandom = new SeedSource(_seed);
+        Level.I.LevelGenerate();
+        WaitGenerated();
     }
 
     public virtual void Dispose()
     {
         PlayerLoop.Reset();
+        PlayerLoop.frameDuration = 1f / 30f;   // tests that run the level fast shorten it
         if (Directory.Exists(saveDir)) Directory.Delete(saveDir, true);
     }
 }

@@ -27,11 +27,6 @@ public class GodPowersTests : EngineTest
         Frames(10);
     }
 
-    public override void Dispose()
-    {
-        PlayerLoop.frameDuration = 1f / 30f;
-        base.Dispose();
-    }
 
     /// <summary>Points the mouse at a world position over the map, as the player hovers it.</summary>
     static void PointAt(Vector3 _world)

@@ -7,46 +7,13 @@ using Xunit;
 public class Level2Tests : EngineTest
 {
 
-    /// <summary>A Random whose first Next() gives the chosen level seed.</summary>
-    class SeedSource : System.Random
-    {
-        readonly int m_seed;
-        public SeedSource(int _seed) { m_seed = _seed; }
-        public override int Next() => m_seed;
-    }
-
-    /// <summary>Boots to the main menu, creates the world map and starts the tutorial node as its start
-    /// button does; with a seed, the scene switch's last step is run here with that seed drawn.</summary>
+    /// <summary>Starts the tutorial node as the world map's start button does, or with the given level seed.</summary>
     void StartLevel(int? _seed = null)
     {
-        System.Console.SetError(m_log);
-        Program.SetUpScenes();
-        SceneManager.LoadScene(Program.BootScene);
-        Frames(120);
-        Game.I.samsaraObj = Object.Instantiate(Game.I.samsaraPrefab);
-        Samsara.I.Create();
-        var node = ConfigTables.I.samsaraNodes.First(a => a.isBornUnlock);
         if (_seed == null)
-        {
-            Game.I.LoadLevel(node, new ProcessNodeData(node), Samsara.I.selectGods.Keys.ToList(), Samsara.I.selectSupplies.Keys.ToList());
-        }
+            StartTutorialLevel();
         else
-        {
-            SceneManager.LoadScene("3_Level");
-            Frames(1);
-            Level.I.processNodeData = new ProcessNodeData(node);
-            Level.I.gods = Samsara.I.selectGods.Keys.ToList();
-            Level.I.supplies = new System.Collections.Generic.List<Config_Supply>();
-            Level.I.Create();
-            Level.I.levelRandom = new SeedSource(_seed.Value);
-            Level.I.LevelGenerate();
-        }
-        WaitGenerated();
-    }
-
-    void WaitGenerated()
-    {
-        for (int i = 0; i < 10000 && (Level.I == null || !Level.I.IsCreated || Level.I.IsGenerating); i++) Frames(1);
+            StartSeededLevel("Node_Tutorial", _seed.Value);
         Assert.Empty(PlayerLoop.exceptions);
         Assert.DoesNotContain("Exception:", m_log.ToString());
     }
@@ -155,11 +122,6 @@ public class Level2Tests : EngineTest
         Assert.DoesNotContain("Exception:", m_log.ToString());
     }
 
-    public override void Dispose()
-    {
-        PlayerLoop.frameDuration = 1f / 30f;
-        base.Dispose();
-    }
 
     [Fact]
     public void SpeedButtonsRunTimeHumansAgeAndHungerAndPauseStopsIt()

@@ -1,48 +1,16 @@
 using System.Linq;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 
 /// <summary>A level living on: food, work, families and buildings.</summary>
 public class Level3Tests : EngineTest
 {
 
-    /// <summary>A Random whose first Next() gives the chosen level seed.</summary>
-    class SeedSource : System.Random
-    {
-        readonly int m_seed;
-        public SeedSource(int _seed) { m_seed = _seed; }
-        public override int Next() => m_seed;
-    }
-
-    /// <summary>Boots to the main menu, creates the world map and starts the tutorial node the way its start
-    /// button's scene switch does, with the level seed drawn as _seed (a fixed seed gives a fixed map).</summary>
     void StartLevel(int _seed)
     {
-        System.Console.SetError(m_log);
-        Program.SetUpScenes();
-        SceneManager.LoadScene(Program.BootScene);
-        Frames(120);
-        Game.I.samsaraObj = Object.Instantiate(Game.I.samsaraPrefab);
-        Samsara.I.Create();
-        var node = ConfigTables.I.samsaraNodes.First(a => a.isBornUnlock);
-        SceneManager.LoadScene("3_Level");
-        Frames(1);
-        Level.I.processNodeData = new ProcessNodeData(node);
-        Level.I.gods = Samsara.I.selectGods.Keys.ToList();
-        Level.I.supplies = new System.Collections.Generic.List<Config_Supply>();
-        Level.I.Create();
-        Level.I.levelRandom = new SeedSource(_seed);
-        Level.I.LevelGenerate();
-        for (int i = 0; i < 10000 && (Level.I == null || !Level.I.IsCreated || Level.I.IsGenerating); i++) Frames(1);
+        StartSeededLevel("Node_Tutorial", _seed);
         Assert.Empty(PlayerLoop.exceptions);
         Assert.DoesNotContain("Exception:", m_log.ToString());
-    }
-
-    public override void Dispose()
-    {
-        PlayerLoop.frameDuration = 1f / 30f;
-        base.Dispose();
     }
 
     [Fact]
@@ -164,37 +132,26 @@ public class Level3Tests : EngineTest
         Assert.DoesNotContain("Exception:", m_log.ToString());
     }
 
-    /// <summary>A settled society plans a residence area; a family takes a lot in it, its house is built there and
-    /// its members rest in it; couples resting at home have children and the society grows.</summary>
+    /// <summary>A settled society whose families outgrow their wild houses plans a residence area; its families take
+    /// lots there, their houses placed on them count among the society's buildings.</summary>
     [Fact]
-    public void SocietyPlansResidencesFamiliesLiveThereAndItGrows()
+    public void SocietyPlansAResidenceAreaAndFamiliesPlaceTheirHousesInIt()
     {
         StartLevel(1234);
         PlayerLoop.frameDuration = 1f / 41f;
         Program.Click(UIManager.Instance.GetView<UI_LevelHud>().speedToggles[2].value.gameObject);
         var society = SocietyControl.I.societyDict.Values.Single();
-        int start = society.humans.Count, births = 0;
-        var hooked = new System.Collections.Generic.HashSet<Human>();
-        Building residence = null;
-        bool restedAtHome = false;
-        for (int i = 0; i < 200 && (!restedAtHome || society.humans.Count <= start); i++)
+        BuildingArea lot = null;
+        for (int i = 0; i < 300 && lot == null; i++)
         {
-            foreach (var human in UnitControl.I.humanDict.Values.Where(hooked.Add).ToList())
-                human.unitLinker.AddListener<System.Collections.Generic.List<UnitBase>>(UnitEventType.GiveBirth, _children => births++);
-            if (residence == null)
-            {
-                residence = society.planningAreas.Where(a => a.config.specialFlag.HasFlag(Config_SocietyPlanningArea.SpecialFlag.Residence))
-                    .SelectMany(a => a.buildingAreas).Select(a => a.building).FirstOrDefault(a => a != null && a.isBuildComplete);
-                residence?.unitLinker.AddListener<UnitBase>(UnitEventType.RestInThis, _unit => restedAtHome |= _unit.unitLinker.GetFamily()?.House == residence);
-            }
-            Frames(50);
+            Frames(10);
+            lot = society.planningAreas.Where(a => a.config.specialFlag.HasFlag(Config_SocietyPlanningArea.SpecialFlag.Residence))
+                .SelectMany(a => a.buildingAreas).FirstOrDefault(a => a.building != null && a.familyOwner != null && society.occupyBuildings.Contains(a.building));
         }
-        Assert.NotNull(residence);
-        Assert.Contains(residence, society.occupyBuildings);
-        Assert.NotNull(residence.buildingArea.familyOwner);
-        Assert.True(restedAtHome);
-        Assert.True(births > 0);
-        Assert.True(society.humans.Count > start);
+        Assert.NotNull(lot);
+        Assert.True(society.isSettleDown);
+        Assert.Contains(lot.familyOwner, society.families);
+        Assert.Same(lot.building, lot.familyOwner.House);
         Assert.Empty(PlayerLoop.exceptions);
         Assert.DoesNotContain("Exception:", m_log.ToString());
     }

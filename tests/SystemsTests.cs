@@ -6,11 +6,6 @@ using Xunit;
 /// <summary>The level's systems: tech tree, rituals and prayer, disasters, pagans, wars, gatherings, trade.</summary>
 public class SystemsTests : EngineTest
 {
-    public override void Dispose()
-    {
-        PlayerLoop.frameDuration = 1f / 30f;
-        base.Dispose();
-    }
 
     /// <summary>Boots to the main menu and starts the tutorial node as the world map's start button does.</summary>
     void StartLevel()

@@ -1,42 +1,17 @@
 using System.Linq;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 
 /// <summary>Wars between societies in a level started from the world map.</summary>
 public class WarsTests : EngineTest
 {
 
-    /// <summary>A Random whose first Next() gives the chosen level seed.</summary>
-    class SeedSource : System.Random
-    {
-        readonly int m_seed;
-        public SeedSource(int _seed) { m_seed = _seed; }
-        public override int Next() => m_seed;
-    }
-
     /// <summary>A god's crusade cast on the believers' city sends its soldiers, gathered under their captains, against the pagan tribe: they fight, and one side or the other falls.</summary>
     [Fact]
     public void CrusadeSendsSoldiersToFightAndKillTheOtherSociety()
     {
-        System.Console.SetError(m_log);
-        Program.SetUpScenes();
-        SceneManager.LoadScene(Program.BootScene);
-        Frames(120);
-        Game.I.samsaraObj = Object.Instantiate(Game.I.samsaraPrefab);
-        Samsara.I.Create();
-        // The forest node settles a pagan tribe and a tribe of believers apart from it.
-        var node = ConfigTables.I.samsaraNodes.First(a => a.name == "Node_Forest");
-        // Game.LoadLevel's scene switch, its last step run here with a seed whose two tribes share one land.
-        SceneManager.LoadScene("3_Level");
-        Frames(1);
-        Level.I.processNodeData = new ProcessNodeData(node);
-        Level.I.gods = Samsara.I.selectGods.Keys.ToList();
-        Level.I.supplies = new System.Collections.Generic.List<Config_Supply>();
-        Level.I.Create();
-        Level.I.levelRandom = new SeedSource(2);
-        Level.I.LevelGenerate();
-        for (int i = 0; i < 10000 && (Level.I == null || !Level.I.IsCreated || Level.I.IsGenerating); i++) Frames(1);
+        // The forest node settles a pagan tribe and a tribe of believers apart from it; seed 2 puts them on one land.
+        StartSeededLevel("Node_Forest", 2);
         Input.TapKey(KeyCode.Alpha1);
         var believers = SocietyControl.I.societies.Single(a => a.currentFaith != null && a.currentFaith.IsOlympion);
         var pagans = SocietyControl.I.societies.Single(a => a != believers);
@@ -49,7 +24,7 @@ public class WarsTests : EngineTest
         Frames(2);
         var hud = UIManager.Instance.GetView<UI_LevelHud>();
         // Aimed at a grid of the believers that the pagans' ground does not overlap.
-        var grid = believers.ViewGrids.First(a => !pagans.ViewGrids.Contains(a)).CenterPointPos;
+        var grid = believers.ViewGrids.First(a => a.society == believers && !pagans.ViewGrids.Contains(a)).CenterPointPos;
         Input.SetMousePosition(PlayerControl.I.mainCamera.WorldToScreenPoint(new Vector3(grid.x, 0, grid.y)));
         ((UnityEngine.EventSystems.IPointerEnterHandler)hud.bgEventTrigger).OnPointerEnter(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current));
         Program.Click(hud.godAbilitiesBoxs.SelectMany(a => a.godAbilities).First(a => a.gameObject.activeInHierarchy && a.godAbility?.config.name == "GodAbility_SunCrusade").eventTrigger.gameObject);
