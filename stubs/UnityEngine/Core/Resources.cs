@@ -73,7 +73,7 @@ namespace UnityEngine
             {
                 Type[] types;
                 try { types = assembly.GetTypes(); } catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
-                type = types.FirstOrDefault(t => t.FullName == _name) ?? types.FirstOrDefault(t => t.Name == _name && !t.IsNested) ?? type;
+                type = types.FirstOrDefault(t => t.FullName == _name) ?? types.FirstOrDefault(t => t.Name == _name && !t.IsNested && typeof(Object).IsAssignableFrom(t)) ?? type;
                 if (type != null && type.FullName == _name) break;
             }
             return s_types[_name] = type ?? throw new ArgumentException($"Asset type '{_name}' not found.");
