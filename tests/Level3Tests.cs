@@ -133,9 +133,10 @@ public class Level3Tests : EngineTest
     }
 
     /// <summary>A settled society whose families outgrow their wild houses plans a residence area; its families take
-    /// lots there, their houses placed on them count among the society's buildings.</summary>
+    /// lots there, their houses placed on them count among the society's buildings; the builder builds a house and
+    /// its family rests in it.</summary>
     [Fact]
-    public void SocietyPlansAResidenceAreaAndFamiliesPlaceTheirHousesInIt()
+    public void SocietyPlansAResidenceAreaWhoseHousesAreBuiltAndRestedIn()
     {
         StartLevel(1234);
         PlayerLoop.frameDuration = 1f / 41f;
@@ -152,6 +153,14 @@ public class Level3Tests : EngineTest
         Assert.True(society.isSettleDown);
         Assert.Contains(lot.familyOwner, society.families);
         Assert.Same(lot.building, lot.familyOwner.House);
+        // The society's builder builds the house, and a family living there rests in it.
+        var house = lot.building;
+        UnitBase rester = null;
+        house.unitLinker.AddListener<UnitBase>(UnitEventType.RestInThis, _human => rester = _human);
+        for (int i = 0; i < 600 && rester == null; i++)
+            Frames(10);
+        Assert.True(house.isBuildComplete);
+        Assert.Same(house, rester.unitLinker.GetFamily().House);   // the family living there (a marriage may merge families)
         Assert.Empty(PlayerLoop.exceptions);
         Assert.DoesNotContain("Exception:", m_log.ToString());
     }
