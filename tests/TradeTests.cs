@@ -14,10 +14,18 @@ public class TradeTests : EngineTest
         public override int Next() => m_seed;
     }
 
-    /// <summary>A trader of one tribe buys goods in its own market, carries them to the other tribe and sells them into that market.</summary>
-    [Fact(Skip = "unfinished: in the forest level both markets stay empty (berries are eaten) and no idle adult takes the trader job")]
+    public override void Dispose()
+    {
+        PlayerLoop.frameDuration = 1f / 30f;
+        base.Dispose();
+    }
+
+    /// <summary>A trader of one tribe buys wood in its own market, carries it to the other tribe, where wood is
+    /// dearer, and sells it into that market.</summary>
+    [Fact]
     public void TraderCarriesGoodsToTheOtherSocietysMarket()
     {
+        System.Console.SetError(m_log);
         Program.SetUpScenes();
         SceneManager.LoadScene(Program.BootScene);
         Frames(120);
@@ -32,19 +40,25 @@ public class TradeTests : EngineTest
         Level.I.levelRandom = new SeedSource(2);
         Level.I.LevelGenerate();
         for (int i = 0; i < 10000 && (Level.I == null || !Level.I.IsCreated || Level.I.IsGenerating); i++) Frames(1);
-        Input.TapKey(KeyCode.Alpha1);
-        var source = SocietyControl.I.societies.Single(a => a.currentFaith == null || !a.currentFaith.IsOlympion);
-        var target = SocietyControl.I.societies.Single(a => a != source);
-        // The trader's job is locked behind technology; the source tribe has it unlocked.
-        source.societyLinker.unlockOccupations.Add(ConfigTables.I.occupations.First(a => a.name == "Occupation_Trader"));
+        PlayerLoop.frameDuration = 1f / 41f;
+        Program.Click(UIManager.Instance.GetView<UI_LevelHud>().speedToggles[2].value.gameObject);
 
+        // Wood is gathered in both tribes; the tribe holding more of it sells it where it is dearer. A trader is
+        // caught once it has sold in the other tribe's market (money earned there) and before it is home again.
         Human trader = null;
-        for (int i = 0; i < 3000 && trader == null; i++)
+        for (int i = 0; i < 200 && trader == null; i++)
         {
-            Frames(10);
-            trader = source.humans.FirstOrDefault(a => a.tradeBehaviorHandler.targetSociety == target && a.tradeBehaviorHandler.targetSocietyMoney > 0);
+            Frames(100);
+            trader = SocietyControl.I.societies.SelectMany(a => a.humans).FirstOrDefault(a =>
+                a.tradeBehaviorHandler.stage != TradeStage.None && a.tradeBehaviorHandler.targetSocietyMoney > 0);
         }
         Assert.NotNull(trader);
+        var handler = trader.tradeBehaviorHandler;
+        Assert.Equal("Occupation_Trader", trader.occupationHandler.CurrentOccupation.name);
+        Assert.Same(trader.Society, handler.sourceSociety);
+        Assert.NotSame(handler.sourceSociety, handler.targetSociety);
+        Assert.True(handler.targetSociety.resourceMarkets.Single(a => a.resource.name == "Resource_Wood").isFound);
         Assert.Empty(PlayerLoop.exceptions);
+        Assert.DoesNotContain("Exception:", m_log.ToString());
     }
 }

@@ -1550,7 +1550,7 @@ public class Level : MonoBehaviour
     {
         // Each attacker already on a unit adds 4 to its distance, spreading attacks across
         // targets.
-        return _units.Choose(a => Mathf.Pow(1 / ((a.CenterPos - _pos).CrossDistance() + a.unitLinker.attackSources.Count * 4), 2), levelRandom);
+        return _units.Choose(a => Mathf.Pow(1f / ((a.CenterPos - _pos).CrossDistance() + a.unitLinker.attackSources.Count * 4), 2), levelRandom);
     }
     /// <summary>
     /// Three tries. First, other settled societies' guard grids are avoided. Second, only their
