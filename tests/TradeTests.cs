@@ -22,7 +22,7 @@ public class TradeTests : EngineTest
 
     /// <summary>A trader of one tribe buys wood in its own market, carries it to the other tribe, where wood is
     /// dearer, and sells it into that market.</summary>
-    [Fact(Skip = "needs a good that is not eaten held above 100 in both markets: berries are eaten at once. With wood from trees (10000 normal stock, trees in grassland) and a trade price ratio of 2 it passed in about half the runs (runs are not repeatable; a trader whose family has no money ends each trade at once and lowers its mood by 5; or one tribe falls in war first), and the trees changed the tutorial level that Level3Tests check")]
+    [Fact(Skip = "needs a good nobody eats held above 100 in both markets with prices apart by tradePriceRatio; no such data is in the tree. Tried: trees in a Forest-only warm biome (a Temperature setting only Node_Forest uses); it made wood in the Forest only, but merely listing the new biome in ConfigTables.biomes changed the tutorial run (Level3Tests gathering test failed), and trade was still not reliable: runs are not repeatable; with seed 2 both tribes settle by the forest and hold wood alike; with seed 3 the trader's path request fails and HumanCycleBehavior_Work keeps landPathResult Failed, so that trader never asks again; a tribe often falls in war; a trader whose family has no money ends the trade at once")]
     public void TraderCarriesGoodsToTheOtherSocietysMarket()
     {
         System.Console.SetError(m_log);
