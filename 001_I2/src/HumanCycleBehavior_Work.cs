@@ -811,6 +811,7 @@ public class HumanCycleBehavior_Work: IState
                     }
                     else
                     {
+                        landPathResult = null;
                         return ExecuteStatus.Fail;
                     }
                 }
