@@ -50,6 +50,14 @@ public abstract class EngineTest : IDisposable
         WaitGenerated();
     }
 
+    /// <summary>The second speed toggle, at over 40 frames a second so the level's time scale climbs to it.</summary>
+    protected static void PlayFast()
+    {
+        PlayerLoop.frameDuration = 1f / 41f;
+        Program.Click(UIManager.Instance.GetView<UI_LevelHud>().speedToggles[2].value.gameObject);
+        Frames(10);
+    }
+
     /// <summary>A Random whose first Next() gives the chosen level seed.</summary>
     class SeedSource : System.Random
     {

@@ -19,14 +19,6 @@ public class GodPowersTests : EngineTest
         Frames(10);
     }
 
-    /// <summary>The second speed toggle, at over 40 frames a second so the level's time scale climbs to it.</summary>
-    internal static void PlayFast()
-    {
-        PlayerLoop.frameDuration = 1f / 41f;
-        Program.Click(UIManager.Instance.GetView<UI_LevelHud>().speedToggles[2].value.gameObject);
-        Frames(10);
-    }
-
 
     /// <summary>Points the mouse at a world position over the map, as the player hovers it.</summary>
     static void PointAt(Vector3 _world)

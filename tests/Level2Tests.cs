@@ -154,8 +154,7 @@ public class Level2Tests : EngineTest
     public void HumansMeetAndMarryIntoOneFamily()
     {
         StartLevel(1234);
-        PlayerLoop.frameDuration = 1f / 41f;
-        Program.Click(UIManager.Instance.GetView<UI_LevelHud>().speedToggles[2].value.gameObject);
+        PlayFast();
         var society = SocietyControl.I.societyDict.Values.Single();
         int families = society.families.Count;
         (Human self, UnitBase spouse) married = default;

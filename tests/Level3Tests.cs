@@ -17,9 +17,7 @@ public class Level3Tests : EngineTest
     public void HumansGatherFoodWorkForPayAndEat()
     {
         StartLevel(1234);
-        // Over 40 frames a second the level lets its time scale climb to the chosen speed.
-        PlayerLoop.frameDuration = 1f / 41f;
-        Program.Click(UIManager.Instance.GetView<UI_LevelHud>().speedToggles[2].value.gameObject);
+        PlayFast();
         int eaten = 0;
         foreach (var human in UnitControl.I.humanDict.Values)
             human.unitLinker.AddListener<Config_Resource>(UnitEventType.Eat, _food => eaten++);
@@ -44,9 +42,8 @@ public class Level3Tests : EngineTest
     public void FamiliesPlaceAHouseBuildersFinishItAndItsPanelOpens()
     {
         StartLevel(1234);
-        PlayerLoop.frameDuration = 1f / 41f;
+        PlayFast();
         var hud = UIManager.Instance.GetView<UI_LevelHud>();
-        Program.Click(hud.speedToggles[2].value.gameObject);
         var society = SocietyControl.I.societyDict.Values.Single();
         // A family places an unbuilt wild house; the society's builder walks to it and builds it up.
         Building house = null;
@@ -95,8 +92,7 @@ public class Level3Tests : EngineTest
     public void GatheringAtAHouseCallsHumansRunsItsHoursAndRewardsThem()
     {
         StartLevel(1234);
-        PlayerLoop.frameDuration = 1f / 41f;
-        Program.Click(UIManager.Instance.GetView<UI_LevelHud>().speedToggles[2].value.gameObject);
+        PlayFast();
         var society = SocietyControl.I.societyDict.Values.Single();
         Building house = null;
         for (int i = 0; i < 3000 && (house == null || !house.isBuildComplete); i++)
@@ -139,8 +135,7 @@ public class Level3Tests : EngineTest
     public void SocietyPlansAResidenceAreaWhoseHousesAreBuiltAndRestedIn()
     {
         StartLevel(1234);
-        PlayerLoop.frameDuration = 1f / 41f;
-        Program.Click(UIManager.Instance.GetView<UI_LevelHud>().speedToggles[2].value.gameObject);
+        PlayFast();
         var society = SocietyControl.I.societyDict.Values.Single();
         BuildingArea lot = null;
         for (int i = 0; i < 300 && lot == null; i++)

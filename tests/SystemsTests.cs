@@ -82,7 +82,7 @@ public class SystemsTests : EngineTest
     {
         StartLevel();
         var society = SocietyControl.I.societies.Single();
-        GodPowersTests.PlayFast();
+        PlayFast();
         GodPowersTests.BlessSettlers(UnitControl.I.humanDict.Count / 2 + 1);   // most turn Olympian, and so their society
         for (int i = 0; i < 3000 && !society.isCanSelectTechNode; i++) Frames(10);
         Assert.True(society.isSettleDown);
