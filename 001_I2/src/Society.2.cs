@@ -671,7 +671,7 @@ public partial class Society : IReadable, IAbilityEffector
         }
         else
         {
-            List<Society> list2 = SocietyControl.GetSocieties(a => !Map.I.IsWarWorld(World) && !this.IsAlliance(a) &&  a.WorldID == this.WorldID && a.occupyGrids.Count > 0);
+            List<Society> list2 = SocietyControl.GetSocieties(a => !Map.I.IsWarWorld(World) && !this.IsAlliance(a) &&  a.WorldID == this.WorldID && a.occupyGrids.Count > 0 && CanWarWith(a));
             if (list2.Count > 0)
             {
                 Society society = IEnumerableExtend.Random(list2, Level.I.levelRandom);
