@@ -47,4 +47,29 @@ public class WarsTests : EngineTest
         Assert.True(killed > 0);
         Assert.Empty(PlayerLoop.exceptions);
     }
+    /// <summary>A society sends soldiers against another only when its intimacy and its mood toward it both allow war:
+    /// cross but hostile tribes stay home, angry and hostile ones march.</summary>
+    [Fact]
+    public void SocietiesInvadeOnlyWhenHostileAndAngry()
+    {
+        StartSeededLevel("Node_Forest", 2);
+        PlayFast();
+        var believers = SocietyControl.I.societies.Single(a => a.currentFaith != null && a.currentFaith.IsOlympion);
+        var pagans = SocietyControl.I.societies.Single(a => a != believers);
+        for (int i = 0; i < 20000 && believers.GetSoilders().Count < 1; i++) Frames(10);
+        Assert.Equal("Intimacy_Hostile", believers.GetIntimacyConfigToSociety(pagans).name);
+
+        // Cross (a normal mood): no soldier leaves.
+        believers.ModifyMood(pagans, -10);
+        float start = Level.I.hourTime;
+        while (Level.I.hourTime < start + 3) Frames(10);
+        Assert.DoesNotContain(believers.GetSoilders(), a => a.warBehaviorHandler.Task == WarTask.WarAttack);
+
+        // Angry as well: soldiers are sent against the pagans.
+        believers.ModifyMood(pagans, -30);
+        start = Level.I.hourTime;
+        while (Level.I.hourTime < start + 3) Frames(10);
+        Assert.Contains(believers.GetSoilders(), a => a.warBehaviorHandler.Task == WarTask.WarAttack && a.warBehaviorHandler.CommanderTargetSociety == pagans);
+        Assert.Empty(PlayerLoop.exceptions);
+    }
 }
