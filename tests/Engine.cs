@@ -67,10 +67,12 @@ public abstract class EngineTest : IDisposable
     }
 
     /// <summary>Starts the named node as Game.LoadLevel's scene switch does, its last step run here with the level
-    /// seed drawn as _seed (a fixed seed gives a fixed map), until the level is generated.</summary>
-    protected void StartSeededLevel(string _node, int _seed)
+    /// seed drawn as _seed (a fixed seed gives a fixed map), until the level is generated. _tables adds a test's
+    /// own data to the loaded config tables first.</summary>
+    protected void StartSeededLevel(string _node, int _seed, Action _tables = null)
     {
         BootToWorldMap();
+        _tables?.Invoke();
         UnityEngine.SceneManagement.SceneManager.LoadScene("3_Level");
         Frames(1);
         Level.I.processNodeData = new ProcessNodeData(System.Linq.Enumerable.First(ConfigTables.I.samsaraNodes, a => a.name == _node));

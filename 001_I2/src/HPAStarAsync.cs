@@ -1323,9 +1323,9 @@ public class HPAStarAsync
                     if (startLocal.x >= GRID_SIZE) startLocal += new Vector2Int(-1, 0);
                     else if (startLocal.y < 0) startLocal += new Vector2Int(0, 1);
 
+                    // The target is not a crossing: with a near distance it may lie several blocks
+                    // away, and the local search only measures the distance to it, so it stays put.
                     Vector2Int endLocal = new Vector2Int(_ePortal.x - baseX2, _ePortal.y - baseY2);
-                    if (endLocal.x >= GRID_SIZE) endLocal += new Vector2Int(-1, 0);
-                    else if (endLocal.y < 0) endLocal += new Vector2Int(0, 1);
                     
     
                     AStarBidirectional pathfinder2 = m_pathfinderPool.Get();
