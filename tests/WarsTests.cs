@@ -15,7 +15,9 @@ public class WarsTests : EngineTest
         Input.TapKey(KeyCode.Alpha1);
         var believers = SocietyControl.I.societies.Single(a => a.currentFaith != null && a.currentFaith.IsOlympion);
         var pagans = SocietyControl.I.societies.Single(a => a != believers);
-        for (int i = 0; i < 20000 && believers.GetSoilders().Count < 2; i++) Frames(10);
+        // The crusade is aimed at a grid of the believers that the pagans' ground does not overlap.
+        MapGrid Aim() => believers.ViewGrids.FirstOrDefault(a => a.society == believers && !pagans.ViewGrids.Contains(a));
+        for (int i = 0; i < 20000 && (believers.GetSoilders().Count < 2 || Aim() == null); i++) Frames(10);
         var soldiers = believers.GetSoilders();
         Assert.True(soldiers.Count >= 2);
         var victims = pagans.humans.ToList();
@@ -23,8 +25,7 @@ public class WarsTests : EngineTest
         PlayerControl.I.ActiveGodAbility(ConfigTables.I.godAbilities.First(a => a.name == "GodAbility_SunCrusade"));
         Frames(2);
         var hud = UIManager.Instance.GetView<UI_LevelHud>();
-        // Aimed at a grid of the believers that the pagans' ground does not overlap.
-        var grid = believers.ViewGrids.First(a => a.society == believers && !pagans.ViewGrids.Contains(a)).CenterPointPos;
+        var grid = Aim().CenterPointPos;
         Input.SetMousePosition(PlayerControl.I.mainCamera.WorldToScreenPoint(new Vector3(grid.x, 0, grid.y)));
         ((UnityEngine.EventSystems.IPointerEnterHandler)hud.bgEventTrigger).OnPointerEnter(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current));
         Program.Click(hud.godAbilitiesBoxs.SelectMany(a => a.godAbilities).First(a => a.gameObject.activeInHierarchy && a.godAbility?.config.name == "GodAbility_SunCrusade").eventTrigger.gameObject);
@@ -38,7 +39,7 @@ public class WarsTests : EngineTest
         int led = 0, killed = 0;
         foreach (var unit in soldiers.Concat(victims))
             unit.unitLinker.AddListener<UnitBase>(UnitEventType.DeadByUnit, _ => killed++);
-        for (int i = 0; i < 20000 && soldiers.Any(a => a.warBehaviorHandler.Task != WarTask.None) && killed == 0; i++)
+        for (int i = 0; i < 20000 && soldiers.Any(a => a.warBehaviorHandler.Task != WarTask.None) && (killed == 0 || led == 0); i++)
         {
             led = System.Math.Max(led, soldiers.Max(a => a.warBehaviorHandler.leadUnits.Count));
             Frames(10);
