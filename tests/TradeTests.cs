@@ -5,40 +5,57 @@ using Xunit;
 /// <summary>Trade between the societies of a level started from the world map.</summary>
 public class TradeTests : EngineTest
 {
-    /// <summary>Two settled tribes on trading terms: a trader buys a good where it is cheap at home and sells it in
-    /// the other tribe's market, where it is dear.</summary>
+    /// <summary>Two settled tribes on trading terms, each with a good that is cheap at home and dear in the other
+    /// tribe: a trader buys one where it is cheap and sells it in the other tribe's market.</summary>
     [Fact]
     public void TraderBuysCheapAtHomeAndSellsInTheOtherTribesMarket()
     {
-        // The level's one good, berries, is eaten as soon as it is bought; the test brings a good nobody eats.
-        Config_Resource cloth = null;
-        StartSeededLevel("Node_Forest", 2, () =>
+        // The level's one good, berries, is eaten as soon as it is bought; the test brings goods nobody eats.
+        var cloths = new Config_Resource[2];
+        StartSeededLevel("Node_Forest", 9, () =>
         {
-            cloth = Object.Instantiate(ConfigTables.I.resources[0]);
-            cloth.name = "Resource_TestCloth";
-            cloth.index = ConfigTables.I.resources.Max(a => a.index) + 1;
-            cloth.isFood = false;
-            cloth.basePrice = 10;
-            cloth.normalPriceStock = 100000;
-            ConfigTables.I.resources.Add(cloth);
+            for (int g = 0; g < 2; g++)
+            {
+                var cloth = cloths[g] = Object.Instantiate(ConfigTables.I.resources[0]);
+                cloth.name = "Resource_TestCloth" + g;
+                cloth.index = ConfigTables.I.resources.Max(a => a.index) + 1;
+                cloth.isFood = false;
+                cloth.basePrice = 10;
+                cloth.normalPriceStock = 100000;
+                ConfigTables.I.resources.Add(cloth);
+            }
         });
         PlayFast();
         var societies = SocietyControl.I.societies;
         for (int i = 0; i < 3000 && !societies.All(a => a.isSettleDown); i++) Frames(10);
-        var home = societies[0];
-        var partner = societies[1];
-        home.resourceMarkets[cloth.index].PutIn(20000);
-        partner.resourceMarkets[cloth.index].PutIn(150);
-        foreach (var family in home.families) family.money += 3000;
-        foreach (var (a, b) in new[] { (home, partner), (partner, home) })
+        // Tribe g is the home of cloth g. Either tribe may lose its free hands or its families first, so a trade
+        // either way counts.
+        var tribes = societies.Take(2).ToArray();
+        ResourceMarketData Market(int _tribe, int _cloth) => tribes[_tribe].resourceMarkets[cloths[_cloth].index];
+        for (int g = 0; g < 2; g++)
         {
-            a.ModifyIntimacy(b, -a.GetIntimacyToSociety(b));
-            a.ModifyMood(b, -a.GetMoodToSociety(b));
+            Market(g, g).PutIn(20000);
+            Market(1 - g, g).PutIn(150);
+            tribes[g].ModifyMood(tribes[1 - g], -tribes[g].GetMoodToSociety(tribes[1 - g]));
+        }
+        // The families are kept in money to invest, and the tribes are held as strangers, the intimacy that
+        // carries the Trade flag with a normal mood; their meetings would otherwise soon make them close.
+        void TradingTerms()
+        {
+            for (int g = 0; g < 2; g++)
+            {
+                foreach (var family in tribes[g].families) family.money = Mathf.Max(family.money, 3000);
+                var relation = tribes[g].GetRelationshipAndRefresh(tribes[1 - g]);
+                relation.cultivateIntimacy -= relation.totalIntimacy;
+                relation.totalIntimacy = 0;
+            }
         }
 
-        for (int i = 0; i < 3000 && partner.resourceMarkets[cloth.index].existingQuantity <= 150; i++) Frames(10);
-        Assert.True(partner.resourceMarkets[cloth.index].existingQuantity > 150);
-        Assert.True(home.resourceMarkets[cloth.index].existingQuantity < 20000);
+        int Sold() => Enumerable.Range(0, 2).FirstOrDefault(g => Market(1 - g, g).existingQuantity > 150, -1);
+        for (int i = 0; i < 3000 && Sold() < 0; i++) { TradingTerms(); Frames(10); }
+        int sold = Sold();
+        Assert.True(sold >= 0);
+        Assert.True(Market(sold, sold).existingQuantity < 20000);
         Assert.Empty(PlayerLoop.exceptions);
     }
 

@@ -269,9 +269,10 @@ public class TradeBehaviorHandler : IUnitBehaviorHandler
     public void SwitchStage(TradeStage _newStage)
     {
         stage = _newStage;
-        // Wander data is reset on every stage change so a stage never resumes the wander target of
-        // the previous stage.
+        // Wander data and the path are reset on every stage change so a stage never resumes the
+        // wander target, or the path walked to it, of the previous stage.
         holder.unitLinker.moveBehaviorHandler.ResetWanderData();
+        holder.unitLinker.moveBehaviorHandler.ResetMultiLandPath();
     }
 
     public ExecuteStatus BuyResources(bool _isSelfSociety)
