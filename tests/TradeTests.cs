@@ -59,6 +59,39 @@ public class TradeTests : EngineTest
         Assert.Empty(PlayerLoop.exceptions);
     }
 
+    /// <summary>Tribes on two islands that know sailing: a tribe's port builds a boat, and when the tribe goes to war its soldiers ask
+    /// for the boat at the shore, board it and are carried over the water to the other tribe's island.</summary>
+    [Fact]
+    public void PortBoatCarriesSoldiersOverTheWaterToTheOtherIsland()
+    {
+        // Seed 26 settles the two forest tribes on two islands.
+        StartSeededLevel("Node_Forest", 26);
+        PlayFast();
+        // Sailing, whose ability unlocks the port, is given as the level's own tech unlock gives it.
+        foreach (var node in SocietyControl.I.societies.SelectMany(a => a.techNodes).Where(a => a.config.name == "TechNode_Sail")) node.Active();
+        var lands = Map.I.multiLandPath;
+        Ship Boat() => TrafficDispatchSystem.I.AllShip.FirstOrDefault(a => a.port != null);
+        while (Level.I.hourTime < 480 && Boat() == null) Frames(10);
+        var boat = Boat();
+        var home = boat.port.Society;
+        var other = SocietyControl.I.societies.Single(a => a != home);
+        var island = lands.GetLandGroup(other.humans[0].PivotPos);
+        Assert.NotEqual(island, lands.GetLandGroup(home.humans[0].PivotPos));
+
+        home.ModifyIntimacy(other, -100);
+        home.ModifyMood(other, -100);
+        bool aboard = false;
+        float start = Level.I.hourTime;
+        while (Level.I.hourTime < start + 96 && !home.GetSoilders().Any(a => lands.GetLandGroup(a.PivotPos) == island))
+        {
+            aboard |= home.GetSoilders().Any(a => a.unitLinker.Container == boat);
+            Frames(10);
+        }
+        Assert.True(aboard);
+        Assert.Contains(home.GetSoilders(), a => lands.GetLandGroup(a.PivotPos) == island);
+        Assert.Empty(PlayerLoop.exceptions);
+    }
+
     /// <summary>The trader's walk to the other tribe: a block search asked to end near a point (here within 16 cells)
     /// ends within that distance, also when the point lies blocks away from the nearest block it reaches.</summary>
     [Fact]
