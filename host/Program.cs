@@ -6,11 +6,12 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Object = UnityEngine.Object;
 
 /// <summary>
 /// The engine's part: the scene table, the player loop and the typed input lines
-/// (click, key, text, frames, show, quit). It ends when the game quits or the input ends.
+/// (click, key, text, mouse, hover, set, frames, show, quit). It ends when the game quits or the input ends.
 /// </summary>
 public static class Program
 {
@@ -24,7 +25,6 @@ public static class Program
         SceneManager.sceneTable["2_Samsara"] = new[] { "Scenes/Samsara" };
         SceneManager.sceneTable["3_Level"] = new[] { "Scenes/Level" };
         SceneManager.sceneTable["Mod"] = new[] { "Scenes/Mod" };
-        SceneManager.sceneTable["PathTest"] = new[] { "Scenes/PathTest" };
     }
 
     public static int Main(string[] _args)
@@ -32,9 +32,11 @@ public static class Program
         Application.persistentDataPath = Environment.GetEnvironmentVariable("GAME_DATA_PATH") ??
             Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "GodSimulation");
         SetUpScenes();
+        // A desktop's usual frame rate: the level's adaptive time scale lowers time under 30 frames a second.
+        PlayerLoop.frameDuration = 1f / 60f;
         // The first argument names the scene to start from (e.g. "Mod", the mod editor).
         SceneManager.LoadScene(_args.Length > 0 ? _args[0] : BootScene);
-        PlayerLoop.RunFrames(120);
+        PlayerLoop.RunFrames(240);
         string line;
         while (!Application.hasQuit && (line = Console.ReadLine()) != null)
         {
@@ -60,20 +62,55 @@ public static class Program
                 field.text = textArgs.Length > 1 ? textArgs[1] : "";
                 field.DeactivateInputField();
                 break;
+            case "mouse":
+                var xy = arg.Split(' ');
+                Input.SetMousePosition(xy.Length == 2 && float.TryParse(xy[0], out float x) && float.TryParse(xy[1], out float y)
+                    ? new Vector3(x, y) : Camera.main.WorldToScreenPoint(Find(arg).transform.position));
+                break;
+            case "hover": Hover(Find(arg)); break;
+            case "set":
+                var setArgs = arg.Split(' ', 2);
+                var target = Find(setArgs[0]);
+                if (target.GetComponent<Slider>() is Slider slider) slider.value = float.Parse(setArgs[1]);
+                else target.GetComponent<TMP_Dropdown>().value = int.Parse(setArgs[1]);
+                break;
             case "frames": PlayerLoop.RunFrames(int.Parse(arg)); return;
             case "show": Console.Write(Show()); return;
             case "quit": Application.Quit(); break;
             default: Console.WriteLine("unknown: " + parts[0]); return;
         }
-        PlayerLoop.RunFrames(30);
+        PlayerLoop.RunFrames(60);
     }
 
-    /// <summary>An active object by its path from a root object ("Root/Child/Button").</summary>
+    /// <summary>An active object by its path from a root object ("Root/Child/Button"); "Name[n]" is the n-th active one of that name (from 0).</summary>
     public static GameObject Find(string _path)
     {
-        var go = GameObject.Find(_path);
-        if (go == null) throw new ArgumentException("no active object " + _path);
-        return go;
+        var candidates = Object.FindObjectsOfType<Transform>().Where(t => t.parent == null);
+        Transform found = null;
+        foreach (var segment in _path.Split('/'))
+        {
+            var indexed = System.Text.RegularExpressions.Regex.Match(segment, @"^(.*)\[(\d+)\]$");
+            var name = indexed.Success ? indexed.Groups[1].Value : segment;
+            found = candidates.Where(t => t.name == name && t.gameObject.activeInHierarchy)
+                .ElementAtOrDefault(indexed.Success ? int.Parse(indexed.Groups[2].Value) : 0);
+            if (found == null) throw new ArgumentException("no active object " + _path);
+            candidates = Children(found);
+        }
+        return found.gameObject;
+    }
+
+    static System.Collections.Generic.IEnumerable<Transform> Children(Transform _t) => Enumerable.Range(0, _t.childCount).Select(_t.GetChild);
+
+    static GameObject s_hovered;
+
+    /// <summary>The pointer enters the object and leaves the one it entered before, as moving the cursor does.</summary>
+    public static void Hover(GameObject _target)
+    {
+        var data = new PointerEventData(EventSystem.current);
+        if (s_hovered != null)
+            foreach (var handler in s_hovered.GetComponents<IPointerExitHandler>()) handler.OnPointerExit(data);
+        s_hovered = _target;
+        foreach (var handler in _target.GetComponents<IPointerEnterHandler>()) handler.OnPointerEnter(data);
     }
 
     /// <summary>A left click, as the event system delivers it to the object's click handlers.</summary>
@@ -95,11 +132,22 @@ public static class Program
         var text = new System.Text.StringBuilder();
         if (UIManager.IsInited)
             foreach (var view in Object.FindObjectsOfType<UI_Base>()) text.AppendLine("view " + view.GetType().Name);
-        foreach (var root in Object.FindObjectsOfType<Transform>().Where(t => t.parent == null))
-            foreach (var label in root.GetComponentsInChildren<TMP_Text>())
-                if (!string.IsNullOrEmpty(label.text)) text.AppendLine($"{PathOf(label.transform)}: {label.text}");
+        var roots = Object.FindObjectsOfType<Transform>().Where(t => t.parent == null).ToList();
+        foreach (var root in roots)
+            foreach (var label in root.GetComponentsInChildren<Graphic>())
+            {
+                var shown = label is TMP_Text tmp ? tmp.text : label is Text uiText ? uiText.text : null;
+                if (!string.IsNullOrEmpty(shown)) text.AppendLine($"{PathOf(label.transform, roots)}: {shown}");
+            }
         return text.ToString();
     }
 
-    static string PathOf(Transform _t) => _t.parent == null ? _t.name : PathOf(_t.parent) + "/" + _t.name;
+    /// <summary>The path Find takes back: "[n]" where active objects share a name under one parent.</summary>
+    static string PathOf(Transform _t, System.Collections.Generic.List<Transform> _roots)
+    {
+        var siblings = (_t.parent == null ? _roots : Children(_t.parent))
+            .Where(t => t.name == _t.name && t.gameObject.activeInHierarchy).ToList();
+        var name = siblings.Count > 1 ? $"{_t.name}[{siblings.IndexOf(_t)}]" : _t.name;
+        return _t.parent == null ? name : PathOf(_t.parent, _roots) + "/" + name;
+    }
 }
