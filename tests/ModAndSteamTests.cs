@@ -56,6 +56,28 @@ public class ModAndSteamTests : EngineTest
     }
 
     [Fact]
+    public void ANewPassiveAbilityShowsItsTriggersChanceWhichIsSavedWithTheArtifact()
+    {
+        StartScene("Mod", 10);
+        Click("UIManager(Clone)/UI_ModHud(Clone)/Menu/Artifact");
+        Click(Popup + "Create");
+        Click(Popup + "Items/Item/EditEffect");
+        Click(Popup + "Passive/New");
+        Click(Popup + "Passive/List/Item/TriggerEffectToggle");
+        // The first trigger, on setup, takes a chance: its panel shows before the dropdown is touched.
+        var chance = Program.Find(Popup + "Passive/List/Item/TriggerEffect/Prob/Value").GetComponent<TMP_InputField>();
+        chance.ActivateInputField();
+        chance.text = "0.25";
+        chance.DeactivateInputField();
+        Click(Popup + "Passive/Back");
+        Click(Popup + "Items/Item/Save");
+        var entry = ModManager.Instance.LoadAllArtifacts().Single().config.passiveAbilities.Single().passiveTriggerEntry.Entry;
+        Assert.Equal(PassiveTriggerType.Setup, entry.Type);
+        Assert.Equal(0.25f, entry.parameters.Single().prob.prob);
+        Assert.Empty(PlayerLoop.exceptions);
+    }
+
+    [Fact]
     public void ModManagerSkipsAnUnreadableArtifactFile()
     {
         StartScene("Mod", 10);

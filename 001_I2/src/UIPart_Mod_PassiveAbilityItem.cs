@@ -327,10 +327,12 @@ public class UIPart_Mod_PassiveAbilityItem : MonoBehaviour
     public void Setup(PassiveAbility _ability)
     {
         this.PassiveAbility = _ability;
-        // Refresh dereferences passiveTriggerEntry.Entry, so a missing package is created first.
+        // Refresh dereferences passiveTriggerEntry.Entry, so a missing package is created first,
+        // with the parameters its first trigger type's label lists.
         if(this.PassiveAbility.passiveTriggerEntry == null)
         {
             this.PassiveAbility.passiveTriggerEntry = new EntryPackage<PassiveTriggerType>();
+            this.PassiveAbility.passiveTriggerEntry.Entry.CreateParameters();
         }
         Refresh();
     }

@@ -49,6 +49,8 @@ namespace Sirenix.OdinInspector
     public class LabelTextAttribute : Attribute
     {
         public string Text;
+
+        public LabelTextAttribute(string text) { Text = text; }
     }
 
     [AttributeUsage(AttributeTargets.Method)]
