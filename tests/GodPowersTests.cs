@@ -193,6 +193,28 @@ public class GodPowersTests : EngineTest
         Assert.Empty(PlayerLoop.exceptions);
     }
 
+    [Fact]
+    public void ChoosingTheSunGodsAbilitiesAndRefreshingShowTexts()
+    {
+        StartLevel();
+        Program.Click(UIManager.Instance.GetView<UI_LevelHud>().godAbilityBtn.button.gameObject);
+        Frames(2);
+        var view = UIManager.Instance.GetView<UI_GodAbility>();
+        var sun = view.curRefreshGods.Find(a => a.name == "God_Sun");
+        Program.Click(view.chooseGodUIs[view.curRefreshGods.IndexOf(sun)].gameObject);
+        Frames(2);
+        // The refresh plays a script line other than the last one, so the god needs two.
+        Program.Click(view.chooseRefreshBtn.gameObject);
+        Frames(2);
+        Assert.Equal(0, PlayerControl.I.remainAbilityRefreshTimes);
+        Assert.StartsWith(sun.DisplayName.Text + "：", view.chooseGodText.text);
+        var labels = view.GetComponentsInChildren<TMPro.TMP_Text>().Select(a => a.text).ToList();
+        Assert.Contains(labels, a => a.Contains(sun.DisplayName.Text));
+        // No term shape (e.g. "Text/uiRefresh_text") is shown.
+        Assert.DoesNotContain(labels, a => System.Text.RegularExpressions.Regex.IsMatch(a, @"\w+/\w+_\w+"));
+        Assert.Empty(PlayerLoop.exceptions);
+    }
+
     /// <summary>Adds faith points with the level's developer tool (LevelTest, under the scene's inactive Debug object).</summary>
     static void AddFaithPoints(string _faith, int _points)
     {

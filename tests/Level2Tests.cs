@@ -118,7 +118,7 @@ public class Level2Tests : EngineTest
         Program.Click(hud.societyUI.EventTrigger.gameObject);
         Frames(30);
         var society = Assert.IsType<Society>(hud.infoPanelUI.target);
-        Assert.Contains($"infoPanelUI/healthText: Text/uiTotalPopulation_text({society.humans.Count})", Program.Show());
+        Assert.Contains($"infoPanelUI/healthText: Population({society.humans.Count})", Program.Show());
         Assert.DoesNotContain("Exception:", m_log.ToString());
     }
 
