@@ -87,9 +87,9 @@ public class ModAndSteamTests : EngineTest
         Click("MainMenu/Start");
         Frames(150);
         var map = UIManager.Instance.GetView<UI_Samsara>();
-        var forest = Samsara.I.samsaraNodes[new Vector2Int(0, 1)];
-        Assert.Contains(forest.config, Config_Samsara.I.wishlistNodes);
-        Program.Click(forest.view.gameObject);
+        var node = Samsara.I.samsaraNodes[new Vector2Int(0, -1)];
+        Assert.Contains(node.config, Config_Samsara.I.wishlistNodes);
+        Program.Click(node.view.gameObject);
         Frames(30);
         Assert.False(map.startButton.interactable);
         Click("UIManager(Clone)/UI_Samsara(Clone)/OptionUI/AddWishlist");

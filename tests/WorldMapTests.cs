@@ -74,6 +74,11 @@ public class WorldMapTests : EngineTest
         Frames(120);
         Assert.True(origin.IsFullComplete);
         Assert.True(Node(0, 1).IsUnlock && Samsara.I.RogueNode.IsUnlock && Samsara.I.SandBoxNode.IsUnlock);
+        Program.Click(Node(0, 1).view.gameObject);
+        Frames(30);
+        Assert.True(Map.startButton.interactable);
+        Program.Click(Map.backButton.gameObject);
+        Frames(30);
         Assert.True(Samsara.I.gods[Resources.Load<Config_God>("Configs/God/God_Moon")]);
         Assert.Equal(2, Samsara.I.supplies.Count);
         Assert.Equal(10, Samsara.I.faithCoin);
@@ -125,10 +130,10 @@ public class WorldMapTests : EngineTest
         Program.Click(tools.gameObject);
         Assert.True(Samsara.I.selectSupplies.ContainsKey(tools.config));
 
-        // The forest may not start before the wishlist: the start is refused and the tip shows.
+        // A wishlist node may not start before the wishlist: the start is refused and the tip shows.
         Program.Click(Map.backButton.gameObject);
         Frames(30);
-        Program.Click(Node(0, 1).view.gameObject);
+        Program.Click(Node(0, -1).view.gameObject);
         Frames(30);
         Assert.True(Map.wishlistNodeTip.activeSelf);
         Program.Click(Map.startButton.gameObject);
