@@ -11,7 +11,7 @@ using Object = UnityEngine.Object;
 
 /// <summary>
 /// The engine's part: the scene table, the player loop and the typed input lines
-/// (click, key, text, mouse, hover, set, frames, show, quit). It ends when the game quits or the input ends.
+/// (click, key, text, mouse, hover, scroll, set, frames, show, quit). It ends when the game quits or the input ends.
 /// </summary>
 public static class Program
 {
@@ -68,6 +68,12 @@ public static class Program
                     ? new Vector3(x, y) : Camera.main.WorldToScreenPoint(Find(arg).transform.position));
                 break;
             case "hover": Hover(Find(arg)); break;
+            case "scroll":
+                // The mouse wheel turns for one frame (the engine's axis: 0.1 a notch, forward positive).
+                Input.SetAxis("Mouse ScrollWheel", float.Parse(arg));
+                PlayerLoop.RunFrame();
+                Input.SetAxis("Mouse ScrollWheel", 0f);
+                break;
             case "set":
                 var setArgs = arg.Split(' ', 2);
                 var target = Find(setArgs[0]);

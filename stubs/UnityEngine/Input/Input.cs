@@ -42,6 +42,9 @@ namespace UnityEngine
         /// <summary>The axis value the host set ("Mouse ScrollWheel", "Horizontal", ...), else 0.</summary>
         public static float GetAxis(string _axisName) => s_axes.TryGetValue(_axisName, out float v) ? v : 0f;
 
+        /// <summary>Stand-in API: an axis value ("Mouse ScrollWheel", ...) that GetAxis gives until it is set again.</summary>
+        public static void SetAxis(string _axisName, float _value) => s_axes[_axisName] = _value;
+
         /// <summary>Stand-in API: press (true) or release (false) a key or mouse button (KeyCode.Mouse0 + n).</summary>
         public static void SetKey(KeyCode _key, bool _down) => s_pending.Add((_key, _down));
 

@@ -1,11 +1,11 @@
-// Stand-in for UnityEngine.Texture: a size, a filter mode and the pixels (bottom row first).
+// Stand-in for UnityEngine.Texture: a size, a filter mode and the pixels (bottom row first; an asset may list them).
 namespace UnityEngine
 {
     public class Texture : Object
     {
         [SerializeField] int m_Width;
         [SerializeField] int m_Height;
-        Color[] m_pixels;
+        [SerializeField] Color[] m_pixels;
 
         public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
         public virtual int width => m_Width;
