@@ -50,6 +50,19 @@ public abstract class EngineTest : IDisposable
         WaitGenerated();
     }
 
+    /// <summary>Picks a unit or building on the map as the player does: the pointer over the map, the wheel zooms in,
+    /// the cursor on its view, Return.</summary>
+    protected static void PickOnMap(UnitBase _unit)
+    {
+        Program.Hover(UIManager.Instance.GetView<UI_LevelHud>().bgEventTrigger.gameObject);
+        Input.SetAxis("Mouse ScrollWheel", 0.9f);
+        Frames(1);
+        Input.SetAxis("Mouse ScrollWheel", 0f);
+        Frames(60);
+        Input.SetMousePosition(Camera.main.WorldToScreenPoint(_unit.unitLinker.unitViewHandler.unitView.transform.position));
+        Input.TapKey(KeyCode.Return);
+    }
+
     /// <summary>The second speed toggle, at over 40 frames a second so the level's time scale climbs to it.</summary>
     protected static void PlayFast()
     {

@@ -86,25 +86,35 @@ public class Level3Tests : EngineTest
         Assert.DoesNotContain("Exception:", m_log.ToString());
     }
 
-    /// <summary>A feast held at a built house calls the society's humans near it; after its 24 hours it ends and each
-    /// one there earns 5 faith (the feast's reward), while the house shows its gathering panel.</summary>
+    /// <summary>A feast started from the panel of a blessed society's house, picked on the map, calls the society's humans near it;
+    /// after its 24 hours it ends and each one there earns 5 faith (the feast's reward), while the house shows its gathering panel.</summary>
     [Fact]
     public void GatheringAtAHouseCallsHumansRunsItsHoursAndRewardsThem()
     {
         StartLevel(1234);
         PlayFast();
         var society = SocietyControl.I.societyDict.Values.Single();
+        GodPowersTests.BlessSettlers(4);
         Building house = null;
-        for (int i = 0; i < 3000 && (house == null || !house.isBuildComplete); i++)
+        for (int i = 0; i < 30000 && house == null; i++)
         {
             Frames(1);
-            house ??= society.families.Select(a => a.wildHouse).FirstOrDefault(a => a != null);
+            house = society.families.Select(a => a.buildingArea?.building).FirstOrDefault(a => a != null && a.isBuildComplete);
         }
         Assert.True(house.IsCanGathering);
         int rewarded = -1;
         Level.I.LevelLinker.OnHoldGatheringComplete += _units => rewarded = _units.Count;
         int faith = Level.I.olympianFaithPoint;
-        Level.I.HoldGathering(house.config);
+        // The house is picked on the map; its Gathering tab starts the feast.
+        var panel = UIManager.Instance.GetView<UI_LevelHud>().infoPanelUI;
+        PickOnMap(house);
+        Frames(2);
+        Assert.Same(house, panel.target);
+        Program.Click(panel.tabPageGroup.pageDatas.First(a => a.type == TabPageType.Gathering).tabToggle.gameObject);
+        Frames(2);
+        Assert.False(panel.gatheringCdText.gameObject.activeInHierarchy);   // ready: no cool-down shows
+        Assert.True(panel.startGatheringButton.gameObject.activeInHierarchy);
+        Program.Click(panel.startGatheringButton.gameObject);
         Assert.True(house.isGathering);
         float start = house.gatheringStartTime;
         int called = 0;

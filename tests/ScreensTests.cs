@@ -65,15 +65,9 @@ public class ScreensTests : EngineTest
             child.unitLinker.AddSpecialRelationship(parent, SpecialRelationship.Parent);
             parent.unitLinker.AddSpecialRelationship(child, SpecialRelationship.Child);
         }
-        // He is picked on the map: the pointer over it, the wheel zooms in, the cursor on his body, Return.
+        // He is picked on the map.
         var hud = UIManager.Instance.GetView<UI_LevelHud>();
-        Program.Hover(hud.bgEventTrigger.gameObject);
-        Input.SetAxis("Mouse ScrollWheel", 0.9f);
-        Frames(1);
-        Input.SetAxis("Mouse ScrollWheel", 0f);
-        Frames(60);
-        Input.SetMousePosition(Camera.main.WorldToScreenPoint(father.unitLinker.unitViewHandler.unitView.transform.position));
-        Input.TapKey(KeyCode.Return);
+        PickOnMap(father);
         Frames(30);
         Assert.Same(father, hud.infoPanelUI.target);
         Program.Click(Program.Find(Hud + "infoPanelUI/Tabs/UnitRelationship/Toggle"));

@@ -54,6 +54,11 @@ public class SystemsTests : EngineTest
         var raid = Assert.Single(invade.roundInvadeData.events);
         Assert.Equal(invade.roundInvadeData.duration / 2, raid.key);
         Assert.True(hud.invadeStageSigns[0].gameObject.activeSelf);
+        // The player hovers the dial's mark to read the coming event.
+        Program.Hover(hud.invadeStageSigns[0].GetComponentInChildren<UIPart_EventTrigger>().gameObject);
+        Frames(2);
+        Assert.Equal(raid.value.config.GetMainDetail(pagan).title, UIManager.Instance.GetView<UI_Detail>().mainDetailUI.titleText.text);
+        Program.Hover(hud.bgEventTrigger.gameObject);
         int humans = UnitControl.I.humanDict.Count;
 
         hud.speedToggles[2].value.isOn = true;
