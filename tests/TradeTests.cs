@@ -84,7 +84,14 @@ public class TradeTests : EngineTest
         float start = Level.I.hourTime;
         while (Level.I.hourTime < start + 96 && !home.GetSoilders().Any(a => lands.GetLandGroup(a.PivotPos) == island))
         {
-            aboard |= home.GetSoilders().Any(a => a.unitLinker.Container == boat);
+            if (!aboard && home.GetSoilders().Any(a => a.unitLinker.Container == boat))
+            {
+                aboard = true;
+                // The boat's Ship page lists its passengers.
+                UIManager.Instance.GetView<UI_LevelHud>().StartRead(boat, false);
+                Program.Click(Program.Find("UIManager(Clone)/UI_LevelHud(Clone)/infoPanelUI/Tabs/Ship/Toggle"));
+                Assert.Matches(@"shipTripObj/unit\d/text2: On board", Program.Show());
+            }
             Frames(10);
         }
         Assert.True(aboard);

@@ -41,6 +41,14 @@ public class WarsTests : EngineTest
             unit.unitLinker.AddListener<UnitBase>(UnitEventType.DeadByUnit, _ => killed++);
         for (int i = 0; i < 20000 && soldiers.Any(a => a.warBehaviorHandler.Task != WarTask.None) && (killed == 0 || led == 0); i++)
         {
+            var lead = soldiers.FirstOrDefault(a => a.warBehaviorHandler.leadUnits.Count > 0);
+            if (led == 0 && lead != null)
+            {
+                // The leader's Army page lists the soldiers it leads.
+                hud.StartRead(lead, false);
+                Program.Click(Program.Find("UIManager(Clone)/UI_LevelHud(Clone)/infoPanelUI/Tabs/Army/Toggle"));
+                Assert.Contains("Pages/Army/armyGroup/count: ", Program.Show());
+            }
             led = System.Math.Max(led, soldiers.Max(a => a.warBehaviorHandler.leadUnits.Count));
             Frames(10);
         }
