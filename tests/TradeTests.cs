@@ -56,6 +56,10 @@ public class TradeTests : EngineTest
         int sold = Sold();
         Assert.True(sold >= 0);
         Assert.True(Market(sold, sold).existingQuantity < 20000);
+        // The market page of the tribe counts its goods.
+        UIManager.Instance.GetView<UI_LevelHud>().StartRead(tribes[sold], false);
+        Program.Click(Program.Find("UIManager(Clone)/UI_LevelHud(Clone)/infoPanelUI/Tabs/SocietyResources/Toggle"));
+        Assert.Contains("societyResourceObj/resourceGroup/count: ", Program.Show());
         Assert.Empty(PlayerLoop.exceptions);
     }
 
