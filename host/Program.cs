@@ -100,12 +100,10 @@ public static class Program
             found = candidates.Where(t => t.name == name && t.gameObject.activeInHierarchy)
                 .ElementAtOrDefault(indexed.Success ? int.Parse(indexed.Groups[2].Value) : 0);
             if (found == null) throw new ArgumentException("no active object " + _path);
-            candidates = Children(found);
+            candidates = found.Cast<Transform>();
         }
         return found.gameObject;
     }
-
-    static System.Collections.Generic.IEnumerable<Transform> Children(Transform _t) => Enumerable.Range(0, _t.childCount).Select(_t.GetChild);
 
     static GameObject s_hovered;
 
@@ -151,7 +149,7 @@ public static class Program
     /// <summary>The path Find takes back: "[n]" where active objects share a name under one parent.</summary>
     static string PathOf(Transform _t, System.Collections.Generic.List<Transform> _roots)
     {
-        var siblings = (_t.parent == null ? _roots : Children(_t.parent))
+        var siblings = (_t.parent == null ? _roots : _t.parent.Cast<Transform>())
             .Where(t => t.name == _t.name && t.gameObject.activeInHierarchy).ToList();
         var name = siblings.Count > 1 ? $"{_t.name}[{siblings.IndexOf(_t)}]" : _t.name;
         return _t.parent == null ? name : PathOf(_t.parent, _roots) + "/" + name;
