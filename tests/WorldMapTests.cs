@@ -73,16 +73,24 @@ public class WorldMapTests : EngineTest
         Program.Click(reward.btnConfirm.gameObject);
         Frames(120);
         Assert.True(origin.IsFullComplete);
-        Assert.True(Node(0, 1).IsUnlock && Samsara.I.RogueNode.IsUnlock && Samsara.I.SandBoxNode.IsUnlock);
+        Assert.True(Node(0, 1).IsUnlock && Samsara.I.SandBoxNode.IsUnlock);
+        Assert.False(Samsara.I.RogueNode.IsUnlock);   // it opens with the forest, whose pagan faith it draws
         Program.Click(Node(0, 1).view.gameObject);
         Frames(30);
         Assert.True(Map.startButton.interactable);
+        Assert.Equal("Not completed", Map.statusText.text);
+        Program.Click(Map.backButton.gameObject);
+        Frames(30);
+        // The three-star node shows its own status, not the one of the node viewed before it.
+        Program.Click(origin.view.gameObject);
+        Frames(30);
+        Assert.Equal("Completed", Map.statusText.text);
         Program.Click(Map.backButton.gameObject);
         Frames(30);
         Assert.True(Samsara.I.gods[Resources.Load<Config_God>("Configs/God/God_Moon")]);
         Assert.Equal(2, Samsara.I.supplies.Count);
         Assert.Equal(10, Samsara.I.faithCoin);
-        Assert.True(Map.toggle_CustomMode.gameObject.activeSelf);
+        Assert.False(Map.toggle_CustomMode.gameObject.activeSelf);
         Assert.True(FileIO.CheckFileExists(Game.I.GetSavePath(Game.SAVE_DATA_SAMSARA)));
 
         // Back to the menu and start again: a new map object loads the saved state.
@@ -169,7 +177,7 @@ public class WorldMapTests : EngineTest
     }
 
     [Fact]
-    public void RogueSetupChoicesGoToTheStartedNode()
+    public void RogueSetupChoicesGoToTheStartedNodeAndItsWinCountsOnce()
     {
         StartToWorldMap();
         Complete(0, 0);
@@ -195,6 +203,41 @@ public class WorldMapTests : EngineTest
         Assert.Equal(data.paganCount.paganCount, data.paganFaiths.Count);
         Assert.Contains(data.mapSize, Samsara.I.UnlockMapSizes);
         Assert.NotEmpty(UnitControl.I.humanDict);
+
+        // Won and back on the map, the streak is 1; it stays 1 when the game is started again (the result is applied once).
+        Input.TapKey(KeyCode.Alpha1);
+        Frames(10);
+        Level.I.ModifyFaithPoint(ConfigTables.I.faiths.First(a => a.name == "Faith_Olympus"), data.duration.TotalFaith);
+        Frames(5);
+        Assert.True(Level.I.isVictory);
+        Program.Click(UIManager.Instance.GetView<UI_LevelOver>().backButton.gameObject);
+        for (int i = 0; i < 600 && Game.I.stage != Game.Stage.Samsara; i++) Frames(1);
+        Frames(120);
+        Assert.Equal("1", Map.winningStreakText.text);
+        PlayerLoop.Reset();
+        Application.persistentDataPath = saveDir;
+        StartToWorldMap();
+        Program.Click(Map.toggle_CustomMode.gameObject);
+        Frames(30);
+        Assert.Equal("1", Map.winningStreakText.text);
+        Assert.Null(Samsara.I.processNode);
+        Assert.Empty(PlayerLoop.exceptions);
+    }
+
+    /// <summary>The seeds, chosen by default, give the level one more settler for each level completed.</summary>
+    [Fact]
+    public void SeedsSupplyAddsSettlersForEachCompletedLevel()
+    {
+        StartToWorldMap();
+        Complete(0, 0);
+        Assert.Contains(Config<Config_Supply>("Supply/Supply_Seeds"), Samsara.I.selectSupplies.Keys);
+        Program.Click(Node(0, 1).view.gameObject);
+        Frames(30);
+        Program.Click(Map.startButton.gameObject);
+        WaitLevel();
+        // The forest's two groups of six, and the seeds' one settler (one level completed) in a group of his own.
+        Assert.Equal(13, UnitControl.I.humanDict.Count);
+        Assert.Equal(3, SocietyControl.I.societies.Count);
         Assert.Empty(PlayerLoop.exceptions);
     }
 

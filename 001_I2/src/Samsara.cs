@@ -443,12 +443,11 @@ public class Samsara : MonoBehaviour
 		{
             CheckUnSelectedPerform();
 		}
-        // A level result held over from before is applied once and then cleared so it is not
-        // granted again.
+        // A level result held over from before is applied once; EndNode clears it before its save
+        // so it is not granted again.
         if (processNode != null)
         {
             EndNode(processNode, isSuccessNode, paganismStageIndex);
-            processNode = null;
         }
 
         RefreshNodeSettingUnlock();
@@ -1012,8 +1011,9 @@ public class Samsara : MonoBehaviour
 			faithCoin += faithCoinAdditionReward;
 		}
 
-		// The coin bonus is cleared once granted so loading a save cannot pay it twice.
+		// The coin bonus and the level result are cleared once granted so loading a save cannot pay them twice.
 		faithCoinAdditionReward = 0;
+		processNode = null;
         Save();
     }
 

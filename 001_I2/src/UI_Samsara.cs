@@ -713,9 +713,10 @@ public class UI_Samsara : UI_Base<UIRequest_Samsara>
         narrativeDescriptionText.text = node.config.NarrativeDescription.Text;
         switch (node.stage)
         {
-            // Complete and Challenge both show the star count; any stage not listed leaves the
-            // previous status text in place.
+            // Complete, FullComplete and Challenge show the star count; any stage not listed leaves
+            // the previous status text in place.
             case NodeStage.Complete:
+            case NodeStage.FullComplete:
             case NodeStage.Challenge:
                 statusText.text = string.Format(Config_LocalizedText.I.uiCompletedWithStar.Text.Text, node.completeStar);
                 break;
