@@ -32,6 +32,10 @@ public static class Program
         Application.persistentDataPath = Environment.GetEnvironmentVariable("GAME_DATA_PATH") ??
             Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "GodSimulation");
         SetUpScenes();
+        // A desktop's display: its 1920 x 1080 mode first, then the common modes it lists in the settings.
+        var desktop = new Resolution { width = 1920, height = 1080, refreshRate = 60 };
+        Screen.SetDisplay(desktop, desktop, new Resolution { width = 1600, height = 900, refreshRate = 60 },
+            new Resolution { width = 1366, height = 768, refreshRate = 60 }, new Resolution { width = 1280, height = 720, refreshRate = 60 });
         // A desktop's usual frame rate: the level's adaptive time scale lowers time under 30 frames a second.
         PlayerLoop.frameDuration = 1f / 60f;
         // The first argument names the scene to start from (e.g. "Mod", the mod editor).
