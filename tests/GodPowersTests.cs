@@ -278,7 +278,7 @@ public class GodPowersTests : EngineTest
         // The node is complete with three stars (no pagan stage was reached); its gains are the world map's.
         Assert.True(node.IsComplete);
         Assert.Equal(3, node.completeStar);
-        Assert.Equal(coins + node.config.addFaithCoin, Samsara.I.faithCoin);
+        Assert.Equal(coins + node.config.addFaithCoin + 2, Samsara.I.faithCoin);   // and a coin for each of its two faith stages
         Assert.All(node.config.unlockGods, a => Assert.True(Samsara.I.gods.ContainsKey(a)));
         Assert.Empty(PlayerLoop.exceptions);
     }

@@ -67,7 +67,7 @@ public class SystemsTests : EngineTest
         var ship = Assert.Single(invade.paganShips);
         var raiders = UnitControl.I.humanDict.Values.Where(a => a.unitLinker.Container == ship).ToList();
         Assert.True(UnitControl.I.humanDict.Count >= humans + 4);   // births in the houses may add more
-        Assert.Equal(4, raiders.Count);
+        Assert.Equal(4 * SocietyControl.I.societies.Count, raiders.Count);   // four for each society (the seeds' settlers make one)
         Assert.All(raiders, a => Assert.Same(pagan, a.AttributeHandler.currentFaith));
         Assert.True(hud.invadeSlider.fillAmount >= 0.5f);
 
