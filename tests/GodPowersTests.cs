@@ -114,6 +114,22 @@ public class GodPowersTests : EngineTest
         Assert.Empty(PlayerLoop.exceptions);
     }
 
+    /// <summary>The sandbox's tag after its faiths lists the artifacts, a button each.</summary>
+    [Fact]
+    public void TheSandBoxArtifactTagListsTheArtifacts()
+    {
+        StartSeededLevel("Node_SandBox", 1);
+        // The sandbox places its units while its loading bar shows, and its tags take no clicks until then.
+        for (int i = 0; i < 10000 && Level.I.IsLoading; i++) Frames(1);
+        Frames(60);
+        var hud = UIManager.Instance.GetView<UI_LevelHud>();
+        Program.Click(hud.sandBoxToggles[hud.sandBoxFaiths.Count].gameObject);
+        Frames(2);
+        Assert.True(hud.isSelectArtifactTag);
+        Assert.Equal(ConfigTables.I.artifacts.Count, hud.sandBoxAbilityGroup.GetComponentsInChildren<UIPart_AbilityButton>().Length);
+        Assert.Empty(PlayerLoop.exceptions);
+    }
+
     [Fact]
     public void AbilityFromHudActsOnHumansAndSpendsPowerThenRefusesForWantOfPower()
     {

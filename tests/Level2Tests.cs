@@ -123,6 +123,39 @@ public class Level2Tests : EngineTest
     }
 
 
+    /// <summary>The forest's tribe, read from its tip on the map, lists its occupations, its building types and the other
+    /// tribe on their pages; each tab shows its own page alone.</summary>
+    [Fact]
+    public void ForestTribePagesListItsOccupationsBuildingsAndTheOtherTribe()
+    {
+        StartSeededLevel("Node_Forest", 9);
+        PlayFast();
+        var societies = SocietyControl.I.societies;
+        for (int i = 0; i < 3000 && !societies.All(a => a.isSettleDown); i++) Frames(10);
+        const string panel = "UIManager(Clone)/UI_LevelHud(Clone)/infoPanelUI/";
+        Program.Click(Program.Find("UIManager(Clone)/UI_LevelHud(Clone)/worldTipsObj/societyTip0"));
+        var society = Assert.IsType<Society>(UIManager.Instance.GetView<UI_LevelHud>().infoPanelUI.target);
+        string Page(string _tab)
+        {
+            Program.Click(Program.Find(panel + "Tabs/" + _tab + "/Toggle"));
+            Frames(15);
+            Assert.Equal(_tab, Assert.Single(UIManager.Instance.GetView<UI_LevelHud>().infoPanelUI.tabPageGroup.pageDatas, a => a.page.activeSelf).page.name);
+            return Program.Show();
+        }
+        string shown = Page("SocietyOccupation");
+        Assert.Equal(society.uiOccupations.Count, shown.Split('\n').Count(a => a.Contains("/title: ")));
+        Assert.All(society.uiOccupations, a => Assert.Contains("/title: " + a.DisplayName.Text, shown));
+        Assert.DoesNotContain("Pages/SocietyBasic/", shown);
+        shown = Page("SocietyBuilding");
+        Assert.All(society.uiBuildings, a => Assert.Contains("societyBuildingObj/buildingGroup" + society.uiBuildings.IndexOf(a) + "/title: " + a.DisplayName.Text, shown));
+        Assert.DoesNotContain("Pages/SocietyOccupation/", shown);
+        shown = Page("SocietyRelationship");
+        Assert.Contains("societyRelationshipObj/society0/name: " + societies.Single(a => a != society).DisplayName, shown);
+        Assert.DoesNotContain("Pages/SocietyBuilding/", shown);
+        Assert.Empty(PlayerLoop.exceptions);
+        Assert.DoesNotContain("Exception:", m_log.ToString());
+    }
+
     [Fact]
     public void SpeedButtonsRunTimeHumansAgeAndHungerAndPauseStopsIt()
     {

@@ -80,7 +80,7 @@ public class Level3Tests : EngineTest
         string shown = Program.Show();
         Assert.Contains("infoPanelUI/nameText: " + house.unitLinker.GetFullName(), shown);
         Assert.Contains($"infoPanelUI/healthText: Healthy ({house.attributeHandler.Health}/", shown);
-        Assert.Contains("infoPanelUI/buildingLabel/text2: " + family.DisplayName, shown);
+        Assert.Contains("infoPanelUI/Pages/Building/buildingLabel/text2: " + family.DisplayName, shown);
         Assert.DoesNotContain("LocalizeText", shown);   // interpolated names show their text
         Assert.Empty(PlayerLoop.exceptions);
         Assert.DoesNotContain("Exception:", m_log.ToString());
