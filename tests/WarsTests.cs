@@ -81,4 +81,27 @@ public class WarsTests : EngineTest
         Assert.Contains(believers.GetSoilders(), a => a.warBehaviorHandler.Task == WarTask.WarAttack && a.warBehaviorHandler.CommanderTargetSociety == pagans);
         Assert.Empty(PlayerLoop.exceptions);
     }
+
+    /// <summary>A soldier who marries into the other family of his tribe leaves it one family, and it falls: he ends in a
+    /// family with no society and is no soldier any more, so he no longer searches the fallen tribe's guards.</summary>
+    [Fact]
+    public void ASoldierWhoseTribeFallsAsHeMarriesStopsGuarding()
+    {
+        StartSeededLevel("Node_Forest", 2);
+        PlayFast();
+        Human Soldier() => SocietyControl.I.societies.SelectMany(a => a.GetSoilders()).FirstOrDefault(a => a.Family.GetUnits().Count == 1);
+        for (int i = 0; i < 20000 && Soldier() == null; i++) Frames(10);
+        var soldier = Soldier();
+        var tribe = soldier.Society;
+        var bride = tribe.families.First(a => a != soldier.Family).FamilyHead;
+        // The tribe's other families leave it first, so that the marriage leaves it one.
+        foreach (var family in tribe.families.Where(a => a != soldier.Family && a != bride.Family).ToList()) tribe.RemoveFamily(family);
+        bride.unitLinker.socialBehaviorHandler.Social(soldier, Config_Level.I.marryBehavior);
+        Assert.False(tribe.isAlive);
+        Assert.Null(soldier.Society);
+        Assert.True(soldier.occupationHandler.CurrentOccupation.IsEmpty);
+        float start = Level.I.hourTime;
+        while (Level.I.hourTime < start + 24) Frames(10);
+        Assert.DoesNotContain("NullReferenceException", m_log.ToString());
+    }
 }

@@ -458,6 +458,12 @@ public class Family : IReadable, IAbilityEffector
         {
             society.OnUnitJoinSociety(_unit);
         }
+        // A unit moved over to keep its society finds none when the move broke it (its emptied old
+        // family left the society too few families): it loses its occupation as the members did.
+        else if (_isKeepSociety && society == null)
+        {
+            _unit.unitLinker.occupationHandler?.CancelOccupation();
+        }
 
         var log = Config_LocalizedText.I.logJoinFamily.Text;
         log.AddSubText("0", _unit.DisplayName);
