@@ -5,59 +5,32 @@ using Xunit;
 /// <summary>Trade between the societies of a level started from the world map.</summary>
 public class TradeTests : EngineTest
 {
-    /// <summary>Two settled tribes on trading terms, each with a good that is cheap at home and dear in the other
-    /// tribe: a trader buys one where it is cheap and sells it in the other tribe's market.</summary>
+    /// <summary>The forest's two tribes gather wood, which nobody eats: once one tribe's market holds more than its
+    /// people ask for and the other's less, a trader of the first buys wood cheap at home and sells it in the other's market.</summary>
     [Fact]
     public void TraderBuysCheapAtHomeAndSellsInTheOtherTribesMarket()
     {
-        // The level's one good, berries, is eaten as soon as it is bought; the test brings goods nobody eats.
-        var cloths = new Config_Resource[2];
-        StartSeededLevel("Node_Forest", 9, () =>
+        // A trader's takings in the other market are set only by a sale there.
+        Human Trader() => SocietyControl.I.societies.SelectMany(a => a.humans).FirstOrDefault(a => a.unitLinker.tradeBehaviorHandler.targetSocietyMoney > 0);
+        // Not every forest comes to trade in its first 30 days (a tribe may fall, the two may keep their different faiths,
+        // or no one with money to invest is free to trade), so forests are played until one does.
+        Human trader = null;
+        foreach (int seed in new[] { 2, 7, 11, 21, 5, 25 }.TakeWhile(_ => trader == null))
         {
-            for (int g = 0; g < 2; g++)
-            {
-                var cloth = cloths[g] = Object.Instantiate(ConfigTables.I.resources[0]);
-                cloth.name = "Resource_TestCloth" + g;
-                cloth.index = ConfigTables.I.resources.Max(a => a.index) + 1;
-                cloth.isFood = false;
-                cloth.basePrice = 10;
-                cloth.normalPriceStock = 100000;
-                ConfigTables.I.resources.Add(cloth);
-            }
-        });
-        PlayFast();
-        var societies = SocietyControl.I.societies;
-        for (int i = 0; i < 3000 && !societies.All(a => a.isSettleDown); i++) Frames(10);
-        // Tribe g is the home of cloth g. Either tribe may lose its free hands or its families first, so a trade
-        // either way counts.
-        var tribes = societies.Take(2).ToArray();
-        ResourceMarketData Market(int _tribe, int _cloth) => tribes[_tribe].resourceMarkets[cloths[_cloth].index];
-        for (int g = 0; g < 2; g++)
-        {
-            Market(g, g).PutIn(20000);
-            Market(1 - g, g).PutIn(150);
-            tribes[g].ModifyMood(tribes[1 - g], -tribes[g].GetMoodToSociety(tribes[1 - g]));
+            PlayerLoop.Reset();
+            StartSeededLevel("Node_Forest", seed);
+            PlayFast();
+            while (Level.I.hourTime < 30 * 24 && (trader = Trader()) == null) Frames(10);
         }
-        // The families are kept in money to invest, and the tribes are held as strangers, the intimacy that
-        // carries the Trade flag with a normal mood; their meetings would otherwise soon make them close.
-        void TradingTerms()
-        {
-            for (int g = 0; g < 2; g++)
-            {
-                foreach (var family in tribes[g].families) family.money = Mathf.Max(family.money, 3000);
-                var relation = tribes[g].GetRelationshipAndRefresh(tribes[1 - g]);
-                relation.cultivateIntimacy -= relation.totalIntimacy;
-                relation.totalIntimacy = 0;
-            }
-        }
-
-        int Sold() => Enumerable.Range(0, 2).FirstOrDefault(g => Market(1 - g, g).existingQuantity > 150, -1);
-        for (int i = 0; i < 3000 && Sold() < 0; i++) { TradingTerms(); Frames(10); }
-        int sold = Sold();
-        Assert.True(sold >= 0);
-        Assert.True(Market(sold, sold).existingQuantity < 20000);
-        // The market page of the tribe counts its goods.
-        UIManager.Instance.GetView<UI_LevelHud>().StartRead(tribes[sold], false);
+        Assert.NotNull(trader);
+        var trade = trader.unitLinker.tradeBehaviorHandler;
+        // His log tells both bargains: wood bought from his own tribe and sold to the other.
+        string Partner(Config_Text _bargain) => trader.unitLinker.animalHandler.eventLogs.eventLogList.SelectMany(a => a.value)
+            .Last(a => a.value.content == _bargain.Text.content).value.localizeStrings.Single(a => a.key == "3").value;
+        Assert.Equal(trade.sourceSociety.DisplayName, Partner(Config_LocalizedText.I.logBuyGoods));
+        Assert.Equal(trade.targetSociety.DisplayName, Partner(Config_LocalizedText.I.logSellGoods));
+        // The market page of the tribe that bought counts its goods.
+        UIManager.Instance.GetView<UI_LevelHud>().StartRead(trade.targetSociety, false);
         Program.Click(Program.Find("UIManager(Clone)/UI_LevelHud(Clone)/infoPanelUI/Tabs/SocietyResources/Toggle"));
         Assert.Contains("societyResourceObj/resourceGroup/count: ", Program.Show());
         Assert.Empty(PlayerLoop.exceptions);

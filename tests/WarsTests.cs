@@ -65,7 +65,8 @@ public class WarsTests : EngineTest
         PlayFast();
         var believers = SocietyControl.I.societies.Single(a => a.currentFaith != null && a.currentFaith.IsOlympion);
         var pagans = SocietyControl.I.societies.Single(a => a != believers);
-        for (int i = 0; i < 20000 && believers.GetSoilders().Count < 1; i++) Frames(10);
+        // Soldiers march only on a society that holds land.
+        for (int i = 0; i < 20000 && (believers.GetSoilders().Count < 1 || pagans.occupyGrids.Count == 0); i++) Frames(10);
         Assert.Equal("Intimacy_Hostile", believers.GetIntimacyConfigToSociety(pagans).name);
 
         // Cross (a normal mood): no soldier leaves.
