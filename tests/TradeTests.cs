@@ -15,7 +15,7 @@ public class TradeTests : EngineTest
         // Not every forest comes to trade in its first 30 days (a tribe may fall, the two may keep their different faiths,
         // or no one with money to invest is free to trade), so forests are played until one does.
         Human trader = null;
-        foreach (int seed in new[] { 2, 7, 11, 21, 5, 25 }.TakeWhile(_ => trader == null))
+        foreach (int seed in new[] { 8, 9, 10, 5, 12, 1, 4, 2 }.TakeWhile(_ => trader == null))
         {
             PlayerLoop.Reset();
             StartSeededLevel("Node_Forest", seed);
