@@ -65,7 +65,8 @@ public class WarsTests : EngineTest
         PlayFast();
         var believers = SocietyControl.I.societies.Single(a => a.currentFaith != null && a.currentFaith.IsOlympion);
         var pagans = SocietyControl.I.societies.Single(a => a != believers);
-        for (int i = 0; i < 20000 && believers.GetSoilders().Count < 1; i++) Frames(10);
+        // Soldiers march only on a society that holds land.
+        for (int i = 0; i < 20000 && (believers.GetSoilders().Count < 1 || pagans.occupyGrids.Count == 0); i++) Frames(10);
         Assert.Equal("Intimacy_Hostile", believers.GetIntimacyConfigToSociety(pagans).name);
 
         // Cross (a normal mood): no soldier leaves.
@@ -80,5 +81,28 @@ public class WarsTests : EngineTest
         while (Level.I.hourTime < start + 3) Frames(10);
         Assert.Contains(believers.GetSoilders(), a => a.warBehaviorHandler.Task == WarTask.WarAttack && a.warBehaviorHandler.CommanderTargetSociety == pagans);
         Assert.Empty(PlayerLoop.exceptions);
+    }
+
+    /// <summary>A soldier who marries into the other family of his tribe leaves it one family, and it falls: he ends in a
+    /// family with no society and is no soldier any more, so he no longer searches the fallen tribe's guards.</summary>
+    [Fact]
+    public void ASoldierWhoseTribeFallsAsHeMarriesStopsGuarding()
+    {
+        StartSeededLevel("Node_Forest", 2);
+        PlayFast();
+        Human Soldier() => SocietyControl.I.societies.SelectMany(a => a.GetSoilders()).FirstOrDefault(a => a.Family.GetUnits().Count == 1);
+        for (int i = 0; i < 20000 && Soldier() == null; i++) Frames(10);
+        var soldier = Soldier();
+        var tribe = soldier.Society;
+        var bride = tribe.families.First(a => a != soldier.Family).FamilyHead;
+        // The tribe's other families leave it first, so that the marriage leaves it one.
+        foreach (var family in tribe.families.Where(a => a != soldier.Family && a != bride.Family).ToList()) tribe.RemoveFamily(family);
+        bride.unitLinker.socialBehaviorHandler.Social(soldier, Config_Level.I.marryBehavior);
+        Assert.False(tribe.isAlive);
+        Assert.Null(soldier.Society);
+        Assert.True(soldier.occupationHandler.CurrentOccupation.IsEmpty);
+        float start = Level.I.hourTime;
+        while (Level.I.hourTime < start + 24) Frames(10);
+        Assert.DoesNotContain("NullReferenceException", m_log.ToString());
     }
 }
