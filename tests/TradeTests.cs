@@ -29,8 +29,13 @@ public class TradeTests : EngineTest
             .Last(a => a.value.content == _bargain.Text.content).value.localizeStrings.Single(a => a.key == "3").value;
         Assert.Equal(trade.sourceSociety.DisplayName, Partner(Config_LocalizedText.I.logBuyGoods));
         Assert.Equal(trade.targetSociety.DisplayName, Partner(Config_LocalizedText.I.logSellGoods));
+        // A trader's read has the Merchants tab, whose page names the tribe he trades with.
+        var hud = UIManager.Instance.GetView<UI_LevelHud>();
+        hud.StartRead(trader, false);
+        Program.Click(Program.Find("UIManager(Clone)/UI_LevelHud(Clone)/infoPanelUI/Tabs/Merchants/Toggle"));
+        Assert.Contains("merchantsTargetText/text2: " + trade.targetSociety.DisplayName, Program.Show());
         // The market page of the tribe that bought counts its goods.
-        UIManager.Instance.GetView<UI_LevelHud>().StartRead(trade.targetSociety, false);
+        hud.StartRead(trade.targetSociety, false);
         Program.Click(Program.Find("UIManager(Clone)/UI_LevelHud(Clone)/infoPanelUI/Tabs/SocietyResources/Toggle"));
         Assert.Contains("societyResourceObj/resourceGroup/count: ", Program.Show());
         Assert.Empty(PlayerLoop.exceptions);
