@@ -72,7 +72,7 @@ public class TradeTests : EngineTest
                 // The boat's Ship page lists its passengers.
                 UIManager.Instance.GetView<UI_LevelHud>().StartRead(boat, false);
                 Program.Click(Program.Find("UIManager(Clone)/UI_LevelHud(Clone)/infoPanelUI/Tabs/Ship/Toggle"));
-                Assert.Matches(@"shipTripObj/unit\d/text2: On board", Program.Show());
+                Assert.Matches(@"shipTripObj/unit\d+/text2: On board", Program.Show());
             }
             Frames(10);
         }
