@@ -54,13 +54,19 @@ public abstract class EngineTest : IDisposable
     /// the cursor on its view, Return.</summary>
     protected static void PickOnMap(UnitBase _unit)
     {
-        Program.Hover(UIManager.Instance.GetView<UI_LevelHud>().bgEventTrigger.gameObject);
+        var hud = UIManager.Instance.GetView<UI_LevelHud>();
+        Program.Hover(hud.bgEventTrigger.gameObject);
         Input.SetAxis("Mouse ScrollWheel", 0.9f);
         Frames(1);
         Input.SetAxis("Mouse ScrollWheel", 0f);
         Frames(60);
-        Input.SetMousePosition(Camera.main.WorldToScreenPoint(_unit.unitLinker.unitViewHandler.unitView.transform.position));
-        Input.TapKey(KeyCode.Return);
+        // A human walking over the aimed point is read instead, so the unit is aimed at again until it is read.
+        for (int i = 0; i < 20 && hud.infoPanelUI.target != _unit; i++)
+        {
+            Input.SetMousePosition(Camera.main.WorldToScreenPoint(_unit.unitLinker.unitViewHandler.unitView.transform.position));
+            Input.TapKey(KeyCode.Return);
+            Frames(2);
+        }
     }
 
     /// <summary>The second speed toggle, at over 40 frames a second so the level's time scale climbs to it.</summary>
