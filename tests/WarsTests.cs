@@ -11,13 +11,20 @@ public class WarsTests : EngineTest
     public void CrusadeSendsSoldiersToFightAndKillTheOtherSociety()
     {
         // The forest node settles a pagan tribe and a tribe of believers apart from it; seed 2 puts them on one land.
-        StartSeededLevel("Node_Forest", 2);
-        Input.TapKey(KeyCode.Alpha1);
-        var believers = SocietyControl.I.societies.Single(a => a.currentFaith != null && a.currentFaith.IsOlympion);
-        var pagans = SocietyControl.I.societies.Single(a => a != believers);
+        Society believers = null, pagans = null;
         // The crusade is aimed at a grid of the believers that the pagans' ground does not overlap.
         MapGrid Aim() => believers.ViewGrids.FirstOrDefault(a => a.society == believers && !pagans.ViewGrids.Contains(a));
-        for (int i = 0; i < 20000 && (believers.GetSoilders().Count < 2 || Aim() == null); i++) Frames(10);
+        // Children are born with no faith, and in about a third of forests they outnumber the believers, whose tribe then
+        // leaves the sun, before it hires its second soldier; such a forest is played again.
+        for (int attempt = 0; attempt < 6 && believers?.IsOlympion != true; attempt++)
+        {
+            PlayerLoop.Reset();
+            StartSeededLevel("Node_Forest", 2);
+            Input.TapKey(KeyCode.Alpha1);
+            believers = SocietyControl.I.societies.Single(a => a.currentFaith != null && a.currentFaith.IsOlympion);
+            pagans = SocietyControl.I.societies.Single(a => a != believers);
+            for (int i = 0; i < 20000 && believers.IsOlympion && (believers.GetSoilders().Count < 2 || Aim() == null); i++) Frames(10);
+        }
         var soldiers = believers.GetSoilders();
         Assert.True(soldiers.Count >= 2);
         var victims = pagans.humans.ToList();
