@@ -55,9 +55,13 @@ public class ScreensTests : EngineTest
     public void GenealogyShowsAHumansFamilyTree()
     {
         StartLevel();
-        // The level's first humans have no kin yet: a couple and their child are linked as marriage and birth link them.
+        // The father is picked on the map; a settler under a tree's crown is not, and the next is taken.
+        var hud = UIManager.Instance.GetView<UI_LevelHud>();
         var humans = UnitControl.I.humanDict.Values.ToList();
-        Human father = humans[0], mother = humans[1], child = humans[2];
+        Human father = humans.First(a => { PickOnMap(a); return hud.infoPanelUI.target == a; });
+        humans.Remove(father);
+        Human mother = humans[0], child = humans[1];
+        // The level's first humans have no kin yet: a couple and their child are linked as marriage and birth link them.
         father.unitLinker.AddSpecialRelationship(mother, SpecialRelationship.Couple);
         mother.unitLinker.AddSpecialRelationship(father, SpecialRelationship.Couple);
         foreach (var parent in new[] { father, mother })
@@ -65,9 +69,6 @@ public class ScreensTests : EngineTest
             child.unitLinker.AddSpecialRelationship(parent, SpecialRelationship.Parent);
             parent.unitLinker.AddSpecialRelationship(child, SpecialRelationship.Child);
         }
-        // He is picked on the map.
-        var hud = UIManager.Instance.GetView<UI_LevelHud>();
-        PickOnMap(father);
         Frames(30);
         Assert.Same(father, hud.infoPanelUI.target);
         Program.Click(Program.Find(Hud + "infoPanelUI/Tabs/UnitRelationship/Toggle"));
