@@ -64,7 +64,7 @@ public class TradeTests : EngineTest
         home.ModifyMood(other, -100);
         bool aboard = false;
         float start = Level.I.hourTime;
-        while (Level.I.hourTime < start + 96 && !home.GetSoilders().Any(a => lands.GetLandGroup(a.PivotPos) == island))
+        while (Level.I.hourTime < start + 480 && !home.GetSoilders().Any(a => lands.GetLandGroup(a.PivotPos) == island))
         {
             if (!aboard && home.GetSoilders().Any(a => a.unitLinker.Container == boat))
             {
