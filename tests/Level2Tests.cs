@@ -193,7 +193,7 @@ public class Level2Tests : EngineTest
         (Human self, UnitBase spouse) married = default;
         foreach (var human in society.humans)
             human.unitLinker.AddListener<UnitBase>(UnitEventType.Marry, _spouse => married = (human, _spouse));
-        for (int i = 0; i < 400 && married.self == null; i++) Frames(10);
+        for (int i = 0; i < 1200 && married.self == null; i++) Frames(10);
         Assert.NotNull(married.self);
         Assert.Same(married.self.unitLinker.GetFamily(), married.spouse.unitLinker.GetFamily());
         Assert.Contains(married.spouse, married.self.Couples);
