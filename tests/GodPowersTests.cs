@@ -114,19 +114,36 @@ public class GodPowersTests : EngineTest
         Assert.Empty(PlayerLoop.exceptions);
     }
 
-    /// <summary>The sandbox's tag after its faiths lists the artifacts, a button each.</summary>
+    /// <summary>The sandbox's tag after its faiths lists the artifacts, a button each; the tags are one choice, so a
+    /// faith's tag then lists that faith's abilities again.</summary>
     [Fact]
-    public void TheSandBoxArtifactTagListsTheArtifacts()
+    public void TheSandBoxArtifactTagListsTheArtifactsAndAFaithTagTakesItsPlace()
     {
         StartSeededLevel("Node_SandBox", 1);
         // The sandbox places its units while its loading bar shows, and its tags take no clicks until then.
         for (int i = 0; i < 10000 && Level.I.IsLoading; i++) Frames(1);
         Frames(60);
         var hud = UIManager.Instance.GetView<UI_LevelHud>();
+        // A locked artifact's tip tells how to unlock it.
+        string unlockWay = Config_LocalizedText.I.uiArtifactUnlockWay.Text.Text;
+        string FirstButtonTip()
+        {
+            Program.Hover(hud.sandBoxAbilityGroup.GetComponentsInChildren<UIPart_AbilityButton>().First().EventTrigger.gameObject);
+            Frames(2);
+            return Program.Show();
+        }
         Program.Click(hud.sandBoxToggles[hud.sandBoxFaiths.Count].gameObject);
         Frames(2);
         Assert.True(hud.isSelectArtifactTag);
         Assert.Equal(ConfigTables.I.artifacts.Count, hud.sandBoxAbilityGroup.GetComponentsInChildren<UIPart_AbilityButton>().Length);
+        Assert.Contains(unlockWay, FirstButtonTip());
+        var faith = hud.sandBoxFaiths.Last();
+        Program.Click(hud.sandBoxToggles[hud.sandBoxFaiths.Count - 1].gameObject);
+        Frames(2);
+        Assert.False(hud.isSelectArtifactTag);
+        Assert.False(hud.sandBoxToggles[hud.sandBoxFaiths.Count].isOn);
+        Assert.Same(faith, hud.curSandBoxSelectFaith);
+        Assert.DoesNotContain(unlockWay, FirstButtonTip());
         Assert.Empty(PlayerLoop.exceptions);
     }
 
@@ -203,6 +220,9 @@ public class GodPowersTests : EngineTest
         Assert.Equal(0, PlayerControl.I.remainAbilitySelectTimes);
         Assert.False(PlayerControl.I.AbilityNewTip);
         Assert.True(view.basicPage.activeSelf);
+        // The choose page's header (its god and its refreshes) is not shown over the owned abilities.
+        Assert.False(view.chooseRefreshBtn.gameObject.activeInHierarchy);
+        Assert.False(view.chooseGodText.gameObject.activeInHierarchy);
         Program.Click(view.btnClose.gameObject);
         Frames(2);
         Assert.NotNull(AbilityButton("GodAbility_SeaTide"));

@@ -123,8 +123,8 @@ public class Level2Tests : EngineTest
     }
 
 
-    /// <summary>The forest's tribe, read from its tip on the map, lists its occupations, its building types and the other
-    /// tribe on their pages; each tab shows its own page alone.</summary>
+    /// <summary>The forest's tribe, named from the city-state names, read from its tip on the map, lists its occupations,
+    /// its building types and the other tribe on their pages; each tab shows its own page alone.</summary>
     [Fact]
     public void ForestTribePagesListItsOccupationsBuildingsAndTheOtherTribe()
     {
@@ -135,6 +135,10 @@ public class Level2Tests : EngineTest
         const string panel = "UIManager(Clone)/UI_LevelHud(Clone)/infoPanelUI/";
         Program.Click(Program.Find("UIManager(Clone)/UI_LevelHud(Clone)/worldTipsObj/societyTip0"));
         var society = Assert.IsType<Society>(UIManager.Instance.GetView<UI_LevelHud>().infoPanelUI.target);
+        // Each society takes a city-state name of its own.
+        Assert.Contains(society.cityStateName, ConfigTables.I.cityStateNames);
+        Assert.Equal(society.cityStateName.DisplayName.Text, society.DisplayName);
+        Assert.NotEqual(society.cityStateName, societies.Single(a => a != society).cityStateName);
         string Page(string _tab)
         {
             Program.Click(Program.Find(panel + "Tabs/" + _tab + "/Toggle"));
