@@ -72,6 +72,8 @@ public class Level3Tests : EngineTest
         Assert.Same(family, hud.infoPanelUI.target);
         Program.Click(tabs.First(a => a.type == TabPageType.Family).tabToggle.gameObject);
         Frames(30);
+        // Families change houses as they play, so the label opens the one the family lives in now.
+        house = family.House;
         Program.Click(hud.infoPanelUI.houseLabel.EventTrigger.gameObject);
         Frames(30);
         Assert.Same(house, hud.infoPanelUI.target);

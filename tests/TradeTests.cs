@@ -46,8 +46,8 @@ public class TradeTests : EngineTest
     [Fact]
     public void PortBoatCarriesSoldiersOverTheWaterToTheOtherIsland()
     {
-        // Seed 26 settles the two forest tribes on two islands.
-        StartSeededLevel("Node_Forest", 26);
+        // Seed 11 settles the two forest tribes on two islands.
+        StartSeededLevel("Node_Forest", 11);
         PlayFast();
         // Sailing, whose ability unlocks the port, is given as the level's own tech unlock gives it.
         foreach (var node in SocietyControl.I.societies.SelectMany(a => a.techNodes).Where(a => a.config.name == "TechNode_Sail")) node.Active();
@@ -58,7 +58,8 @@ public class TradeTests : EngineTest
         var home = boat.port.Society;
         var other = SocietyControl.I.societies.Single(a => a != home);
         var island = lands.GetLandGroup(other.humans[0].PivotPos);
-        Assert.NotEqual(island, lands.GetLandGroup(home.humans[0].PivotPos));
+        // A land group is too deep for an assertion message, so the check is a plain condition.
+        Assert.True(island != lands.GetLandGroup(home.humans[0].PivotPos), "the tribes share an island");
 
         home.ModifyIntimacy(other, -100);
         home.ModifyMood(other, -100);
