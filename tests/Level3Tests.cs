@@ -57,6 +57,8 @@ public class Level3Tests : EngineTest
         Assert.True(builderOnIt);
         Assert.True(house.isBuildComplete);
         Assert.Contains(house, society.occupyBuildings);
+        // Time stops while the panels are read: as it runs, families leave their wild houses for the society's planned residences.
+        Program.Click(hud.speedToggles[0].value.gameObject);
         // The HUD's human counter reads a member of the owning family, its family label opens the family, its house label the house.
         var family = society.families.Single(a => a.House == house);
         for (int i = 0; i < 6 && (PlayerControl.I.CurrentReadable as Human)?.unitLinker.GetFamily() != family; i++)
@@ -72,8 +74,6 @@ public class Level3Tests : EngineTest
         Assert.Same(family, hud.infoPanelUI.target);
         Program.Click(tabs.First(a => a.type == TabPageType.Family).tabToggle.gameObject);
         Frames(30);
-        // Families change houses as they play, so the label opens the one the family lives in now.
-        house = family.House;
         Program.Click(hud.infoPanelUI.houseLabel.EventTrigger.gameObject);
         Frames(30);
         Assert.Same(house, hud.infoPanelUI.target);
