@@ -10,7 +10,7 @@ public class WarsTests : EngineTest
     [Fact]
     public void CrusadeSendsSoldiersToFightAndKillTheOtherSociety()
     {
-        // The forest node settles a pagan tribe and a tribe of believers apart from it; seed 2 puts them on one land.
+        // The forest node settles a pagan tribe and a tribe of believers apart from it; seed 9 puts them on one land.
         Society believers = null, pagans = null;
         // The crusade is aimed at a grid of the believers that the pagans' ground does not overlap.
         MapGrid Aim() => believers.ViewGrids.FirstOrDefault(a => a.society == believers && !pagans.ViewGrids.Contains(a));
@@ -19,7 +19,7 @@ public class WarsTests : EngineTest
         for (int attempt = 0; attempt < 6 && believers?.IsOlympion != true; attempt++)
         {
             PlayerLoop.Reset();
-            StartSeededLevel("Node_Forest", 2);
+            StartSeededLevel("Node_Forest", 9);
             Input.TapKey(KeyCode.Alpha1);
             believers = SocietyControl.I.societies.Single(a => a.currentFaith != null && a.currentFaith.IsOlympion);
             pagans = SocietyControl.I.societies.Single(a => a != believers);
