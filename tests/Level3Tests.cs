@@ -51,7 +51,8 @@ public class Level3Tests : EngineTest
         for (int i = 0; i < 3000 && (house == null || !house.isBuildComplete); i++)
         {
             Frames(1);
-            house ??= society.families.Select(a => a.wildHouse).FirstOrDefault(a => a != null);
+            // A family may also move into a house another family left, already built.
+            house ??= society.families.Select(a => a.wildHouse).FirstOrDefault(a => a != null && !a.isBuildComplete);
             builderOnIt |= house != null && !house.isBuildComplete && society.humans.Any(a => a.humanBehaviorHandler.workCycleBehavior.buildingTarget == house);
         }
         Assert.True(builderOnIt);

@@ -14,9 +14,12 @@ public class WarsTests : EngineTest
         Society believers = null, pagans = null;
         // The crusade is aimed at a grid of the believers that the pagans' ground does not overlap.
         MapGrid Aim() => believers.ViewGrids.FirstOrDefault(a => a.society == believers && !pagans.ViewGrids.Contains(a));
-        // Children are born with no faith, and in about a third of forests they outnumber the believers, whose tribe then
-        // leaves the sun, before it hires its second soldier; such a forest is played again.
-        for (int attempt = 0; attempt < 6 && believers?.IsOlympion != true; attempt++)
+        // Either side may fall: a kill by a unit is counted on both.
+        int led = 0, killed = 0;
+        // A forest is played again when its war can't show both: children are born with no faith, and in about a third of
+        // forests they outnumber the believers, whose tribe then leaves the sun, before it hires its second soldier; and
+        // a captain recruits only soldiers within 2 cells of him, so two soldiers that never meet may fight it out unled.
+        for (int attempt = 0; attempt < 6 && (led == 0 || killed == 0); attempt++)
         {
             PlayerLoop.Reset();
             StartSeededLevel("Node_Forest", 9);
@@ -24,40 +27,41 @@ public class WarsTests : EngineTest
             believers = SocietyControl.I.societies.Single(a => a.currentFaith != null && a.currentFaith.IsOlympion);
             pagans = SocietyControl.I.societies.Single(a => a != believers);
             for (int i = 0; i < 20000 && believers.IsOlympion && (believers.GetSoilders().Count < 2 || Aim() == null); i++) Frames(10);
-        }
-        var soldiers = believers.GetSoilders();
-        Assert.True(soldiers.Count >= 2);
-        var victims = pagans.humans.ToList();
+            if (!believers.IsOlympion)
+                continue;
+            var soldiers = believers.GetSoilders();
+            Assert.True(soldiers.Count >= 2);
+            var victims = pagans.humans.ToList();
 
-        PlayerControl.I.ActiveGodAbility(ConfigTables.I.godAbilities.First(a => a.name == "GodAbility_SunCrusade"));
-        Frames(2);
-        var hud = UIManager.Instance.GetView<UI_LevelHud>();
-        var grid = Aim().CenterPointPos;
-        Input.SetMousePosition(PlayerControl.I.mainCamera.WorldToScreenPoint(new Vector3(grid.x, 0, grid.y)));
-        ((UnityEngine.EventSystems.IPointerEnterHandler)hud.bgEventTrigger).OnPointerEnter(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current));
-        Program.Click(hud.godAbilitiesBoxs.SelectMany(a => a.godAbilities).First(a => a.gameObject.activeInHierarchy && a.godAbility?.config.name == "GodAbility_SunCrusade").eventTrigger.gameObject);
-        Frames(2);
-        Input.TapKey(KeyCode.Return);
-        Frames(2);
-        Assert.All(soldiers, a => Assert.Equal(WarTask.WarAttack, a.warBehaviorHandler.Task));
-        Assert.All(soldiers, a => Assert.Same(pagans, a.warBehaviorHandler.CommanderTargetSociety));
+            PlayerControl.I.ActiveGodAbility(ConfigTables.I.godAbilities.First(a => a.name == "GodAbility_SunCrusade"));
+            Frames(2);
+            var hud = UIManager.Instance.GetView<UI_LevelHud>();
+            var grid = Aim().CenterPointPos;
+            Input.SetMousePosition(PlayerControl.I.mainCamera.WorldToScreenPoint(new Vector3(grid.x, 0, grid.y)));
+            ((UnityEngine.EventSystems.IPointerEnterHandler)hud.bgEventTrigger).OnPointerEnter(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current));
+            Program.Click(hud.godAbilitiesBoxs.SelectMany(a => a.godAbilities).First(a => a.gameObject.activeInHierarchy && a.godAbility?.config.name == "GodAbility_SunCrusade").eventTrigger.gameObject);
+            Frames(2);
+            Input.TapKey(KeyCode.Return);
+            Frames(2);
+            Assert.All(soldiers, a => Assert.Equal(WarTask.WarAttack, a.warBehaviorHandler.Task));
+            Assert.All(soldiers, a => Assert.Same(pagans, a.warBehaviorHandler.CommanderTargetSociety));
 
-        // Either side may fall: a kill by a unit is counted on both.
-        int led = 0, killed = 0;
-        foreach (var unit in soldiers.Concat(victims))
-            unit.unitLinker.AddListener<UnitBase>(UnitEventType.DeadByUnit, _ => killed++);
-        for (int i = 0; i < 20000 && soldiers.Any(a => a.warBehaviorHandler.Task != WarTask.None) && (killed == 0 || led == 0); i++)
-        {
-            var lead = soldiers.FirstOrDefault(a => a.warBehaviorHandler.leadUnits.Count > 0);
-            if (led == 0 && lead != null)
+            led = killed = 0;
+            foreach (var unit in soldiers.Concat(victims))
+                unit.unitLinker.AddListener<UnitBase>(UnitEventType.DeadByUnit, _ => killed++);
+            for (int i = 0; i < 20000 && soldiers.Any(a => a.warBehaviorHandler.Task != WarTask.None) && (killed == 0 || led == 0); i++)
             {
-                // The leader's Army page lists the soldiers it leads.
-                hud.StartRead(lead, false);
-                Program.Click(Program.Find("UIManager(Clone)/UI_LevelHud(Clone)/infoPanelUI/Tabs/Army/Toggle"));
-                Assert.Contains("Pages/Army/armyGroup/count: ", Program.Show());
+                var lead = soldiers.FirstOrDefault(a => a.warBehaviorHandler.leadUnits.Count > 0);
+                if (led == 0 && lead != null)
+                {
+                    // The leader's Army page lists the soldiers it leads.
+                    hud.StartRead(lead, false);
+                    Program.Click(Program.Find("UIManager(Clone)/UI_LevelHud(Clone)/infoPanelUI/Tabs/Army/Toggle"));
+                    Assert.Contains("Pages/Army/armyGroup/count: ", Program.Show());
+                }
+                led = System.Math.Max(led, soldiers.Max(a => a.warBehaviorHandler.leadUnits.Count));
+                Frames(10);
             }
-            led = System.Math.Max(led, soldiers.Max(a => a.warBehaviorHandler.leadUnits.Count));
-            Frames(10);
         }
         Assert.True(led > 0);
         Assert.True(killed > 0);
