@@ -51,6 +51,9 @@ public class Level3Tests : EngineTest
         for (int i = 0; i < 3000 && (house == null || !house.isBuildComplete); i++)
         {
             Frames(1);
+            // A family that is given a planned residence leaves its wild house, built or not; the test then follows another.
+            if (house != null && !house.isBuildComplete && !society.families.Any(a => a.wildHouse == house))
+                (house, builderOnIt) = (null, false);
             // A family may also move into a house another family left, already built.
             house ??= society.families.Select(a => a.wildHouse).FirstOrDefault(a => a != null && !a.isBuildComplete);
             builderOnIt |= house != null && !house.isBuildComplete && society.humans.Any(a => a.humanBehaviorHandler.workCycleBehavior.buildingTarget == house);
