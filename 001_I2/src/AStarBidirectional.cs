@@ -295,9 +295,10 @@ public class AStarBidirectional
         if (meet != null)
         {
             var path = BuildPath(meet);
-            // BuildPath already starts from the start node through parentFromS, so this adds sPos
-            // a second time; the duplicate gives a zero step that SmoothPath treats as a turn.
-            path.Insert(0, sPos);
+            // BuildPath already starts from the start node through parentFromS, so sPos is added
+            // only when it is missing from the front.
+            if (path.Count == 0 || path[0] != sPos)
+                path.Insert(0, sPos);
             int totalCost = 0;
             foreach (var pos in path)
                 totalCost += grid[pos.x, pos.y].cost;
