@@ -584,10 +584,9 @@ public class AbilityControl
                 case EffectToSocietyType.BuildingEmployCountModify:
                     var building_Occupation = (entry.parameters[0].Building, entry.parameters[1].Occupation);
                     _society.societyLinker.buildingOccupationCountDict.GetValueOrCreate(building_Occupation);
-                    // Unlike BuildingOccupationModify, this case does not multiply by _times.
-                    // Removing with negative times therefore adds the value again instead of
-                    // taking it away.
-                    _society.societyLinker.buildingOccupationCountDict[building_Occupation] += entry.parameters[2].valueModifier;
+                    // Like BuildingOccupationModify, this case multiplies by _times, so removing
+                    // with negative times takes the value away.
+                    _society.societyLinker.buildingOccupationCountDict[building_Occupation] += _times * entry.parameters[2].valueModifier;
                     break;
                 case EffectToSocietyType.OccupationCountModify:
                     _society.societyLinker.occupationCountDict.GetValueOrCreate(entry.parameters[0].Occupation);
@@ -1349,10 +1348,9 @@ public class AbilityControl
 
                             if (totalExtractedByResource.Count == 0)
                             {
-                                // This is a return, not a break. When nothing was extracted, the
-                                // remaining entries are skipped and the _callback.OnEffect call at
-                                // the end of the method is never reached.
-                                return;
+                                // When nothing was extracted, this leaves the switch. The
+                                // remaining entries still run and _callback.OnEffect is reached.
+                                break;
                             }
 
                             var resourcesToDistribute = new List<SerializableKeyValue<Config_Resource, int>>();
@@ -1577,7 +1575,6 @@ public class AbilityControl
                     break;
             }
         }
-        // This is skipped on the early return in PlunderResourceToSociety.
         _callback.OnEffect(_unit);
     }
     private void OnceEffectToCell(Entries<OnceEffectToCellType> _cellOnceEffectEntries, MapPoint _cell, float _times, OnceEffectCallback _callback)
