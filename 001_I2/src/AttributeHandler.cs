@@ -167,6 +167,8 @@ public class AttributeHandler
                 return lifetime;
             case AttributeType.Health:
                 return health;
+            case AttributeType.HealthMax:
+                return healthMax;
             case AttributeType.Charm:
                 return charm;
             case AttributeType.Happiness:
