@@ -81,6 +81,7 @@ public partial class BuildingArea
     {
         // The old owner is freed first so a family holds at most one area through this path.
         CancelOwner();
+        _family.buildingArea?.CancelOwner();
         familyOwner = _family;
         if (familyOwner.wildHouse != null)
             familyOwner.wildHouse.CancelWildOwner();
