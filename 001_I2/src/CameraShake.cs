@@ -58,6 +58,7 @@ public class CameraShake : MonoBehaviour
     {
         if(sequence!=null)
         {
+            sequence.OnKill(ResetPos);
             sequence.Kill();
             sequence = null;
         }
