@@ -23,12 +23,11 @@ public class Collection
     public void CollectionAction<T>(Random _random, List<T> _list, Action<T> _action, IBlackboard _blackboard = null,
         Func<T, bool> _filter = null)
     {
-        // Acts on at most _count items that pass the filter. A count of 0 or less never reaches
-        // zero and so acts on every match.
+        // Acts on at most _count items that pass the filter. A count of 0 or less acts on none.
         void ForEachCount(int _count)
         {
             int count = _count;
-            for (int i = 0; i < _list.Count; i++)
+            for (int i = 0; i < _list.Count && count > 0; i++)
             {
                 if (_filter == null || _filter(_list[i]))
                 {
@@ -69,14 +68,13 @@ public class Collection
                 int maxCountWithMaxCount = maxCount;
                 // Same share rule as Ratio.
                 int countWithMaxCount = (int)Mathf.Clamp((_list.Count * ratioWithMaxCountRatio), 0, _list.Count);
-                for (int i = 0; i < countWithMaxCount; i++)
+                for (int i = 0; i < countWithMaxCount && maxCountWithMaxCount > 0; i++)
                 {
                     if (_filter == null || _filter(_list[i]))
                     {
                         _action?.Invoke(_list[i]);
-                        // The check happens after the action, so up to maxCount+1 items act. With
-                        // maxCount 2, three matches act.
-                        if (maxCountWithMaxCount-- <= 0)
+                        // At most maxCount items act. With maxCount 2, two matches act.
+                        if (--maxCountWithMaxCount <= 0)
                         {
                             break;
                         }
@@ -92,7 +90,7 @@ public class Collection
                 var paganAbility = PaganInvadeControl.I.GetActivePaganAbility(this.paganAbility, faith);
                 if (paganAbility != null)
                 {
-                    // The counter is scaled and rounded down. A result of 0 acts on every match,
+                    // The counter is scaled and rounded down. A result of 0 acts on none,
                     // as in ForEachCount.
                     ForEachCount(Mathf.FloorToInt(paganAbility.Counter * paganAbilityRatio));
                 }
