@@ -175,7 +175,7 @@ public class CraftHandler
         {
             for (int i = 0; i < holder.unitLinker.BuildingCraftCount; i++)
             {
-                if (society.CheckResources(craftShip.craftMaterials))
+                if (holder.ships.Count < holder.config.maxShipCount && society.CheckResources(craftShip.craftMaterials))
                 {
                     LocalizeText localizeText = Config_LocalizedText.I.logSynthesis.Text;
                     localizeText.AddSubText("0", craftShip.DisplayName);
