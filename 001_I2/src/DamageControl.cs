@@ -114,9 +114,9 @@ public class DamageControl
             // forever.
             if (_damageSourceType != DamageSourceType.Rebound && unitBase.unitLinker.damageReboundRatio > 0f && _target != _source && _source is IDamageReceiver damageReceiver)
             {
-                // The rebound sends the original unarmoured damage back to the source, pushing the
-                // opposite way.
-                Damage(_target as IDamageProvider, damageReceiver, _originalDamage, DamageSourceType.Rebound, _forceDir.HasValue ? new Vector2?(-_forceDir.GetValueOrDefault()) : ((Vector2?)null));
+                // The rebound sends the original unarmoured damage, scaled by the rebound ratio, back
+                // to the source, pushing the opposite way.
+                Damage(_target as IDamageProvider, damageReceiver, _originalDamage * unitBase.unitLinker.damageReboundRatio, DamageSourceType.Rebound, _forceDir.HasValue ? new Vector2?(-_forceDir.GetValueOrDefault()) : ((Vector2?)null));
             }
         }
         Vector2 direction = Vector2.zero;
