@@ -309,8 +309,8 @@ public class DiaryArcListener
                     if (relationship1 != null &&
                         relationship1.SpecialRelationship == refEntry.parameters[0].SpecialRelationship)
                         return false;
-                    // Returns at once, so entries listed after this one are not evaluated.
-                    return true;
+                    // Passing this entry moves on, so entries listed after this one are still evaluated.
+                    break;
             }
         }
 
@@ -868,6 +868,11 @@ public class DiaryArcListener
             // Re-registers the callbacks and rebuilds the array before saved values are copied in.
             // Doing it in the other order would overwrite the restored state with fresh entries.
             UpdateTriggerCallback(true);
+        }
+        else
+        {
+            listenerDatas = config.triggerDatas
+                .Select(t => new ListenerData { condition = t.condition, prob = t.prob }).ToArray();
         }
         // Copies only as many entries as both arrays hold. If the trigger count changed since
         // saving, the extra saved entries are dropped and the extra new ones start fresh.
