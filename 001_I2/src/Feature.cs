@@ -233,8 +233,8 @@ public class Feature : IDamageProvider, IAbilityEffector, IBlackboard
     {
         if (_unit.unitLinker.CheckUnit(_ability.unitChecker))
         {
-            // Only the listed trigger types set prob; any other type leaves it null and GetProb
-            // would then throw.
+            // Only the listed trigger types set prob; any other type leaves it null and the effect
+            // then fires without a chance roll.
             Prob prob = null;
             var entry = _ability.triggerEntry.Entry;
             switch (entry.Type)
@@ -247,7 +247,7 @@ public class Feature : IDamageProvider, IAbilityEffector, IBlackboard
                     prob = entry.parameters[1].prob;
                     break;
             }
-            if (RandomExtend.Random(Level.I.rogueRandom, prob.GetProb(null)))
+            if (prob == null || RandomExtend.Random(Level.I.rogueRandom, prob.GetProb(null)))
             {
                 AbilityControl.I.TriggerEffect(_ability.effectEntries.Entries, _unit, null, null, _ability.unitCount.GetCount(_unit), this);
                 OnEffect?.Invoke();
