@@ -103,6 +103,14 @@ public class MainMenuTests : EngineTest
         Boot();
         AssertApplied();
         Assert.Empty(PlayerLoop.exceptions);
+
+        // Settings saved by a build that listed more graphics qualities: the start takes the first quality.
+        FileIO.Save(Game.SAVE_DATA_GAME, Game.I.Save().Replace("\"graphicsQualityIndex\":3", "\"graphicsQualityIndex\":9"));
+        PlayerLoop.Reset();
+        Application.persistentDataPath = saveDir;
+        Boot();
+        Assert.Same(Game.I.graphicsQualities[0], Game.I.graphicsQuality);
+        Assert.Empty(PlayerLoop.exceptions);
     }
 
     [Fact]

@@ -732,10 +732,12 @@ public class Game : MonoBehaviour
         screenModeType = data.screenModeType;
         screenResolution = data.screenResolution;
         verticalSync = data.verticalSync;
-        // The saved index is used as is, so it must stay within graphicsQualities. A quality
-        // missing at save time is stored as -1 by IndexOf, and a reordered or shortened list
-        // changes which entry is picked.
-        graphicsQuality = graphicsQualities[data.graphicsQualityIndex];
+        // An index outside graphicsQualities (-1 from IndexOf for a quality missing at save time,
+        // or a list shortened since the save) falls back to the first entry. A reordered list
+        // still changes which entry is picked.
+        graphicsQuality = data.graphicsQualityIndex >= 0 && data.graphicsQualityIndex < graphicsQualities.Count
+            ? graphicsQualities[data.graphicsQualityIndex]
+            : graphicsQualities.FirstOrDefault();
         isWishlist = data.isWishlist;
         isFirstPlay = data.isFirstPlay;
         nameStyle = data.nameStyle;
