@@ -152,7 +152,11 @@ public class GlobalTriggerTimingListener
                             {
                                 var isGet = false;
                                 // Any single unit hit that passes the checker is enough. A null
-                                // unit list is not guarded here, unlike the two-checker case.
+                                // unit list fires nothing, as in the two-checker case.
+                                if (_units == null)
+                                {
+                                    return;
+                                }
                                 foreach (var item in _units)
                                 {
                                     if (item.unitLinker.CheckUnit(isChecker))
