@@ -689,6 +689,7 @@ public class GodTask
         if (stage == GodTaskStage.WaitStart && data.stage == GodTaskStage.Running)
         {
             Start();
+            failTicker = data.failTicker;
         }
         if (stage == GodTaskStage.Running)
         {
