@@ -318,8 +318,8 @@ public class Human : UnitBase
             var getCount = Mathf.Min(resourceRate.existingQuantity, remainCount);
             resourceRate.GetOut(getCount);
             remainCount -= getCount;
-            // Assumes the plunderer has a family; the goods go into its stock.
-            unitLinker.GetFamily().GetResources(
+            // The goods go into the plunderer's family stock, when it has a family.
+            unitLinker.GetFamily()?.GetResources(
                 new()
                 {
                     new(resourceRate.resource, getCount)

@@ -1112,7 +1112,7 @@ public class HumanCycleBehavior_Work: IState
         }
         else
         {
-            handler.holder.unitLinker.GetFamily().GetResources(resources, _pos);
+            handler.holder.unitLinker.GetFamily()?.GetResources(resources, _pos);
         }
     }
 
