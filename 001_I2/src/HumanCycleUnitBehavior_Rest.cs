@@ -115,7 +115,7 @@ public class HumanCycleUnitBehavior_Rest
             tempRestBuilding = Map.I.GetNearestBuilding(handler.holder.CenterPos, maxDistance, (_building) =>
             {
                 return
-                    (_building.SocietyOwner != null || _building.SocietyOwner == handler.holder.Society) &&
+                    (_building.SocietyOwner == null || _building.SocietyOwner == handler.holder.Society) &&
                      _building.IsBuildCompleteOrUpgradeFromBase &&
                      _building.config.isRestBuilding &&
                     !_building.config.unitFlag.HasFlag(UnitFlag.IsHouse) &&
