@@ -322,7 +322,7 @@ public class InvokeAction
             case InvokeActionType.Attack:
             {
                 // A source that died before the queued attack ran deals no damage and shows no FX.
-                if (source.LifeStatus != LifeStatus.Alive)
+                if (source == null || source.LifeStatus != LifeStatus.Alive)
                 {
                     return;
                 }
@@ -447,10 +447,15 @@ public class InvokeAction
 
                 if (targets != null)
                 {
-                    // A null entry in targets is not filtered here, unlike in the Attack and
+                    // A null entry in targets is skipped, as in the Attack and
                     // SkillEffect branches.
                     foreach (UnitBase target in targets)
                     {
+                        if (target == null)
+                        {
+                            continue;
+                        }
+
                         if (skill.triggerFXToTarget != null)
                         {
                             ObjectPoolManager.Instance.Get<ManualFX>(skill.triggerFXToTarget).OnEnable((ManualFX a) => {
