@@ -40,7 +40,7 @@ public class InvokeActionControl {
    }
    public Data Serialize() {
       var data = new Data() {
-         invokeActionDict = invokeActionDict.SelectMany(_data => _data.Value.Where(a=>a.type != InvokeActionType.View).Select(a => new SerializableKeyValue<int, InvokeAction.Data>(_data.Key, a.Serialize()))).ToList()
+         invokeActionDict = invokeActionDict.SelectMany(_data => _data.Value.Where(a=>a != null && a.type != InvokeActionType.View).Select(a => new SerializableKeyValue<int, InvokeAction.Data>(_data.Key, a.Serialize()))).ToList()
       };
       return data;
    }
