@@ -45,6 +45,8 @@ public class ManualFX : MonoBehaviour, IPoolObjectHandler
 
     private bool m_isPausing;
 
+    private bool m_isStopped;
+
     public bool isPlaying;
 
     public Vector3 pos;
@@ -99,7 +101,7 @@ public class ManualFX : MonoBehaviour, IPoolObjectHandler
             }
         }
 
-        if (m_isFarInvisible && isPlaying)
+        if (m_isFarInvisible && isPlaying && !m_isStopped)
         {
             bool visible = !_isFar && timeScale != 0f;
             if (visible)
@@ -230,6 +232,7 @@ public class ManualFX : MonoBehaviour, IPoolObjectHandler
         // lets its particles finish.
         m_particleSystem.Play(true);
         m_particleSystem.Stop(true);
+        m_isStopped = true;
 
         foreach (var particle in m_particles)
         {
@@ -261,6 +264,7 @@ public class ManualFX : MonoBehaviour, IPoolObjectHandler
         m_elapsedTime = 0f;
         isPlaying = true;
         m_isPausing = false;
+        m_isStopped = false;
         SetSimulationSpeed(Level.currentTimeScale);
     }
 
