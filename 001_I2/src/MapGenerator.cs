@@ -811,8 +811,8 @@ public class MapGenerator : MonoBehaviour
     /// </summary>
     IEnumerable<Progress> RefreshDetailTiles()
     {
-        detailTilemaps.ForEach(a => a.ClearAllTiles());
-        detailBorderTilemaps.ForEach(a => a.ClearAllTiles());
+        detailTilemaps.ForEach(a => a?.ClearAllTiles());
+        detailBorderTilemaps.ForEach(a => a?.ClearAllTiles());
         
         var tileDataDict = new Dictionary<Config_Biome, List<KeyValuePair<Vector3Int, MapPointData>>>();
         for (int i = 0; i < currentCellCount.x; i++)

@@ -494,11 +494,11 @@ public class PlayerControl
             }
             foreach (var a in Map.I.mapGenerator.detailTilemapRenderers)
             {
-                a.enabled = true;
+                if (a != null) a.enabled = true;
             }
             foreach (var a in Map.I.mapGenerator.detailBorderTilemapRenderers)
             {
-                a.enabled = true;
+                if (a != null) a.enabled = true;
             }
 
             float ratio = 0;
@@ -541,11 +541,11 @@ public class PlayerControl
             {
                 foreach (var a in Map.I.mapGenerator.detailTilemapRenderers)
                 {
-                    a.enabled = false;
+                    if (a != null) a.enabled = false;
                 }
                 foreach (var a in Map.I.mapGenerator.detailBorderTilemapRenderers)
                 {
-                    a.enabled = false;
+                    if (a != null) a.enabled = false;
                 }
             });
         }
