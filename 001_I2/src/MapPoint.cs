@@ -17,7 +17,7 @@ public class MapPointWorldData
     public byte plainCounter;
     public bool isHardUnitBlockActive;
     //存档时也记录了这个字段，为了方便直接返回
-    public float lastCellChangeTime;
+    public float lastCellChangeTime = float.MinValue;
 
     public void Clear()
     {
@@ -272,7 +272,7 @@ public class MapPoint
 
     public float LastCellChangeTime
     {
-        get =>MainWorldData?.lastCellChangeTime??float.MinValue;
+        get =>m_mainWorldData?.lastCellChangeTime??float.MinValue;
         set => MainWorldData.lastCellChangeTime=value;
     }
 
