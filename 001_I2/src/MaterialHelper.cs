@@ -162,7 +162,14 @@ public class MaterialHelper : MonoBehaviour
         else if (sprite != _sprite)
         {
             sprite = _sprite;
-            RefreshTextureProperty(genMaterial);
+            if (isShareMaterial)
+            {
+                RefreshRenderer();
+            }
+            else
+            {
+                RefreshTextureProperty(genMaterial);
+            }
         }
     }
 
