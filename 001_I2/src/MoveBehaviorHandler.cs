@@ -1138,13 +1138,17 @@ public class MoveBehaviorHandler : IUnitBehaviorHandler
                             i++;
                         }
                     }
-                    else
+                    else if (areaGrids.Count > 0)
                     {
-                        // Range here is used with an exclusive upper bound as an index. An empty
-                        // areaGrids list would make this index invalid.
+                        // Range here is used with an exclusive upper bound as an index; the branch
+                        // is taken only when areaGrids holds an entry.
                         mapGrid = areaGrids[RandomExtend.Range(Level.I.levelRandom, 0, areaGrids.Count)];
                     }
 
+                    if (mapGrid == null)
+                    {
+                        return ExecuteStatus.Running;
+                    }
                     wanderTarget = new(mapGrid.GetRandomPointPos());
                     wanderDir = (((Vector2)wanderTarget.Value.targetPos) - currentPos).normalized;
                 }
