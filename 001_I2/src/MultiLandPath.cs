@@ -988,7 +988,7 @@ public class MultiLandPath
     /// </summary>
     public void CacheLandPoint(Vector2Int _point)
     {
-        {
+        lock (UpdateGroundBlock) {
             var block = IsBlock(_point, AstarGraphName.Ground_Hard);
             var curBlock = UpdateGroundBlock.ContainsKey(_point) ? UpdateGroundBlock[_point] : GroundBlocks[_point.x, _point.y];
             if (block != curBlock)
@@ -996,7 +996,7 @@ public class MultiLandPath
                 UpdateGroundBlock[_point] = block;
             }
         }
-        {
+        lock (UpdateWaterBlock) {
             var block = IsBlock(_point, AstarGraphName.Water_Hard);
             var curBlock = UpdateWaterBlock.ContainsKey(_point) ? UpdateWaterBlock[_point] : WaterBlocks[_point.x, _point.y];
             if (block != curBlock)
@@ -1208,19 +1208,23 @@ public class MultiLandPath
         // match the blocking that will be applied at the swap.
         var portals = GetPortalDatas(map, mergeLands, (x,y)=> {
             var point = new Vector2Int(x,y);
-            if (!UpdateGroundBlock.ContainsKey(point)) {
-                return GroundBlocks[x,y];
-            }
-            else {
-                return UpdateGroundBlock[point];
+            lock (UpdateGroundBlock) {
+                if (!UpdateGroundBlock.ContainsKey(point)) {
+                    return GroundBlocks[x,y];
+                }
+                else {
+                    return UpdateGroundBlock[point];
+                }
             }
         }, (x,y)=> {
             var point = new Vector2Int(x,y);
-            if (!UpdateWaterBlock.ContainsKey(point)) {
-                return WaterBlocks[x,y];
-            }
-            else {
-                return UpdateWaterBlock[point];
+            lock (UpdateWaterBlock) {
+                if (!UpdateWaterBlock.ContainsKey(point)) {
+                    return WaterBlocks[x,y];
+                }
+                else {
+                    return UpdateWaterBlock[point];
+                }
             }
         });
 
@@ -1991,7 +1995,7 @@ public class MultiLandPath
                 path.result = PathResultType.Success;
                 return path;
             }
-            else if (points.Count > 0 && sameLandResult != null) {
+            else if (points.Count > 0 && sameLandResult != null && sameLandResult.path.Count > 0) {
                 // Neither route reached the end, so the one whose last tile is closer is returned
                 // as a partial path.
                 var pivotdistance = Vector2Int.Distance(_ePoint, sameLandResult.path.Last());
