@@ -261,13 +261,13 @@ public class NaturalDisaster : IDamageProvider, IBlackboard, IAbilityEffector
             {
                 // Moves the view in real time between logic steps. LogicUpdate then snaps it back
                 // to currentPos.
-                view.transform.position += Level.deltaTime * (Vector3)MoveDir * config.moveSpeed;
+                view.transform.position += Level.deltaTime * new Vector3(MoveDir.x, 0, MoveDir.y) * config.moveSpeed;
             }
         }
 
         if (soundSource != null && config.isMovement)
         {
-            soundSource.transform.position = view.transform.position;
+            soundSource.transform.position = view != null ? view.transform.position : new Vector3(currentPos.x, 0, currentPos.y);
         }
     }
 
