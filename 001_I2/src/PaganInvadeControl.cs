@@ -374,6 +374,9 @@ public class PaganInvadeControl
         roundIndex = data.roundIndex;
         eventIndex = data.eventIndex;
         IsPaganEvent = data.isPaganEvent;
+        // The timer is not saved, so a warning showing at save time runs for one pagan event's
+        // span (2 hours) after loading instead of staying on.
+        eventTimer = IsPaganEvent ? 2f : 0f;
         roundStartTime = data.roundStartTime;
         paganShips = data.paganShips.Select((a) => UnitControl.I.IdToUnit(a) as Ship).ToList();
         foreach (Ship ele in paganShips)
