@@ -386,6 +386,9 @@ public class Parameter
             case ValueType.Entries_UnitTriggerTiming:
                 UnitTriggerTimingEntries?.Upgrade();
                 break;
+            case ValueType.Entries_SocietyTriggerTiming:
+                SocietyTriggerTimingEntries?.Upgrade();
+                break;
             case ValueType.Entries_GlobalTriggerTiming:
                 GlobalTriggerTimingEntries?.Upgrade();
                 break;
