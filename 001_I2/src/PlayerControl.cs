@@ -648,9 +648,13 @@ public class PlayerControl
         }
         if (_ability.config.activeSoundOnce != null)
         {
-            // When both sounds are set, only the one-shot sound is kept in soundSource, so only
-            // that one is released when the effect ends.
-            soundSource = SoundManager.Instance.PlaySoundEffect(_ability.config.activeSoundOnce, false).OnEnable(a => { a.transform.position = _pos; });
+            // When both sounds are set, the looping sound stays in soundSource, so that one is
+            // released when the effect ends.
+            ObjectState<SoundSource> onceSource = SoundManager.Instance.PlaySoundEffect(_ability.config.activeSoundOnce, false).OnEnable(a => { a.transform.position = _pos; });
+            if (soundSource == null)
+            {
+                soundSource = onceSource;
+            }
         }
         if (_ability.config.activeFx != null)
         {
