@@ -843,7 +843,7 @@ public class SocialBehaviorHandler : IUnitBehaviorHandler
                         // When the target is a creature, an onlooker reacts only if its blended
                         // intimacy toward the target is positive and at least 2 above its intimacy
                         // toward the holder.
-                        int score = socialBehaviorHandler.GetCombinedIntimacyConfig(_target).score;
+                        int score = (socialBehaviorHandler != null) ? socialBehaviorHandler.GetCombinedIntimacyConfig(_target).score : 0;
                         bool flag9 = score > 0;
                         if (flag9)
                         {
@@ -862,8 +862,8 @@ public class SocialBehaviorHandler : IUnitBehaviorHandler
                             flag8 = (society3 != null && _target.Society == society3 && this.holder.Society != society3);
                         }
                     }
-                    // An onlooker with no social handler is skipped here. This only matters on the
-                    // building path, because the creature path has already called the handler.
+                    // An onlooker with no social handler is skipped here. On the creature path such
+                    // an onlooker has already scored 0 above.
                     flag8 = (flag8 && socialBehaviorHandler != null);
                     if (flag8)
                     {
@@ -1045,10 +1045,10 @@ public class SocialBehaviorHandler : IUnitBehaviorHandler
                         }
                         relationship2.target.unitLinker.RemoveSpecialRelationship(_target, SpecialRelationship.Couple);
                         _target.unitLinker.RemoveSpecialRelationship(relationship2.target, SpecialRelationship.Couple);
-                        // These Divorce events are raised on the holder, not on _target, even
-                        // though _target is the one divorcing here.
-                        this.holder.unitLinker.Invoke<UnitBase>(UnitEventType.Divorce, relationship2.target);
-                        relationship2.target.unitLinker.Invoke<UnitBase>(UnitEventType.Divorce, this.holder);
+                        // These Divorce events are raised on _target, which is the one divorcing
+                        // here.
+                        _target.unitLinker.Invoke<UnitBase>(UnitEventType.Divorce, relationship2.target);
+                        relationship2.target.unitLinker.Invoke<UnitBase>(UnitEventType.Divorce, _target);
                         bool flag7 = family2.parents.Where((UnitBase a) => a.LifeStatus != LifeStatus.Dead).Count<UnitBase>() > 1;
                         if (flag7)
                         {
@@ -1430,9 +1430,9 @@ public class SocialBehaviorHandler : IUnitBehaviorHandler
                 int num2 = this.rangeMoodTargets.Count;
                 for (int m = 0; m < this.rangeMoodTargets.Count; m++)
                 {
-                    // This compares the candidate's priority against the stored mood-change rate
-                    // of each kept entry, not against that entry's priority.
-                    bool flag6 = valueTuple.Item2 > Mathf.Abs(this.rangeMoodTargets[m].Item2);
+                    // This compares the candidate's priority against the priority of each kept
+                    // entry, computed the same way as above.
+                    bool flag6 = valueTuple.Item2 > Mathf.Abs((float)this.GetIntimacyConfig(this.rangeMoodTargets[m].Item1).score) + (this.currentMoodDict.ContainsKey(this.rangeMoodTargets[m].Item1) ? 0.5f : 0f);
                     if (flag6)
                     {
                         num2 = m;
