@@ -113,7 +113,7 @@ public partial class Society : IReadable, IAbilityEffector {
                 var landGroups = nearGrids.Select(a => a.CenterLandGroup).Distinct().Where(a => a.layer == TilemapLayer.Ground).ToList();
                 if (landGroups.Count > 0) {
                     var grid = Level.I.GetMostLivableGrid(landGroups,this, nearGrids.First().gridPos);
-                    cantSettleDown = SocietyControl.I.societies.Any(a => a.guardGrids.Contains(grid));
+                    cantSettleDown = SocietyControl.I.societies.Any(a => a != this && a.guardGrids.Contains(grid));
                     if (!cantSettleDown)
                         currentOccupyGrids.Add(grid);
                 }
@@ -356,6 +356,9 @@ public partial class Society : IReadable, IAbilityEffector {
             for (var x = 0; x < _config.size.x; x++) {
                 for (var y = 0; y < _config.size.y; y++) {
                     var currentGrid = Map.I.GetMapGridWithGridPos(_grid.gridPos + new Vector2Int(x, y));
+                    if (currentGrid == null) {
+                        return 0;
+                    }
                     if (_config.landRequest) {
                         var landGroup = currentGrid.CenterLandGroup;
                         if (_config.landTilemapLayer != landGroup.layer) {
