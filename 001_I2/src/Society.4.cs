@@ -541,7 +541,7 @@ public partial class Society : IReadable,IAbilityEffector
         {
             if (cityData.IsAlmostBuildComplete)
             {
-                SocietyPlanningArea[] planningAreaSpace = cityData.mapGrids.Select(a => a.societyPlanningArea).Where(a => (a != null) && (a.layer == TilemapLayer.Ground)).ToArray();
+                SocietyPlanningArea[] planningAreaSpace = cityData.mapGrids.Select(a => a.societyPlanningArea).Distinct().Where(a => (a != null) && (a.layer == TilemapLayer.Ground)).ToArray();
                 foreach (var planningAreaItem in planningAreaSpace)
                 {
                     planningAreaItem.livability *= cityData.CityConfig.residentLivabilityMultiply;
