@@ -7,10 +7,11 @@ public class TextRenderQueueHelper : MonoBehaviour
 {
     public int renderQueue;
     /// <summary>
-    /// Shared across instances so all texts with the same queue use one material instead of one
-    /// copy each.
+    /// Holds the most recently created shared copy for each queue.
     /// </summary>
     public static Dictionary<int, Material> materialDict = new Dictionary<int, Material>();
+    // Shared across instances so texts with the same source material and queue use one copy.
+    private static Dictionary<(Material, int), Material> materialCache = new Dictionary<(Material, int), Material>();
 
     private void Awake()
     {
@@ -21,13 +22,15 @@ public class TextRenderQueueHelper : MonoBehaviour
     {
         var text = GetComponent<TextMeshProUGUI>();
 
-        var material = materialDict.GetValueOrDefault(_renderQueue);
+        var key = (text.fontSharedMaterial, _renderQueue);
+        materialCache.TryGetValue(key, out var material);
         if(material == null)
         {
             // The shared font material is copied so changing its queue leaves the original alone.
             material = UnityEngine.Object.Instantiate(text.fontSharedMaterial);
             material.renderQueue = _renderQueue;
             materialDict[_renderQueue] = material;
+            materialCache[key] = material;
         }
         text.fontSharedMaterial = material;
     }
