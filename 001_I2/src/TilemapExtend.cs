@@ -33,7 +33,11 @@ public static class TilemapExtend
         }
 
         // Colour comes from the RuleTile default sprite only.
-        var _sprite = (_tile as RuleTile)!.m_DefaultSprite;
+        if (!(_tile is RuleTile _ruleTile))
+        {
+            return Color.clear;
+        }
+        var _sprite = _ruleTile.m_DefaultSprite;
         return _sprite.GetGeneralColor();
     }
 
