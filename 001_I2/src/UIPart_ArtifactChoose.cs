@@ -91,7 +91,7 @@ public class UIPart_ArtifactChoose : MonoBehaviour {
             foreach (var levelFrame in levelFrames) {
                 if (levelFrame.levelFrame != null) {
                     // Only the frame whose level equals the rarity score is shown.
-                    levelFrame.levelFrame.SetActive(_artifact.raity.score == levelFrame.level);
+                    levelFrame.levelFrame.SetActive(_artifact.raity != null && _artifact.raity.score == levelFrame.level);
                 }
             }
 

@@ -29,7 +29,7 @@ public class Config_Artifact : Config_Detail, IDetailViewData,IBlackboard
             t.content = "{0}:{1}\n\n{2}";
             // Placeholder keys must match the {0}, {1}, {2} slots in the content string.
             t.AddSubText("0",Config_LocalizedText.I.uiRarity.Text);
-            t.AddSubText("1",raity.DisplayName);
+            t.AddSubText("1",raity?.DisplayName);
             t.AddSubText("2", base.Description);
 
             return t;
