@@ -33,6 +33,12 @@ public class UIPart_ArtifactItem : MonoBehaviour {
         animWrapper = GetComponent<DtAnimWrapper>();
     }
 
+    private void OnDestroy() {
+        if (Artifact != null) {
+            Artifact.OnEffect -= Shake;
+        }
+    }
+
 
     public void UpdateView(Artifact _artifact) {
         // Unsubscribes from the previous artifact, so a reused slot reacts only to the one it now
