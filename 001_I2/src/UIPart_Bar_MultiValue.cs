@@ -36,7 +36,7 @@ public class UIPart_Bar_MultiValue : MonoBehaviour {
         // Collected once, with inactive children included, because unused segments are hidden. The
         // Image must sit on the same object as the LayoutElement.
         contentElements = contentObj.GetComponentsInChildren<LayoutElement>(true)
-            .Select(a => (a.GetComponentInChildren<TextMeshProUGUI>(), a.GetComponent<Image>(), a)).ToList();
+            .Select(a => (a.GetComponentInChildren<TextMeshProUGUI>(true), a.GetComponent<Image>(), a)).ToList();
     }
 
     public void UpdateValue(string _title, string _text, List<(string, Color, float)> _data) {
