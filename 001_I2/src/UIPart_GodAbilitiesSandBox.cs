@@ -82,7 +82,7 @@ public class UIPart_GodAbilitiesSandBox : MonoBehaviour
             // Resolves the exact config for that base and level, so the row shows the owned
             // level's data.
             Config_GodAbility ability = ConfigTables.I.godAbilityDict[_mainAbility.config.god].Find(_ => _.BaseAbility == PassiveAbilities[i].key && _.Level == PassiveAbilities[i].value);
-            UIPart_PassiveSkill ui = m_passiveAbilities[i].GetComponentInChildren<UIPart_PassiveSkill>();
+            UIPart_PassiveSkill ui = m_passiveAbilities[i].GetComponentInChildren<UIPart_PassiveSkill>(true);
             m_passiveAbilities[i].SetActive(true);
             ui.Setup(ability);
             // Bright only when the player owns this exact config, not merely another level of the
