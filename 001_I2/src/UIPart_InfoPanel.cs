@@ -322,15 +322,15 @@ public partial class UIPart_InfoPanel : MonoBehaviour
         societyRelationshipUIs = societyRelationshipObj.GetComponentsInChildren<UIPart_Text3>(true).ToList();
         
         var resoucePage = tabPageGroup.pageDatas.Find(a=>a.type == TabPageType.ResourceNode).page;
-        // Without the inactive flag only widgets active at startup are collected for this page.
-        resourceNodeOutResourceUIs = resoucePage.GetComponentsInChildren<UIPart_IconWithCount>().ToList();
+        // The inactive flag collects every widget on this page, whether active at startup or not.
+        resourceNodeOutResourceUIs = resoucePage.GetComponentsInChildren<UIPart_IconWithCount>(true).ToList();
         resourceNodeFeatureUIs = resoucePage.GetComponentsInChildren<UIPart_Feature>(true).ToList();
         resourceNodeBuffUIs = resoucePage.GetComponentsInChildren<UIPart_Buff>(true).ToList();
         
         var beastPage = tabPageGroup.pageDatas.Find(a=>a.type == TabPageType.Beast).page;
-        beastOutResourceUIs = beastPage.GetComponentsInChildren<UIPart_IconWithCount>().ToList();
+        beastOutResourceUIs = beastPage.GetComponentsInChildren<UIPart_IconWithCount>(true).ToList();
         
-        shipUnitUIs = shipTripObj.GetComponentsInChildren<UIPart_Text2>().ToList();
+        shipUnitUIs = shipTripObj.GetComponentsInChildren<UIPart_Text2>(true).ToList();
 
         var derivantPage = tabPageGroup.pageDatas.Find(a => a.type == TabPageType.Derivant).page;
         derivantFeatureUIs = derivantPage.GetComponentsInChildren<UIPart_Feature>(true).ToList();
