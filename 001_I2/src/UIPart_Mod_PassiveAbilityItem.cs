@@ -1,6 +1,7 @@
 using DG.Tweening;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
 using TMPro;
@@ -147,7 +148,7 @@ public class UIPart_Mod_PassiveAbilityItem : MonoBehaviour
         {
             var parameters = GetEntryParameters(PassiveAbility.passiveTriggerEntry.Entry.Type);
             var index = parameters.IndexOf(ValueType.Prob);
-            PassiveAbility.passiveTriggerEntry.Entry.parameters[index].prob.prob = float.Parse(a);
+            PassiveAbility.passiveTriggerEntry.Entry.parameters[index].prob.prob = float.Parse(a, NumberStyles.Float, CultureInfo.InvariantCulture);
         });
         probBlackboardDropdown.ClearOptions();
 
@@ -180,7 +181,7 @@ public class UIPart_Mod_PassiveAbilityItem : MonoBehaviour
                     collection.randomCount = int.Parse(a);
                     break;
                 case CollectionType.Ratio:
-                    collection.ratio = float.Parse(a);
+                    collection.ratio = float.Parse(a, NumberStyles.Float, CultureInfo.InvariantCulture);
                     break;
             }
         });
@@ -379,7 +380,7 @@ public class UIPart_Mod_PassiveAbilityItem : MonoBehaviour
 
             // 入力制限
             probValueInputField.GetComponent<UIPart_NumberInput>().Mode = UIPart_NumberInput.InputMode.ZeroToOneFloat;
-            probValueInputField.text = prob.prob.ToString();
+            probValueInputField.text = prob.prob.ToString(CultureInfo.InvariantCulture);
         }
 
         // 単位フィルタ生成UIのオンオフ
@@ -412,7 +413,7 @@ public class UIPart_Mod_PassiveAbilityItem : MonoBehaviour
                     break;
                 case CollectionType.Ratio:
                     unitCollectionValueInputField.GetComponent<UIPart_NumberInput>().Mode = UIPart_NumberInput.InputMode.ZeroToOneFloat;
-                    unitCollectionValueInputField.text = collection.collection.ratio.ToString();
+                    unitCollectionValueInputField.text = collection.collection.ratio.ToString(CultureInfo.InvariantCulture);
                     break;
             }
 

@@ -1,3 +1,4 @@
+using System.Globalization;
 using TMPro;
 using UnityEngine;
 
@@ -120,7 +121,7 @@ public class UIPart_NumberInput : MonoBehaviour
             return;
         }
 
-        if (!float.TryParse(value, out float f))
+        if (!float.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out float f))
         {
             _input.text = "0";
             return;
@@ -129,7 +130,7 @@ public class UIPart_NumberInput : MonoBehaviour
         // Clamped to 0..1, then shown with up to three decimals: 0.12345 becomes "0.123" and 1.5
         // becomes "1".
         f = Mathf.Clamp01(f);
-        _input.text = f.ToString("0.###");
+        _input.text = f.ToString("0.###", CultureInfo.InvariantCulture);
     }
 
     private void HandleInteger(string value)
