@@ -61,6 +61,10 @@ public class UIPart_AbilityButton : MonoBehaviour {
         }
     }
 
+    private void OnDestroy() {
+        CancelListeners();
+    }
+
     public void Setup(Config_GodAbility _godAbility) {
         CancelListeners();
 

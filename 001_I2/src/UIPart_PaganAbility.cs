@@ -36,4 +36,10 @@ public class UIPart_PaganAbility : MonoBehaviour {
         layerObj.SetActive(paganAbility.Counter > 0);
         layerText.text = paganAbility.Counter.ToString();
     }
+
+    void OnDestroy() {
+        if(paganAbility != null) {
+            paganAbility.OnCounterChange -= OnCounterChange;
+        }
+    }
 }
