@@ -193,11 +193,12 @@ public class UI_Detail : UI_Base<UIRequest_Detail>
             if (IsSec)
             {
                 bool _reDo = false;
+                int _passes = 0;
                 // Secondary panels start on the left unless the main panel opens to the right.
                 bool _isLeft = Request.Dir == DetailDirection.Up || Request.Dir == DetailDirection.Down || Request.Dir == DetailDirection.Left;
-                // Flips sides until the row fits horizontally. If it fits on neither side, _isLeft
-                // alternates and the loop never exits. Vertical overflow is clamped on each pass.
-                while (!_reDo)
+                // Flips sides until the row fits horizontally. If it fits on neither side, the loop
+                // stops after trying both and keeps the second side. Vertical overflow is clamped on each pass.
+                while (!_reDo && _passes++ < 2)
                 {
                     secHorRect.position = mainDetailRect.position;
                     _selfOffset = Vector2.zero;
