@@ -44,9 +44,12 @@ public class UI_GodTaskPopup : UI_Base<UIRequest_GodTaskPopup>
             {
                 curGodTaskSociety.issueTaskRefreshTimes--;
                 TaskControl.I.IgnoreTask(CurGodTask);
-                // The new task is assumed to be non-null, because RefreshTask reads it directly.
+                // With no new task from this faction, move on to the next faction or close.
                 CurGodTask = curGodTaskSociety.GetRandomIssueTask();
-                RefreshTask();
+                if (CurGodTask == null)
+                    TryClose();
+                else
+                    RefreshTask();
             }
         });
     }
