@@ -1118,7 +1118,7 @@ public class UI_LevelHud : UI_Base<UIRequest_LevelHud>
         {
             // Following stops when the readable leaves the main world. Turning the toggle off
             // clears isFollowReadable through its listener.
-            if (PlayerControl.I.CurrentReadable.World != Config_Level.I.mainWorld)
+            if (this.CameraFollowReadable.World != Config_Level.I.mainWorld)
             {
                 this.infoPanelUI.followToggle.isOn = false;
             }
