@@ -25,8 +25,11 @@ public class UI_RewardPopup : UI_Base<UIRequest_RewardPopup>
     protected override void OnOpenInternal()
     {
         base.OnOpenInternal();
-        // Only the title is applied; the icon fields are left as they are.
+        // The title and the reward icon are applied from the request.
         title.text = Request.Title;
+        Sprite sprite = Request.GodIcon != null ? Request.GodIcon : Request.SupplyIcon;
+        icon.sprite = sprite;
+        iconParent.SetActive(sprite != null);
         btnConfirm.gameObject.SetActive(true);
     }
 }
