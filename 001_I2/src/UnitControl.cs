@@ -1286,6 +1286,19 @@ public class UnitControl
             }
         }
 
+        if (_unitSelector.basicType.HasFlag(UnitBasicType.Derivant))
+        {
+            foreach (Config_World world in worlds)
+            {
+                foreach (Derivant derivant in I.worldDerivants[world])
+                {
+                    if (!derivant.unitLinker.SelectUnit(_unitSelector)) continue;
+                    if (!_filter?.Invoke(derivant) ?? false) continue;
+                    if (--_requestCount <= 0) return true;
+                }
+            }
+        }
+
         if (_unitSelector.basicType.HasFlag(UnitBasicType.Ship))
         {
             foreach (Config_World world in worlds)
@@ -1373,6 +1386,19 @@ public class UnitControl
                 {
                     if (!resourceNode.unitLinker.SelectUnit(_unitSelector)) continue;
                     if (!_filter?.Invoke(resourceNode) ?? false) continue;
+                    if (++matchCount > _requestCount) return false;
+                }
+            }
+        }
+
+        if (_unitSelector.basicType.HasFlag(UnitBasicType.Derivant))
+        {
+            foreach (Config_World world in worlds)
+            {
+                foreach (Derivant derivant in I.worldDerivants[world])
+                {
+                    if (!derivant.unitLinker.SelectUnit(_unitSelector)) continue;
+                    if (!_filter?.Invoke(derivant) ?? false) continue;
                     if (++matchCount > _requestCount) return false;
                 }
             }
