@@ -1111,10 +1111,16 @@ public class UnitLinker
                         }
                     }
                     break;
+                case Building building:
+                    return building.config.sprites[building.spriteIndex];
+                case Ritual ritual:
+                    return ritual.config.sprite;
+                case ResourceNode resourceNode:
+                    return resourceNode.Sprite;
             }
             // The world picks the frame: idle in the main world, ascend in the god world, and the
-            // dead sprite in any other world. Buildings, rituals and resource nodes leave the
-            // animation null here.
+            // dead sprite in any other world. Buildings, rituals and resource nodes return their
+            // own sprite above.
             if (holder.World == Config_Level.I.mainWorld)
             {
                 return spriteSheetAnim.IdleSprite;
