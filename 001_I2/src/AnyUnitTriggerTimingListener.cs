@@ -107,9 +107,9 @@ public class AnyUnitTriggerTimingListener
         ClearUnitTriggerTimingListener();
         foreach (var pair in data.unitTriggerTimingListenerDict)
         {
-            // The unit is looked up by its saved ID. It must still exist, or the key passed on is
-            // whatever IdToUnit returns for a missing ID.
+            // The unit is looked up by its saved ID; an ID that no longer resolves is skipped.
             var unit = UnitControl.I.IdToUnit(pair.key);
+            if (unit == null) continue;
             NewUnitTriggerTimingListener(unit).Deserialize(pair.value);
         }
     }

@@ -680,10 +680,10 @@ public class GodTask
         issueSociety = SocietyControl.IdToSociety(data.issueSociety);
         targetSociety = data.targetSociety == -1 ? null : SocietyControl.IdToSociety(data.targetSociety);
         Init();
-        units = data.units.Select(a => UnitControl.I.IdToUnit(a)).ToList();
+        units = data.units.Select(a => UnitControl.I.IdToUnit(a)).Where(u => u != null).ToList();
         societies = data.societies.Select(a => SocietyControl.IdToSociety(a)).ToList();
         failTicker = data.failTicker;
-        unitTimeRecord = data.unitTimeRecord.ToDictionary(a => UnitControl.I.IdToUnit(a.key), a => a.value);
+        unitTimeRecord = data.unitTimeRecord.Where(a => UnitControl.I.IdToUnit(a.key) != null).ToDictionary(a => UnitControl.I.IdToUnit(a.key), a => a.value);
         // Only a task saved as Running gets its listeners rebuilt. WaitStart tasks keep only the
         // collectors Init made, and done tasks get none from this step.
         if (stage == GodTaskStage.WaitStart && data.stage == GodTaskStage.Running)

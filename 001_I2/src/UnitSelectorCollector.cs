@@ -78,11 +78,11 @@ public class UnitSelectorCollector
     }
 
     /// <summary>
-    /// Restores membership without firing onAdd. IDs that no longer resolve become null entries.
+    /// Restores membership without firing onAdd. IDs that no longer resolve are skipped.
     /// </summary>
     public void Deserialize(Data data)
     {
-        units = data.units.Select(a => UnitControl.I.IdToUnit(a)).ToHashSet();
+        units = data.units.Select(a => UnitControl.I.IdToUnit(a)).Where(u => u != null).ToHashSet();
     }
 
 
