@@ -512,7 +512,7 @@ public class WarBehaviorHandler : IUnitBehaviorHandler
 				{
 					// A follower rests only when it has no enemy in range, is keeping up with its
 					// leader, and is within troopFreeActionRange of its captain's rest spot.
-					if (TryAttackRangeTarget() == ExecuteStatus.Fail && FollowLeader() == ExecuteStatus.Succuss && captain.unitLinker.warBehaviorHandler.restPos.HasValue && (captain.unitLinker.warBehaviorHandler.restPos.Value - holder.CenterPos).CrossDistance() <= Config_Level.I.troopFreeActionRange)
+					if (TryAttackRangeTarget() == ExecuteStatus.Fail && FollowLeader() != ExecuteStatus.Fail && captain.unitLinker.warBehaviorHandler.restPos.HasValue && (captain.unitLinker.warBehaviorHandler.restPos.Value - holder.CenterPos).CrossDistance() <= Config_Level.I.troopFreeActionRange)
 					{
 						Rest();
 					}
