@@ -200,8 +200,8 @@ public abstract class ObjectState
         }
 
         // Owner is compared with Unity's null check, so a destroyed owner counts as gone and the
-        // object releases itself.
-        if (withOwner && owner == null)
+        // object releases itself once; a leave animation already running is not restarted.
+        if (withOwner && owner == null && CurStage != Stage.DisableAnim)
             Release();
     }
 

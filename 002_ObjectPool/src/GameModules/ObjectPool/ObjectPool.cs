@@ -58,15 +58,33 @@ namespace GameModules.ObjectPool
             {
                 state.OnEnable();
             }
+
+            // Copied because a state may release its object, which removes it from the map.
+            foreach (var objectData in m_usingObject.Values.ToArray())
+            {
+                objectData.state.Update();
+            }
         }
 
         private IEnumerator LateFixedUpdateCoroutine()
         {
-            yield break;
+            var wait = new WaitForFixedUpdate();
+            while (true)
+            {
+                yield return wait;
+                foreach (var objectData in m_usingObject.Values.ToArray())
+                {
+                    objectData.state.LateFixedUpdate();
+                }
+            }
         }
 
         private void FixedUpdate()
         {
+            foreach (var objectData in m_usingObject.Values.ToArray())
+            {
+                objectData.state.FixedUpdate();
+            }
         }
 
         public ObjectState<T> Get<T>(bool _withAnim) where T : Component
