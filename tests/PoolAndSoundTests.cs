@@ -34,6 +34,12 @@ public class ObjectPoolTests : EngineTest
         Assert.True(first == null);    // the cached object was destroyed
         ObjectPoolManager.Instance.Get<Marker>(prefab).StartUpImmediately();
         Assert.Equal(2, created);
+
+        // Taken and given back in the same frame: the pool's next Update leaves it off.
+        var brief = ObjectPoolManager.Instance.Get<Marker>(prefab);
+        ObjectPoolManager.Instance.Release<Marker>(brief.Obj);
+        Frames(1);
+        Assert.False(brief.Obj.gameObject.activeSelf);
     }
 }
 

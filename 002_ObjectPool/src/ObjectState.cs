@@ -127,6 +127,7 @@ public abstract class ObjectState
             // Never shown yet: enable callbacks still run, so every Enable callback is paired with
             // a Disable callback.
             case Stage.WaitEnable:
+                m_ownerPool.waitEnableStates.Remove(this);
                 m_obj.gameObject.SetActive(true);
                 InvokeEnable();
                 InvokeEnableComplete();
