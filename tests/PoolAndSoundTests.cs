@@ -106,5 +106,12 @@ public class SoundManagerTests : EngineTest
 
         Frames(40);
         Assert.True(ended);
+
+        // The same music asked for again while it is paused starts over.
+        manager.PlayMusic(music, null);
+        manager.PauseMusic();
+        manager.PlayMusic(music, null);
+        Assert.True(source.isPlaying);
+        Assert.Empty(PlayerLoop.exceptions);
     }
 }

@@ -205,11 +205,13 @@ public class SoundManager : MonoBehaviour
 
     IEnumerator SwitchMusicCoroutine(MusicConfig _newConfig, Action _onEnd)
     {
-        if (m_musicSource.isPlaying)
+        if (m_musicSource.isPlaying || m_musicSource.clip != null)
         {
             m_musicSource.Stop();
             // Progress for the outgoing clip is dropped so Update stops counting it.
             MusicProgress.Remove(m_musicSource.clip);
+            // Cleared so a later ResumeMusic does not replay the stopped track.
+            m_musicSource.clip = null;
         }
 
         if (_newConfig != null)
@@ -220,8 +222,7 @@ public class SoundManager : MonoBehaviour
             m_musicSource.outputAudioMixerGroup = _newConfig.audioMixerGroup;
             m_musicSource.Play();
 
-            // Throws if the same clip already has an entry, e.g. when it was stopped while not
-            // playing and its progress entry was left behind.
+            // Throws if the same clip already has an entry.
             MusicProgress.Add(m_musicSource.clip, 0);
 
             var _volume = _newConfig.volume * MusicVolume;
