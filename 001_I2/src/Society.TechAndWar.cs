@@ -240,7 +240,7 @@ public partial class Society : IReadable, IAbilityEffector
         return list;
     }
 
-    public void UpdateRefs_2()
+    public void UpdateUIRefs()
     {
         uiBuildings = GetUIBuildingDatas();
         uiOccupations = GetUIOccupationDatas();

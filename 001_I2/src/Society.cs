@@ -302,7 +302,7 @@ public partial class Society : IReadable, IAbilityEffector
         }
         
         UpdateRefs();
-        UpdateRefs_2();
+        UpdateUIRefs();
         SocietyControl.RemoveSociety(this);
         
         societyLinker.OnDead?.Invoke();
@@ -374,7 +374,7 @@ public partial class Society : IReadable, IAbilityEffector
         DistributeEquipment();
         priceUpdateTicker.TickOnce(Config_Level.I.priceUpdateHour, () => UpdatePrices());
         UpdateOccupations();
-        UpdateRefs_2();
+        UpdateUIRefs();
         
         
         
