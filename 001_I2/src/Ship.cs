@@ -105,8 +105,8 @@ public class Ship : UnitBase, IUnitBehaviorHandler
             //进入运输模式
             switch (transportTrip.stage)
             {
-                // Gathering heads for the start door's land-side point, Transport for the target
-                // door.
+                // Gathering heads for the start door's water side (toLandPoint), where passengers board;
+                // Transport for the target door.
                 case TransportTripStage.Gathering:
                     //去接人
                     var status = unitLinker.moveBehaviorHandler.MoveTo(
