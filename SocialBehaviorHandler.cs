@@ -35,30 +35,30 @@ public class SocialBehaviorHandler : IUnitBehaviorHandler
     {
         get
         {
-            bool flag = !this.holder.unitLinker.IsGrowUp();
+            bool isNotGrownUp = !this.holder.unitLinker.IsGrowUp();
             MarriageType result;
-            if (flag)
+            if (isNotGrownUp)
             {
                 result = MarriageType.Minor;
             }
             else
             {
-                bool flag2 = this.coupleRelationships.Any((Relationship a) => a.target.LifeStatus != LifeStatus.Dead);
-                if (flag2)
+                bool hasLivingSpouse = this.coupleRelationships.Any((Relationship a) => a.target.LifeStatus != LifeStatus.Dead);
+                if (hasLivingSpouse)
                 {
                     result = MarriageType.Married;
                 }
                 else
                 {
-                    bool flag3 = this.coupleRelationships.Count > 0;
-                    if (flag3)
+                    bool hasSpouses = this.coupleRelationships.Count > 0;
+                    if (hasSpouses)
                     {
                         // When this line runs, the check above has already found no living spouse.
                         // So every entry is counted here as dead only if no spouse has a third
                         // LifeStatus such as Dying. A spouse in that state leaves the result as
                         // Single.
-                        bool flag4 = this.coupleRelationships.Where((Relationship a) => a.target.LifeStatus == LifeStatus.Dead).ToList<Relationship>().Count == this.coupleRelationships.Count;
-                        if (flag4)
+                        bool areAllSpousesDead = this.coupleRelationships.Where((Relationship a) => a.target.LifeStatus == LifeStatus.Dead).ToList<Relationship>().Count == this.coupleRelationships.Count;
+                        if (areAllSpousesDead)
                         {
                             return MarriageType.LoseSpouse;
                         }
@@ -78,37 +78,37 @@ public class SocialBehaviorHandler : IUnitBehaviorHandler
         // it played for them. Targets without an animal handler are skipped quietly.
         _holder.unitLinker.AddListener<ValueTuple<DamageSourceType, Vector3>>(UnitEventType.AfterDead, delegate(ValueTuple<DamageSourceType, Vector3> _)
         {
-            foreach (Relationship relationship in this.parentRelationships)
+            foreach (Relationship parentRelationship in this.parentRelationships)
             {
                 LocalizeText specialDisplayName = this.holder.Gender.GetSpecialDisplayName(SpecialRelationship.Parent);
                 LocalizeText text = Config_LocalizedText.I.logSomeoneDead.Text;
                 text.AddSubText("0", this.holder.DisplayName);
                 text.AddSubText("1", specialDisplayName);
-                AnimalHandler animalHandler = relationship.target.unitLinker.animalHandler;
+                AnimalHandler animalHandler = parentRelationship.target.unitLinker.animalHandler;
                 if (animalHandler != null)
                 {
                     animalHandler.LogEvent(text);
                 }
             }
-            foreach (Relationship relationship2 in this.coupleRelationships)
+            foreach (Relationship coupleRelationship in this.coupleRelationships)
             {
                 LocalizeText specialDisplayName = this.holder.Gender.GetSpecialDisplayName(SpecialRelationship.Couple);
                 LocalizeText text = Config_LocalizedText.I.logSomeoneDead.Text;
                 text.AddSubText("0", this.holder.DisplayName);
                 text.AddSubText("1", specialDisplayName);
-                AnimalHandler animalHandler = relationship2.target.unitLinker.animalHandler;
+                AnimalHandler animalHandler = coupleRelationship.target.unitLinker.animalHandler;
                 if (animalHandler != null)
                 {
                     animalHandler.LogEvent(text);
                 }
             }
-            foreach (Relationship relationship3 in this.childRelationships)
+            foreach (Relationship childRelationship in this.childRelationships)
             {
                 LocalizeText specialDisplayName = this.holder.Gender.GetSpecialDisplayName(SpecialRelationship.Child);
                 LocalizeText text = Config_LocalizedText.I.logSomeoneDead.Text;
                 text.AddSubText("0", this.holder.DisplayName);
                 text.AddSubText("1", specialDisplayName);
-                AnimalHandler animalHandler = relationship3.target.unitLinker.animalHandler;
+                AnimalHandler animalHandler = childRelationship.target.unitLinker.animalHandler;
                 if (animalHandler != null)
                 {
                     animalHandler.LogEvent(text);
@@ -254,9 +254,9 @@ public class SocialBehaviorHandler : IUnitBehaviorHandler
     {
         // The call on the target's handler is not null-checked, so the target must have a social
         // handler.
-        int num = (int)Mathf.Lerp((float)this.GetIntimacy(a), (float)a.unitLinker.socialBehaviorHandler.GetIntimacy(this.holder), 0.3f);
-        int num2 = Mathf.Clamp(num, ConfigTables.I.intimacyRange.x, ConfigTables.I.intimacyRange.y);
-        return ConfigTables.I.GetIntimacy(num2);
+        int blendedIntimacy = (int)Mathf.Lerp((float)this.GetIntimacy(a), (float)a.unitLinker.socialBehaviorHandler.GetIntimacy(this.holder), 0.3f);
+        int clampedIntimacy = Mathf.Clamp(blendedIntimacy, ConfigTables.I.intimacyRange.x, ConfigTables.I.intimacyRange.y);
+        return ConfigTables.I.GetIntimacy(clampedIntimacy);
     }
 
     /// <summary>
@@ -303,29 +303,29 @@ public class SocialBehaviorHandler : IUnitBehaviorHandler
     {
         UnitBase holder = this.holder;
         UnitBase target = _target;
-        int num = holder.unitLinker.socialBehaviorHandler.GetIntimacyConfig(target).score;
+        int sourceToTargetScore = holder.unitLinker.socialBehaviorHandler.GetIntimacyConfig(target).score;
         // The target's handler is not null-checked here, unlike in the moody variant.
-        int num2 = target.unitLinker.socialBehaviorHandler.GetIntimacyConfig(holder).score;
+        int targetToSourceScore = target.unitLinker.socialBehaviorHandler.GetIntimacyConfig(holder).score;
         List<Config_SocialBehavior> dailyPassSocialCandidates = this.m_dailyPassSocialCandidates;
         // The candidate list is a reused buffer and is cleared on every call, so the result is
         // only the chosen item, never the list.
         dailyPassSocialCandidates.Clear();
-        int num3 = Mathf.Min(this.dailySocialBehaviors.Count, _checkMaxCount);
-        for (int i = 0; i < num3; i++)
+        int checkCount = Mathf.Min(this.dailySocialBehaviors.Count, _checkMaxCount);
+        for (int i = 0; i < checkCount; i++)
         {
-            // An empty daily list never reaches the modulo, because num3 is then 0 and the loop
+            // An empty daily list never reaches the modulo, because checkCount is then 0 and the loop
             // body does not run.
             this.dailySocialBehaviorIndex = (this.dailySocialBehaviorIndex + 1) % this.dailySocialBehaviors.Count;
             Config_SocialBehavior config_SocialBehavior = this.dailySocialBehaviors[this.dailySocialBehaviorIndex];
-            bool flag = this.IsBehaviorPass(config_SocialBehavior, num, num2, holder, target, 0);
-            if (flag)
+            bool isPass = this.IsBehaviorPass(config_SocialBehavior, sourceToTargetScore, targetToSourceScore, holder, target, 0);
+            if (isPass)
             {
                 dailyPassSocialCandidates.Add(config_SocialBehavior);
             }
         }
-        bool flag2 = dailyPassSocialCandidates.Count > 0;
+        bool hasCandidates = dailyPassSocialCandidates.Count > 0;
         Config_SocialBehavior result;
-        if (flag2)
+        if (hasCandidates)
         {
             // The weighted pick uses the shared level random, so these picks advance the level's
             // random sequence.
@@ -348,17 +348,17 @@ public class SocialBehaviorHandler : IUnitBehaviorHandler
     {
         UnitBase holder = this.holder;
         UnitBase target = _target;
-        int num = holder.unitLinker.socialBehaviorHandler.GetIntimacyConfig(target).score;
+        int sourceToTargetScore = holder.unitLinker.socialBehaviorHandler.GetIntimacyConfig(target).score;
         // If the target has no social handler, its intimacy toward this unit counts as 0.
-        int num2 = target.unitLinker.socialBehaviorHandler?.GetIntimacyConfig(holder)?.score ?? 0;
+        int targetToSourceScore = target.unitLinker.socialBehaviorHandler?.GetIntimacyConfig(holder)?.score ?? 0;
         int score = holder.unitLinker.socialBehaviorHandler.GetMoodConfig(target).score;
-        int num3 = Mathf.Min(this.moodySocialBehaviors.Count, _checkMaxCount);
-        for (int i = 0; i < num3; i++)
+        int checkCount = Mathf.Min(this.moodySocialBehaviors.Count, _checkMaxCount);
+        for (int i = 0; i < checkCount; i++)
         {
             this.moodySocialBehaviorIndex = (this.moodySocialBehaviorIndex + 1) % this.moodySocialBehaviors.Count;
             Config_SocialBehavior config_SocialBehavior = this.moodySocialBehaviors[this.moodySocialBehaviorIndex];
-            bool flag = this.IsMoodyBehaviorPass(config_SocialBehavior, num, num2, score, holder, target);
-            if (flag)
+            bool isPass = this.IsMoodyBehaviorPass(config_SocialBehavior, sourceToTargetScore, targetToSourceScore, score, holder, target);
+            if (isPass)
             {
                 return config_SocialBehavior;
             }
@@ -370,10 +370,10 @@ public class SocialBehaviorHandler : IUnitBehaviorHandler
     {
         UnitBase holder = this.holder;
         UnitBase target = _target;
-        int num = holder.unitLinker.socialBehaviorHandler.GetIntimacyConfig(target).score;
-        int num2 = target.unitLinker.socialBehaviorHandler?.GetIntimacyConfig(holder)?.score ?? 0;
+        int sourceToTargetScore = holder.unitLinker.socialBehaviorHandler.GetIntimacyConfig(target).score;
+        int targetToSourceScore = target.unitLinker.socialBehaviorHandler?.GetIntimacyConfig(holder)?.score ?? 0;
         int score = holder.unitLinker.socialBehaviorHandler.GetMoodConfig(target).score;
-        return this.IsMoodyBehaviorPass(_behavior, num, num2, score, holder, target);
+        return this.IsMoodyBehaviorPass(_behavior, sourceToTargetScore, targetToSourceScore, score, holder, target);
     }
 
     /// <summary>
@@ -419,8 +419,8 @@ public class SocialBehaviorHandler : IUnitBehaviorHandler
             {
                 if (requestMoodCompareType == CompareType.Equal)
                 {
-                    bool flag = Mathf.Abs(_moodScore - _behavior.requestMood.score) > extraCorrectScore;
-                    if (flag)
+                    bool isOutsideTolerance = Mathf.Abs(_moodScore - _behavior.requestMood.score) > extraCorrectScore;
+                    if (isOutsideTolerance)
                     {
                         return false;
                     }
@@ -428,8 +428,8 @@ public class SocialBehaviorHandler : IUnitBehaviorHandler
             }
             else
             {
-                bool flag2 = _moodScore - extraCorrectScore > _behavior.requestMood.score;
-                if (flag2)
+                bool isMoodTooHigh = _moodScore - extraCorrectScore > _behavior.requestMood.score;
+                if (isMoodTooHigh)
                 {
                     return false;
                 }
@@ -437,8 +437,8 @@ public class SocialBehaviorHandler : IUnitBehaviorHandler
         }
         else
         {
-            bool flag3 = _moodScore + extraCorrectScore < _behavior.requestMood.score;
-            if (flag3)
+            bool isMoodTooLow = _moodScore + extraCorrectScore < _behavior.requestMood.score;
+            if (isMoodTooLow)
             {
                 return false;
             }
@@ -460,9 +460,9 @@ public class SocialBehaviorHandler : IUnitBehaviorHandler
         }
         else
         {
-            int score = _source.unitLinker.socialBehaviorHandler?.GetIntimacyConfig(_target)?.score ?? 0;
-            int score2 = _target.unitLinker.socialBehaviorHandler?.GetIntimacyConfig(_source)?.score ?? 0;
-            result = this.IsBehaviorPass(_behavior, score, score2, _source, _target, _extraCorrectScore);
+            int sourceToTargetScore = _source.unitLinker.socialBehaviorHandler?.GetIntimacyConfig(_target)?.score ?? 0;
+            int targetToSourceScore = _target.unitLinker.socialBehaviorHandler?.GetIntimacyConfig(_source)?.score ?? 0;
+            result = this.IsBehaviorPass(_behavior, sourceToTargetScore, targetToSourceScore, _source, _target, _extraCorrectScore);
         }
         return result;
     }
@@ -474,30 +474,30 @@ public class SocialBehaviorHandler : IUnitBehaviorHandler
     /// </summary>
     public bool IsBehaviorPass(Config_SocialBehavior _behavior, int _favorabilityScore_sourceToTarget, int _favorabilityScore_targetToSource, UnitBase _source, UnitBase _target, int _extraCorrectScore = 0)
     {
-        bool flag = !this.IsBehaviorCoolDown(_behavior, _target);
+        bool isCoolingDown = !this.IsBehaviorCoolDown(_behavior, _target);
         bool result;
-        if (flag)
+        if (isCoolingDown)
         {
             result = false;
         }
         else
         {
-            bool flag2 = _source.LifeStatus != LifeStatus.Alive || _target.LifeStatus != LifeStatus.Alive;
-            if (flag2)
+            bool isAnyNotAlive = _source.LifeStatus != LifeStatus.Alive || _target.LifeStatus != LifeStatus.Alive;
+            if (isAnyNotAlive)
             {
                 result = false;
             }
             else
             {
-                bool flag3 = !this.IsBehaviorPassOneWay(_behavior, _favorabilityScore_sourceToTarget, _source, _target, _extraCorrectScore);
-                if (flag3)
+                bool failsSourceToTarget = !this.IsBehaviorPassOneWay(_behavior, _favorabilityScore_sourceToTarget, _source, _target, _extraCorrectScore);
+                if (failsSourceToTarget)
                 {
                     result = false;
                 }
                 else
                 {
-                    bool flag4 = _behavior.isTwoWay && (_target.unitLinker.socialBehaviorHandler == null || !this.IsBehaviorPassOneWay(_behavior, _favorabilityScore_targetToSource, _target, _source, _extraCorrectScore));
-                    result = !flag4;
+                    bool failsTargetToSource = _behavior.isTwoWay && (_target.unitLinker.socialBehaviorHandler == null || !this.IsBehaviorPassOneWay(_behavior, _favorabilityScore_targetToSource, _target, _source, _extraCorrectScore));
+                    result = !failsTargetToSource;
                 }
             }
         }
@@ -511,9 +511,9 @@ public class SocialBehaviorHandler : IUnitBehaviorHandler
     /// </summary>
     public bool IsBehaviorCoolDown(Config_SocialBehavior _behavior, UnitBase _target)
     {
-        bool flag = !_behavior.isLimitTime;
+        bool isUnlimited = !_behavior.isLimitTime;
         bool result;
-        if (flag)
+        if (isUnlimited)
         {
             result = true;
         }
@@ -524,8 +524,8 @@ public class SocialBehaviorHandler : IUnitBehaviorHandler
             for (int i = list.Count - 1; i >= 0; i--)
             {
                 ValueTuple<Config_SocialBehavior, UnitBase, float> valueTuple = list[i];
-                bool flag2 = valueTuple.Item1 == _behavior && valueTuple.Item2 == _target;
-                if (flag2)
+                bool isSameRecord = valueTuple.Item1 == _behavior && valueTuple.Item2 == _target;
+                if (isSameRecord)
                 {
                     // Example: a record at hour 50 with limitHour 24 stays on cooldown until hour
                     // 74, and at hour 74 exactly the behaviour is allowed again.
@@ -545,16 +545,16 @@ public class SocialBehaviorHandler : IUnitBehaviorHandler
     /// </summary>
     public bool IsBehaviorPassOneWay(Config_SocialBehavior _behavior, int _favorabilityScore, UnitBase _source, UnitBase _target, int _extraCorrectScore)
     {
-        bool flag = _source == _target;
+        bool isSelf = _source == _target;
         bool result;
-        if (flag)
+        if (isSelf)
         {
             result = false;
         }
         else
         {
-            bool flag2 = _source.unitLinker.socialBehaviorStopCounterDict.GetValueOrDefault(_behavior) > 0;
-            if (flag2)
+            bool isStopped = _source.unitLinker.socialBehaviorStopCounterDict.GetValueOrDefault(_behavior) > 0;
+            if (isStopped)
             {
                 result = false;
             }
@@ -563,8 +563,8 @@ public class SocialBehaviorHandler : IUnitBehaviorHandler
                 float num = 0f;
                 num += (float)_extraCorrectScore;
                 num += (float)this.GetExtraCorrectScore(_source, _target, _behavior);
-                bool flag3 = _source.unitLinker.socialBehaviorHandler != null && _target.unitLinker.socialBehaviorHandler != null;
-                if (flag3)
+                bool bothHaveHandlers = _source.unitLinker.socialBehaviorHandler != null && _target.unitLinker.socialBehaviorHandler != null;
+                if (bothHaveHandlers)
                 {
                     // The social-score corrections apply only when both sides have a handler,
                     // since the target's handler is used in the second term.
@@ -638,107 +638,107 @@ public class SocialBehaviorHandler : IUnitBehaviorHandler
         UnitBasicType unitBasicType = this.holder.unitLinker.GetUnitBasicType();
         // Being married counts only when the unit has no society, or when its society's
         // multi-couple counter for this gender is negative.
-        float num = (float)((this.holder.unitLinker.IsMarried() && (society == null || society.societyLinker.multiplyCoupleCounterDict.GetValueOrDefault(this.holder.Gender) < 0)) ? 1 : 0) * _correctMultiply.marriedMultiply;
-        float num2 = (float)(SocialBehaviorHandler.RelationshipListHasTarget(this.coupleRelationships, _target) ? 1 : 0) * _correctMultiply.coupleMultiply;
+        float marriedScore = (float)((this.holder.unitLinker.IsMarried() && (society == null || society.societyLinker.multiplyCoupleCounterDict.GetValueOrDefault(this.holder.Gender) < 0)) ? 1 : 0) * _correctMultiply.marriedMultiply;
+        float coupleScore = (float)(SocialBehaviorHandler.RelationshipListHasTarget(this.coupleRelationships, _target) ? 1 : 0) * _correctMultiply.coupleMultiply;
         AnimalHandler animalHandler = this.holder.unitLinker.animalHandler;
-        float num3 = (float)((animalHandler != null && animalHandler.IsPregnancy) ? 1 : 0) * _correctMultiply.pregnancyMultiply;
+        float pregnancyScore = (float)((animalHandler != null && animalHandler.IsPregnancy) ? 1 : 0) * _correctMultiply.pregnancyMultiply;
         // The homeless term needs a family with no house. A unit without any family never counts
         // as homeless.
-        float num4 = (float)((family != null && family.House == null) ? 1 : 0) * _correctMultiply.homelessMultiply;
-        float num5 = (float)((this.childRelationships.Count > 0) ? 1 : 0) * _correctMultiply.haveChildMultiply;
-        float num6 = 0f;
-        bool flag = family != null && society != null;
-        if (flag)
+        float homelessScore = (float)((family != null && family.House == null) ? 1 : 0) * _correctMultiply.homelessMultiply;
+        float haveChildScore = (float)((this.childRelationships.Count > 0) ? 1 : 0) * _correctMultiply.haveChildMultiply;
+        float wealthScore = 0f;
+        bool hasFamilyAndSociety = family != null && society != null;
+        if (hasFamilyAndSociety)
         {
             Config_Wealth wealthConfig = family.wealthConfig;
-            foreach (SerializableKeyValue<Config_Wealth, float> serializableKeyValue in _correctMultiply.wealthMultiplys)
+            foreach (SerializableKeyValue<Config_Wealth, float> wealthEntry in _correctMultiply.wealthMultiplys)
             {
-                bool flag2 = wealthConfig == serializableKeyValue.key;
-                if (flag2)
+                bool isWealthMatch = wealthConfig == wealthEntry.key;
+                if (isWealthMatch)
                 {
-                    num6 += serializableKeyValue.value;
+                    wealthScore += wealthEntry.value;
                 }
             }
         }
-        float num7 = 0f;
-        bool flag3 = _correctMultiply.charmMultiplys.Count > 0;
-        if (flag3)
+        float charmScore = 0f;
+        bool hasCharmMultiplys = _correctMultiply.charmMultiplys.Count > 0;
+        if (hasCharmMultiplys)
         {
             Config_Charm charmConfig = attributeHandler.CharmConfig;
-            foreach (SerializableKeyValue<Config_Charm, float> serializableKeyValue2 in _correctMultiply.charmMultiplys)
+            foreach (SerializableKeyValue<Config_Charm, float> charmEntry in _correctMultiply.charmMultiplys)
             {
-                bool flag4 = charmConfig == serializableKeyValue2.key;
-                if (flag4)
+                bool isCharmMatch = charmConfig == charmEntry.key;
+                if (isCharmMatch)
                 {
-                    num7 += serializableKeyValue2.value;
+                    charmScore += charmEntry.value;
                 }
             }
         }
-        float num8 = 0f;
-        bool flag5 = _correctMultiply.hungryMultiplys.Count > 0;
-        if (flag5)
+        float hungryScore = 0f;
+        bool hasHungryMultiplys = _correctMultiply.hungryMultiplys.Count > 0;
+        if (hasHungryMultiplys)
         {
             Config_Hungry hungryConfig = attributeHandler.HungryConfig;
-            foreach (SerializableKeyValue<Config_Hungry, float> serializableKeyValue3 in _correctMultiply.hungryMultiplys)
+            foreach (SerializableKeyValue<Config_Hungry, float> hungryEntry in _correctMultiply.hungryMultiplys)
             {
-                bool flag6 = hungryConfig == serializableKeyValue3.key;
-                if (flag6)
+                bool isHungryMatch = hungryConfig == hungryEntry.key;
+                if (isHungryMatch)
                 {
-                    num8 += serializableKeyValue3.value;
+                    hungryScore += hungryEntry.value;
                 }
             }
         }
-        float num9 = 0f;
-        bool flag7 = _isIgnoreAge;
-        if (!flag7)
+        float ageScore = 0f;
+        bool isAgeIgnored = _isIgnoreAge;
+        if (!isAgeIgnored)
         {
-            bool flag8 = _correctMultiply.ageMultiplys.Count > 0;
-            if (flag8)
+            bool hasAgeMultiplys = _correctMultiply.ageMultiplys.Count > 0;
+            if (hasAgeMultiplys)
             {
                 Config_Age currentAge = attributeHandler.CurrentAge;
-                foreach (SerializableKeyValue<Config_Age, float> serializableKeyValue4 in _correctMultiply.ageMultiplys)
+                foreach (SerializableKeyValue<Config_Age, float> ageEntry in _correctMultiply.ageMultiplys)
                 {
-                    bool flag9 = currentAge == serializableKeyValue4.key;
-                    if (flag9)
+                    bool isAgeMatch = currentAge == ageEntry.key;
+                    if (isAgeMatch)
                     {
-                        num9 += serializableKeyValue4.value;
+                        ageScore += ageEntry.value;
                     }
                 }
             }
         }
-        float num10 = 0f;
-        bool flag10 = _correctMultiply.happinessMultiplys.Count > 0;
-        if (flag10)
+        float happinessScore = 0f;
+        bool hasHappinessMultiplys = _correctMultiply.happinessMultiplys.Count > 0;
+        if (hasHappinessMultiplys)
         {
             Config_Happiness happinessConfig = attributeHandler.HappinessConfig;
-            foreach (SerializableKeyValue<Config_Happiness, float> serializableKeyValue5 in _correctMultiply.happinessMultiplys)
+            foreach (SerializableKeyValue<Config_Happiness, float> happinessEntry in _correctMultiply.happinessMultiplys)
             {
-                bool flag11 = happinessConfig == serializableKeyValue5.key;
-                if (flag11)
+                bool isHappinessMatch = happinessConfig == happinessEntry.key;
+                if (isHappinessMatch)
                 {
-                    num10 += serializableKeyValue5.value;
+                    happinessScore += happinessEntry.value;
                 }
             }
         }
         // The pregnancy-pair check uses this unit's society, not the target's, when it decides
         // whether the homosex pairs apply.
-        float num11 = SocialBehaviorHandler.IsPregnancyPair(society, this.holder.Gender, _target.Gender) ? _correctMultiply.pregnancyPairMultiply : _correctMultiply.notPregnancyPairMultiply;
-        float num12 = (float)((!SocialBehaviorHandler.RelationshipListHasTarget(this.parentRelationships, _target) && !SocialBehaviorHandler.RelationshipListHasTarget(this.childRelationships, _target)) ? 0 : 1) * _correctMultiply.sameBloodMultiply;
-        float num13 = (float)((unitBasicType != _target.unitLinker.GetUnitBasicType()) ? 1 : 0) * _correctMultiply.differentUnitTypeMultiply;
-        float num14 = 0f;
-        bool flag12 = _correctMultiply.unitBasicTypeMultiplys.Count > 0;
-        if (flag12)
+        float pregnancyPairScore = SocialBehaviorHandler.IsPregnancyPair(society, this.holder.Gender, _target.Gender) ? _correctMultiply.pregnancyPairMultiply : _correctMultiply.notPregnancyPairMultiply;
+        float sameBloodScore = (float)((!SocialBehaviorHandler.RelationshipListHasTarget(this.parentRelationships, _target) && !SocialBehaviorHandler.RelationshipListHasTarget(this.childRelationships, _target)) ? 0 : 1) * _correctMultiply.sameBloodMultiply;
+        float differentUnitTypeScore = (float)((unitBasicType != _target.unitLinker.GetUnitBasicType()) ? 1 : 0) * _correctMultiply.differentUnitTypeMultiply;
+        float unitBasicTypeScore = 0f;
+        bool hasUnitBasicTypeMultiplys = _correctMultiply.unitBasicTypeMultiplys.Count > 0;
+        if (hasUnitBasicTypeMultiplys)
         {
-            foreach (SerializableKeyValue<UnitBasicType, float> serializableKeyValue6 in _correctMultiply.unitBasicTypeMultiplys)
+            foreach (SerializableKeyValue<UnitBasicType, float> unitBasicTypeEntry in _correctMultiply.unitBasicTypeMultiplys)
             {
-                bool flag13 = unitBasicType == serializableKeyValue6.key;
-                if (flag13)
+                bool isUnitBasicTypeMatch = unitBasicType == unitBasicTypeEntry.key;
+                if (isUnitBasicTypeMatch)
                 {
-                    num14 += serializableKeyValue6.value;
+                    unitBasicTypeScore += unitBasicTypeEntry.value;
                 }
             }
         }
-        return num + num2 + num3 + num4 + num5 + num6 + num7 + num8 + num9 + num10 + num11 + num12 + num13 + num14;
+        return marriedScore + coupleScore + pregnancyScore + homelessScore + haveChildScore + wealthScore + charmScore + hungryScore + ageScore + happinessScore + pregnancyPairScore + sameBloodScore + differentUnitTypeScore + unitBasicTypeScore;
     }
 
     /// <summary>
@@ -751,8 +751,8 @@ public class SocialBehaviorHandler : IUnitBehaviorHandler
         {
             foreach (PregnancyPair pregnancyPair in _pregnancyPairs)
             {
-                bool flag = (pregnancyPair.gender1 == _gender1 && pregnancyPair.gender2 == _gender2) || (pregnancyPair.gender1 == _gender2 && pregnancyPair.gender2 == _gender1);
-                if (flag)
+                bool isMatchingPair = (pregnancyPair.gender1 == _gender1 && pregnancyPair.gender2 == _gender2) || (pregnancyPair.gender1 == _gender2 && pregnancyPair.gender2 == _gender1);
+                if (isMatchingPair)
                 {
                     return true;
                 }
@@ -760,16 +760,16 @@ public class SocialBehaviorHandler : IUnitBehaviorHandler
             return false;
         };
         Config_Level levelConfig = Config_Level.I;
-        bool flag2 = func(levelConfig.pregnancyPairs);
+        bool isNormalPair = func(levelConfig.pregnancyPairs);
         bool result;
-        if (flag2)
+        if (isNormalPair)
         {
             result = true;
         }
         else
         {
-            bool flag3 = _society != null && _society.societyLinker.homosexCounter > 0 && func(levelConfig.homosexPregnancyPairs);
-            result = flag3;
+            bool isHomosexPair = _society != null && _society.societyLinker.homosexCounter > 0 && func(levelConfig.homosexPregnancyPairs);
+            result = isHomosexPair;
         }
         return result;
     }
@@ -784,8 +784,8 @@ public class SocialBehaviorHandler : IUnitBehaviorHandler
         ValueTuple<Config_SocialBehavior, UnitBase, float> item = new ValueTuple<Config_SocialBehavior, UnitBase, float>(_behavior, _target, Level.I.hourTime);
         // The history is a ring of the last 10 records, so the oldest record is dropped before the
         // new one is added.
-        bool flag = this.socialHistories.Count >= 10;
-        if (flag)
+        bool isHistoryFull = this.socialHistories.Count >= 10;
+        if (isHistoryFull)
         {
             this.socialHistories.RemoveAt(0);
         }
@@ -803,71 +803,71 @@ public class SocialBehaviorHandler : IUnitBehaviorHandler
         // use of this behaviour, but never drops below 1 before rounding. Example: value -10, a
         // modifier that returns 10, discount 0.8 and 2 prior uses give -max(1, 10*0.64) = -6.4,
         // which rounds to -6. Even with value 0 the result is +1, because the floor applies.
-        int num = Mathf.RoundToInt(Mathf.Sign((float)_behavior.intimacyModifyValue) * Mathf.Max(1f, valueModifier.Modify((float)Mathf.Abs(_behavior.intimacyModifyValue)) * Mathf.Pow(Config_Level.I.behaviorDiscontForAllRatio, (float)valueOrDefault)));
+        int intimacyChange = Mathf.RoundToInt(Mathf.Sign((float)_behavior.intimacyModifyValue) * Mathf.Max(1f, valueModifier.Modify((float)Mathf.Abs(_behavior.intimacyModifyValue)) * Mathf.Pow(Config_Level.I.behaviorDiscontForAllRatio, (float)valueOrDefault)));
         // A stop counter on either side zeroes the intimacy change; mood and the other effects
         // still apply.
-        bool flag2 = this.holder.unitLinker.stopIntimacyModifyCounter > 0 || _target.unitLinker.stopIntimacyModifyCounter > 0;
-        if (flag2)
+        bool isIntimacyModifyStopped = this.holder.unitLinker.stopIntimacyModifyCounter > 0 || _target.unitLinker.stopIntimacyModifyCounter > 0;
+        if (isIntimacyModifyStopped)
         {
-            num = 0;
+            intimacyChange = 0;
         }
-        orCreateRelationship.ModifyCultivateIntimacy(num);
+        orCreateRelationship.ModifyCultivateIntimacy(intimacyChange);
         _target.unitLinker.socialBehaviorHandler.MoodValueModify(this.holder, valueModifier.Modify(_behavior.moodModifyValue), false);
-        Society society = this.holder.unitLinker.GetSociety();
-        Society society2 = _target.unitLinker.GetSociety();
+        Society holderSociety = this.holder.unitLinker.GetSociety();
+        Society targetSociety = _target.unitLinker.GetSociety();
         // Different societies shift their mutual intimacy by the raw behaviour value, without the
         // charm modifier or the repeat discount.
-        bool flag3 = society != null && society2 != null && society2 != society;
-        if (flag3)
+        bool isDifferentSociety = holderSociety != null && targetSociety != null && targetSociety != holderSociety;
+        if (isDifferentSociety)
         {
-            society2.ModifyIntimacy(society, (float)_behavior.intimacyModifyValue * Config_Level.I.societySocialEffectRatio);
+            targetSociety.ModifyIntimacy(holderSociety, (float)_behavior.intimacyModifyValue * Config_Level.I.societySocialEffectRatio);
         }
         UnitBasicType unitBasicType = _target.unitLinker.GetUnitBasicType();
         // Onlookers react only when the target is one of these unit kinds. Onlookers within grid
         // range 1 of the target get half of the behaviour's mood change aimed at the holder.
-        bool flag4 = _behavior.isMoodEffectRange && (UnitBasicType.Human | UnitBasicType.Beast | UnitBasicType.Building | UnitBasicType.Derivant | UnitBasicType.Backup_Animal_0 | UnitBasicType.Backup_Animal_1 | UnitBasicType.Backup_Animal_2).HasFlag(unitBasicType);
-        if (flag4)
+        bool affectsOnlookers = _behavior.isMoodEffectRange && (UnitBasicType.Human | UnitBasicType.Beast | UnitBasicType.Building | UnitBasicType.Derivant | UnitBasicType.Backup_Animal_0 | UnitBasicType.Backup_Animal_1 | UnitBasicType.Backup_Animal_2).HasFlag(unitBasicType);
+        if (affectsOnlookers)
         {
-            float num2 = _behavior.moodModifyValue * 0.5f;
-            bool flag5 = _target is Human || _target is Beast;
-            bool flag6 = _target is Building;
+            float onlookerMoodChange = _behavior.moodModifyValue * 0.5f;
+            bool isTargetCreature = _target is Human || _target is Beast;
+            bool isTargetBuilding = _target is Building;
             foreach (UnitBase unitBase in Map.I.GetGridUnits(_target.World, UnitBasicType.Human | UnitBasicType.Beast | UnitBasicType.Derivant | UnitBasicType.Backup_Animal_0 | UnitBasicType.Backup_Animal_1 | UnitBasicType.Backup_Animal_2, _target.PivotPos, 1))
             {
-                bool flag7 = unitBase == _target || unitBase == this.holder;
-                if (!flag7)
+                bool isParticipant = unitBase == _target || unitBase == this.holder;
+                if (!isParticipant)
                 {
                     SocialBehaviorHandler socialBehaviorHandler = unitBase.unitLinker.socialBehaviorHandler;
-                    bool flag8 = false;
-                    if (flag5)
+                    bool shouldReact = false;
+                    if (isTargetCreature)
                     {
                         // When the target is a creature, an onlooker reacts only if its blended
                         // intimacy toward the target is positive and at least 2 above its intimacy
                         // toward the holder.
-                        int score = (socialBehaviorHandler != null) ? socialBehaviorHandler.GetCombinedIntimacyConfig(_target).score : 0;
-                        bool flag9 = score > 0;
-                        if (flag9)
+                        int intimacyToTarget = (socialBehaviorHandler != null) ? socialBehaviorHandler.GetCombinedIntimacyConfig(_target).score : 0;
+                        bool likesTarget = intimacyToTarget > 0;
+                        if (likesTarget)
                         {
-                            int score2 = socialBehaviorHandler.GetCombinedIntimacyConfig(this.holder).score;
-                            flag8 = (score - score2 >= 2);
+                            int intimacyToHolder = socialBehaviorHandler.GetCombinedIntimacyConfig(this.holder).score;
+                            shouldReact = (intimacyToTarget - intimacyToHolder >= 2);
                         }
                     }
                     else
                     {
-                        bool flag10 = flag6;
-                        if (flag10)
+                        bool checksBuildingSociety = isTargetBuilding;
+                        if (checksBuildingSociety)
                         {
-                            Society society3 = unitBase.Society;
+                            Society onlookerSociety = unitBase.Society;
                             // When the target is a building, members of the building's society
                             // react only when the holder belongs to a different society.
-                            flag8 = (society3 != null && _target.Society == society3 && this.holder.Society != society3);
+                            shouldReact = (onlookerSociety != null && _target.Society == onlookerSociety && this.holder.Society != onlookerSociety);
                         }
                     }
                     // An onlooker with no social handler is skipped here. On the creature path such
                     // an onlooker has already scored 0 above.
-                    flag8 = (flag8 && socialBehaviorHandler != null);
-                    if (flag8)
+                    shouldReact = (shouldReact && socialBehaviorHandler != null);
+                    if (shouldReact)
                     {
-                        socialBehaviorHandler.MoodValueModify(this.holder, num2, false);
+                        socialBehaviorHandler.MoodValueModify(this.holder, onlookerMoodChange, false);
                     }
                 }
             }
@@ -877,19 +877,19 @@ public class SocialBehaviorHandler : IUnitBehaviorHandler
             foreach (KeyValuePair<UnitBase, Relationship> keyValuePair in _target.unitLinker.socialBehaviorHandler.relationshipDict)
             {
                 UnitBase key = keyValuePair.Key;
-                bool flag11 = key == _target || key == this.holder;
-                if (!flag11)
+                bool isParticipant = key == _target || key == this.holder;
+                if (!isParticipant)
                 {
-                    SocialBehaviorHandler socialBehaviorHandler2 = key.unitLinker.socialBehaviorHandler;
-                    int? num3 = (socialBehaviorHandler2 != null) ? socialBehaviorHandler2.GetIntimacyConfig(_target)?.score : null;
-                    bool flag12 = num3 >= 4;
-                    if (flag12)
+                    SocialBehaviorHandler acquaintanceHandler = key.unitLinker.socialBehaviorHandler;
+                    int? acquaintanceIntimacy = (acquaintanceHandler != null) ? acquaintanceHandler.GetIntimacyConfig(_target)?.score : null;
+                    bool isCloseToTarget = acquaintanceIntimacy >= 4;
+                    if (isCloseToTarget)
                     {
-                        num3 = ((socialBehaviorHandler2 != null) ? socialBehaviorHandler2.GetIntimacyConfig(this.holder)?.score : null);
-                        bool flag13 = num3.Value >= 2;
-                        if (flag13)
+                        acquaintanceIntimacy = ((acquaintanceHandler != null) ? acquaintanceHandler.GetIntimacyConfig(this.holder)?.score : null);
+                        bool isCloseToHolder = acquaintanceIntimacy.Value >= 2;
+                        if (isCloseToHolder)
                         {
-                            socialBehaviorHandler2.MoodValueModify(this.holder, num2, false);
+                            acquaintanceHandler.MoodValueModify(this.holder, onlookerMoodChange, false);
                         }
                     }
                 }
@@ -901,8 +901,8 @@ public class SocialBehaviorHandler : IUnitBehaviorHandler
         _target.AttributeHandler.RawAttributeModify(AttributeType.Happiness, _behavior.happinessEffectToTarget, AttributeModifySourceType.SocialBehavior);
         // Faith is passed on only between two humans, when the holder has a faith, and with the
         // behaviour's probability.
-        bool flag14 = this.holder is Human && _target is Human && !this.holder.AttributeHandler.IsEmptyFaith && RandomExtend.Random(Level.I.levelRandom, _behavior.devotionTransmitProb);
-        if (flag14)
+        bool transmitsFaith = this.holder is Human && _target is Human && !this.holder.AttributeHandler.IsEmptyFaith && RandomExtend.Random(Level.I.levelRandom, _behavior.devotionTransmitProb);
+        if (transmitsFaith)
         {
             Config_FaithDevotion faithDevotionConfig = this.holder.AttributeHandler.GetFaithDevotionConfig(this.holder.AttributeHandler.currentFaith);
             _target.AttributeHandler.ModifyFaithDevotion(this.holder.AttributeHandler.currentFaith, faithDevotionConfig.socialTransmitValue, false);
@@ -926,21 +926,21 @@ public class SocialBehaviorHandler : IUnitBehaviorHandler
         }
         else
         {
-            LocalizeText text2 = Config_LocalizedText.I.logTo.Text;
-            text2.AddSubText("Target", _target.DisplayName);
-            text2.AddSubText("Behavior", _behavior.DisplayName);
-            AnimalHandler animalHandler2 = this.holder.unitLinker.animalHandler;
-            if (animalHandler2 != null)
+            LocalizeText toLogText = Config_LocalizedText.I.logTo.Text;
+            toLogText.AddSubText("Target", _target.DisplayName);
+            toLogText.AddSubText("Behavior", _behavior.DisplayName);
+            AnimalHandler holderAnimalHandler = this.holder.unitLinker.animalHandler;
+            if (holderAnimalHandler != null)
             {
-                animalHandler2.LogEvent(text2);
+                holderAnimalHandler.LogEvent(toLogText);
             }
-            LocalizeText text3 = Config_LocalizedText.I.logBe.Text;
-            text3.AddSubText("Target", this.holder.DisplayName);
-            text3.AddSubText("Behavior", _behavior.DisplayName);
-            AnimalHandler animalHandler3 = _target.unitLinker.animalHandler;
-            if (animalHandler3 != null)
+            LocalizeText beLogText = Config_LocalizedText.I.logBe.Text;
+            beLogText.AddSubText("Target", this.holder.DisplayName);
+            beLogText.AddSubText("Behavior", _behavior.DisplayName);
+            AnimalHandler targetAnimalHandler = _target.unitLinker.animalHandler;
+            if (targetAnimalHandler != null)
             {
-                animalHandler3.LogEvent(text3);
+                targetAnimalHandler.LogEvent(beLogText);
             }
         }
     }
@@ -959,105 +959,105 @@ public class SocialBehaviorHandler : IUnitBehaviorHandler
         {
             return _unit.Society == null || _unit.Society.societyLinker.multiplyCoupleCounterDict.GetValueOrDefault(_unit.Gender) <= 0;
         }
-        bool flag = _behavior.specialFunc != SocialBehaviorSpecialFunc.Marry;
-        if (!flag)
+        bool isNotMarry = _behavior.specialFunc != SocialBehaviorSpecialFunc.Marry;
+        if (!isNotMarry)
         {
             Family family = this.holder.unitLinker.GetFamily();
-            Family family2 = _target.unitLinker.GetFamily();
-            bool flag2 = ShooldDivorce(this.holder);
-            if (flag2)
+            Family targetFamily = _target.unitLinker.GetFamily();
+            bool holderMustDivorce = ShooldDivorce(this.holder);
+            if (holderMustDivorce)
             {
                 List<Relationship> coupleRelationships = this.holder.unitLinker.socialBehaviorHandler.coupleRelationships;
-                bool flag3 = ((coupleRelationships != null) ? coupleRelationships.ToArray() : null) != null;
-                if (flag3)
+                bool hasHolderCouples = ((coupleRelationships != null) ? coupleRelationships.ToArray() : null) != null;
+                if (hasHolderCouples)
                 {
-                    List<Relationship> coupleRelationships2 = this.holder.unitLinker.socialBehaviorHandler.coupleRelationships;
+                    List<Relationship> holderCouples = this.holder.unitLinker.socialBehaviorHandler.coupleRelationships;
                     // The list is iterated over an array copy, because RemoveSpecialRelationship
                     // changes coupleRelationships during the loop.
-                    Relationship[] ar = (coupleRelationships2 != null) ? coupleRelationships2.ToArray() : null;
+                    Relationship[] holderCouplesCopy = (holderCouples != null) ? holderCouples.ToArray() : null;
                     int i = 0;
-                    int ib = ar.Length;
-                    while (i < ib)
+                    int holderCoupleCount = holderCouplesCopy.Length;
+                    while (i < holderCoupleCount)
                     {
-                        Relationship relationship = ar[i];
-                        LocalizeText text = Config_LocalizedText.I.logDivorceWith.Text;
-                        text.AddSubText("0", relationship.target.DisplayName);
-                        AnimalHandler animalHandler = this.holder.unitLinker.animalHandler;
-                        if (animalHandler != null)
+                        Relationship holderCouple = holderCouplesCopy[i];
+                        LocalizeText holderDivorceText = Config_LocalizedText.I.logDivorceWith.Text;
+                        holderDivorceText.AddSubText("0", holderCouple.target.DisplayName);
+                        AnimalHandler holderAnimalHandler = this.holder.unitLinker.animalHandler;
+                        if (holderAnimalHandler != null)
                         {
-                            animalHandler.LogEvent(text);
+                            holderAnimalHandler.LogEvent(holderDivorceText);
                         }
-                        LocalizeText text2 = Config_LocalizedText.I.logBeDivorce.Text;
-                        text2.AddSubText("0", this.holder.DisplayName);
-                        AnimalHandler animalHandler2 = relationship.target.unitLinker.animalHandler;
-                        if (animalHandler2 != null)
+                        LocalizeText spouseDivorceText = Config_LocalizedText.I.logBeDivorce.Text;
+                        spouseDivorceText.AddSubText("0", this.holder.DisplayName);
+                        AnimalHandler spouseAnimalHandler = holderCouple.target.unitLinker.animalHandler;
+                        if (spouseAnimalHandler != null)
                         {
-                            animalHandler2.LogEvent(text2);
+                            spouseAnimalHandler.LogEvent(spouseDivorceText);
                         }
-                        relationship.target.unitLinker.RemoveSpecialRelationship(this.holder, SpecialRelationship.Couple);
-                        this.holder.unitLinker.RemoveSpecialRelationship(relationship.target, SpecialRelationship.Couple);
-                        this.holder.unitLinker.Invoke<UnitBase>(UnitEventType.Divorce, relationship.target);
-                        relationship.target.unitLinker.Invoke<UnitBase>(UnitEventType.Divorce, this.holder);
+                        holderCouple.target.unitLinker.RemoveSpecialRelationship(this.holder, SpecialRelationship.Couple);
+                        this.holder.unitLinker.RemoveSpecialRelationship(holderCouple.target, SpecialRelationship.Couple);
+                        this.holder.unitLinker.Invoke<UnitBase>(UnitEventType.Divorce, holderCouple.target);
+                        holderCouple.target.unitLinker.Invoke<UnitBase>(UnitEventType.Divorce, this.holder);
                         // A family with more than one living parent is split, and the holder
                         // leaves with the returned members to form a new family. family is
                         // reassigned, so later passes of the loop check the new family.
-                        bool flag4 = family.parents.Where((UnitBase a) => a.LifeStatus != LifeStatus.Dead).Count<UnitBase>() > 1;
-                        if (flag4)
+                        bool hasSeveralLivingParents = family.parents.Where((UnitBase a) => a.LifeStatus != LifeStatus.Dead).Count<UnitBase>() > 1;
+                        if (hasSeveralLivingParents)
                         {
-                            Society society = this.holder.unitLinker.GetSociety();
-                            List<UnitBase> list = family.DivorceLeave(this.holder);
+                            Society holderSociety = this.holder.unitLinker.GetSociety();
+                            List<UnitBase> leavingMembers = family.DivorceLeave(this.holder);
                             family = SocietyControl.CreateFamily(new List<UnitBase>
                             {
                                 this.holder
-                            }, list, society);
+                            }, leavingMembers, holderSociety);
                         }
                         i++;
                     }
                 }
             }
-            bool flag5 = ShooldDivorce(_target);
-            if (flag5)
+            bool targetMustDivorce = ShooldDivorce(_target);
+            if (targetMustDivorce)
             {
-                List<Relationship> coupleRelationships3 = _target.unitLinker.socialBehaviorHandler.coupleRelationships;
-                bool flag6 = ((coupleRelationships3 != null) ? coupleRelationships3.ToArray() : null) != null;
-                if (flag6)
+                List<Relationship> targetCoupleRelationships = _target.unitLinker.socialBehaviorHandler.coupleRelationships;
+                bool hasTargetCouples = ((targetCoupleRelationships != null) ? targetCoupleRelationships.ToArray() : null) != null;
+                if (hasTargetCouples)
                 {
-                    List<Relationship> coupleRelationships4 = _target.unitLinker.socialBehaviorHandler.coupleRelationships;
-                    Relationship[] ar2 = (coupleRelationships4 != null) ? coupleRelationships4.ToArray() : null;
+                    List<Relationship> targetCouples = _target.unitLinker.socialBehaviorHandler.coupleRelationships;
+                    Relationship[] targetCouplesCopy = (targetCouples != null) ? targetCouples.ToArray() : null;
                     int j = 0;
-                    int ib2 = ar2.Length;
-                    while (j < ib2)
+                    int targetCoupleCount = targetCouplesCopy.Length;
+                    while (j < targetCoupleCount)
                     {
-                        Relationship relationship2 = ar2[j];
-                        LocalizeText text3 = Config_LocalizedText.I.logDivorceWith.Text;
-                        text3.AddSubText("0", relationship2.target.DisplayName);
-                        AnimalHandler animalHandler3 = _target.unitLinker.animalHandler;
-                        if (animalHandler3 != null)
+                        Relationship targetCouple = targetCouplesCopy[j];
+                        LocalizeText targetDivorceText = Config_LocalizedText.I.logDivorceWith.Text;
+                        targetDivorceText.AddSubText("0", targetCouple.target.DisplayName);
+                        AnimalHandler targetAnimalHandler = _target.unitLinker.animalHandler;
+                        if (targetAnimalHandler != null)
                         {
-                            animalHandler3.LogEvent(text3);
+                            targetAnimalHandler.LogEvent(targetDivorceText);
                         }
-                        LocalizeText text4 = Config_LocalizedText.I.logBeDivorce.Text;
-                        text4.AddSubText("0", _target.DisplayName);
-                        AnimalHandler animalHandler4 = relationship2.target.unitLinker.animalHandler;
-                        if (animalHandler4 != null)
+                        LocalizeText spouseDivorceText = Config_LocalizedText.I.logBeDivorce.Text;
+                        spouseDivorceText.AddSubText("0", _target.DisplayName);
+                        AnimalHandler spouseAnimalHandler = targetCouple.target.unitLinker.animalHandler;
+                        if (spouseAnimalHandler != null)
                         {
-                            animalHandler4.LogEvent(text4);
+                            spouseAnimalHandler.LogEvent(spouseDivorceText);
                         }
-                        relationship2.target.unitLinker.RemoveSpecialRelationship(_target, SpecialRelationship.Couple);
-                        _target.unitLinker.RemoveSpecialRelationship(relationship2.target, SpecialRelationship.Couple);
+                        targetCouple.target.unitLinker.RemoveSpecialRelationship(_target, SpecialRelationship.Couple);
+                        _target.unitLinker.RemoveSpecialRelationship(targetCouple.target, SpecialRelationship.Couple);
                         // These Divorce events are raised on _target, which is the one divorcing
                         // here.
-                        _target.unitLinker.Invoke<UnitBase>(UnitEventType.Divorce, relationship2.target);
-                        relationship2.target.unitLinker.Invoke<UnitBase>(UnitEventType.Divorce, _target);
-                        bool flag7 = family2.parents.Where((UnitBase a) => a.LifeStatus != LifeStatus.Dead).Count<UnitBase>() > 1;
-                        if (flag7)
+                        _target.unitLinker.Invoke<UnitBase>(UnitEventType.Divorce, targetCouple.target);
+                        targetCouple.target.unitLinker.Invoke<UnitBase>(UnitEventType.Divorce, _target);
+                        bool hasSeveralLivingParents = targetFamily.parents.Where((UnitBase a) => a.LifeStatus != LifeStatus.Dead).Count<UnitBase>() > 1;
+                        if (hasSeveralLivingParents)
                         {
-                            Society society2 = _target.unitLinker.GetSociety();
-                            List<UnitBase> list2 = family2.DivorceLeave(_target);
-                            family2 = SocietyControl.CreateFamily(new List<UnitBase>
+                            Society targetSociety = _target.unitLinker.GetSociety();
+                            List<UnitBase> leavingMembers = targetFamily.DivorceLeave(_target);
+                            targetFamily = SocietyControl.CreateFamily(new List<UnitBase>
                             {
                                 _target
-                            }, list2, society2);
+                            }, leavingMembers, targetSociety);
                         }
                         j++;
                     }
@@ -1067,8 +1067,8 @@ public class SocialBehaviorHandler : IUnitBehaviorHandler
         // If the target has no social handler, the relationship and mood effects are skipped, but
         // the special functions below still run.
         SocialBehaviorHandler socialBehaviorHandler = _target.unitLinker.socialBehaviorHandler;
-        bool flag8 = socialBehaviorHandler != null;
-        if (flag8)
+        bool hasTargetHandler = socialBehaviorHandler != null;
+        if (hasTargetHandler)
         {
             this.EffectSocialRelationship(_target, _behavior);
             bool isTwoWay = _behavior.isTwoWay;
@@ -1080,32 +1080,32 @@ public class SocialBehaviorHandler : IUnitBehaviorHandler
         bool isMoody = _behavior.isMoody;
         if (isMoody)
         {
-            bool flag9 = _target.unitLinker.stopMoodRecoverCounter <= 0;
-            if (flag9)
+            bool settlesHolderMood = _target.unitLinker.stopMoodRecoverCounter <= 0;
+            if (settlesHolderMood)
             {
                 // A moody behaviour settles the mood that prompted it by moving it toward zero. A
                 // target whose mood recovery is stopped keeps the holder's mood toward it
                 // unchanged.
                 this.currentMoodDict.MoveToZero(_target, _behavior.moodRecoverValue);
             }
-            bool flag10 = socialBehaviorHandler != null && _behavior.isTwoWay && this.holder.unitLinker.stopMoodRecoverCounter <= 0;
-            if (flag10)
+            bool settlesTargetMood = socialBehaviorHandler != null && _behavior.isTwoWay && this.holder.unitLinker.stopMoodRecoverCounter <= 0;
+            if (settlesTargetMood)
             {
                 socialBehaviorHandler.currentMoodDict.MoveToZero(this.holder, _behavior.moodRecoverValue);
             }
         }
         // The "to" entry is also sent to the status line when the player is currently inspecting
         // this unit.
-        bool flag11 = PlayerControl.I.CurrentReadable == this.holder;
-        if (flag11)
+        bool isHolderInspected = PlayerControl.I.CurrentReadable == this.holder;
+        if (isHolderInspected)
         {
-            LocalizeText text5 = Config_LocalizedText.I.logTo.Text;
-            text5.AddSubText("Target", _target.DisplayName);
-            text5.AddSubText("Behavior", _behavior.DisplayName);
-            AnimalHandler animalHandler5 = this.holder.unitLinker.animalHandler;
-            if (animalHandler5 != null)
+            LocalizeText statusText = Config_LocalizedText.I.logTo.Text;
+            statusText.AddSubText("Target", _target.DisplayName);
+            statusText.AddSubText("Behavior", _behavior.DisplayName);
+            AnimalHandler holderAnimalHandler = this.holder.unitLinker.animalHandler;
+            if (holderAnimalHandler != null)
             {
-                animalHandler5.LogStatus(text5);
+                holderAnimalHandler.LogStatus(statusText);
             }
         }
         SocialBehaviorSpecialFunc specialFunc = _behavior.specialFunc;
@@ -1119,10 +1119,10 @@ public class SocialBehaviorHandler : IUnitBehaviorHandler
                         // linked on both sides before the families are combined, and the Marry
                         // events fire last.
                         Family family = this.holder.unitLinker.GetFamily();
-                        Family family2 = _target.unitLinker.GetFamily();
+                        Family targetFamily = _target.unitLinker.GetFamily();
                         this.holder.unitLinker.AddSpecialRelationship(_target, SpecialRelationship.Couple);
                         _target.unitLinker.AddSpecialRelationship(this.holder, SpecialRelationship.Couple);
-                        family.MarryCombine(family2);
+                        family.MarryCombine(targetFamily);
                         this.holder.unitLinker.Invoke<UnitBase>(UnitEventType.Marry, _target);
                         _target.unitLinker.Invoke<UnitBase>(UnitEventType.Marry, this.holder);
                         break;
@@ -1130,9 +1130,9 @@ public class SocialBehaviorHandler : IUnitBehaviorHandler
                 case SocialBehaviorSpecialFunc.Attack:
                     {
                         AttackBehaviorData attackBehaviorData = this.holder.unitLinker.AttackBehaviorData;
-                        List<UnitBase> list3 = new List<UnitBase>();
-                        list3.Add(_target);
-                        List<UnitBase> _damageUnits = list3;
+                        List<UnitBase> initialDamageUnits = new List<UnitBase>();
+                        initialDamageUnits.Add(_target);
+                        List<UnitBase> _damageUnits = initialDamageUnits;
                         bool aoe = attackBehaviorData.aoe;
                         if (aoe)
                         {
@@ -1147,21 +1147,21 @@ public class SocialBehaviorHandler : IUnitBehaviorHandler
                         // The holder gets a push toward the target after forceDelay, with force
                         // scaled by AttackBehaviorData.force.
                         InvokeActionControl.I.Invoke(attackBehaviorData.forceDelay, InvokeAction.CreateAddForceAction(this.holder, (_target.unitLinker.GetDetailPos() - this.holder.unitLinker.GetDetailPos()).normalized * attackBehaviorData.force));
-                        bool flag12 = _target.Society != null;
-                        if (flag12)
+                        bool hasTargetSociety = _target.Society != null;
+                        if (hasTargetSociety)
                         {
                             Beast beast = this.holder as Beast;
                             // Beasts that are not hunt targets raise the attacked society's
                             // beast-attack count.
-                            bool flag13 = beast != null && !beast.config.isHuntTarget;
-                            if (flag13)
+                            bool isNonHuntBeast = beast != null && !beast.config.isHuntTarget;
+                            if (isNonHuntBeast)
                             {
                                 _target.Society.beastAttackCount++;
                             }
                             // An attacker from another society with a different faith is added to
                             // the society's guard units. Attackers without a society also qualify.
-                            bool flag14 = this.holder.Society != _target.Society && this.holder.AttributeHandler.currentFaith != _target.Society.currentFaith;
-                            if (flag14)
+                            bool isForeignFaithAttacker = this.holder.Society != _target.Society && this.holder.AttributeHandler.currentFaith != _target.Society.currentFaith;
+                            if (isForeignFaithAttacker)
                             {
                                 _target.Society.guardUnits.Add(this.holder);
                             }
@@ -1177,27 +1177,27 @@ public class SocialBehaviorHandler : IUnitBehaviorHandler
                                     // damage is applied when the shoot animation event fires plus
                                     // that flight time.
                                     float duration = 0.1f * magnitude;
-                                    ValueTuple<float, float> valueTuple = this.holder.unitLinker.unitViewHandler.TriggerAnimEvent(AnimEventType.Shoot, InvokeAction.CreateViewAction(delegate ()
+                                    ValueTuple<float, float> shootEventTiming = this.holder.unitLinker.unitViewHandler.TriggerAnimEvent(AnimEventType.Shoot, InvokeAction.CreateViewAction(delegate ()
                                     {
                                         ObjectPoolManager.Instance.Get<Transform>(Art_Level.I.arrowPrefab, true).OnEnable(delegate (Transform _arrow)
                                         {
                                             Vector3 startPos = this.holder.ViewPos;
                                             _arrow.position = startPos;
-                                            float value3 = 0f;
+                                            float progress = 0f;
                                             DOTween.To(delegate ()
                                             {
-                                                return value3;
+                                                return progress;
                                             }, delegate (float a)
                                             {
-                                                value3 = a;
-                                                bool flag17 = _target != null;
-                                                if (flag17)
+                                                progress = a;
+                                                bool isTargetPresent = _target != null;
+                                                if (isTargetPresent)
                                                 {
                                                     _arrow.rotation = Quaternion.FromToRotation(Vector3.right, _target.ViewPos - _arrow.position);
                                                     // The arc peaks 2 units above the straight line at
                                                     // mid-flight: at value 0.5 the offset is 2*(1-|0|) =
                                                     // 2, and at 0 or 1 it is 0.
-                                                    _arrow.position = Vector3.Lerp(startPos, _target.ViewPos, value3) + Vector3.up * 2f * (1f - Mathf.Abs(value3 * 2f - 1f));
+                                                    _arrow.position = Vector3.Lerp(startPos, _target.ViewPos, progress) + Vector3.up * 2f * (1f - Mathf.Abs(progress * 2f - 1f));
                                                 }
                                             }, 1f, duration).SetUpdate(UpdateType.Manual).SetEase(Ease.Linear).OnComplete(delegate
                                             {
@@ -1205,33 +1205,33 @@ public class SocialBehaviorHandler : IUnitBehaviorHandler
                                             });
                                         });
                                     }), 1f);
-                                    InvokeActionControl.I.Invoke(duration + valueTuple.Item1, InvokeAction.CreateAttackAction(this.holder, _damageUnits, this.holder.unitLinker.GetDamage().finial));
+                                    InvokeActionControl.I.Invoke(duration + shootEventTiming.Item1, InvokeAction.CreateAttackAction(this.holder, _damageUnits, this.holder.unitLinker.GetDamage().finial));
                                     break;
                                 }
                             case AttackBehaviorView.ShootBullet:
                                 {
-                                    float magnitude2 = (this.holder.ViewPos - _target.ViewPos).magnitude;
+                                    float magnitude = (this.holder.ViewPos - _target.ViewPos).magnitude;
                                     // Bullets travel five times faster than arrows and fly
                                     // straight, without an arc.
-                                    float duration = 0.02f * magnitude2;
-                                    ValueTuple<float, float> valueTuple2 = this.holder.unitLinker.unitViewHandler.TriggerAnimEvent(AnimEventType.Shoot, InvokeAction.CreateViewAction(delegate ()
+                                    float duration = 0.02f * magnitude;
+                                    ValueTuple<float, float> shootEventTiming = this.holder.unitLinker.unitViewHandler.TriggerAnimEvent(AnimEventType.Shoot, InvokeAction.CreateViewAction(delegate ()
                                     {
                                         ObjectPoolManager.Instance.Get<Transform>(Art_Level.I.bulletPrefab, true).OnEnable(delegate (Transform _bullet)
                                         {
                                             Vector3 startPos = this.holder.ViewPos;
                                             _bullet.position = startPos;
-                                            float value3 = 0f;
+                                            float progress = 0f;
                                             DOTween.To(delegate ()
                                             {
-                                                return value3;
+                                                return progress;
                                             }, delegate (float a)
                                             {
-                                                value3 = a;
-                                                bool flag17 = _target != null;
-                                                if (flag17)
+                                                progress = a;
+                                                bool isTargetPresent = _target != null;
+                                                if (isTargetPresent)
                                                 {
                                                     _bullet.rotation = Quaternion.FromToRotation(Vector3.right, _target.ViewPos - _bullet.position);
-                                                    _bullet.position = Vector3.Lerp(startPos, _target.ViewPos, value3);
+                                                    _bullet.position = Vector3.Lerp(startPos, _target.ViewPos, progress);
                                                 }
                                             }, 1f, duration).SetUpdate(UpdateType.Manual).SetEase(Ease.Linear).OnComplete(delegate
                                             {
@@ -1239,7 +1239,7 @@ public class SocialBehaviorHandler : IUnitBehaviorHandler
                                             });
                                         });
                                     }), 1f);
-                                    InvokeActionControl.I.Invoke(duration + valueTuple2.Item1, InvokeAction.CreateAttackAction(this.holder, _damageUnits, this.holder.unitLinker.GetDamage().finial));
+                                    InvokeActionControl.I.Invoke(duration + shootEventTiming.Item1, InvokeAction.CreateAttackAction(this.holder, _damageUnits, this.holder.unitLinker.GetDamage().finial));
                                     break;
                                 }
                             default:
@@ -1254,45 +1254,45 @@ public class SocialBehaviorHandler : IUnitBehaviorHandler
         {
             // Each partner whose gender is allowed to carry gets a pregnancy attempt, so both may
             // become pregnant. Either partner is skipped if already pregnant.
-            bool flag15 = SocialBehaviorHandler.IsPregnancyPair(this.holder.Society, this.holder.Gender, _target.Gender);
-            if (flag15)
+            bool isPregnancyPair = SocialBehaviorHandler.IsPregnancyPair(this.holder.Society, this.holder.Gender, _target.Gender);
+            if (isPregnancyPair)
             {
-                List<Config_Gender> list2 = new List<Config_Gender>();
-                list2.AddRange(Config_Level.I.pregnancyGenders);
-                bool flag16 = this.holder.Society != null && this.holder.Society.societyLinker.homosexCounter > 0;
-                if (flag16)
+                List<Config_Gender> carrierGenders = new List<Config_Gender>();
+                carrierGenders.AddRange(Config_Level.I.pregnancyGenders);
+                bool allowsHomosexPregnancy = this.holder.Society != null && this.holder.Society.societyLinker.homosexCounter > 0;
+                if (allowsHomosexPregnancy)
                 {
-                    list2.AddRange(Config_Level.I.homosexPregnancyGenders);
+                    carrierGenders.AddRange(Config_Level.I.homosexPregnancyGenders);
                 }
-                bool flag17 = list2.Contains(this.holder.Gender);
-                if (flag17)
+                bool canHolderCarry = carrierGenders.Contains(this.holder.Gender);
+                if (canHolderCarry)
                 {
-                    AnimalHandler animalHandler6 = this.holder.unitLinker.animalHandler;
+                    AnimalHandler holderAnimalHandler = this.holder.unitLinker.animalHandler;
                     // animalHandler is not null-checked on this path.
-                    bool flag18 = !animalHandler6.IsPregnancy;
-                    if (flag18)
+                    bool isHolderNotPregnant = !holderAnimalHandler.IsPregnancy;
+                    if (isHolderNotPregnant)
                     {
-                        animalHandler6.TryPregnant(_target);
+                        holderAnimalHandler.TryPregnant(_target);
                     }
                 }
-                bool flag19 = list2.Contains(_target.Gender);
-                if (flag19)
+                bool canTargetCarry = carrierGenders.Contains(_target.Gender);
+                if (canTargetCarry)
                 {
-                    AnimalHandler animalHandler7 = _target.unitLinker.animalHandler;
-                    bool flag20 = !animalHandler7.IsPregnancy;
-                    if (flag20)
+                    AnimalHandler targetAnimalHandler = _target.unitLinker.animalHandler;
+                    bool isTargetNotPregnant = !targetAnimalHandler.IsPregnancy;
+                    if (isTargetNotPregnant)
                     {
-                        animalHandler7.TryPregnant(this.holder);
+                        targetAnimalHandler.TryPregnant(this.holder);
                     }
                 }
             }
         }
-        bool flag21 = !_ignoreView;
-        if (flag21)
+        bool showsView = !_ignoreView;
+        if (showsView)
         {
             // Sound
-            bool flag22 = _behavior.sound != null;
-            if (flag22)
+            bool hasSound = _behavior.sound != null;
+            if (hasSound)
             {
                 SoundManager.Instance.PlaySoundEffect(_behavior.sound, false, false, 1f, false, false, false).OnEnable(delegate (SoundSource a)
                 {
@@ -1315,38 +1315,38 @@ public class SocialBehaviorHandler : IUnitBehaviorHandler
     {
         get
         {
-            bool flag = this.currentMoodDict.Count <= 0;
+            bool hasNoMood = this.currentMoodDict.Count <= 0;
             ExecutePriority result;
-            if (flag)
+            if (hasNoMood)
             {
                 result = ExecutePriority.Low;
             }
             else
             {
-                float num = 0f;
+                float strongestMood = 0f;
                 int socialMaxDistance = Config_Level.I.socialMaxDistance;
                 foreach (KeyValuePair<UnitBase, float> keyValuePair in this.currentMoodDict)
                 {
-                    bool flag2 = (keyValuePair.Key.PivotPos - this.holder.PivotPos).CrossDistance() <= socialMaxDistance;
-                    if (flag2)
+                    bool isInRange = (keyValuePair.Key.PivotPos - this.holder.PivotPos).CrossDistance() <= socialMaxDistance;
+                    if (isInRange)
                     {
-                        float num2 = Mathf.Abs(keyValuePair.Value);
-                        bool flag3 = num2 > num;
-                        if (flag3)
+                        float absMood = Mathf.Abs(keyValuePair.Value);
+                        bool isStronger = absMood > strongestMood;
+                        if (isStronger)
                         {
-                            num = num2;
+                            strongestMood = absMood;
                         }
                     }
                 }
-                bool flag4 = num >= 100f;
-                if (flag4)
+                bool isHigh = strongestMood >= 100f;
+                if (isHigh)
                 {
                     result = ExecutePriority.High;
                 }
                 else
                 {
-                    bool flag5 = num >= 75f;
-                    if (flag5)
+                    bool isMiddle = strongestMood >= 75f;
+                    if (isMiddle)
                     {
                         result = ExecutePriority.Middle;
                     }
@@ -1380,8 +1380,8 @@ public class SocialBehaviorHandler : IUnitBehaviorHandler
             for (int j = 0; j < gridUnits.Count; j++)
             {
                 UnitBase unitBase = gridUnits[j];
-                bool flag = unitBase != this.holder;
-                if (flag)
+                bool isOtherUnit = unitBase != this.holder;
+                if (isOtherUnit)
                 {
                     this.rangeUnits.Add(unitBase);
                     this.rangeUnitSet.Add(unitBase);
@@ -1391,14 +1391,14 @@ public class SocialBehaviorHandler : IUnitBehaviorHandler
             foreach (KeyValuePair<UnitBase, float> keyValuePair in this.currentMoodDict)
             {
                 UnitBase key = keyValuePair.Key;
-                bool flag2 = key != null;
-                if (flag2)
+                bool hasUnit = key != null;
+                if (hasUnit)
                 {
-                    bool flag3 = (key.PivotPos - pivotPos).CrossDistance() > socialMaxDistance;
-                    if (!flag3)
+                    bool isOutOfRange = (key.PivotPos - pivotPos).CrossDistance() > socialMaxDistance;
+                    if (!isOutOfRange)
                     {
-                        bool flag4 = !this.rangeUnitSet.Add(key);
-                        if (!flag4)
+                        bool isAlreadyListed = !this.rangeUnitSet.Add(key);
+                        if (!isAlreadyListed)
                         {
                             this.rangeUnits.Add(key);
                         }
@@ -1407,19 +1407,19 @@ public class SocialBehaviorHandler : IUnitBehaviorHandler
             }
             for (int k = 0; k < this.rangeUnits.Count; k++)
             {
-                UnitBase unitBase2 = this.rangeUnits[k];
-                Config_Intimacy intimacyConfig = this.GetIntimacyConfig(unitBase2);
-                float num = Mathf.Abs((float)intimacyConfig.score);
-                bool flag5 = this.currentMoodDict.ContainsKey(unitBase2);
-                if (flag5)
+                UnitBase rangeUnit = this.rangeUnits[k];
+                Config_Intimacy intimacyConfig = this.GetIntimacyConfig(rangeUnit);
+                float priority = Mathf.Abs((float)intimacyConfig.score);
+                bool hasMood = this.currentMoodDict.ContainsKey(rangeUnit);
+                if (hasMood)
                 {
                     // Existing mood entries get a 0.5 bonus, so they win ties against new units of
                     // the same intimacy tier.
-                    num += 0.5f;
+                    priority += 0.5f;
                 }
                 // Candidates are ranked by the absolute intimacy score, so strong dislike counts
                 // as much as strong liking.
-                this.moodCandidates.Add(new ValueTuple<UnitBase, float, float>(unitBase2, num, intimacyConfig.moodChangeEachHour));
+                this.moodCandidates.Add(new ValueTuple<UnitBase, float, float>(rangeUnit, priority, intimacyConfig.moodChangeEachHour));
             }
             this.rangeMoodTargets.Clear();
             for (int l = 0; l < this.moodCandidates.Count; l++)
@@ -1427,24 +1427,24 @@ public class SocialBehaviorHandler : IUnitBehaviorHandler
                 ValueTuple<UnitBase, float, float> valueTuple = this.moodCandidates[l];
                 // Insertion sort into a list of at most 3 entries, sorted by priority. A candidate
                 // that ranks below all 3 is dropped.
-                int num2 = this.rangeMoodTargets.Count;
+                int insertIndex = this.rangeMoodTargets.Count;
                 for (int m = 0; m < this.rangeMoodTargets.Count; m++)
                 {
                     // This compares the candidate's priority against the priority of each kept
                     // entry, computed the same way as above.
-                    bool flag6 = valueTuple.Item2 > Mathf.Abs((float)this.GetIntimacyConfig(this.rangeMoodTargets[m].Item1).score) + (this.currentMoodDict.ContainsKey(this.rangeMoodTargets[m].Item1) ? 0.5f : 0f);
-                    if (flag6)
+                    bool ranksHigher = valueTuple.Item2 > Mathf.Abs((float)this.GetIntimacyConfig(this.rangeMoodTargets[m].Item1).score) + (this.currentMoodDict.ContainsKey(this.rangeMoodTargets[m].Item1) ? 0.5f : 0f);
+                    if (ranksHigher)
                     {
-                        num2 = m;
+                        insertIndex = m;
                         break;
                     }
                 }
-                bool flag7 = num2 < 3;
-                if (flag7)
+                bool fitsInTop = insertIndex < 3;
+                if (fitsInTop)
                 {
-                    this.rangeMoodTargets.Insert(num2, new ValueTuple<UnitBase, float>(valueTuple.Item1, valueTuple.Item3));
-                    bool flag8 = this.rangeMoodTargets.Count > 3;
-                    if (flag8)
+                    this.rangeMoodTargets.Insert(insertIndex, new ValueTuple<UnitBase, float>(valueTuple.Item1, valueTuple.Item3));
+                    bool exceedsMax = this.rangeMoodTargets.Count > 3;
+                    if (exceedsMax)
                     {
                         this.rangeMoodTargets.RemoveAt(3);
                     }
@@ -1460,35 +1460,35 @@ public class SocialBehaviorHandler : IUnitBehaviorHandler
             }
             // Decay per tick is the heal rate times normalActionDuration, even though the ticker
             // fires every longActionDuration.
-            float num = levelConfig.moodHealValueEachHour * levelConfig.normalActionDuration;
+            float moodDecay = levelConfig.moodHealValueEachHour * levelConfig.normalActionDuration;
             for (int j = 0; j < this.tempMoodList.Count; j++)
             {
                 // Decay is skipped toward units whose mood recovery is stopped.
-                bool flag = this.tempMoodList[j].unitLinker.stopMoodRecoverCounter <= 0;
-                if (flag)
+                bool canRecover = this.tempMoodList[j].unitLinker.stopMoodRecoverCounter <= 0;
+                if (canRecover)
                 {
-                    this.currentMoodDict.MoveToZero(this.tempMoodList[j], num);
+                    this.currentMoodDict.MoveToZero(this.tempMoodList[j], moodDecay);
                 }
             }
-            float num2 = levelConfig.normalActionDuration;
+            float moodStepDuration = levelConfig.normalActionDuration;
             for (int k = 0; k < this.rangeMoodTargets.Count; k++)
             {
                 ValueTuple<UnitBase, float> valueTuple = this.rangeMoodTargets[k];
-                bool flag2 = valueTuple.Item1.unitLinker.stopMoodRecoverCounter <= 0;
-                if (flag2)
+                bool canRecover = valueTuple.Item1.unitLinker.stopMoodRecoverCounter <= 0;
+                if (canRecover)
                 {
                     // Each top target pushes mood by its tier's hourly rate times
                     // normalActionDuration, clamped to the mood range. A negative rate builds up
                     // dislike.
-                    this.currentMoodDict.Modify(valueTuple.Item1, valueTuple.Item2 * num2, (float)ConfigTables.I.moodRange.x, (float)ConfigTables.I.moodRange.y);
+                    this.currentMoodDict.Modify(valueTuple.Item1, valueTuple.Item2 * moodStepDuration, (float)ConfigTables.I.moodRange.x, (float)ConfigTables.I.moodRange.y);
                 }
             }
         });
         this.forgetRelationshipTicker.Tick(levelConfig.relationshipForgetUpdateCycleHour, delegate
         {
             float hourTime = Level.I.hourTime;
-            float num = levelConfig.relationshipForgetHour;
-            float num2 = levelConfig.intimacyRecoverValueEachHour * levelConfig.relationshipForgetUpdateCycleHour;
+            float forgetHour = levelConfig.relationshipForgetHour;
+            float intimacyDecay = levelConfig.intimacyRecoverValueEachHour * levelConfig.relationshipForgetUpdateCycleHour;
             this.removeRelationshipList.Clear();
             foreach (KeyValuePair<UnitBase, Relationship> keyValuePair in this.relationshipDict)
             {
@@ -1496,20 +1496,20 @@ public class SocialBehaviorHandler : IUnitBehaviorHandler
                 // Intimacy built through interactions decays first. A relationship is only a
                 // candidate for removal once that decay has reached zero, it holds no special
                 // role, and no change was made to it within relationshipForgetHour.
-                bool flag = value.cultivateIntimacy != 0;
-                if (flag)
+                bool hasCultivateIntimacy = value.cultivateIntimacy != 0;
+                if (hasCultivateIntimacy)
                 {
                     // Casting to int truncates toward zero, so each step may remove slightly more
-                    // than num2.
-                    value.cultivateIntimacy = (int)Mathf.MoveTowards((float)value.cultivateIntimacy, 0f, num2);
+                    // than intimacyDecay.
+                    value.cultivateIntimacy = (int)Mathf.MoveTowards((float)value.cultivateIntimacy, 0f, intimacyDecay);
                 }
                 else
                 {
-                    bool flag2 = value.SpecialRelationship == SpecialRelationship.None;
-                    if (flag2)
+                    bool hasNoSpecialRole = value.SpecialRelationship == SpecialRelationship.None;
+                    if (hasNoSpecialRole)
                     {
-                        bool flag3 = hourTime - value.modifyLevelHour > num;
-                        if (flag3)
+                        bool isForgotten = hourTime - value.modifyLevelHour > forgetHour;
+                        if (isForgotten)
                         {
                             this.removeRelationshipList.Add(keyValuePair.Key);
                         }
@@ -1531,8 +1531,8 @@ public class SocialBehaviorHandler : IUnitBehaviorHandler
     /// </summary>
     public void RemoveMoodToUnit(UnitBase _target)
     {
-        bool flag = this.socialTarget == _target;
-        if (flag)
+        bool isSocialTarget = this.socialTarget == _target;
+        if (isSocialTarget)
         {
             this.socialTarget = null;
             this.socialBehavior = null;
@@ -1540,8 +1540,8 @@ public class SocialBehaviorHandler : IUnitBehaviorHandler
         this.currentMoodDict.MoveToZero(_target, 100f);
         for (int i = 0; i < this.rangeMoodTargets.Count; i++)
         {
-            bool flag2 = this.rangeMoodTargets[i].Item1 == _target;
-            if (flag2)
+            bool isTargetEntry = this.rangeMoodTargets[i].Item1 == _target;
+            if (isTargetEntry)
             {
                 this.rangeMoodTargets.RemoveAt(i);
                 // The index is stepped back after RemoveAt so the element that moved into this
@@ -1571,18 +1571,18 @@ public class SocialBehaviorHandler : IUnitBehaviorHandler
         }
         foreach (ValueTuple<UnitBase, float> valueTuple in this.rangeMoodTargets)
         {
-            SocialBehaviorHandler socialBehaviorHandler2 = valueTuple.Item1.unitLinker.socialBehaviorHandler;
-            if (socialBehaviorHandler2 != null)
+            SocialBehaviorHandler moodTargetHandler = valueTuple.Item1.unitLinker.socialBehaviorHandler;
+            if (moodTargetHandler != null)
             {
-                socialBehaviorHandler2.RemoveMoodToUnit(this.holder);
+                moodTargetHandler.RemoveMoodToUnit(this.holder);
             }
         }
-        foreach (UnitBase unitBase2 in Map.I.GetCrossRangeUnits(Config_Level.I.mainWorld, this.holder.PivotPos, (float)Config_Level.I.socialMaxDistance))
+        foreach (UnitBase nearbyUnit in Map.I.GetCrossRangeUnits(Config_Level.I.mainWorld, this.holder.PivotPos, (float)Config_Level.I.socialMaxDistance))
         {
-            SocialBehaviorHandler socialBehaviorHandler3 = unitBase2.unitLinker.socialBehaviorHandler;
-            if (socialBehaviorHandler3 != null)
+            SocialBehaviorHandler nearbyHandler = nearbyUnit.unitLinker.socialBehaviorHandler;
+            if (nearbyHandler != null)
             {
-                socialBehaviorHandler3.RemoveMoodToUnit(this.holder);
+                nearbyHandler.RemoveMoodToUnit(this.holder);
             }
         }
         this.currentMoodDict.Clear();
@@ -1599,41 +1599,41 @@ public class SocialBehaviorHandler : IUnitBehaviorHandler
         // Return value unused.
         IReadable currentReadable = PlayerControl.I.CurrentReadable;
         this.socialMoodTargets.Clear();
-        bool flag = this.currentMoodDict.Count == 0;
-        if (!flag)
+        bool hasNoMood = this.currentMoodDict.Count == 0;
+        if (!hasNoMood)
         {
             int socialMaxDistance = this.holder.unitLinker.GetSocialMaxDistance();
             Vector2Int pivotPos = this.holder.PivotPos;
             MoveBehaviorHandler moveBehaviorHandler = this.holder.unitLinker.moveBehaviorHandler;
             foreach (KeyValuePair<UnitBase, float> keyValuePair in this.currentMoodDict)
             {
-                bool flag2 = (keyValuePair.Key.PivotPos - pivotPos).CrossDistance() <= socialMaxDistance;
-                if (flag2)
+                bool isInRange = (keyValuePair.Key.PivotPos - pivotPos).CrossDistance() <= socialMaxDistance;
+                if (isInRange)
                 {
                     this.socialMoodTargets.Add(keyValuePair);
                 }
             }
-            bool flag3 = this.socialMoodTargets.Count > 1;
-            if (flag3)
+            bool hasSeveralTargets = this.socialMoodTargets.Count > 1;
+            if (hasSeveralTargets)
             {
                 this.socialMoodTargets.Sort(SocialBehaviorHandler.SOCIAL_MOOD_SORTER);
             }
             for (int i = 0; i < this.socialMoodTargets.Count; i++)
             {
-                KeyValuePair<UnitBase, float> keyValuePair2 = this.socialMoodTargets[i];
-                UnitBase key = keyValuePair2.Key;
-                int num = (int)keyValuePair2.Value;
-                bool flag4 = key.LifeStatus == LifeStatus.Alive;
-                if (flag4)
+                KeyValuePair<UnitBase, float> moodTarget = this.socialMoodTargets[i];
+                UnitBase key = moodTarget.Key;
+                int moodValue = (int)moodTarget.Value;
+                bool isAlive = key.LifeStatus == LifeStatus.Alive;
+                if (isAlive)
                 {
-                    bool flag5 = moveBehaviorHandler.CanNotMoveToTarget(key);
-                    if (!flag5)
+                    bool cannotReach = moveBehaviorHandler.CanNotMoveToTarget(key);
+                    if (!cannotReach)
                     {
                         // All three thresholds move in the same direction with
                         // escapeBehaviorCorrectScore: a higher score lowers the hunger and mood
                         // bars and raises the health bar, so escape triggers more easily.
-                        bool flag6 = this.holder.AttributeHandler.HungryConfig.score >= this.holder.unitLinker.EscapeData.hungryBigger.score - this.holder.unitLinker.escapeBehaviorCorrectScore && ConfigTables.I.GetMood(num).score >= this.holder.unitLinker.EscapeData.moodBigger.score - this.holder.unitLinker.escapeBehaviorCorrectScore && this.holder.AttributeHandler.HealthConfig.score <= this.holder.unitLinker.EscapeData.healthLess.score + this.holder.unitLinker.escapeBehaviorCorrectScore;
-                        if (flag6)
+                        bool shouldEscape = this.holder.AttributeHandler.HungryConfig.score >= this.holder.unitLinker.EscapeData.hungryBigger.score - this.holder.unitLinker.escapeBehaviorCorrectScore && ConfigTables.I.GetMood(moodValue).score >= this.holder.unitLinker.EscapeData.moodBigger.score - this.holder.unitLinker.escapeBehaviorCorrectScore && this.holder.AttributeHandler.HealthConfig.score <= this.holder.unitLinker.EscapeData.healthLess.score + this.holder.unitLinker.escapeBehaviorCorrectScore;
+                        if (shouldEscape)
                         {
                             this.isEscapeFromTarget = true;
                             this.socialTarget = key;
@@ -1643,8 +1643,8 @@ public class SocialBehaviorHandler : IUnitBehaviorHandler
                         // Up to 5 moody behaviours are checked for each target before moving on to
                         // the next.
                         Config_SocialBehavior randomMoodyPassSocialBehavior = this.GetRandomMoodyPassSocialBehavior(key, 5);
-                        bool flag7 = randomMoodyPassSocialBehavior != null;
-                        if (flag7)
+                        bool hasBehavior = randomMoodyPassSocialBehavior != null;
+                        if (hasBehavior)
                         {
                             this.socialBehavior = randomMoodyPassSocialBehavior;
                             this.socialTarget = key;
@@ -1664,17 +1664,17 @@ public class SocialBehaviorHandler : IUnitBehaviorHandler
     /// </summary>
     ExecuteStatus IUnitBehaviorHandler.Execute()
     {
-        bool flag = this.isWaitAFrameForSocial;
-        if (flag)
+        bool isWaitingAFrame = this.isWaitAFrameForSocial;
+        if (isWaitingAFrame)
         {
             this.isWaitAFrameForSocial = false;
             return ExecuteStatus.Succuss;
         }
-        bool flag2 = this.socialTarget != null;
-        if (flag2)
+        bool hasTarget = this.socialTarget != null;
+        if (hasTarget)
         {
-            bool flag3 = this.socialTarget.LifeStatus != LifeStatus.Alive;
-            if (flag3)
+            bool isTargetNotAlive = this.socialTarget.LifeStatus != LifeStatus.Alive;
+            if (isTargetNotAlive)
             {
                 this.socialTarget = null;
                 this.socialBehavior = null;
@@ -1690,11 +1690,11 @@ public class SocialBehaviorHandler : IUnitBehaviorHandler
                 });
             }
         }
-        bool flag4 = this.socialTarget == null;
-        if (flag4)
+        bool hasNoTarget = this.socialTarget == null;
+        if (hasNoTarget)
         {
-            bool flag5 = this.isMoodChange;
-            if (flag5)
+            bool hasMoodChanged = this.isMoodChange;
+            if (hasMoodChanged)
             {
                 this.socialTargetUpdateTicker.Tick(Config_Level.I.shortActionDuration, delegate ()
                 {
@@ -1710,12 +1710,12 @@ public class SocialBehaviorHandler : IUnitBehaviorHandler
                 });
             }
         }
-        bool flag6 = this.socialTarget != null;
+        bool hasTargetAfterRefresh = this.socialTarget != null;
         ExecuteStatus result;
-        if (flag6)
+        if (hasTargetAfterRefresh)
         {
-            bool flag7 = this.isEscapeFromTarget;
-            if (flag7)
+            bool isEscaping = this.isEscapeFromTarget;
+            if (isEscaping)
             {
                 result = this.EscapeFrom(this.socialTarget, this.socialTarget.unitLinker.GetSocialMaxDistance(), delegate ()
                 {
@@ -1727,15 +1727,15 @@ public class SocialBehaviorHandler : IUnitBehaviorHandler
             }
             else
             {
-                bool flag8 = this.socialBehavior != null;
-                if (flag8)
+                bool hasBehavior = this.socialBehavior != null;
+                if (hasBehavior)
                 {
                     result = this.TryHandleSocial(this.socialTarget, this.socialBehavior, delegate ()
                     {
                         // On completion the target is kept only while the same moody behaviour
                         // still passes, so the unit repeats it as long as the conditions hold.
-                        bool flag9 = this.socialTarget == null || !this.IsMoodyBehaviorPass(this.socialTarget, this.socialBehavior);
-                        if (flag9)
+                        bool shouldDropTarget = this.socialTarget == null || !this.IsMoodyBehaviorPass(this.socialTarget, this.socialBehavior);
+                        if (shouldDropTarget)
                         {
                             this.socialTarget = null;
                         }
@@ -1795,66 +1795,66 @@ public class SocialBehaviorHandler : IUnitBehaviorHandler
     public ExecuteStatus TryHandleSocial(UnitBase _target, Func<Action, Action, ExecuteStatus> _socialAction, Action _onComplete, Action _onFailed)
     {
         UnitBase unitBase = _target;
-        bool flag = false;
-        bool flag2 = unitBase != null && unitBase.unitLinker.Container != null && this.holder.unitLinker.Container != unitBase.unitLinker.Container;
-        if (flag2)
+        bool shouldAttack = false;
+        bool isInOtherContainer = unitBase != null && unitBase.unitLinker.Container != null && this.holder.unitLinker.Container != unitBase.unitLinker.Container;
+        if (isInOtherContainer)
         {
             // Uses warBehaviorHandler without a null check when the container is hostile.
-            flag = (this.IsHostileBySociety(unitBase.unitLinker.Container.Society) && this.holder.unitLinker.warBehaviorHandler.Task != WarTask.None);
+            shouldAttack = (this.IsHostileBySociety(unitBase.unitLinker.Container.Society) && this.holder.unitLinker.warBehaviorHandler.Task != WarTask.None);
             unitBase = unitBase.unitLinker.Container;
         }
         // The remembered wall stays in use until it is destroyed, so the unit keeps attacking it
         // while the original target is the same.
-        bool flag3 = this.beforeWallSocialTarget == unitBase && this.beforeWallAttackBuilding != null && this.beforeWallAttackBuilding.LifeStatus == LifeStatus.Alive;
-        if (flag3)
+        bool keepsWallAttack = this.beforeWallSocialTarget == unitBase && this.beforeWallAttackBuilding != null && this.beforeWallAttackBuilding.LifeStatus == LifeStatus.Alive;
+        if (keepsWallAttack)
         {
             unitBase = this.beforeWallAttackBuilding;
-            flag = true;
+            shouldAttack = true;
         }
         List<Vector2Int> path = this.holder.unitLinker.moveBehaviorHandler.path;
-        bool flag4 = path != null && this.holder.unitLinker.moveBehaviorHandler.pathTarget == unitBase;
-        if (flag4)
+        bool isPathToUnit = path != null && this.holder.unitLinker.moveBehaviorHandler.pathTarget == unitBase;
+        if (isPathToUnit)
         {
             foreach (Vector2Int vector2Int in path)
             {
                 MapPoint mapPoint = Map.I.GetMapPoint(Vector2Int.RoundToInt(vector2Int));
-                bool flag5 = mapPoint.IsBuildingInside && mapPoint.Building.config.IsWallDoor && mapPoint.Building.IsBuildCompleteOrUpgradeFromBase && this.IsHostileBySociety(mapPoint.Building.SocietyOwner) && this.holder.unitLinker.warBehaviorHandler.Task != WarTask.None;
-                if (flag5)
+                bool isHostileWallDoor = mapPoint.IsBuildingInside && mapPoint.Building.config.IsWallDoor && mapPoint.Building.IsBuildCompleteOrUpgradeFromBase && this.IsHostileBySociety(mapPoint.Building.SocietyOwner) && this.holder.unitLinker.warBehaviorHandler.Task != WarTask.None;
+                if (isHostileWallDoor)
                 {
                     // If the wall door is itself the target, no redirect is needed.
-                    bool flag6 = mapPoint.Building == unitBase;
-                    if (flag6)
+                    bool isDoorTheTarget = mapPoint.Building == unitBase;
+                    if (isDoorTheTarget)
                     {
                         break;
                     }
                     this.beforeWallSocialTarget = unitBase;
                     this.beforeWallAttackBuilding = mapPoint.Building;
-                    flag = true;
+                    shouldAttack = true;
                     unitBase = mapPoint.Building;
                     break;
                 }
             }
         }
         // When the reachable unit is the target itself, the supplied action runs unchanged.
-        bool flag7 = _target != unitBase;
+        bool isRedirected = _target != unitBase;
         ExecuteStatus result;
-        if (flag7)
+        if (isRedirected)
         {
-            bool flag8 = !flag;
-            if (flag8)
+            bool shouldEnter = !shouldAttack;
+            if (shouldEnter)
             {
                 Building building = unitBase as Building;
                 if (building != null)
                 {
-                    ExecuteStatus executeStatus2 = this.holder.unitLinker.moveBehaviorHandler.MoveTo(new MoveTarget(building.DoorPos), Vector2Int.zero);
-                    if (executeStatus2 == ExecuteStatus.Succuss)
+                    ExecuteStatus moveStatus = this.holder.unitLinker.moveBehaviorHandler.MoveTo(new MoveTarget(building.DoorPos), Vector2Int.zero);
+                    if (moveStatus == ExecuteStatus.Succuss)
                     {
                         unitBase.unitLinker.unitContainerHandler.Enter(this.holder);
                     }
                     else
                     {
-                        bool flag9 = executeStatus2 == ExecuteStatus.Fail;
-                        if (flag9)
+                        bool isMoveFailed = moveStatus == ExecuteStatus.Fail;
+                        if (isMoveFailed)
                         {
                             return ExecuteStatus.Fail;
                         }
@@ -1885,9 +1885,9 @@ public class SocialBehaviorHandler : IUnitBehaviorHandler
     /// </summary>
     public ExecuteStatus HandleSocial(UnitBase _target, Config_SocialBehavior _behavior, Action _onComplete, Action _onFailed)
     {
-        bool flag = this.lastSocialHourTime + Config_Level.I.normalActionDuration > Level.I.hourTime;
+        bool isGlobalCoolDown = this.lastSocialHourTime + Config_Level.I.normalActionDuration > Level.I.hourTime;
         ExecuteStatus result;
-        if (flag)
+        if (isGlobalCoolDown)
         {
             result = ExecuteStatus.Running;
         }
@@ -1895,15 +1895,15 @@ public class SocialBehaviorHandler : IUnitBehaviorHandler
         {
             // Only approach behaviours (GEqual intimacy) make a nearby, idle target pause and face
             // the holder.
-            bool flag2 = _behavior.requestIntimacyCompareType == CompareType.GEqual && (this.holder.PivotPos - _target.PivotPos).CrossDistance() < Config_Level.I.socialWaitDistance && !_target.unitLinker.IsBusy;
-            if (flag2)
+            bool makesTargetWait = _behavior.requestIntimacyCompareType == CompareType.GEqual && (this.holder.PivotPos - _target.PivotPos).CrossDistance() < Config_Level.I.socialWaitDistance && !_target.unitLinker.IsBusy;
+            if (makesTargetWait)
             {
                 _target.unitLinker.BeSocialed(this.holder);
             }
             this.holder.unitLinker.unitViewHandler.FaceTo(_target.ViewPos);
             int num = 0;
-            bool flag3 = _behavior.specialFunc == SocialBehaviorSpecialFunc.Attack;
-            if (flag3)
+            bool isAttack = _behavior.specialFunc == SocialBehaviorSpecialFunc.Attack;
+            if (isAttack)
             {
                 AttackBehaviorData attackBehaviorData = this.holder.unitLinker.AttackBehaviorData;
                 // An attack stops at the unit's modified attack distance; any other behaviour
@@ -1911,13 +1911,13 @@ public class SocialBehaviorHandler : IUnitBehaviorHandler
                 num = this.holder.unitLinker.attackRange.Modify((attackBehaviorData != null) ? attackBehaviorData.attackDistance : 0);
             }
             ExecuteStatus executeStatus = this.holder.unitLinker.moveBehaviorHandler.MoveTo(_target, Vector2Int.one * num);
-            ExecuteStatus result2;
+            ExecuteStatus socialStatus;
             if (executeStatus == ExecuteStatus.Succuss)
             {
                 // A two-way behaviour waits while the target is busy and keeps returning Running.
                 // The fail ticker does not run on this path.
-                bool flag4 = !_behavior.isTwoWay || !_target.unitLinker.IsBusy;
-                if (flag4)
+                bool canPerform = !_behavior.isTwoWay || !_target.unitLinker.IsBusy;
+                if (canPerform)
                 {
                     this.socialTicker.TickOnce(Config_Level.I.shortActionDuration, delegate ()
                     {
@@ -1933,12 +1933,12 @@ public class SocialBehaviorHandler : IUnitBehaviorHandler
                         }
                     });
                 }
-                result2 = ExecuteStatus.Running;
+                socialStatus = ExecuteStatus.Running;
             }
             else
             {
-                bool flag5 = executeStatus == ExecuteStatus.Running;
-                if (flag5)
+                bool isMoving = executeStatus == ExecuteStatus.Running;
+                if (isMoving)
                 {
                     this.socialFailTicker.TickOnce(Config_Level.I.socialTryMaxHourDuration, delegate ()
                     {
@@ -1949,28 +1949,28 @@ public class SocialBehaviorHandler : IUnitBehaviorHandler
                             onFailed();
                         }
                     });
-                    result2 = ExecuteStatus.Running;
+                    socialStatus = ExecuteStatus.Running;
                 }
                 else
                 {
-                    bool flag6 = executeStatus == ExecuteStatus.Fail;
-                    if (flag6)
+                    bool isMoveFailed = executeStatus == ExecuteStatus.Fail;
+                    if (isMoveFailed)
                     {
                         this.ResetSocialTicker();
-                        Action onFailed2 = _onFailed;
-                        if (onFailed2 != null)
+                        Action onFailed = _onFailed;
+                        if (onFailed != null)
                         {
-                            onFailed2();
+                            onFailed();
                         }
-                        result2 = ExecuteStatus.Fail;
+                        socialStatus = ExecuteStatus.Fail;
                     }
                     else
                     {
-                        result2 = ExecuteStatus.Fail;
+                        socialStatus = ExecuteStatus.Fail;
                     }
                 }
             }
-            result = result2;
+            result = socialStatus;
         }
         return result;
     }
@@ -1983,8 +1983,8 @@ public class SocialBehaviorHandler : IUnitBehaviorHandler
     public ExecuteStatus EscapeFrom(UnitBase _target, int _distance, Action _onComplete, Action _onFailed)
     {
         Vector2 vector = (Vector2)(this.holder.PivotPos - _target.PivotPos);
-        bool flag = vector == Vector2.zero;
-        if (flag)
+        bool isSameCell = vector == Vector2.zero;
+        if (isSameCell)
         {
             vector = (Vector2)((Quaternion.Euler(0f, 0f, RandomExtend.Range(Level.I.levelRandom, 0f, 360f)) * Vector3.right));
         }
@@ -1998,8 +1998,8 @@ public class SocialBehaviorHandler : IUnitBehaviorHandler
         // before getting far enough counts as a failure.
         if (executeStatus == ExecuteStatus.Running)
         {
-            bool flag2 = (this.holder.CenterPos - _target.CenterPos).CrossDistance() >= _distance;
-            if (flag2)
+            bool isFarEnough = (this.holder.CenterPos - _target.CenterPos).CrossDistance() >= _distance;
+            if (isFarEnough)
             {
                 if (_onComplete != null)
                 {
@@ -2014,8 +2014,8 @@ public class SocialBehaviorHandler : IUnitBehaviorHandler
         }
         else
         {
-            bool flag3 = executeStatus == ExecuteStatus.Fail;
-            if (flag3)
+            bool isMoveFailed = executeStatus == ExecuteStatus.Fail;
+            if (isMoveFailed)
             {
                 if (_onFailed != null)
                 {
