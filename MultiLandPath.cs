@@ -885,15 +885,15 @@ public class MultiLandPath
                             Array.Fill(minDistances, float.MaxValue);
                             Vector2Int?[] minEnd = new Vector2Int?[m_minLandPortalConnectCount];
                             for (var j = i+1; j < datas.Count; j++) {
-                                var data2 = datas[j];
-                                var dst2 = data2.Key;
-                                var list2 = data2.Value;
-                                if (dst2.size > minLandCount) {
-                                    foreach (var ePoint in list2) {
+                                var laterEntry = datas[j];
+                                var laterLand = laterEntry.Key;
+                                var laterPortals = laterEntry.Value;
+                                if (laterLand.size > minLandCount) {
+                                    foreach (var ePoint in laterPortals) {
                                         var distance = Vector2Int.Distance(portal, ePoint);
 
                                         if (!landGroup.portals[ePoint].connects.ContainsKey(portal)) {
-                                            if (dst2.size > minLandCount || landGroup.portals[ePoint].connects.Count < m_minLandPortalConnectCount) {
+                                            if (laterLand.size > minLandCount || landGroup.portals[ePoint].connects.Count < m_minLandPortalConnectCount) {
                                                 // With a size of 1 this keeps the single nearest
                                                 // candidate. With larger sizes it fills the first
                                                 // slot that the distance beats, which is not a
@@ -930,17 +930,17 @@ public class MultiLandPath
                 else {
                     foreach (var portal in list) {
                         for (var j = i+1; j < datas.Count; j++) {
-                            var data2 = datas[j];
-                            var dst2 = data2.Key;
-                            var list2 = data2.Value;
-                            foreach (var ePoint in list2) {
+                            var laterEntry = datas[j];
+                            var laterLand = laterEntry.Key;
+                            var laterPortals = laterEntry.Value;
+                            foreach (var ePoint in laterPortals) {
                                 if (landGroup.portals[portal].connects.ContainsKey(ePoint))
                                     continue;
                                 if (landGroup.portals[ePoint].connects.ContainsKey(portal))
                                     continue;
                                 // A portal toward a small neighbour is accepted as a target only
                                 // while it is still under its link quota.
-                                if (dst2.size > minLandCount || landGroup.portals[ePoint].connects.Count < m_minLandPortalConnectCount) {
+                                if (laterLand.size > minLandCount || landGroup.portals[ePoint].connects.Count < m_minLandPortalConnectCount) {
                                     var toRes = hPAStar.FindPath(0, portal, ePoint, default, false);
                                     if (toRes.result == PathResultType.Success) {
                                         var path = new List<Vector2Int>(toRes.path);
@@ -1429,8 +1429,8 @@ public class MultiLandPath
             Dictionary<LandGroup, HashSet<LandGroup>> realSameGroup = new();
             foreach (var item in sameGroup) {
                 var main = item.Key;
-                foreach (var item2 in item.Value) {
-                    var other = item2;
+                foreach (var linkedGroup in item.Value) {
+                    var other = linkedGroup;
                     if (!realSameGroup.TryGetValue(other, out var dict)) {
                         dict = new();
                         realSameGroup[other] = dict;
@@ -1450,46 +1450,46 @@ public class MultiLandPath
             // Connected parts become one group, keyed by the first member. Every member's tiles
             // are rewritten to that key on the map.
             List<SameGroup> sameGroups = new List<SameGroup>();
-            HashSet<LandGroup> visited2 = new HashSet<LandGroup>();
-            Queue<LandGroup> queue2 = new Queue<LandGroup>();
+            HashSet<LandGroup> visitedGroups = new HashSet<LandGroup>();
+            Queue<LandGroup> groupQueue = new Queue<LandGroup>();
             foreach (var item in allLands.Keys) {
-                if (visited2.Contains(item))
+                if (visitedGroups.Contains(item))
                     continue;
-                queue2.Clear();
-                queue2.Enqueue(item);
-                visited2.Add(item);
-                SameGroup sameGroup2 = new SameGroup() {
+                groupQueue.Clear();
+                groupQueue.Enqueue(item);
+                visitedGroups.Add(item);
+                SameGroup connectedGroup = new SameGroup() {
                     layer = item.layer,
                 };
-                while (queue2.Count > 0) {
-                    var landGroup = queue2.Dequeue();
-                    sameGroup2.groups.Add(landGroup);
+                while (groupQueue.Count > 0) {
+                    var landGroup = groupQueue.Dequeue();
+                    connectedGroup.groups.Add(landGroup);
                     if (sameGroup.TryGetValue(landGroup, out var hashset)) {
                         foreach (var value in hashset) {
-                            if (visited2.Add(value)) {
-                                queue2.Enqueue(value);
+                            if (visitedGroups.Add(value)) {
+                                groupQueue.Enqueue(value);
                             }
                         }
                     }
-                    if (realSameGroup.TryGetValue(landGroup, out var hashset2)) {
-                        foreach (var value in hashset2) {
-                            if (visited2.Add(value)) {
-                                queue2.Enqueue(value);
+                    if (realSameGroup.TryGetValue(landGroup, out var reverseLinks)) {
+                        foreach (var value in reverseLinks) {
+                            if (visitedGroups.Add(value)) {
+                                groupQueue.Enqueue(value);
                             }
                         }
                     }
                 }
-                sameGroups.Add(sameGroup2);
+                sameGroups.Add(connectedGroup);
             }
 
             Dictionary<LandGroup, List<List<Vector2Int>>> newGroups = new();
-            foreach (var sameGroup2 in sameGroups) {
-                var basic = sameGroup2.groups.First();
+            foreach (var connectedGroup in sameGroups) {
+                var basic = connectedGroup.groups.First();
                 newGroups.Add(basic, new());
-                foreach (var item2 in sameGroup2.groups) {
-                    newGroups[basic].Add(allLands[item2]);
-                    foreach (var item3 in allLands[item2]) {
-                        _map[item3.x, item3.y] = basic;
+                foreach (var memberGroup in connectedGroup.groups) {
+                    newGroups[basic].Add(allLands[memberGroup]);
+                    foreach (var tile in allLands[memberGroup]) {
+                        _map[tile.x, tile.y] = basic;
                     }
                 }
             }
@@ -1499,9 +1499,9 @@ public class MultiLandPath
             foreach (var land in newGroups.Keys) {
                 land.outlines.Clear();
                 foreach (var item in newGroups[land]) {
-                    foreach (var item2 in item) {
-                        var x = item2.x;
-                        var y = item2.y;
+                    foreach (var tile in item) {
+                        var x = tile.x;
+                        var y = tile.y;
                         var isLoop = false;
                         foreach (var dir in Directions_Four) {
                             var _x = x + dir.x;
@@ -1514,7 +1514,7 @@ public class MultiLandPath
                             }
                         }
                         if (isLoop) {
-                            land.outlines.Add(item2);
+                            land.outlines.Add(tile);
                         }
                     }
                 }
@@ -1565,42 +1565,42 @@ public class MultiLandPath
             if (visited.Contains(item))
                 continue;
             var queue = new Queue<LandGroup>();
-            var sameGroup2 = new SameGroup();
-            sameGroup2.layer = item.layer;
-            sameGroup2.groups = new HashSet<LandGroup>();
+            var connectedGroup = new SameGroup();
+            connectedGroup.layer = item.layer;
+            connectedGroup.groups = new HashSet<LandGroup>();
             queue.Enqueue(item);
             visited.Add(item);
             while (queue.Count > 0) {
                 var land = queue.Dequeue();
-                sameGroup2.groups.Add(land);
-                foreach (var item2 in sameGroup[land]) {
-                    if (!visited.Contains(item2)) {
-                        visited.Add(item2);
-                        queue.Enqueue(item2);
+                connectedGroup.groups.Add(land);
+                foreach (var adjacentLand in sameGroup[land]) {
+                    if (!visited.Contains(adjacentLand)) {
+                        visited.Add(adjacentLand);
+                        queue.Enqueue(adjacentLand);
                     }
                 }
             }
-            sameGroups.Add(sameGroup2);
+            sameGroups.Add(connectedGroup);
         }
 
         var updateDatas = new Dictionary<LandGroup, List<List<Vector2Int>>>();
-        foreach (var sameGroup2 in sameGroups) {
-            var basic = sameGroup2.groups.First();
+        foreach (var connectedGroup in sameGroups) {
+            var basic = connectedGroup.groups.First();
             updateDatas.Add(basic, new());
-            foreach (var item2 in sameGroup2.groups) {
-                foreach (var item3 in _newLands[item2]) {
-                    updateDatas[basic].Add(item3);
-                    foreach (var item4 in item3) {
-                        _map[item4.x, item4.y] = basic;
+            foreach (var memberGroup in connectedGroup.groups) {
+                foreach (var tiles in _newLands[memberGroup]) {
+                    updateDatas[basic].Add(tiles);
+                    foreach (var tile in tiles) {
+                        _map[tile.x, tile.y] = basic;
                     }
                 }
             }
 
             basic.outlines.Clear();
-            foreach (var item2 in updateDatas[basic]) {
-                foreach (var item3 in item2) {
-                    var x = item3.x;
-                    var y = item3.y;
+            foreach (var tiles in updateDatas[basic]) {
+                foreach (var tile in tiles) {
+                    var x = tile.x;
+                    var y = tile.y;
                     var isLoop = false;
                     foreach (var dir in Directions_Four) {
                         var _x = x + dir.x;
@@ -1613,7 +1613,7 @@ public class MultiLandPath
                         }
                     }
                     if (isLoop) {
-                        basic.outlines.Add(item3);
+                        basic.outlines.Add(tile);
                     }
                 }
             }
@@ -1658,8 +1658,8 @@ public class MultiLandPath
         Dictionary<LandGroup, HashSet<LandGroup>> realMerge = new();
         foreach (var item in sameGroup) {
             var main = item.Key;
-            foreach (var item2 in item.Value) {
-                var other = item2;
+            foreach (var linkedGroup in item.Value) {
+                var other = linkedGroup;
                 if (!realMerge.TryGetValue(other, out var dict)) {
                     dict = new();
                     realMerge[other] = dict;
@@ -1671,8 +1671,8 @@ public class MultiLandPath
         Dictionary<LandGroup, List<List<Vector2Int>>> allLands = new();
         foreach (var item in _unchangeLands) {
             allLands.Add(item, new());
-            foreach (var item2 in item.grids) {
-                allLands[item].Add(item2.Value.points);
+            foreach (var gridEntry in item.grids) {
+                allLands[item].Add(gridEntry.Value.points);
             }
         }
         foreach (var item in _newLands) {
@@ -1688,13 +1688,13 @@ public class MultiLandPath
             queue.Clear();
             queue.Enqueue(item);
             visited.Add(item);
-            SameGroup sameGroup2 = new SameGroup() {
+            SameGroup connectedGroup = new SameGroup() {
                 layer = item.layer,
                 groups = new HashSet<LandGroup>(),
             };
             while (queue.Count > 0) {
                 var landGroup = queue.Dequeue();
-                sameGroup2.groups.Add(landGroup);
+                connectedGroup.groups.Add(landGroup);
                 if (sameGroup.TryGetValue(landGroup, out var hashset)) {
                     foreach (var value in hashset) {
                         if (visited.Add(value)) {
@@ -1702,15 +1702,15 @@ public class MultiLandPath
                         }
                     }
                 }
-                if (realMerge.TryGetValue(landGroup, out var hashset2)) {
-                    foreach (var value in hashset2) {
+                if (realMerge.TryGetValue(landGroup, out var reverseLinks)) {
+                    foreach (var value in reverseLinks) {
                         if (visited.Add(value)) {
                             queue.Enqueue(value);
                         }
                     }
                 }
             }
-            sameGroups.Add(sameGroup2);
+            sameGroups.Add(connectedGroup);
         }
 
         ConcurrentBag<LandGroup> newGridGroups = new();
@@ -1722,34 +1722,34 @@ public class MultiLandPath
             var all = 0;
             Dictionary<Vector2Int, LangGroupGrid> grids = new();
             HashSet<Vector2Int> outlines = new();
-            foreach (var item2 in sameGroup.groups) {
-                foreach (var item3 in allLands[item2]) {
-                    all += item3.Count;
-                    foreach (var item4 in item3) {
-                        _map[item4.x, item4.y] = basic;
-                        var pivot = GetLandGroupGridPivot(item4);
+            foreach (var memberGroup in sameGroup.groups) {
+                foreach (var tiles in allLands[memberGroup]) {
+                    all += tiles.Count;
+                    foreach (var tile in tiles) {
+                        _map[tile.x, tile.y] = basic;
+                        var pivot = GetLandGroupGridPivot(tile);
                         if (!grids.TryGetValue(pivot, out LangGroupGrid grid)) {
                             grid = new LangGroupGrid(pivot);
                             grids.Add(pivot, grid);
                         }
-                        grid.points.Add(item4);
+                        grid.points.Add(tile);
                     }
                 }
             }
 
             //更新边界
-            foreach (var item2 in sameGroup.groups) {
-                foreach (var item3 in allLands[item2]) {
-                    foreach (var item4 in item3) {
-                        var x = item4.x;
-                        var y = item4.y;
+            foreach (var memberGroup in sameGroup.groups) {
+                foreach (var tiles in allLands[memberGroup]) {
+                    foreach (var tile in tiles) {
+                        var x = tile.x;
+                        var y = tile.y;
                         foreach (var dir in Directions_Four) {
                             var _x = x + dir.x;
                             var _y = y + dir.y;
                             if (!InBounds(_x, _y))
                                 continue;
                             if (_map[_x, _y] != basic) {
-                                outlines.Add(item4);
+                                outlines.Add(tile);
                                 break;
                             }
                         }
@@ -2018,22 +2018,22 @@ public class MultiLandPath
             }
         }
 
-        var targetPath2 = points;
+        var chosenPath = points;
 
-        var targetDoors2 = doors;
+        var chosenDoors = doors;
         if (sameLandResult != null) {
             if (sameLandResult.result == PathResultType.Success) {
                 // Both routes reach the end, so the one with the lower cost wins. The direct route
                 // carries no doors.
                 if (sameLandResult.pathCost < portalCost) {
-                    targetDoors2 = new List<LandDoor>();
+                    chosenDoors = new List<LandDoor>();
                     portalCost = sameLandResult.pathCost;
-                    targetPath2 = sameLandResult.path;
+                    chosenPath = sameLandResult.path;
                 }
             }
         }
-        path.doors = targetDoors2;
-        path.path = targetPath2;
+        path.doors = chosenDoors;
+        path.path = chosenPath;
         path.result = PathResultType.Success;
         return path;
     }
@@ -2266,19 +2266,19 @@ public class MultiLandPath
                         }
                     }
 
-                    var targetPath2 = points;
+                    var chosenPath = points;
 
-                    var targetDoors2 = doors;
+                    var chosenDoors = doors;
                     if (sameLandResult != null) {
                         if (sameLandResult.result == PathResultType.Success) {
                             if (sameLandResult.pathCost < portalCost) {
-                                targetDoors2 = new List<LandDoor>();
+                                chosenDoors = new List<LandDoor>();
                                 portalCost = sameLandResult.pathCost;
-                                targetPath2 = sameLandResult.path;
+                                chosenPath = sameLandResult.path;
                             }
                         }
                     }
-                    return (targetPath2, targetDoors2);
+                    return (chosenPath, chosenDoors);
                 });
                 return;
             }

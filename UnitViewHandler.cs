@@ -110,11 +110,11 @@ public class UnitViewHandler
         // Height includes ground clearance and is scaled, e.g. height 2, clearance 0.5, scale 2
         // puts the top 5 units above pos.
         float num = (holder.unitLinker.GetHeight() + holder.unitLinker.GetGroundClearance()) * holder.unitLinker.Scale;
-        Vector3 vector = value + quaternion * Vector3.up * num;
+        Vector3 topPos = value + quaternion * Vector3.up * num;
         // Midpoint between base and top.
-        Vector3 vector2 = (value + vector) * 0.5f;
+        Vector3 centerPos = (value + topPos) * 0.5f;
         // Small pull toward the camera side so the panel sits in front of the visual.
-        Vector3 vector3 = quaternion * (-Vector3.forward * 0.3f);
+        Vector3 frontOffset = quaternion * (-Vector3.forward * 0.3f);
         // Creatures and rituals anchor the panel at their top; buildings, ships and anything else
         // anchor it at their center.
         switch (holder)
@@ -123,20 +123,20 @@ public class UnitViewHandler
             case Beast _:
             case Derivant _:
             case Ritual _:
-                snapshot.panelPos = vector + vector3;
+                snapshot.panelPos = topPos + frontOffset;
                 break;
             default:
-                snapshot.panelPos = vector2 + vector3;
+                snapshot.panelPos = centerPos + frontOffset;
                 break;
             case Building _:
             case Ship _:
-                snapshot.panelPos = vector2 + vector3;
+                snapshot.panelPos = centerPos + frontOffset;
                 break;
         }
         snapshot.pos = value;
         snapshot.rotation = quaternion;
-        snapshot.topPos = vector;
-        snapshot.centerPos = vector2;
+        snapshot.topPos = topPos;
+        snapshot.centerPos = centerPos;
         // Moves an already open panel so it follows the new snapshot.
         Panel_Unit panel_Unit = holder.unitLinker.unitViewHandler.unitPanel;
         if (panel_Unit != null)
@@ -213,9 +213,9 @@ public class UnitViewHandler
             // unitView is cleared by the pool's OnDisable callback, not here.
             unitView.Release();
         }
-        // flag2 means "hidden": the world isn't controlled or the view was switched off.
-        bool flag2 = !Config_Level.I.controlWorlds.Contains(holder.World) || !isViewActive;
-        if (!flag2)
+        // isHidden means "hidden": the world isn't controlled or the view was switched off.
+        bool isHidden = !Config_Level.I.controlWorlds.Contains(holder.World) || !isViewActive;
+        if (!isHidden)
         {
             switch (holder)
             {
@@ -266,16 +266,16 @@ public class UnitViewHandler
                         {
                             // Buildings choose a prefab by whether their config has a light, not
                             // by unitConfig.prefab.
-                            GameObject prefab2;
+                            GameObject buildingPrefab;
                             if (building.config.WithLight)
                             {
-                                prefab2 = Art_Level.I.buildingWithLightPrefab;
+                                buildingPrefab = Art_Level.I.buildingWithLightPrefab;
                             }
                             else
                             {
-                                prefab2 = Art_Level.I.buildingWithoutLightPrefab;
+                                buildingPrefab = Art_Level.I.buildingWithoutLightPrefab;
                             }
-                            ObjectPoolManager.Instance.Get<BuildingView>(prefab2, true).OnEnable(delegate (BuildingView _view)
+                            ObjectPoolManager.Instance.Get<BuildingView>(buildingPrefab, true).OnEnable(delegate (BuildingView _view)
                             {
                                 _view.Init(building);
                                 unitView = _view;
@@ -348,7 +348,7 @@ public class UnitViewHandler
         BuffHandler buffHandler = holder.unitLinker.buffHandler;
         if (buffHandler != null)
         {
-            if (flag2)
+            if (isHidden)
             {
                 buffHandler.HideViews();
             }
@@ -360,7 +360,7 @@ public class UnitViewHandler
         FeatureHandler featureHandler = holder.unitLinker.featureHandler;
         if (featureHandler != null)
         {
-            if (flag2)
+            if (isHidden)
             {
                 featureHandler.HideViews();
             }

@@ -140,18 +140,18 @@ public class WarBehaviorHandler : IUnitBehaviorHandler
 			return holder.unitLinker.occupationHandler.CurrentOccupation.leadOccupation == _target.unitLinker.occupationHandler.CurrentOccupation;
 		case Derivant derivant:
 		{
-			if (_target is Derivant derivant2 && derivant.attributeHandler.currentFaith == derivant2.attributeHandler.currentFaith)
+			if (_target is Derivant targetDerivant && derivant.attributeHandler.currentFaith == targetDerivant.attributeHandler.currentFaith)
 			{
-				float battlePower = derivant.unitLinker.BattlePower;
-				float battlePower2 = derivant2.unitLinker.BattlePower;
-				if (battlePower > battlePower2)
+				float ownBattlePower = derivant.unitLinker.BattlePower;
+				float targetBattlePower = targetDerivant.unitLinker.BattlePower;
+				if (ownBattlePower > targetBattlePower)
 				{
 					return true;
 				}
 				// Ties in battle power go to the unit already leading more. For derivants the
 				// check is >=, so two equal derivants can each lead the other; for beasts it is a
 				// strict >.
-				if (battlePower == battlePower2 && derivant.unitLinker.warBehaviorHandler.leadUnits.Count >= derivant2.unitLinker.warBehaviorHandler.leadUnits.Count)
+				if (ownBattlePower == targetBattlePower && derivant.unitLinker.warBehaviorHandler.leadUnits.Count >= targetDerivant.unitLinker.warBehaviorHandler.leadUnits.Count)
 				{
 					return true;
 				}
@@ -159,15 +159,15 @@ public class WarBehaviorHandler : IUnitBehaviorHandler
 			break;
 		}
 		case Beast beast:
-			if (_target is Beast beast2)
+			if (_target is Beast targetBeast)
 			{
-				float battlePower3 = beast.unitLinker.BattlePower;
-				float battlePower4 = beast2.unitLinker.BattlePower;
-				if (battlePower3 > battlePower4)
+				float ownBattlePower = beast.unitLinker.BattlePower;
+				float targetBattlePower = targetBeast.unitLinker.BattlePower;
+				if (ownBattlePower > targetBattlePower)
 				{
 					return true;
 				}
-				if (battlePower3 == battlePower4 && beast.unitLinker.warBehaviorHandler.leadUnits.Count > beast2.unitLinker.warBehaviorHandler.leadUnits.Count)
+				if (ownBattlePower == targetBattlePower && beast.unitLinker.warBehaviorHandler.leadUnits.Count > targetBeast.unitLinker.warBehaviorHandler.leadUnits.Count)
 				{
 					return true;
 				}
@@ -556,9 +556,9 @@ public class WarBehaviorHandler : IUnitBehaviorHandler
 							{
 								List<UnitBase> allWarUnits = item.unitLinker.warBehaviorHandler.GetAllWarUnits();
 								item.unitLinker.warBehaviorHandler.DisbandAllTroop();
-								foreach (UnitBase item2 in allWarUnits)
+								foreach (UnitBase warUnit in allWarUnits)
 								{
-									AddFollower(item2);
+									AddFollower(warUnit);
 									num--;
 									if (num <= 0)
 									{
@@ -1018,9 +1018,9 @@ public class WarBehaviorHandler : IUnitBehaviorHandler
 		recruitTicker.Tick(1f, delegate
 		{
 			// The base heal is a fraction of max health per hour, for example 200 * 0.05 = 10.
-			float num = holder.unitLinker.healHealth.Modify(holder.AttributeHandler.HealthMax * Config_Level.I.restHealHealthRatioEachHour);
-			int num2 = Mathf.RoundToInt(holder.unitLinker.healHealth.Modify(num));
-			holder.AttributeHandler.RawAttributeModify(AttributeType.Health, num2, AttributeModifySourceType.None);
+			float baseHeal = holder.unitLinker.healHealth.Modify(holder.AttributeHandler.HealthMax * Config_Level.I.restHealHealthRatioEachHour);
+			int healAmount = Mathf.RoundToInt(holder.unitLinker.healHealth.Modify(baseHeal));
+			holder.AttributeHandler.RawAttributeModify(AttributeType.Health, healAmount, AttributeModifySourceType.None);
 		});
 	}
 
