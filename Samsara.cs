@@ -155,42 +155,42 @@ public class Samsara : MonoBehaviour
             Vector4[] circleCenters = new Vector4[128];
             Vector4[] disCircleCenters = new Vector4[128];
             Vector4[] secDisCircleCenters = new Vector4[128];
-            foreach (var item2 in samsaraNodes)
+            foreach (var nodeEntry in samsaraNodes)
 			{
-                if (item2.Value.view == null)
+                if (nodeEntry.Value.view == null)
                 {
 					continue;
                 }
-                bool isShowPaganCfg = item2.Value.config.ShowPaganFaith == item.Key;
+                bool isShowPaganCfg = nodeEntry.Value.config.ShowPaganFaith == item.Key;
                 // Only nodes whose stage is not zero feed the outline circles.
-                if (item2.Value.stage != 0)
+                if (nodeEntry.Value.stage != 0)
 				{
 					if (isShowPaganCfg)
 					{
-                        Vector2 circleCenter = item2.Value.view.transform.position;
+                        Vector2 circleCenter = nodeEntry.Value.view.transform.position;
                         circleCenters[circleCount] = new Vector4(circleCenter.x, circleCenter.y, 0, 0);
                         // Radius for nodes of this faith is the base width plus a sine pulse, all
                         // scaled by the node's outline size; with width 4.5, strength 0.4 and size
                         // 1 it swings between 4.1 and 4.9.
-                        radii[circleCount] = (outlineWidth + Mathf.Sin(Time.time * frequency + item2.Value.config.offset.x) * strength) * item2.Value.outlineSize;
+                        radii[circleCount] = (outlineWidth + Mathf.Sin(Time.time * frequency + nodeEntry.Value.config.offset.x) * strength) * nodeEntry.Value.outlineSize;
                         circleCount++;
 					}
 
                     if (!isShowPaganCfg)
 					{
-                        Vector2 circleCenter = item2.Value.view.transform.position;
+                        Vector2 circleCenter = nodeEntry.Value.view.transform.position;
                         disCircleCenters[disCircleCount] = new Vector4(circleCenter.x, circleCenter.y, 0, 0);
-                        disradii[disCircleCount] = (disOutlineWidth + Mathf.Sin(Time.time * frequency + item2.Value.config.offset.x) * strength) * item2.Value.outlineSize;
+                        disradii[disCircleCount] = (disOutlineWidth + Mathf.Sin(Time.time * frequency + nodeEntry.Value.config.offset.x) * strength) * nodeEntry.Value.outlineSize;
                         disCircleCount++;
                     }
 
                     if (isShowPaganCfg)
                     {
-                        Vector2 circleCenter = item2.Value.view.transform.position;
+                        Vector2 circleCenter = nodeEntry.Value.view.transform.position;
                         secDisCircleCenters[secDisCircleCount] = new Vector4(circleCenter.x, circleCenter.y, 0, 0);
                         // Unlike the other two lists, only the sine term is scaled here by the
                         // explore outline size; the base width is added unscaled.
-                        secdisradii[secDisCircleCount] = disOutlineWidth + Mathf.Sin(Time.time * frequency + item2.Value.config.offset.x) * strength * item2.Value.exploreOutlineSize;
+                        secdisradii[secDisCircleCount] = disOutlineWidth + Mathf.Sin(Time.time * frequency + nodeEntry.Value.config.offset.x) * strength * nodeEntry.Value.exploreOutlineSize;
                         secDisCircleCount++;
                     }
                 }
@@ -317,12 +317,12 @@ public class Samsara : MonoBehaviour
 				}
 				unlockDurations.Add(item.config.duration);
 				_sandBoxUnlockFaiths.AddRange(item.config.paganFaiths);
-                foreach (var item2 in item.config.paganInvadeDatas)
+                foreach (var invadeData in item.config.paganInvadeDatas)
                 {
-					paganAbilities.AddRange(item2.abilities);
-					foreach (var item3 in item2.events)
+					paganAbilities.AddRange(invadeData.abilities);
+					foreach (var timedEvent in invadeData.events)
 					{
-                        paganEvents.Add(item3.value);
+                        paganEvents.Add(timedEvent.value);
                     }
 				}
             }
@@ -996,10 +996,10 @@ public class Samsara : MonoBehaviour
 				// explore node.
 				FOUR_DIRS.ForEach(a =>
 				{
-					SamsaraNode node2 = samsaraNodes.GetValueOrDefault(node.config.position + a);
-					if (node2 != null)
+					SamsaraNode neighborNode = samsaraNodes.GetValueOrDefault(node.config.position + a);
+					if (neighborNode != null)
 					{
-						node2.Unlock();
+						neighborNode.Unlock();
 					}
 				});
 				foreach (var exploreNodeCfg in node.config.exploreNodes)
@@ -1198,8 +1198,8 @@ public class Samsara : MonoBehaviour
                 }
 				else if (FOUR_DIRS.Any(a =>
 				{
-					SamsaraNode node2 = samsaraNodes.GetValueOrDefault(a + config.position);
-                    return node2 != null && node2.IsComplete;
+					SamsaraNode neighborNode = samsaraNodes.GetValueOrDefault(a + config.position);
+                    return neighborNode != null && neighborNode.IsComplete;
 				}) || node.config.isBornUnlock)
                 {
                     node.Unlock();

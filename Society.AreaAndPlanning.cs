@@ -231,24 +231,24 @@ public partial class Society : IReadable, IAbilityEffector {
     }
 
     public bool IsBuildQueueOverLimit(BuildQueueCategory _category) {
-        float num, num2;
+        float needCount, builtCount;
         switch (_category) {
             case BuildQueueCategory.Wall:
-                num = buildQueueNeedCountWall;
-                num2 = buildQueueBuildCountWall;
+                needCount = buildQueueNeedCountWall;
+                builtCount = buildQueueBuildCountWall;
                 break;
             case BuildQueueCategory.Residence:
-                num = buildQueueNeedCountResidence;
-                num2 = buildQueueBuildCountResidence;
+                needCount = buildQueueNeedCountResidence;
+                builtCount = buildQueueBuildCountResidence;
                 break;
             default:
-                num = buildQueueNeedCountPublic;
-                num2 = buildQueueBuildCountPublic;
+                needCount = buildQueueNeedCountPublic;
+                builtCount = buildQueueBuildCountPublic;
                 break;
         }
         // The queue counts as full when pending work in a category exceeds 30% of its built count;
         // with none built, a single pending building already exceeds the limit.
-        return num > num2 * 0.3f;
+        return needCount > builtCount * 0.3f;
     }
 
     public void UpdatePlanningAreas(bool _isBuildComplete) {

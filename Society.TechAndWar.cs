@@ -54,23 +54,23 @@ public partial class Society : IReadable, IAbilityEffector
         }
         foreach (MapGrid grid in this.occupyGrids)
         {
-            List<Building> list2 = grid.mainGridData.neutralBuildings;
-            for (int j = 0; j < list2.Count; j++)
+            List<Building> gridNeutralBuildings = grid.mainGridData.neutralBuildings;
+            for (int j = 0; j < gridNeutralBuildings.Count; j++)
             {
-                this.occupyBuildings.Add(list2[j]);
+                this.occupyBuildings.Add(gridNeutralBuildings[j]);
             }
         }
         this.occupyBuildingDatas.Clear();
         for (int k = 0; k < this.occupyBuildings.Count; k++)
         {
             Config_Building config_Building = this.occupyBuildings[k].config;
-            List<Building> list3;
-            if (!this.occupyBuildingDatas.TryGetValue(config_Building, out list3))
+            List<Building> sameConfigBuildings;
+            if (!this.occupyBuildingDatas.TryGetValue(config_Building, out sameConfigBuildings))
             {
-                list3 = new List<Building>();
-                this.occupyBuildingDatas[config_Building] = list3;
+                sameConfigBuildings = new List<Building>();
+                this.occupyBuildingDatas[config_Building] = sameConfigBuildings;
             }
-            list3.Add(this.occupyBuildings[k]);
+            sameConfigBuildings.Add(this.occupyBuildings[k]);
         }
         this.needBuildBuildings.Clear();
         for (int i = 0; i < this.occupyBuildings.Count; i++)
@@ -93,8 +93,8 @@ public partial class Society : IReadable, IAbilityEffector
         this.maxBuildingDict.Clear();
         for (int k = 0; k < ConfigTables.I.buildings.Count; k++)
         {
-            Config_Building building2 = ConfigTables.I.buildings[k];
-            this.maxBuildingDict[building2] = this.GetMaxBuildingCount(building2);
+            Config_Building buildingConfig = ConfigTables.I.buildings[k];
+            this.maxBuildingDict[buildingConfig] = this.GetMaxBuildingCount(buildingConfig);
         }
         this.techValue = 0f;
         foreach (TechNode techNode in this.techNodes)
@@ -121,40 +121,40 @@ public partial class Society : IReadable, IAbilityEffector
         {
             this.totalWealth += resourceMarketData.existingQuantity * resourceMarketData.resource.basePrice;
         }
-        foreach (Building building3 in this.occupyBuildings)
+        foreach (Building occupiedBuilding in this.occupyBuildings)
         {
             // Each occupied building counts as the base-price value of its build resources, scaled
             // by buildingPriceRatio. For example, 3 wood at 2 and 1 stone at 5 with a ratio of 0.5
             // gives (6 + 5) × 0.5 = 5.5.
-            this.totalWealth += building3.config.buildResources.Sum((SerializableKeyValue<Config_Resource, int> a) => a.key.basePrice * a.value) * Config_Level.I.buildingPriceRatio;
+            this.totalWealth += occupiedBuilding.config.buildResources.Sum((SerializableKeyValue<Config_Resource, int> a) => a.key.basePrice * a.value) * Config_Level.I.buildingPriceRatio;
         }
         this.wealthPerHuman = this.totalWealth / (float)count;
-        float num2 = 0f;
-        foreach (ResourceMarketData resourceMarketData2 in this.resourceMarkets)
+        float totalSellValue = 0f;
+        foreach (ResourceMarketData resourceMarketData in this.resourceMarkets)
         {
-            num2 += resourceMarketData2.existingQuantity * (float)resourceMarketData2.SellPrice;
+            totalSellValue += resourceMarketData.existingQuantity * (float)resourceMarketData.SellPrice;
         }
-        foreach (Building building4 in this.occupyBuildings)
+        foreach (Building occupiedBuilding in this.occupyBuildings)
         {
             // This mirrors the wealth sum above but uses the current market sell price. The
             // resource index must match its position in resourceMarkets.
-            num2 += building4.config.buildResources.Sum((SerializableKeyValue<Config_Resource, int> a) => this.resourceMarkets[a.key.index].SellPrice * a.value) * Config_Level.I.buildingPriceRatio;
+            totalSellValue += occupiedBuilding.config.buildResources.Sum((SerializableKeyValue<Config_Resource, int> a) => this.resourceMarkets[a.key.index].SellPrice * a.value) * Config_Level.I.buildingPriceRatio;
         }
         this.totalFood = 0f;
-        foreach (ResourceMarketData resourceMarketData3 in this.resourceMarkets)
+        foreach (ResourceMarketData resourceMarketData in this.resourceMarkets)
         {
-            if (resourceMarketData3.resource.isFood)
+            if (resourceMarketData.resource.isFood)
             {
                 // foodNutrition is treated as a percentage, so 200 units at nutrition 50 count as
                 // 100 food.
-                this.totalFood += resourceMarketData3.existingQuantity * resourceMarketData3.resource.foodNutrition / 100f;
+                this.totalFood += resourceMarketData.existingQuantity * resourceMarketData.resource.foodNutrition / 100f;
             }
         }
         this.foodPerHuman = this.totalFood / (float)count;
         // Ratio of sell-side value to base-price value for the same stock and buildings; a value
         // above 1 means the market sells above base price. When totalWealth is zero, for example
         // with no stock and no buildings, the division gives NaN or infinity.
-        this.priceIndex = num2 / this.totalWealth;
+        this.priceIndex = totalSellValue / this.totalWealth;
         this.middleWealth = this.GetMiddleWealth();
     }
 
@@ -203,8 +203,8 @@ public partial class Society : IReadable, IAbilityEffector
                 {
                     continue;
                 }
-                List<Config_Resource> list2 = config.GetBuildResources(this).Select(a => a.key).ToList();
-                if (!this.CheckResourceShow(list2))
+                List<Config_Resource> buildResourceTypes = config.GetBuildResources(this).Select(a => a.key).ToList();
+                if (!this.CheckResourceShow(buildResourceTypes))
                 {
                     continue;
                 }
@@ -229,8 +229,8 @@ public partial class Society : IReadable, IAbilityEffector
                 {
                     continue;
                 }
-                List<Config_Resource> list2 = config.resourceCosts.Select(a => a.key).ToList();
-                if (!this.CheckResourceShow(list2))
+                List<Config_Resource> costResourceTypes = config.resourceCosts.Select(a => a.key).ToList();
+                if (!this.CheckResourceShow(costResourceTypes))
                 {
                     continue;
                 }
@@ -335,10 +335,10 @@ public partial class Society : IReadable, IAbilityEffector
             {
                 foreach (Config_TechNode needNode in Level.I.processNodeData.paganPriorityTechNodes)
                 {
-                    TechNode techNode1 = canResearchNodes.Find(a => a.config == needNode);
-                    if (techNode1 != null)
+                    TechNode priorityNode = canResearchNodes.Find(a => a.config == needNode);
+                    if (priorityNode != null)
                     {
-                        return techNode1;
+                        return priorityNode;
                     }
                 }
             }
@@ -402,70 +402,70 @@ public partial class Society : IReadable, IAbilityEffector
         foreach (TechNode techNode in this.techNodes)
         {
             int y = techNode.config.pos.y;
-            List<TechNode> list = new List<TechNode>();
-            List<TechNode> list2 = new List<TechNode>();
-            List<TechNode> list3 = new List<TechNode>();
-            TechNode item = null;
-            foreach (TechNode techNode2 in techNode.inNodes)
+            List<TechNode> sortedInNodes = new List<TechNode>();
+            List<TechNode> higherYInNodes = new List<TechNode>();
+            List<TechNode> lowerYInNodes = new List<TechNode>();
+            TechNode sameRowInNode = null;
+            foreach (TechNode inNode in techNode.inNodes)
             {
-                if (techNode2.config.pos.y > y)
+                if (inNode.config.pos.y > y)
                 {
-                    list2.Add(techNode2);
+                    higherYInNodes.Add(inNode);
                 }
-                if (techNode2.config.pos.y < y)
+                if (inNode.config.pos.y < y)
                 {
-                    list3.Add(techNode2);
+                    lowerYInNodes.Add(inNode);
                 }
-                if (techNode2.config.pos.y == y)
+                if (inNode.config.pos.y == y)
                 {
-                    item = techNode2;
+                    sameRowInNode = inNode;
                 }
             }
             // In-nodes are ordered from higher rows down to lower rows, with the same-row node in
             // between. Only the last same-row node is kept.
-            list.AddRange(from a in list2
+            sortedInNodes.AddRange(from a in higherYInNodes
                           orderby a.config.pos.y descending
                           select a);
-            if (item != null)
+            if (sameRowInNode != null)
             {
-                list.Add(item);
+                sortedInNodes.Add(sameRowInNode);
             }
-            list.AddRange(from a in list3
+            sortedInNodes.AddRange(from a in lowerYInNodes
                           orderby a.config.pos.y
                           select a);
-            techNode.inNodes = list;
-            List<TechNode> list4 = new List<TechNode>();
-            List<TechNode> list5 = new List<TechNode>();
-            List<TechNode> list6 = new List<TechNode>();
-            TechNode techNode3 = null;
-            foreach (TechNode techNode4 in techNode.outNodes)
+            techNode.inNodes = sortedInNodes;
+            List<TechNode> sortedOutNodes = new List<TechNode>();
+            List<TechNode> higherYOutNodes = new List<TechNode>();
+            List<TechNode> lowerYOutNodes = new List<TechNode>();
+            TechNode sameRowOutNode = null;
+            foreach (TechNode outNode in techNode.outNodes)
             {
-                if (techNode4.config.pos.y > y)
+                if (outNode.config.pos.y > y)
                 {
-                    list5.Add(techNode4);
+                    higherYOutNodes.Add(outNode);
                 }
-                if (techNode4.config.pos.y < y)
+                if (outNode.config.pos.y < y)
                 {
-                    list6.Add(techNode4);
+                    lowerYOutNodes.Add(outNode);
                 }
-                if (techNode4.config.pos.y == y)
+                if (outNode.config.pos.y == y)
                 {
-                    techNode3 = techNode4;
+                    sameRowOutNode = outNode;
                 }
             }
             // Out-nodes use the mirrored order: rows below, then the same row, then rows above in
             // descending order.
-            list4.AddRange(from a in list5
+            sortedOutNodes.AddRange(from a in higherYOutNodes
                            orderby a.config.pos.y
                            select a);
-            if (techNode3 != null)
+            if (sameRowOutNode != null)
             {
-                list4.Add(techNode3);
+                sortedOutNodes.Add(sameRowOutNode);
             }
-            list4.AddRange(from a in list6
+            sortedOutNodes.AddRange(from a in lowerYOutNodes
                            orderby a.config.pos.y descending
                            select a);
-            techNode.outNodes = list4;
+            techNode.outNodes = sortedOutNodes;
         }
     }
 
@@ -671,21 +671,21 @@ public partial class Society : IReadable, IAbilityEffector
         }
         else
         {
-            List<Society> list2 = SocietyControl.GetSocieties(a => !Map.I.IsWarWorld(World) && !this.IsAlliance(a) &&  a.WorldID == this.WorldID && a.occupyGrids.Count > 0 && CanWarWith(a));
-            if (list2.Count > 0)
+            List<Society> targetSocieties = SocietyControl.GetSocieties(a => !Map.I.IsWarWorld(World) && !this.IsAlliance(a) &&  a.WorldID == this.WorldID && a.occupyGrids.Count > 0 && CanWarWith(a));
+            if (targetSocieties.Count > 0)
             {
-                Society society = IEnumerableExtend.Random(list2, Level.I.levelRandom);
+                Society society = IEnumerableExtend.Random(targetSocieties, Level.I.levelRandom);
                 // Each dispatched soldier adds troopInvadeMoodModifyValue to the mood toward the
                 // target, so the loop stops once mood rises above the threshold or idle soldiers
                 // run out.
                 while (this.CanInvade && GetMoodToSociety(society) <= -Config_Level.I.troopInvadeMoodModifyValue)
                 {
-                    Human human2 = this.GetSoilders(false, WarTask.None).Choose(a => a.unitHandler.Age, Level.I.levelRandom);
-                    human2.unitLinker.warBehaviorHandler.SetTask(WarTask.WarAttack, society);
+                    Human attacker = this.GetSoilders(false, WarTask.None).Choose(a => a.unitHandler.Age, Level.I.levelRandom);
+                    attacker.unitLinker.warBehaviorHandler.SetTask(WarTask.WarAttack, society);
                     this.ModifyMood(society, Config_Level.I.troopInvadeMoodModifyValue);
                     LocalizeText localizedText = Config_LocalizedText.I.logInvade.Text;
-                    localizedText.AddSubText("Name", human2.unitLinker.GetFullName());
-                    localizedText.AddSubText("Occupation", human2.unitLinker.occupationHandler.DisplayName);
+                    localizedText.AddSubText("Name", attacker.unitLinker.GetFullName());
+                    localizedText.AddSubText("Occupation", attacker.unitLinker.occupationHandler.DisplayName);
                     localizedText.AddSubText("TargetSociety", society.DisplayName);
                     this.LogEvent(localizedText, false);
                 }
@@ -723,9 +723,9 @@ public partial class Society : IReadable, IAbilityEffector
                     {
                         soilder.buffHandler.AttachBuff(new Buff(resource.resource.equipmentBuff, 0f), 1);
                         soilder.Family.CostResources(list, discountSoldierRatio);
-                        LocalizeText localizedText4 = Config_LocalizedText.I.logBuySth.Text;
-                        localizedText4.AddSubText("0", resource.resource.DisplayName);
-                        soilder.unitLinker.animalHandler.LogEvent(localizedText4);
+                        LocalizeText buyLog = Config_LocalizedText.I.logBuySth.Text;
+                        buyLog.AddSubText("0", resource.resource.DisplayName);
+                        soilder.unitLinker.animalHandler.LogEvent(buyLog);
                         break;
                     }
                 }
@@ -751,8 +751,8 @@ public partial class Society : IReadable, IAbilityEffector
             if (family.society != null) continue;
             for (int j = 0; j < max; j++)
             {
-                Family family2 = this.tempFamilyList.Random(Level.I.levelRandom);
-                int intimacy = SocietyControl.GetFamilyIntimacy(family2, family, num);
+                Family memberFamily = this.tempFamilyList.Random(Level.I.levelRandom);
+                int intimacy = SocietyControl.GetFamilyIntimacy(memberFamily, family, num);
                 if (intimacy >= Config_Level.I.joinSocietyIntimacy)
                 {
                     this.AddFamily(family);
@@ -767,9 +767,9 @@ public partial class Society : IReadable, IAbilityEffector
         this.tempFamilyList.Clear();
         this.tempFamilyList.AddRange(this.families);
         int max = Mathf.Min(30, this.tempFamilyList.Count);
-        int num = Mathf.Min(10, this.tempFamilyList.Count);
-        int num2 = Config_Level.I.humanSameSpeciesIntimacy + (ConfigTables.I.GetIntimacy(ConfigTables.I.intimacyRange.y).intimacyEffectToUnit);
-        for (int i = 0; i < num; i++)
+        int checkCount = Mathf.Min(10, this.tempFamilyList.Count);
+        int sameSpeciesIntimacy = Config_Level.I.humanSameSpeciesIntimacy + (ConfigTables.I.GetIntimacy(ConfigTables.I.intimacyRange.y).intimacyEffectToUnit);
+        for (int i = 0; i < checkCount; i++)
         {
             Family family = this.tempFamilyList.Random(Level.I.levelRandom);
             if (family.society != null)
@@ -781,9 +781,9 @@ public partial class Society : IReadable, IAbilityEffector
                 bool flag = false;
                 for (int j = 0; j < max; j++)
                 {
-                    Family family2 = this.tempFamilyList.Random(Level.I.levelRandom);
-                    int intimacy = SocietyControl.GetFamilyIntimacy(family2, family, num2);
-                    if (family2.society != null && intimacy > needIntimacy)
+                    Family memberFamily = this.tempFamilyList.Random(Level.I.levelRandom);
+                    int intimacy = SocietyControl.GetFamilyIntimacy(memberFamily, family, sameSpeciesIntimacy);
+                    if (memberFamily.society != null && intimacy > needIntimacy)
                     {
                         flag = true;
                         break;
