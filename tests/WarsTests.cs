@@ -17,17 +17,19 @@ public class WarsTests : EngineTest
         // Either side may fall: a kill by a unit is counted on both.
         int led = 0, killed = 0;
         // A forest is played again when its war can't show both: children are born with no faith, and in about a third of
-        // forests they outnumber the believers, whose tribe then leaves the sun, before it hires its second soldier; and
-        // a captain recruits only soldiers within 2 cells of him, so two soldiers that never meet may fight it out unled.
-        for (int attempt = 0; attempt < 6 && (led == 0 || killed == 0); attempt++)
+        // forests they outnumber the believers, whose tribe then leaves the sun, before it hires its second soldier; in
+        // others its families drift apart until it breaks up (a broken tribe keeps its faith, but the game no longer counts
+        // it among the Olympian societies); and a captain recruits only soldiers within 2 cells of him, so two soldiers that
+        // never meet may fight it out unled.
+        for (int attempt = 0; attempt < 10 && (led == 0 || killed == 0); attempt++)
         {
             PlayerLoop.Reset();
             StartSeededLevel("Node_Forest", 9);
             Input.TapKey(KeyCode.Alpha1);
             believers = SocietyControl.I.societies.Single(a => a.currentFaith != null && a.currentFaith.IsOlympion);
             pagans = SocietyControl.I.societies.Single(a => a != believers);
-            for (int i = 0; i < 20000 && believers.IsOlympion && (believers.GetSoilders().Count < 2 || Aim() == null); i++) Frames(10);
-            if (!believers.IsOlympion)
+            for (int i = 0; i < 20000 && SocietyControl.I.OlympionSocieties.Contains(believers) && (believers.GetSoilders().Count < 2 || Aim() == null); i++) Frames(10);
+            if (!SocietyControl.I.OlympionSocieties.Contains(believers))
                 continue;
             var soldiers = believers.GetSoilders();
             Assert.True(soldiers.Count >= 2);
