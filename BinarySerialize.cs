@@ -33,7 +33,7 @@ public class BinarySerialize
             {
                 bf.Serialize(ms, data);
                 byte[] bytes = ms.ToArray();
-                return Encoding.UTF8.GetString(bytes);
+                return Encoding.Latin1.GetString(bytes);
             }
         }
         catch (Exception ex)

@@ -32,19 +32,19 @@ public class Config_Detail : ScriptableObject, II2DatasHolder
     /// <summary>
     /// Walks the reference graph depth first. The list doubles as the visited set, so cycles and
     /// shared references end the walk and each detail appears once. The origin itself is never
-    /// added.
+    /// added, and a reference back to it is skipped.
     /// </summary>
     public void GetRefDetails(Config_Detail _origin, ref List<Config_Detail> _details)
     {
         if (!_details.Contains(this))
         {
-            // Only the first call passes itself as origin; deeper calls pass their parent, so
+            // Every call passes the first call's origin on, so only the origin is left out and
             // nested details are still added.
             if (_origin != this) _details.Add(this);
             foreach (var t in RefDetails)
             {
-                if (t == null) continue;
-                t.GetRefDetails(this, ref _details);
+                if (t == null || t == _origin) continue;
+                t.GetRefDetails(_origin, ref _details);
             }
         }
     }

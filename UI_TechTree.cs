@@ -290,8 +290,8 @@ public class UI_TechTree : UI_Base<UIRequest_TechTree>
                     return details;
                 }));
                 UIPart_EventTrigger eventTrigger = ui.GetComponent<UIPart_EventTrigger>();
-                // Handlers are combined onto the trigger on every refresh, so each rebuild adds
-                // another enter and exit handler to the same widget.
+                // SetDetail above has just replaced the trigger's enter and exit handlers, so each
+                // rebuild leaves one detail handler and one of these on the widget.
                 eventTrigger.OnPointerEnter =
                     (Action<PointerEventData>)Delegate.Combine(eventTrigger.OnPointerEnter,
                         new Action<PointerEventData>(a =>
@@ -482,7 +482,6 @@ public class UI_TechTree : UI_Base<UIRequest_TechTree>
 
             // Running out of free out or in anchors skips the link without drawing it.
             if (outPoint == null) continue;
-            _nodeDict[rootNode].outNodeDict.Add(outPoint);
             Vector2 point0 = GetRelativelyPos(outPoint, content);
             RectTransform inPoint = null;
             if (node.config.pos.y > rootNode.config.pos.y)
@@ -496,12 +495,13 @@ public class UI_TechTree : UI_Base<UIRequest_TechTree>
 
             if (inPoint == null)
                 continue;
-            _nodeDict[node].inNodeDict.Add(inPoint);
             Vector2 point1 = GetRelativelyPos(inPoint, content);
             // ConnectDict keeps a pair that is reached by several paths from getting a second
-            // line.
+            // line; its anchors are taken only with the line it draws.
             if (!this.ConnectDict.ContainsKey(rootNode) || !this.ConnectDict[rootNode].Contains(node))
             {
+                _nodeDict[rootNode].outNodeDict.Add(outPoint);
+                _nodeDict[node].inNodeDict.Add(inPoint);
                 UIPart_LineRenderer line = GetLineRenderer(rootNode, node);
                 line.transform.position = outPoint.position;
                 line.points.Clear();

@@ -25,11 +25,13 @@ public class ObjectPoolTests : EngineTest
         var first = state.Obj;
         ObjectPoolManager.Instance.Release<Marker>(first);
         Assert.False(first.gameObject.activeSelf);
-        var again = ObjectPoolManager.Instance.Get<Marker>(prefab).StartUpImmediately();
+        Marker disabled = null;
+        var again = ObjectPoolManager.Instance.Get<Marker>(prefab).OnDisable(_m => disabled = _m).StartUpImmediately();
         Assert.Same(first, again.Obj);
         Assert.Equal(1, created);
 
         ObjectPoolManager.Instance.ClearCache();
+        Assert.Same(first, disabled);  // the object still in use is released before its pool goes
         Frames(1);
         Assert.True(first == null);    // the cached object was destroyed
         ObjectPoolManager.Instance.Get<Marker>(prefab).StartUpImmediately();

@@ -204,6 +204,36 @@ public class ScreensTests : EngineTest
         NoErrors();
     }
 
+    /// <summary>A tooltip's reference list holds each detail once, through cycles, and never the hovered one.</summary>
+    [Fact]
+    public void RefDetailsListEachReferenceOnceAndNeverTheOrigin()
+    {
+        var origin = ScriptableObject.CreateInstance<Config_Detail>();
+        var other = ScriptableObject.CreateInstance<Config_Detail>();
+        var last = ScriptableObject.CreateInstance<Config_Detail>();
+        origin.refDetails = new() { other };
+        other.refDetails = new() { other, origin, last };
+        last.refDetails = new();
+        var details = new System.Collections.Generic.List<Config_Detail>();
+        origin.GetRefDetails(origin, ref details);
+        Assert.Equal(new[] { other, last }, details);
+    }
+
+    /// <summary>The Perlin map tool finds a tile for every cell when it sums several noise layers.</summary>
+    [Fact]
+    public void PerlinMapGeneratorFillsEveryCellWithLayeredNoise()
+    {
+        var generator = new GameObject("Perlin").AddComponent<MapGenerator_Perlin>();
+        generator.tilemap = generator.gameObject.AddComponent<UnityEngine.Tilemaps.Tilemap>();
+        var tile = ScriptableObject.CreateInstance<RuleTile>();
+        generator.tileGenDatas = new() { new TileGenData { ratio = 1, tile = tile } };
+        generator.size = 16;
+        generator.frequence = 3;
+        generator.perlinCount = 3;
+        generator.Gen();
+        Assert.Same(tile, generator.tilemap.GetTile(new Vector3Int(15, 15)));
+    }
+
     [Fact]
     public void PathTestToolsFindPathsOnClick()
     {

@@ -52,9 +52,11 @@ namespace GameModules.ObjectPool
 
         public void ClearCache()
         {
-            // Only prefab pools are destroyed; the null-prefab pool and its objects remain.
+            // Only prefab pools are destroyed, their objects in use released first; the
+            // null-prefab pool and its objects remain.
             foreach (var pool in m_poolDic.Values)
             {
+                pool.ClearCache();
                 Destroy(pool.gameObject);
             }
 
